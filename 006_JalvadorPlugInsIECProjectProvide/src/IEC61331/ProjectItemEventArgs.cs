@@ -1,0 +1,5 @@
+using Jalvador.PlugIns.IECProjectProvider.IEC61331;
+
+namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
+{
+}

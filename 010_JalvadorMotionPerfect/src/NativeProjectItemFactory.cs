@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Jalvador.SharedLibrary;
+using Jalvador.CommunicationsLibrary;
+using System.Windows;
+using System.Xml;
+
+
+namespace Jalvador.MotionPerfect
+{
+    class NativeProjectItemFactory : ItemFactoryBase
+    {
+        #region Construction
+        /// <summary>
+        /// These descriptors form the factory's ItemDescriptions, which IsOwnerOf checks.
+        /// </summary>
+        private NativeProjectItemFactory() :base(new ItemDescriptor[]{
+            _cidBAS, _cidEBAS, _cidTXT, _cidMCConfig, _cidTEMP, 
+            RemoteProjectDataItem._descriptor})
+        {
+        }
+        #endregion
+        #region Features
+        public static bool IsOwnerOf(IItemDescriptorBase descriptor)
+        {
+            // Only ItemDescriptor instances can be in the list, so any other descriptor type is
+            // rejected before the lookup.
+            if (!(descriptor is ItemDescriptor))
+            {
+                return false;
+            }
+
+            return Instance.ItemDescriptions.Contains( descriptor as ItemDescriptor);
+        }
+        public static NativeProjectItemFactory Instance
+        {
+            get { return _instance; }
+        }
+        #endregion
+        #region ItemDescriptor
+        public class NativeItemDescription : FixedSuffixItemDescriptor
+        {
+            /// <summary>
+            /// The extension, icon, description and name are all derived from the program type.
+            /// Items are stored locally and cannot be duplicated.
+            /// </summary>
+            public NativeItemDescription(
+                ProgramType_t type,
+                uint canCreateTestOrder,
+                ProjectItemTypeCapabilities capabilities,
+                List<string> fileExtensions) :
+                base(
+                    file_ext: Program.GetFileExtension(type),
+                    smallIconUri: new System.Uri(FileIconConverter.IconFromProgramType(type), UriKind.RelativeOrAbsolute),
+                    explainerText: FileIconConverter.DescriptionFromProgramType(type),
+                    canBeDuplicated: false,
+                    name: type.ToString(),
+                    type: type,
+                    storage: ProgramStorage_t.LOCAL,
+                    capabilities: capabilities,
+                    canCreateTestOrderId: canCreateTestOrder,
+                    fileExtensions: fileExtensions)
+            {
+            }
+
+            public override IProjectItem CreateProjectItem(IProject project, string name, ProgramStorage_t? storage)
+            {
+                return new Program(project as Project, this, name);
+            }
+            public override byte[] GetSerializedItemCRC(string itemName, XmlElement serializedItem, string projectFolder)
+            {
+                return Program.GetItemCRC(itemName, serializedItem, Type, projectFolder);
+            }
+            public override System.Windows.Style GetTreeViewStyle
+            {
+                get
+                {
+                    return ProgramTreeCommands.Instance["NativeItemTreeViewItemStyle"] as System.Windows.Style;
+                }
+            }
+        }
+        public class MCConfigItemDescriptor : FixedNameItemDescriptor
+        {
+            public const string mcConfigName      = "MC_CONFIG";
+            private const ProgramType_t mcConfigType = ProgramType_t.PROG_NETWORK_CONFIG;
+            public MCConfigItemDescriptor() :
+                base(
+                    mcConfigName,
+                    Program.GetFileExtension(mcConfigType),
+                    new Uri(FileIconConverter.IconFromProgramType(mcConfigType)),
+                    FileIconConverter.DescriptionFromProgramType(mcConfigType),
+                    false,
+                    mcConfigType.ToString(),
+                    mcConfigType,
+                    ProgramStorage_t.LOCAL,
+                    ProjectItemTypeCapabilities.DebugOnController | CreateOpenCompile | ProjectItemTypeCapabilities.UploadDownload,
+                    new List<string>() { Program.GetFileExtension(mcConfigType) })
+            {
+                // The fixed item name is MC_CONFIG with any suffix removed by the base class, so
+                // only that one name maps to this descriptor.
+                FixedItemName = base.GetNameNoSuffix(mcConfigName);
+            }
+            public override IProjectItem CreateProjectItem(IProject project, string name, ProgramStorage_t? storage)
+            {
+                // The configuration item gets its own Program_MC_CONFIG class instead of the plain
+                // Program used by the other native types.
+                return new Program_MC_CONFIG(project as Project, this, name);
+            }
+            public override byte[] GetSerializedItemCRC(string itemName, XmlElement serializedItem, string projectFolder)
+            {
+                return Program.GetItemCRC(itemName, serializedItem, Type, projectFolder);
+            }
+            public override System.Windows.Style GetTreeViewStyle
+            {
+                get
+                {
+                    return ProgramTreeCommands.Instance["NativeItemTreeViewItemStyle"] as System.Windows.Style;
+                }
+            }
+        }
+        public static readonly ItemDescriptor _cidBAS = new NativeItemDescription(
+                        Jalvador.CommunicationsLibrary.ProgramType_t.PROG_MOTION_BASIC,
+                        1,
+                        ProjectItemTypeCapabilities.UploadDownload | ProjectItemTypeCapabilities.DebugOnController | CreateOpenCompile,
+                        new List<string>() { Program.GetFileExtension(ProgramType_t.PROG_MOTION_BASIC) }             // because extensions are fixed in item descriptor there is no possibility for conflict
+                    );
+        /// <summary>
+        /// Event programs, like PROG_TBASIC below, lack DebugOnController, unlike BASIC and text
+        /// programs.
+        /// </summary>
+        public static readonly ItemDescriptor _cidEBAS  = new NativeItemDescription(
+                        CommunicationsLibrary.ProgramType_t.PROG_EVENT,
+                        1,
+                        CreateOpenCompile | UploadDownload,
+                        new List<string>() { Program.GetFileExtension(ProgramType_t.PROG_EVENT) });
+
+        public static readonly ItemDescriptor _cidTXT   = new NativeItemDescription(
+                        CommunicationsLibrary.ProgramType_t.PROG_TEXT,
+                        1,
+                        ProjectItemTypeCapabilities.UploadDownload | ProjectItemTypeCapabilities.DebugOnController | CreateOpenCompile,
+                        new List<string>() { Program.GetFileExtension(ProgramType_t.PROG_TEXT) });
+
+        public static readonly ItemDescriptor _cidMCConfig = new MCConfigItemDescriptor( );
+
+        public static readonly ItemDescriptor _cidTEMP = new NativeItemDescription(ProgramType_t.PROG_TBASIC, 1, CreateOpenCompile | UploadDownload, new List<string>() { Program.GetFileExtension(ProgramType_t.PROG_TBASIC) });
+        /// <summary>
+        /// Static initializers run in textual order, so this must stay after the descriptor fields.
+        /// Otherwise the constructor would receive null descriptors.
+        /// </summary>
+        private static NativeProjectItemFactory _instance = new NativeProjectItemFactory();
+        #endregion
+    }
+}

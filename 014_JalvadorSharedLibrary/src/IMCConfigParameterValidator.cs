@@ -1,0 +1,10 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// Rule deciding whether a single parameter value is acceptable.
+    /// </summary>
+    public interface  IMCConfigParameterValidator
+    {
+        bool Validate(IMCConfigParameter parameter);
+    }
+}

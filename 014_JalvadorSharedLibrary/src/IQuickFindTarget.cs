@@ -1,0 +1,7 @@
+namespace Jalvador.SharedLibrary
+{
+    public interface IQuickFindTarget
+    {
+        void QuickFind(IFindReplaceTextParams p); 
+    }
+}

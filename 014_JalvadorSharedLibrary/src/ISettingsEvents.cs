@@ -1,0 +1,7 @@
+namespace Jalvador.SharedLibrary
+{
+    public interface ISettingsEvents
+    {
+        void OnSettingsReloaded();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace Jalvador.SharedLibrary
+{
+    public interface IToolBoxContentProvider
+    {
+        UIElement ToolBoxContent { get; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Windows;
+
+namespace Jalvador.SharedLibrary
+{
+    public interface IToolControl
+    {
+        ITool Tool { get; }
+        IInputElement DefaultFocusedElement { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalvador.SharedLibrary
+{
+    public interface IVisible
+    {
+        bool IsVisible { get; set; }
+    }
+}

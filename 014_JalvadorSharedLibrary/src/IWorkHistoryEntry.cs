@@ -1,0 +1,10 @@
+namespace Jalvador.SharedLibrary
+{
+    public interface IWorkHistoryEntry
+    {
+        string Path { get; }
+        string Title { get; }
+        string ConnectionDescription { get; }
+        string ConnectionUserDescription { get; }
+    }
+}

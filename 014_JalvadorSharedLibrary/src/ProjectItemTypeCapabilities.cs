@@ -1,0 +1,25 @@
+using System;
+
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// Capabilities are single bits, so a type's permissions are combined with OR and tested with
+    /// AND.
+    /// </summary>
+    [Flags]
+    public enum ProjectItemTypeCapabilities
+    {
+        None = 0,
+        UserCanCreate = 1,
+        InternalStorageAllowed = 2,
+        SDCardSorageAllowed = 4,
+        UserCanMerge = 8,
+        UserCanRename = 16,
+        UserCanImport = 32,
+        UserCanExport = 64,
+        /// <summary>
+        /// SingleItem limits a project to one item of this type.
+        /// </summary>
+        SingleItem = 128
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace Jalvador.SharedLibrary
+{
+	public static class ViewModelExtensions
+	{
+		/// <summary>
+		/// Passes the view on as a DependencyObject; a view that is not one is passed as null.
+		/// </summary>
+		public static bool IsVisualDescendantOf(this IView This, DependencyObject Other)
+		{
+			return (This as DependencyObject).IsVisualDescendantOf(Other);
+		}
+	}
+}
