@@ -12,7 +12,7 @@ namespace Jalvador.TGDLib
     
         protected string            _defaultValue       = string.Empty;
         protected bool              _isBindable         = false;
-        protected HMIBindingMode    _bindingMode        = HMIBindingMode.Default;
+        protected HMIBindingMode    _bindingMode        = HMIBindingMode.ReadOnly;
         /// <summary>
         /// "LostFocus" is also the value SaveAttributes leaves out, so the two must stay the same
         /// or a round trip changes the value.
@@ -140,7 +140,7 @@ namespace Jalvador.TGDLib
             x.WriteAttributeString(s_KeyIsBindable, XmlConvert.ToString(IsBindable));
             // Binding mode and write event are written only when they differ from their defaults.
             // Loading starts from those same defaults, so the omitted values come back the same.
-            if (BindingMode != HMIBindingMode.Default)
+            if (BindingMode != HMIBindingMode.ReadOnly)
                 x.WriteAttributeString(s_KeyBindingMode, BindingMode.ToString());
             if (DefaultWriteEvent != "LostFocus")
                 x.WriteAttributeString(s_KeyDefaultWriteEvent, DefaultWriteEvent);

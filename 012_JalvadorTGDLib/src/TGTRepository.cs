@@ -26,7 +26,7 @@ namespace Jalvador.TGDLib
             //compose location on disk of the file
             var assembly = typeof(TGTRepository).Assembly;
             // The file is looked up in a TGT folder beside this assembly, e.g. TGT\WindowsCE.TGT.
-            var fileLocation = Path.GetDirectoryName(assembly.Location) + string.Format(@"\TGT\{0}.{1}", platform, tgtFileExtension);
+            var fileLocation = Path.Combine(Path.GetDirectoryName(assembly.Location), "TGT", string.Format("{0}.{1}", platform, tgtFileExtension));
 
             // A failed load is not cached, so the next call tries again.
             tgt = TGT.Load(fileLocation, TGT.LoadMode.OnlyUsed);

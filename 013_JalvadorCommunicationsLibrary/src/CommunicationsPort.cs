@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using Jalvador.ErrorContext;
+using static Jalvador.CommunicationsLibrary.ErrorContext;
 
 namespace Jalvador.CommunicationsLibrary
 {

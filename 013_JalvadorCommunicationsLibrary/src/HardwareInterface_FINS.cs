@@ -224,6 +224,25 @@ namespace Jalvador.CommunicationsLibrary
             CloseUDP (socket);
             socket = null;
         }
+
+        // FINS carries MPE only (CanRemote and CanMemory answer false): the remote and memory ports never open.
+        protected override bool OpenRemote (ICommunicationsContext context)
+        {
+            return false;
+        }
+
+        protected override bool OpenMemory (ICommunicationsContext context)
+        {
+            return false;
+        }
+
+        protected override void CloseRemote ()
+        {
+        }
+
+        protected override void CloseMemory ()
+        {
+        }
         #endregion OpenClose
 
 
@@ -447,15 +466,15 @@ namespace Jalvador.CommunicationsLibrary
         /// <returns>true for success</returns>
         protected override bool WriteMPE (byte[] buffer, int bufferOffset, int bufferLength, ICommunicationsContext context)
         {
+            // 20 bytes is enough to hold the 14-byte response header and end code that this
+            // method checks.
+            byte[] response = new byte[20];
+            int responseLength = -1;
+
             lock (this)
             {
 
                 int commandResult = -1;
-
-                // 20 bytes is enough to hold the 14-byte response header and end code that this
-                // method checks.
-                byte[] response = new byte[20];
-                int responseLength = -1;
 
                 // Each attempt resends the same 5-byte command prefix followed by the caller's
                 // data slice.
@@ -857,6 +876,16 @@ namespace Jalvador.CommunicationsLibrary
         /// The channel is normally an MPE Channel.
         /// </summary>
         /// <returns>true for normal communications port.</returns>
+        protected override bool WriteRemote (byte[] buffer, int bufferOffset, int bufferLength, ICommunicationsContext context)
+        {
+            return false;
+        }
+
+        protected override bool ReadRemote (ref byte[] buffer, ref int bufferOffset, ref int bufferLength, ICommunicationsContext context)
+        {
+            return false;
+        }
+
         public override bool CanSystemSoftwareDownload ()
         {
             return false;

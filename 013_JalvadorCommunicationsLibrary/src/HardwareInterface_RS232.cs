@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.IO.Ports;
 
-using Jalvador.ErrorContext;
+using static Jalvador.CommunicationsLibrary.ErrorContext;
 
 namespace Jalvador.CommunicationsLibrary
 {

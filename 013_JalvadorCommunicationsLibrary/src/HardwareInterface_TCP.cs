@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using Jalvador.ErrorContext;
+using static Jalvador.CommunicationsLibrary.ErrorContext;
 using System.Net.Sockets;
 using System.Net;
 using System.Runtime.InteropServices;

@@ -18,6 +18,22 @@ namespace Jalvador.CommunicationsLibrary
 
         #endregion
 
+        #region Direction_t
+
+        private enum Direction_t : int
+        {
+            pcToController = 0,
+            controllerToPc = 1,
+        }
+
+        private enum ReceiveState_t : int
+        {
+            initial,
+            ESC,
+        }
+
+        #endregion
+
         #region Buffer_t
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace Jalvador.CommunicationsLibrary
                     // An empty list still clears the controller when newAll is set, without
                     // showing progress.
                     if (programList == null || !programList.GetEnumerator().MoveNext())
-                        return newAll ? NEW.Execute(commandQueue, "ALL") : true;
+                        return newAll ? NEW.Execute(commandQueue, "ALL", context) : true;
 
                     exitFlags = 0;
                     runFlags = newAll ? ProgramRunFlags_t.deleteAll : 0;
@@ -174,7 +174,7 @@ namespace Jalvador.CommunicationsLibrary
                             }
                             else
                             {
-                                if (!NEW.Execute(commandQueue, "ALL") || !LOAD_PROJECT.Execute(commandQueue, LOAD_PROJECT.LoadProjectMode_t.dedicatedChannel))
+                                if (!NEW.Execute(commandQueue, "ALL", context) || !LOAD_PROJECT.Execute(commandQueue, LOAD_PROJECT.LoadProjectMode_t.dedicatedChannel, context))
                                 {
                                     port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, Resources.ErrErrorExecutingCommandLOAD_PROJECT));
                                     exitFlags = ProgramExitFlags_t.commandError;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.ErrorContext;
+using static Jalvador.CommunicationsLibrary.ErrorContext;
 
 namespace Jalvador.CommunicationsLibrary
 {
