@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Collections.ObjectModel;
 using Jalvador.HMIComponents.Properties;
-using Jalvador.TGDLib.TGDData;
+using static Jalvador.TGDLib.TGDData;
 using Jalvador.TGDLib;
 
 namespace Jalvador.HMIComponents

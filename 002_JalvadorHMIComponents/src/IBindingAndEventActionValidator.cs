@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.TGDLib;
 using System.Windows.Forms;

@@ -97,7 +97,7 @@ namespace Jalvador.HMIComponents {
             if (!this.IsValid || !this.HasValidValueType) {
                 return false;
             }
-            if ((this.ValueType == Jalvador.CommunicationsLibrary.EDPROG.VariableType.DOUBLE)) {
+            if ((this.ValueType == Jalvador.CommunicationsLibrary.EDPROG.VariableType.Numeric)) {
                 return this.IsValueDouble(value);
             }
             // For non-DOUBLE types, any non-null string, including an empty one, is accepted here.
@@ -136,7 +136,7 @@ namespace Jalvador.HMIComponents {
         /// </summary>
         public bool IsArrayValueType {
             get {
-                return (this.ValueType == Jalvador.CommunicationsLibrary.EDPROG.VariableType.ARRAY);
+                return (this.ValueType == Jalvador.CommunicationsLibrary.EDPROG.VariableType.NumericArray);
             }
         }
         

@@ -26,7 +26,7 @@ namespace Jalvador.HMIComponents {
         private int _refreshTime = 500;
         
         /// <summary>
-        /// Default write event name; it is only checked against the control when Mode is WriteOnly.
+        /// Default write event name; it is only checked against the control when Mode is ReadWrite.
         /// </summary>
         private string _writeEvent = "LostFocus";
         
@@ -126,10 +126,10 @@ namespace Jalvador.HMIComponents {
                 if ((this._allowedMode != value)) {
                     this._allowedMode = value;
                     this.NotifyPropertyChanged("AllowedMode");
-                    // Only the ReadOnly/WriteOnly clash is corrected here; other combinations are
+                    // Only the ReadOnly/ReadWrite clash is corrected here; other combinations are
                     // left for HasValidMode to flag.
                     if (((this._allowedMode == Jalvador.TGDLib.HMIBindingMode.ReadOnly) 
-                                && (this._mode == Jalvador.TGDLib.HMIBindingMode.WriteOnly))) {
+                                && (this._mode == Jalvador.TGDLib.HMIBindingMode.ReadWrite))) {
                         this.Mode = Jalvador.TGDLib.HMIBindingMode.ReadOnly;
                     }
                 }
@@ -221,7 +221,7 @@ namespace Jalvador.HMIComponents {
                         : mode);
             this.WriteEvent = writeEvent;
             this.RefreshTime = refreshTime;
-            // AllowedMode is set last, after Mode is already clamped, so its WriteOnly correction
+            // AllowedMode is set last, after Mode is already clamped, so its ReadWrite correction
             // rarely triggers here.
             this.AllowedMode = allowedMode;
         }
@@ -242,10 +242,10 @@ namespace Jalvador.HMIComponents {
             if ((this._mcSource != null)) {
                 this._mcSource.ValidateAgainst(validator);
             }
-            // A write event is only required for WriteOnly bindings; read modes pass as long as
+            // A write event is only required for ReadWrite bindings; read modes pass as long as
             // the control exists.
             this.HasValidWriteEvent = (this.HasValidUIControl 
-                        && ((this.Mode != Jalvador.TGDLib.HMIBindingMode.WriteOnly) 
+                        && ((this.Mode != Jalvador.TGDLib.HMIBindingMode.ReadWrite) 
                             || validator.HasControlEvent(this.UIControl, this.WriteEvent)));
             this.HasValidRefreshTime = validator.IsRefreshTimeValid(this.RefreshTime);
             // Uses the stored _mode, not the Mode getter, so a mode is checked even while the

@@ -1,6 +1,5 @@
-using Jalvador.UI;
 using Jalvador.TGDLib;
-using Jalvador.TGDLib.TGDData;
+using static Jalvador.TGDLib.TGDData;
 
 namespace Jalvador.HMIComponents
 {

@@ -1,4 +1,4 @@
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 
 namespace Jalvador.HMIComponents
 {

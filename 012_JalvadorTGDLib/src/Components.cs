@@ -18,6 +18,10 @@ namespace Jalvador.TGDLib
         
         WindowsCE,
 
+        /// <summary>
+        /// No particular platform: the platform of a new HMI design.
+        /// </summary>
+        Generic,
     }
 
     /// <summary>

@@ -142,6 +142,14 @@ namespace Jalvador.CommunicationsLibrary {
 			return HashFinal();
 		}
 
+		public void TransformBlock(byte[] buffer, int offset, int count) {
+			HashCore(buffer, offset, count);
+		}
+
+		public byte[] TransformFinalBlock() {
+			return HashFinal();
+		}
+
 		private static UInt16[] _buildCRC16Table(UInt16 polynomial) {
 			UInt16[] table = new UInt16[256];
 			UInt16 value;

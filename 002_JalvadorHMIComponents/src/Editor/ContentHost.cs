@@ -4,10 +4,8 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using Jalvador.HMIComponents.Runtime;
-using Jalvador.HMIComponents.Runtime.Helpers;
 using Jalvador.TGDLib;
-using Jalvador.TGDLib.TGDData;
+using static Jalvador.TGDLib.TGDData;
 using Jalvador.HMIComponents.Editor.Undo;
 
 namespace Jalvador.HMIComponents.Editor

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using Jalvador.TGDLib;
 using System.Xml.Serialization;
 using System.ComponentModel;
-using Jalvador.HMIComponents.Editor.FocusedEdit;
 
 namespace Jalvador.HMIComponents.Editor
 {

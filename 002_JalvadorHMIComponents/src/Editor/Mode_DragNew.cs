@@ -184,6 +184,13 @@ namespace Jalvador.HMIComponents.Editor
 
                         // There isn't the Jalvador.IHMIComponentDescription in DragEventArgs format. 
                         // But we can obtain it. Only we will need to use Reflection.
+                        // A WinForms drag (and Mono, which has no innerData) carries the description directly.
+                        IHMIComponentDescription componentDescription = e.Data.GetData(typeof(IHMIComponentDescription)) as IHMIComponentDescription;
+                        if (componentDescription == null)
+                                componentDescription = FromWpfDataObject();
+                        // A separate method, so WPF is only loaded for a WPF drag.
+                        IHMIComponentDescription FromWpfDataObject()
+                        {
                         System.Reflection.FieldInfo info = e.Data.GetType().GetField("innerData", System.Reflection.BindingFlags.NonPublic |
                                                             System.Reflection.BindingFlags.Instance);
                         Object obj = info.GetValue(e.Data);
@@ -191,7 +198,8 @@ namespace Jalvador.HMIComponents.Editor
                                                             System.Reflection.BindingFlags.Instance);
                         var dataObject = info.GetValue(obj) as System.Windows.DataObject;
 
-                        IHMIComponentDescription componentDescription = dataObject.GetData("Jalvador-IHMIComponentDescription") as IHMIComponentDescription;
+                        return dataObject.GetData("Jalvador-IHMIComponentDescription") as IHMIComponentDescription;
+                        }
 
                         if (_newControl == null || _newControl.GetType().FullName == componentDescription.ComponentDescription.TypeName)
                         {

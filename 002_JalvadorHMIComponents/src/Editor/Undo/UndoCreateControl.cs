@@ -1,6 +1,6 @@
 using System;
 using Jalvador.HMIComponents.Editor;
-using Jalvador.TGDLib.TGDData;
+using static Jalvador.TGDLib.TGDData;
 using Jalvador.HMIComponents.Properties;
 
 namespace Jalvador.HMIComponents.Editor.Undo

@@ -1,0 +1,174 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Jalvador.HMIComponents;
+using Jalvador.HMIComponents.Editor;
+using Jalvador.TGDLib;
+using Xunit;
+
+namespace Jalvador.Tests.P002
+{
+	/// <summary>
+	/// The editor jobs on a real page under Xvfb: drop components, arrange them, undo and redo,
+	/// copy and paste, save and reload, emulate. The TGT catalogues come with HMIComponents.
+	/// </summary>
+	public class EditorTests : IDisposable
+	{
+		readonly string _folder = Path.Combine(Path.GetTempPath(), "p002_" + Guid.NewGuid().ToString("N"));
+		readonly Form _form = new Form() { ClientSize = new Size(900, 700) };
+		readonly HMIEditor _editor = new HMIEditor() { Dock = DockStyle.Fill };
+		readonly HMIPage _page = new HMIPage() { FileName = "Main.tgd" };
+
+		class Folder : IFileFolderContext
+		{
+			readonly string _path;
+			public Folder(string path) { _path = path; }
+			public string BuildFileLocation(string file) { return Path.Combine(_path, file); }
+		}
+
+		class Item : IHMIComponentDescription
+		{
+			public Jalvador.TGDLib.Component ComponentDescription { get; set; }
+		}
+
+		public EditorTests()
+		{
+			Directory.CreateDirectory(_folder);
+			HMIPage.CreateEmptyTGD(Path.Combine(_folder, _page.FileName),
+				new HMIDesign(null) { Platform = Platform.WindowsCE, ScreenSize = new Size(640, 480) }, null);
+			_form.Controls.Add(_editor);
+			_form.Show();
+			_editor.Load(_page, new Folder(_folder), p => new PrivateTGT(p));
+			Application.DoEvents();
+		}
+
+		public void Dispose()
+		{
+			_form.Dispose();
+			Directory.Delete(_folder, true);
+		}
+
+		HMIEditorControl Control { get { return _editor.EditorControl; } }
+
+		static void Invoke(object target, string method, params object[] args)
+		{
+			target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+		}
+
+		/// <summary>
+		/// Drags a component description onto the page and drops it at the given page point, the way
+		/// the toolbox does.
+		/// </summary>
+		ContentHost Drop(string typeName, Point at)
+		{
+			// The editor ignores a drag entering right after a drop.
+			System.Threading.Thread.Sleep(150);
+			var item = new Item() { ComponentDescription = Control.TGTFilter.ParentTGT.FindComponent(typeName) };
+			var data = new DataObject(typeof(IHMIComponentDescription).FullName, item);
+			Point screen = Control.PointToScreen(at);
+			Invoke(Control, "OnDragEnter", new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.None));
+			object mode = Control.Mode;
+			Assert.NotNull(mode);
+			Invoke(mode, "OnDragEnter", new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.None));
+			Invoke(mode, "OnDragOver", new DragEventArgs(data, 1, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.None));
+			Invoke(mode, "OnDragDrop", new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.None));
+			Application.DoEvents();
+			return Control.Selection.AnchorControl;
+		}
+
+		[Fact]
+		public void DropArrangeUndoRedoCopyPasteSaveAndReload()
+		{
+			Control.UseObjectSnap = false;
+			ContentHost a = Drop("System.Windows.Forms.Button", new Point(100, 100));
+			ContentHost b = Drop("System.Windows.Forms.Label", new Point(300, 250));
+			Assert.Equal(new[] { "Button1", "Label1" }, Control.Hosts.Select(h => h.Content.Name).OrderBy(n => n));
+			Point aAt = a.Content.Location;
+
+			// Undo removes the dropped label, redo brings it back.
+			Control.Undo();
+			Assert.Single(Control.Hosts);
+			Control.Redo();
+			b = Control.FindHostByContentName("Label1");
+			Assert.NotNull(b);
+
+			// Select both (the label last, so it is the anchor), move, align and size.
+			Control.SetActiveElements(new object[] { a, b });
+			Control.MoveSelectedRight();
+			Assert.Equal(aAt.X + 1, a.Content.Left);
+			Control.Selected_AlignToLeft();
+			Assert.Equal(b.Content.Left, a.Content.Left);
+			Control.Selected_SameSize();
+			Assert.Equal(b.Content.Size, a.Content.Size);
+			Control.Undo();
+			Assert.NotEqual(b.Content.Size, a.Content.Size);
+			Control.Redo();
+			Assert.Equal(b.Content.Size, a.Content.Size);
+
+			// A binding and an event action on the button.
+			var text = a.GetPropertyHost("Text");
+			var binding = text.GetBindingCopy();
+			binding.MCSource = MCSourceBase.FromTGDBinding("VR:12");
+			text.Binding = binding;
+			var click = a.GetEventHost("Click");
+			var actions = click.GetActionListCopy();
+			actions.Actions.Add(EventActionBase.FromTGDAction("GotoPage;Main"));
+			click.ActionList = actions;
+
+			// Copy and paste give a third control under a new name.
+			Control.SetActiveElements(new object[] { a });
+			Control.CopySelectedToClipboard();
+			Control.PasteFromClipboard(null);
+			Assert.Equal(3, Control.Hosts.Count());
+			ContentHost copy = Control.FindHostByContentName("Button2");
+			Assert.Equal("VR:12", copy.GetPropertyHost("Text").Binding.MCSource.TGDString);
+
+			Assert.True(Control.IsPageModified);
+			Assert.True(Control.Save(false));
+			Assert.False(Control.IsPageModified);
+
+			// The saved file reads back the same in 012 and in a new editor.
+			var tgd = new TGDData();
+			tgd.Load(Path.Combine(_folder, _page.FileName));
+			Assert.Equal(new Size(640, 480), tgd.Form.Size);
+			var button = tgd.Components.Single(c => c.Name == "Button1");
+			Assert.Equal("VR:12", button.Properties.Single(p => p.Name == "Text").Binding._mcSource);
+			Assert.Equal("GotoPage;Main", button.Events.Single(e => e.Name == "Click").Actions.Single().Action);
+
+			Rectangle saved = a.Content.Bounds;
+			_editor.Unload();
+			_editor.Load(_page, new Folder(_folder), p => new PrivateTGT(p));
+			Assert.Equal(3, Control.Hosts.Count());
+			ContentHost reloaded = Control.FindHostByContentName("Button1");
+			Assert.Equal(saved, reloaded.Content.Bounds);
+			Assert.Equal("VR:12", reloaded.GetPropertyHost("Text").Binding.MCSource.TGDString);
+			Assert.False(Control.CanUndo);
+		}
+
+		[Fact]
+		public void DeleteIsUndone()
+		{
+			ContentHost a = Drop("System.Windows.Forms.Button", new Point(100, 100));
+			Control.DeleteSelected();
+			Assert.Empty(Control.Hosts);
+			Control.Undo();
+			Assert.Equal("Button1", Control.Hosts.Single().Content.Name);
+		}
+
+		[Fact]
+		public void EmulatorShowsTheSavedPage()
+		{
+			Drop("System.Windows.Forms.Button", new Point(100, 100));
+			Assert.True(Control.Save(false));
+			var emulator = new HMIEmulator() { HmiContentPath = _folder };
+			_form.Controls.Add(emulator);
+			emulator.Emulate(_page);
+			Control shown = emulator.PageControls.Cast<Control>().Single();
+			Assert.IsType<Button>(shown);
+			Assert.Equal("Button1", shown.Name);
+		}
+	}
+}
