@@ -37,7 +37,7 @@ namespace Jalvador.HMIClient
 
         public void SuccessCallback(TECPClient owner, TECPResponseMessage z_mesg, Command z_command, TECPTransmitMessage z_trans)
         {
-            Byte dataType = z_mesg.m_data[0].m_DataFormat;
+            Byte dataType = (Byte)z_mesg.m_data[0].m_DataFormat;
             int iReason = (int)z_mesg.m_data[0].m_Value;
 
             JalvadorLogger.WriteLine("AsyncCallback {0}", iReason);

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using Jalvador.HMI.Controls;
 using Jalvador.HMI.Support;
-using Jalvador.HMI.Net;
 using Jalvador.TECP;
 using Jalvador.HMI.Controls.Rendering;
 

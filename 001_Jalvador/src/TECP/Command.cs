@@ -26,7 +26,7 @@ namespace Jalvador.TECP {
         public Command(String z_Description, String z_CmdId,
                                int z_NumDataItems,
                                DataFormat[] z_DataFormat,
-                               String[] z_DataLabels) {
+                               params String[] z_DataLabels) {
             m_Description = z_Description;
             m_CmdId = z_CmdId;
             m_NumDataItems = z_NumDataItems;
@@ -42,7 +42,7 @@ namespace Jalvador.TECP {
         public Command(String z_Description, String z_CmdId,
                                int z_NumDataItems,
                                DataItem[] z_DataItem,
-                               String[] z_DataLabels) {
+                               params String[] z_DataLabels) {
 
             m_Description = z_Description;
             m_CmdId = z_CmdId;

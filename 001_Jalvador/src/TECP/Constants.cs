@@ -26,6 +26,13 @@ namespace Jalvador.TECP {
         public const int TECP_VERSION_MAJOR = 0;
         public const int TECP_VERSION_MINOR = 2;
 
+        /// <summary>
+        /// The status sent with CS: a status report (the server logs its mode) or the page the
+        /// client shows.
+        /// </summary>
+        public enum CurrentStatus { STS_IDLE = 0, STS_PAGE = 1 }
+        public enum StatusMode { SMODE_ONLINE = 0 }
+
         public static readonly int ENGINE_VERSION_MAJOR;
         public static readonly int ENGINE_VERSION_MINOR;
         public static readonly int ENGINE_VERSION_BUILD;

@@ -26,9 +26,9 @@ namespace Jalvador.TECP {
 
         public DataItem(String z_Name, params ListFormat[] z_ListItems) {
             m_DataFormatOptions = new DataFormat[1];
-            // A second dimension of -1 marks a variable-length array; any other value gives a
-            // fixed array.
-            m_DataFormatOptions[0] = z_ListItems[0].m_ArrayDim2 == -1 ? DataFormat.DF_ARRAY_VARLEN : DataFormat.DF_ARRAY;
+            // A second dimension of -1 marks a variable-length array, sent as a list (count, then
+            // items); any other value gives a fixed array.
+            m_DataFormatOptions[0] = z_ListItems[0].m_ArrayDim2 == -1 ? DataFormat.DF_LIST : DataFormat.DF_ARRAY;
             m_ListFormatOptions = z_ListItems;
             m_Name = z_Name;
             m_ArraySecondDim = 0;

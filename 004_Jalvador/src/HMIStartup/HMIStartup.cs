@@ -85,7 +85,7 @@ namespace HMIStartup
 
             // Only the directory of this assembly is kept. For example,
             // "\ResidentFlash\HMI\HMIStartup.exe" gives "\ResidentFlash\HMI".
-            FilePath fp = new FilePath(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            FilePath fp = new FilePath(Assembly.GetExecutingAssembly().Location);
             fp.fileName = HMI_FIRMWARE_FILENAME;
             _baseDirectory = fp.directory;
 

@@ -58,13 +58,13 @@ namespace UpdaterApp
 		{
 			// Splits on the directory separator, so a leading separator always yields an empty
 			// first chunk.
-			string[] chunks = Assembly.GetExecutingAssembly().GetName().CodeBase.Split(Path.DirectorySeparatorChar);
+			string[] chunks = Assembly.GetExecutingAssembly().Location.Split(Path.DirectorySeparatorChar);
 			string sdCard;
 			if (chunks.Length > 0)
 				if (chunks[0].Length > 0)
-					sdCard = @"\" + chunks[0];
+					sdCard = Path.DirectorySeparatorChar + chunks[0];
 				else
-					sdCard = @"\" + chunks[1];
+					sdCard = Path.DirectorySeparatorChar + chunks[1];
 			else
 				sdCard = @"\";
 			UNIPLAY_DIR = Path.Combine(sdCard, "Uniplay");
@@ -391,14 +391,14 @@ namespace UpdaterApp
 					Type confirmDelegate = fzType.GetNestedType("ConfirmOverwriteDelegate", BindingFlags.Public); // delegate.
 					// The types must match this ExtractZip overload exactly. If it is not found,
 					// extractZip is null and Invoke throws, which leads to the revert path.
-					Type[] paramTypes = new Type[] { typeof(Stream), typeof(String), overwrite, confirmDelegate, typeof(String), typeof(String), typeof(bool), typeof(bool) };
+					Type[] paramTypes = new Type[] { typeof(Stream), typeof(String), overwrite, confirmDelegate, typeof(String), typeof(String), typeof(bool), typeof(bool), typeof(bool) };
 					MethodInfo extractZip = fzType.GetMethod("ExtractZip", paramTypes);
 					object over = overwrite.GetField("Always").GetValue(zipFile);
 
 					// Extracts to path and overwrites existing files, with no confirm callback and
-					// no file or directory filters. The two booleans map to the overload's
-					// trailing flags in order.
-					object[] args =	new object[] { zip, path, over, null, null, null, true, false, };
+					// no file or directory filters. The three booleans map to the overload's
+					// trailing flags in order (restore dates, stream owner, parent traversal).
+					object[] args =	new object[] { zip, path, over, null, null, null, true, false, false };
 					extractZip.Invoke(zipFile, args);
 
 					//
@@ -534,7 +534,7 @@ namespace UpdaterApp
 
 		static void  ReplaceClientWithInstaller()
 		{
-			string installerPath = Assembly.GetExecutingAssembly().GetName().CodeBase;
+			string installerPath = Assembly.GetExecutingAssembly().Location;
 			string clientPath = Path.Combine(UNIPLAY_DIR, HMI_FIRMWARE_FILENAME);
 			// Compares paths ignoring case, so the copy is skipped when this process is already
 			// running as the client.

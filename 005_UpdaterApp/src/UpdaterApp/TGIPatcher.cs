@@ -5,11 +5,11 @@ namespace UpdaterApp {
     using Jalvador.HMI.Support;
 
     /// <summary>
-    /// Merges the embedded XML patch into JalvadorConfig.TGI in the given directory, keeping one backup
-    /// as JalvadorConfig.TGI.old.
+    /// Merges the embedded XML patch into JalvadorConfig.tgi in the given directory, keeping one backup
+    /// as JalvadorConfig.tgi.old.
     /// </summary>
     internal class TGIPatcher {
-        private const string TGI_FILENAME = "JalvadorConfig.TGI";
+        private const string TGI_FILENAME = "JalvadorConfig.tgi";
         private const string TGI_XML_TAG = "JalvadorEngineConfig";
         private const string xmlTagAction = "PatchAction";
 

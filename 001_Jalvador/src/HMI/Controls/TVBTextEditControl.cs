@@ -1,8 +1,6 @@
 using System.Windows.Forms;
-using Jalvador.UserController;
 using Jalvador.HMI.Support;
 using Jalvador.HMI.Controls.Rendering;
-using Jalvador.HMI.Net;
 
 namespace Jalvador.HMI.Controls {
 	/// <summary>

@@ -269,6 +269,8 @@ namespace Jalvador.HMI.Controls
 
 		protected override void DoLayout(bool forced)
 		{
+			// Under Mono the base constructor's handle creation resizes the pad before the strip exists.
+			if (_textDisplay == null) return;
 			Rectangle textDispRect = ClientRectangle;
 			textDispRect.X += VBorder;
 			textDispRect.Width -= (2 * VBorder);

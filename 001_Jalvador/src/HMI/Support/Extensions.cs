@@ -29,7 +29,7 @@ namespace Jalvador.HMI.Support
         /// <param name="attributeParser">The callback to pass element attributes to</param>
         /// <param name="nodeParser">The callback to pass child nodes to</param>
         /// <param name="textContentParser">The callback to hand text nodes to</param>
-        public static void ReadXmlNode(XmlReader reader,
+        public static void ReadXmlNode(this XmlReader reader,
                                        ReadAttributeDelegate attributeParser,
                                        ReadChildNodeDelegate nodeParser,
                                        ParseTextContentDelegate textContentParser)

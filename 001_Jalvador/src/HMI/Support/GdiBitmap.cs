@@ -131,7 +131,7 @@ namespace Jalvador.HMI.Support
 		public Graphics GetGraphics()
 		{
 			// The caller owns the returned Graphics and must dispose it.
-			return Graphics.FromHdc(_hMemDC);
+			return Win32.GraphicsFromHdc(_hMemDC);
 		}
  
 		public bool MatchSize(Size size)

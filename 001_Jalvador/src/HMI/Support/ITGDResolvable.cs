@@ -1,6 +1,3 @@
-using Jalvador.HMI.XMLEncode;
-using Jalvador.XML;
-using Jalvador.UserController;
 using System.Windows.Forms;
 
 namespace Jalvador.HMI.Support

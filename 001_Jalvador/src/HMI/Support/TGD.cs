@@ -852,8 +852,8 @@ namespace Jalvador.HMI.Support
 																				{
 																					case EV_GOTOPAGE_MARKER:
 																						eventHandlerInstance = new EventHandler((new GotoPageEventHandler(eventString_Params[1], 
-																																			control:ctrl, z_ResolutionList:ref z_ResolutionList, 
-																																			z_ShowTab:m_ShowTab, z_Culture:m_PollingData.m_Culture)).handleEvent);
+																																			ctrl, ref z_ResolutionList, 
+																																			m_ShowTab, m_PollingData.m_Culture)).handleEvent);
 																						break;
 																					case EV_VARSET_MARKER:
 					                                                                    eventHandlerInstance = new EventHandler((new VSEventHandler(eventString_Params[1], 
@@ -865,7 +865,7 @@ namespace Jalvador.HMI.Support
 																					case EV_EXEC_MARKER:
 																						eventHandlerInstance = new EventHandler((new ExecEventHandler(eventString_Params[1], 
 																																			ctrl, ref z_ResolutionList, z_TECPClient, 
-																																			z_Timeout, z_Culture:m_PollingData.m_Culture)).handleEvent);
+																																			z_Timeout, m_PollingData.m_Culture)).handleEvent);
                                                                         				break;
                                                                         			case EV_OPENKEYPAD_MARKER:
                                                                         				string keyBoardSourceName = eventString_Params[2];

@@ -40,7 +40,7 @@ namespace Jalvador.HMI.Support
 					// Waits up to m_TimeOut for the write. A failure is only logged and never
 					// thrown back to the caller.
 					TECPErrorCode error = m_Client.WriteChannel( channel, KeyDisdpatcher.ToChannelCommand( cmd ), TECPClient.SyncMode.SYNC_TIMEOUT, m_TimeOut );
-					if( error != TECPErrorCode.SUCCESS )
+					if( error != TECPErrorCode.NO_ERROR )
 					{
 						JalvadorLogger.WriteLine( "Error occurred while sending key to channel" );
 					}

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Jalvador.XML;
 
 namespace Jalvador.HMI.Support {
 	#region delegates

@@ -53,14 +53,14 @@ namespace Jalvador.Common
 
 
         /// <summary>
-        /// Splits at the last backslash and the last dot. "\dir\file.txt" gives "\dir", "file" and
+        /// Splits at the last directory separator and the last dot. "\dir\file.txt" gives "\dir", "file" and
         /// "txt". If the last dot comes before the last backslash, _extension keeps its previous
         /// value, which is null on a new instance.
         /// </summary>
         protected void SetPath(string newPath)
         {
             int dotIndex = newPath.LastIndexOf('.');
-            int slashIndex = newPath.LastIndexOf('\\');
+            int slashIndex = newPath.LastIndexOf(Path.DirectorySeparatorChar);
 
             if (slashIndex > -1)
             {

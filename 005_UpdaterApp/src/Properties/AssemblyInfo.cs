@@ -1,0 +1,5 @@
+using System.Reflection;
+using Jalvador.SharedCode;
+
+[assembly: AssemblyVersion(VersionInfo.Version)]
+[assembly: AssemblyFileVersion(VersionInfo.Version)]
