@@ -58,7 +58,7 @@ namespace Jalvador.SharedLibrary
 			if (line == null)
 				return;
 
-			var hiddenLines = line.IOLine.Bank.direction == Jalvador.CommunicationsLibrary.IOSPACE.Direction.IN ? _hiddenInputs : _hiddenOutputs;
+			var hiddenLines = line.IOLine.Bank.direction == Jalvador.CommunicationsLibrary.IOSPACE.Direction.Input ? _hiddenInputs : _hiddenOutputs;
 			if (e.PropertyName == "IsVisible")
 			{
 				if (line.IsVisible)
@@ -94,7 +94,7 @@ namespace Jalvador.SharedLibrary
 					foreach (var ioLine in ioLines)
 					{
 						AnalogueIOLine l;
-						if (ioLine.Bank.direction == Jalvador.CommunicationsLibrary.IOSPACE.Direction.IN )
+						if (ioLine.Bank.direction == Jalvador.CommunicationsLibrary.IOSPACE.Direction.Input )
 						{
 							var ai = new AnalogueIOLine(this, ioLine);
 							inputs.Add(ai);
@@ -171,7 +171,7 @@ namespace Jalvador.SharedLibrary
 				if (limitToVisible && !line.IsVisible)
 					continue;
 
-				var isInput = line.IOLine.Bank.direction == CommunicationsLibrary.IOSPACE.Direction.IN;
+				var isInput = line.IOLine.Bank.direction == CommunicationsLibrary.IOSPACE.Direction.Input;
 				var error = isInput ? Properties.Localizable.ErrGetAnalogueInputX : Properties.Localizable.StrFailedToGetAnalogueOutput_0_;
 				var pinNo = line.Index;
 				iop.name = isInput ? "AIN" : "AOUT";

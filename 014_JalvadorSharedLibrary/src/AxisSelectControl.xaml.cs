@@ -80,7 +80,7 @@ namespace Jalvador.SharedLibrary
 			}
 			catch(Exception e)
 			{
-				Jalvador.CommunicationsLibrary.Logging.Logger.LogMessage(LogMessageType.Error, Localizable.StrFailedToUpdateAxesInfo + e.Message);
+				Logger.LogMessage(LogMessageType.Error, Localizable.StrFailedToUpdateAxesInfo + e.Message);
 			}
 
 			var axes = controller.Axes;

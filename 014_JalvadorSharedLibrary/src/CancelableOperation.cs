@@ -30,7 +30,7 @@ namespace Jalvador.SharedLibrary
         {
             _contexts.CollectionChanged += OnOperationsCollectionChanged;
 
-            _defaultProgressIndicator = new DialogProgressIndicator(OnCancel);
+            _defaultProgressIndicator = new DialogProgressIndicator(CancelAllOperations);
             _timerDelayedClearLog = new Timer(OnDelayedClearLog);
         }
 
@@ -337,7 +337,7 @@ namespace Jalvador.SharedLibrary
             RaiseCancelAll();
         }
 
-        public static bool DisplayMessageIfAnyOperationsInProgress(Window owner, string customMessage)
+        public static bool DisplayMessageIfAnyOperationsInProgress(Window owner, string customMessage = null)
         {
             if (AnyOperationsInProgress)
             {
@@ -386,12 +386,12 @@ namespace Jalvador.SharedLibrary
         {
         }
 
-        public static void ExecuteInThread<TCancelableOperationContext>(Action<TCancelableOperationContext> operation, TCancelableOperationContext context, int delayUIforMS) where TCancelableOperationContext : ICommunicationsContext
+        public static void ExecuteInThread<TCancelableOperationContext>(Action<TCancelableOperationContext> operation, TCancelableOperationContext context, int delayUIforMS = 100) where TCancelableOperationContext : ICommunicationsContext
         {
             ExecuteInThreadCore(() => operation(context), context, delayUIforMS);
         }
 
-        public static TRes ExecuteWithResultInThread<TCancelableOperationContext, TRes>(Func<TCancelableOperationContext, TRes> operation, TCancelableOperationContext context, int delayUIforMS) where TCancelableOperationContext : ICommunicationsContext
+        public static TRes ExecuteWithResultInThread<TCancelableOperationContext, TRes>(Func<TCancelableOperationContext, TRes> operation, TCancelableOperationContext context, int delayUIforMS = 100) where TCancelableOperationContext : ICommunicationsContext
         {
             TRes res = default(TRes);
 

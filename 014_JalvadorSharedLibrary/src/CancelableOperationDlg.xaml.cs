@@ -4,10 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Jalvador.Diagnostics;
-using Jalvador.Diagnostics.Extensions;
 using System.Windows.Interop;
-using Jalvador.Util;
 
 namespace Jalvador.SharedLibrary {
 	/// <summary>

@@ -51,7 +51,7 @@ namespace Jalvador.SharedLibrary
         #region Constructors
 
         public CircularBufferT()
-            : this(0)
+            : this(0, default(T))
         {
         }
 

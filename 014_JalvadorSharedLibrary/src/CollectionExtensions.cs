@@ -37,7 +37,7 @@ namespace Jalvador.SharedLibrary
         /// <param name="invokeHandler">the function is delegated to this method and the handler
         /// is passed as a parameter on which this method is expected to call the event handler
         /// with its appropriate parameters</param>
-        public static void InvokeEventHandler<THandler>(THandler eventHandler, Action<THandler> invokeHandler) where THandler : class
+        public static void InvokeEventHandler<THandler>(this THandler eventHandler, Action<THandler> invokeHandler) where THandler : class
         {
             // A null event or a non-delegate argument arrives here as null and is silently
             // ignored.

@@ -172,5 +172,20 @@ namespace Jalvador.SharedLibrary
             error = operationError;
             return staticData;
         }
+
+        /// <summary>
+        /// Stores a security code and feature enable code on the controller under the given key
+        /// type; throws when the controller does not accept them.
+        /// </summary>
+        public static void SetSecurityCode(this IController controller, string securityCode, string featureEnableCode, PROJECT_ENCRYPTION.KeyType_t keyType)
+        {
+            if (controller == null)
+                throw new ArgumentNullException("controller");
+            bool done = CancelableOperation.ExecuteWithResultInThread(
+                oc => PROJECT_ENCRYPTION.ExecuteSetEncryptionKey(controller.CommandQueue, keyType, featureEnableCode, securityCode, oc),
+                new SimpleCommunicationsContext());
+            if (!done)
+                throw new ApplicationException(Localizable.StrAsynchronousOperationFailed_);
+        }
     }
 }

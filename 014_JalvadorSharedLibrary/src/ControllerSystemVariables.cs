@@ -108,7 +108,7 @@ namespace Jalvador.SharedLibrary
                 {
                     // Initialise parameters for monitoring
                     PRMBLK.ItemsList_t listVars = new Jalvador.CommunicationsLibrary.PRMBLK.ItemsList_t(
-                        PRMBLK.BlockType_t.TYPE_SYSTEM,
+                        PRMBLK.BlockType_t.System,
                         new string[] { "WDOG", "MOTION_ERROR", "SYSTEM_ERROR", "SERVO_PERIOD" });
 
                     _blockSystemVariables = paramBlockHandler.AllocateBlock(listVars, oc);

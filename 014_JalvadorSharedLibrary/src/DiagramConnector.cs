@@ -32,5 +32,11 @@ namespace Jalvador.SharedLibrary
 
         // Returns or sets the relative position of this connector reference point.
         public Point Offset { get; set; }
+
+        // Returns the connector reference point in the coordinates of the given visual.
+        public Point GetOffsetToVisual(System.Windows.Media.Visual visual)
+        {
+            return ModuleView.TransformToVisual(visual, Offset);
+        }
     }
 }

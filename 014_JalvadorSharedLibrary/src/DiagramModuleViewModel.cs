@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using ICSharpCode.Bites;
 using Jalvador.CommunicationsLibrary;
 
 #endregion

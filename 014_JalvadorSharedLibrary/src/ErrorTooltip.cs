@@ -20,7 +20,7 @@ namespace Jalvador.SharedLibrary
     private DispatcherTimer _closeTimer;
 
     private Popup _tooltip = new Popup();
-    private readonly IconAndMessage _tooltipContent = new IconAndMessage(new System.Windows.Media.Imaging.BitmapImage(new Uri("/AlraRen;component/Images/ProhibitedIcon.png", UriKind.RelativeOrAbsolute)), null);
+    private readonly IconAndMessage _tooltipContent = new IconAndMessage(new System.Windows.Media.Imaging.BitmapImage(new Uri("/JalvadorSharedLibrary;component/Images/ProhibitedIcon.png", UriKind.RelativeOrAbsolute)), null);
     private readonly Border _border = new Border();
 
     public ErrorTooltip(Window host)

@@ -73,10 +73,10 @@ namespace Jalvador.SharedLibrary
 			{			
 				// The flags combined here must match the ones passed to RemoveEventHandler in
 				// Dispose.
-				_events.AddEventHandler(  JalvadorEventArgs.JalvadorEventType_t.COMM_CONNECTION_COMPLETE
-										| JalvadorEventArgs.JalvadorEventType_t.COMM_DISCONNECT
-										| JalvadorEventArgs.JalvadorEventType_t.COMM_STATUS_REPLY
-										| JalvadorEventArgs.JalvadorEventType_t.COMM_COMMAND_RESPONSE, OnProgressHandle );
+				_events.AddEventHandler(  JalvadorEventArgs.JalvadorEventType_t.progressCreate
+										| JalvadorEventArgs.JalvadorEventType_t.progressDestroy
+										| JalvadorEventArgs.JalvadorEventType_t.progressSetPos
+										| JalvadorEventArgs.JalvadorEventType_t.message, OnProgressHandle );
 			}
 		}
 
@@ -88,18 +88,18 @@ namespace Jalvador.SharedLibrary
 				{
 					switch( e.eventType )
 					{
-                    case JalvadorEventArgs.JalvadorEventType_t.COMM_CONNECTION_COMPLETE:
+                    case JalvadorEventArgs.JalvadorEventType_t.progressCreate:
                         // A completed connection shows a determinate bar reset to 0.
                         Init(true, false, 0d);
 						break;					
-					case JalvadorEventArgs.JalvadorEventType_t.COMM_DISCONNECT:
+					case JalvadorEventArgs.JalvadorEventType_t.progressDestroy:
                         Progress.IsVisible = false;
 						break;
-					case JalvadorEventArgs.JalvadorEventType_t.COMM_STATUS_REPLY:
+					case JalvadorEventArgs.JalvadorEventType_t.progressSetPos:
                         // The status reply carries the percentage in eventInt.
                         Progress.Percentage = e.eventInt;
 						break;
-					case JalvadorEventArgs.JalvadorEventType_t.COMM_COMMAND_RESPONSE:
+					case JalvadorEventArgs.JalvadorEventType_t.message:
 						Progress.LogMessage( e.eventString );
 						break;
 					}
@@ -116,10 +116,10 @@ namespace Jalvador.SharedLibrary
 			{
 				if( _events != null )
 				{
-                    _events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.COMM_CONNECTION_COMPLETE
-                                               | JalvadorEventArgs.JalvadorEventType_t.COMM_DISCONNECT
-                                               | JalvadorEventArgs.JalvadorEventType_t.COMM_STATUS_REPLY
-                                               | JalvadorEventArgs.JalvadorEventType_t.COMM_COMMAND_RESPONSE, OnProgressHandle);
+                    _events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.progressCreate
+                                               | JalvadorEventArgs.JalvadorEventType_t.progressDestroy
+                                               | JalvadorEventArgs.JalvadorEventType_t.progressSetPos
+                                               | JalvadorEventArgs.JalvadorEventType_t.message, OnProgressHandle);
 					_events = null;
 				}
 				base.Dispose();

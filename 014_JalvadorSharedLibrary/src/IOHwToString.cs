@@ -1,4 +1,4 @@
-using Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
 
 namespace Jalvador.SharedLibrary
 {
@@ -26,8 +26,8 @@ namespace Jalvador.SharedLibrary
                     case Direction.Output:
                         IODirections = Properties.Localizable.StrOutputs;
                         break;
-                    case Direction.None:
-                    case Direction.Both:
+                    case Direction.Input_Output:
+                    case Direction.BiDirectional:
                     default:
                         IODirections = Properties.Localizable.StrIOs;
                         break;
@@ -41,16 +41,16 @@ namespace Jalvador.SharedLibrary
             // has to survive that first pass.
             switch (bank.hardware)
             {
-                case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.Builtin:
+                case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.BuiltIn:
                     plainString = includeDirection ? Properties.Localizable.StrBuiltIn_0_ : Properties.Localizable.StrBuiltIn;
                     break;
-                case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.Unknown:
+                case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.Virtual:
                     plainString = includeDirection ? Properties.Localizable.StrVirtual_0_ : Properties.Localizable.StrVirtual;
                     break;
                 case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.Reserved:
                     plainString = includeDirection ? Properties.Localizable.StrReserved_0_ : Properties.Localizable.StrReserved;
                     break;
-                case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.GPIO_Module:
+                case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.Module:
                     // A bank whose hardware says GPIO module but which is not a ModuleBank gets
                     // the text without a slot.
                     ModuleBank mb = bank as ModuleBank;
@@ -88,7 +88,7 @@ namespace Jalvador.SharedLibrary
                         plainString = includeDirection ? string.Format(Properties.Localizable.StrRTEX_0_Axis_0_, rb.axis) : string.Format(Properties.Localizable.StrRTEXAt, rb.axis);
                     }
                     break;
-                case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.EtherCat:
+                case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.ECAT:
                     EtherCATBank eb = bank as EtherCATBank;
                     if (eb == null)
                     {
@@ -100,23 +100,23 @@ namespace Jalvador.SharedLibrary
                         string moduleType = string.Empty;
                         switch (eb.module_type)
                         {
-                            case EtherCAT_Module_Type.etcBusCoupler:
+                            case EtherCAT_Module_Type.IOMAP_EtherCAT_Module_Bus_Coupler:
                                 moduleType = includeDirection ? Properties.Localizable.StrBusCoupler_0_ : Properties.Localizable.StrBusCoupler;
                                 break;
-                            case EtherCAT_Module_Type.etcServo:
+                            case EtherCAT_Module_Type.IOMAP_EtherCAT_Module_Servo:
                                 moduleType = includeDirection ? Properties.Localizable.StrServo_0_ : Properties.Localizable.StrServo;
                                 break;
-                            case EtherCAT_Module_Type.etcInverter:
+                            case EtherCAT_Module_Type.IOMAP_EtherCAT_Module_Inverter:
                                 moduleType = includeDirection ? Properties.Localizable.StrInverter_0_ : Properties.Localizable.StrInverter;
                                 break;
-                            case EtherCAT_Module_Type.etcInput:
-                            case EtherCAT_Module_Type.etcOutput:
+                            case EtherCAT_Module_Type.IOMAP_EtherCAT_Module_Input_Output:
+                            case EtherCAT_Module_Type.IOMAP_EtherCAT_Module_Output:
                                 moduleType = includeDirection ? Properties.Localizable.Str_0_Module : Properties.Localizable.StrModule;
                                 break;
-                            case EtherCAT_Module_Type.etcSlice:
+                            case EtherCAT_Module_Type.IOMAP_EtherCAT_Module_Slice:
                                 moduleType = includeDirection ? Properties.Localizable.StrSlice_0_ : Properties.Localizable.StrSlice;
                                 break;
-                            case EtherCAT_Module_Type.etcUnknown:
+                            case EtherCAT_Module_Type.IOMAP_EtherCAT_Module_Unknown:
                             default:
                                 moduleType = includeDirection ? Properties.Localizable.StrUnknown_0_ : Properties.Localizable.StrUnknown;
                                 break;
@@ -127,7 +127,7 @@ namespace Jalvador.SharedLibrary
                         plainString = string.Format(Properties.Localizable.StrEtherCAT_0_1_2_, moduleType, eb.slot, eb.auto_inc_address);
                     }
                     break;
-                case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.Unused:
+                case global::Jalvador.CommunicationsLibrary.IOSPACE.Hardware.Unknown:
                 default:
                     plainString = includeDirection ? Properties.Localizable.StrUnknown_0_ : Properties.Localizable.StrUnknown;
                     break;

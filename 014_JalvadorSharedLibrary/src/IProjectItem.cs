@@ -20,6 +20,7 @@ namespace Jalvador.SharedLibrary
         bool IsItemEncrypted { get; }
 
         ProgramStorage_t Storage { get; }
+        string FileNameAndPath { get; }
 
         /// <summary>
         /// Settable: links the local item to its copy on the controller, with null when there is

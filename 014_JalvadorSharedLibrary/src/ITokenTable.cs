@@ -1,5 +1,6 @@
+using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 namespace Jalvador.SharedLibrary
 {

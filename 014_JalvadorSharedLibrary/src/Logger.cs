@@ -1,3 +1,4 @@
+using System;
 namespace Jalvador.SharedLibrary
 {
 	public class Logger
@@ -17,6 +18,12 @@ namespace Jalvador.SharedLibrary
             {
                 handler(type, message);
             }
+		}
+
+		/// <summary>Logs an exception as an error, prefixed with the text saying where it was caught.</summary>
+		public static void LogExceptionWithInput(Exception exception, string input)
+		{
+			LogMessage(LogMessageType.Error, input + " " + exception);
 		}
 	}
 }

@@ -99,6 +99,12 @@ namespace Jalvador.SharedLibrary
         Show( outlook, parent, header, content, null, null, TaskDialogIcon.None, TaskDialogButton.OK, TaskDialogResult.OK );
     }
 
+    public static TaskDialogResult Show( Outlook outlook, Window parent, object header, object content, object detail )
+    {
+      return
+        Show( outlook, parent, header, content, detail, null, TaskDialogIcon.None, TaskDialogButton.OK, TaskDialogResult.OK );
+    }
+
     public static TaskDialogResult Show( Outlook outlook, Window parent, object header, object content, string[] userButtons, TaskDialogResult defaultResult )
     {
       return

@@ -11,14 +11,14 @@ namespace Jalvador.SharedLibrary
     class ModifierToImageConverter : Singleton<ModifierToImageConverter>, IValueConverter
     {
         /// <summary>
-        /// Pack URIs into the AlraRen assembly; each type of modifier maps to a 16-pixel icon and
+        /// Pack URIs into this assembly; each type of modifier maps to a 16-pixel icon and
         /// anything unknown maps to the generic one.
         /// </summary>
-        private static Uri _uriSlot = new Uri("/AlraRen;component/Images/Slot_16.png", UriKind.RelativeOrAbsolute);
-        private static Uri _uriAxis = new Uri("/AlraRen;component/Images/Axis16.png", UriKind.RelativeOrAbsolute);
-        private static Uri _uriPort = new Uri("/AlraRen;component/Images/Port_16.png",UriKind.RelativeOrAbsolute);
-        private static Uri _uriProcess = new Uri("/AlraRen;component/Images/Process_16.png", UriKind.RelativeOrAbsolute);
-        private static Uri _uriGeneric = new Uri("/AlraRen;component/Images/Unknown_16.png", UriKind.RelativeOrAbsolute);
+        private static Uri _uriSlot = new Uri("/JalvadorSharedLibrary;component/Images/Slot_16.png", UriKind.RelativeOrAbsolute);
+        private static Uri _uriAxis = new Uri("/JalvadorSharedLibrary;component/Images/Axis16.png", UriKind.RelativeOrAbsolute);
+        private static Uri _uriPort = new Uri("/JalvadorSharedLibrary;component/Images/Port_16.png",UriKind.RelativeOrAbsolute);
+        private static Uri _uriProcess = new Uri("/JalvadorSharedLibrary;component/Images/Process_16.png", UriKind.RelativeOrAbsolute);
+        private static Uri _uriGeneric = new Uri("/JalvadorSharedLibrary;component/Images/Unknown_16.png", UriKind.RelativeOrAbsolute);
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

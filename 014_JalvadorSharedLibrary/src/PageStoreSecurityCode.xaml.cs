@@ -57,7 +57,7 @@ namespace Jalvador.SharedLibrary
                         () =>
                         {
                             // The flag selects both the code and the key type, so a user code is
-                            // always stored with KeyTypeUser and an OEM code with KeyTypeOEM. With
+                            // always stored with UserKey and an OEM code with OemKey. With
                             // no controller, nothing is written and no message appears.
                             IController controller = ProjectEncryptor.MainWindow.Controller;
                             if (controller != null)
@@ -68,7 +68,7 @@ namespace Jalvador.SharedLibrary
                                 controller.SetSecurityCode(
                                     _isUserEncryptionPage ? ProjectEncryptor.UserSecurityCode : ProjectEncryptor.OemSecurityCode,
                                     ProjectEncryptor.FeatureEnableCode,
-                                    _isUserEncryptionPage ? PROJECT_ENCRYPTION.KeyType_t.KeyTypeUser : PROJECT_ENCRYPTION.KeyType_t.KeyTypeOEM);
+                                    _isUserEncryptionPage ? PROJECT_ENCRYPTION.KeyType_t.UserKey : PROJECT_ENCRYPTION.KeyType_t.OemKey);
 
                                 // Shown only after SetSecurityCode has returned without throwing.
                                 MPMessageBox.Show(MPMessageBox.Outlook.Information, ProjectEncryptor.MainWindow.Window,

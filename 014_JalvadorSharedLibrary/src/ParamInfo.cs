@@ -1,4 +1,4 @@
-using Jalvador.CommunicationsLibrary.LOOKUP;
+using static Jalvador.CommunicationsLibrary.LOOKUP;
 using System;
 
 namespace Jalvador.SharedLibrary

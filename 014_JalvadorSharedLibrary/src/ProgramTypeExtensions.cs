@@ -5,7 +5,7 @@ namespace Jalvador.SharedLibrary
 {
     /// <summary>
     /// Answers capability questions for a program type by looking up a per-type flag byte; any type
-    /// outside the table range is treated like _MMI4, so it reads as not supported.
+    /// outside the table range is treated like invalid, so it reads as not supported.
     /// </summary>
     public static class ProgramTypeExtensions
     {
@@ -36,11 +36,11 @@ namespace Jalvador.SharedLibrary
 
         private static int TypeToIndex(ProgramType_t type)
         {
-            // Relies on the enum values being contiguous from _MMIENABLE to _MMI4 and matching the
+            // Relies on the enum values being contiguous from basic to invalid and matching the
             // table order; adding a type means extending both.
-            if (type < ProgramType_t._MMIENABLE || type > ProgramType_t._MMI4)
+            if (type < ProgramType_t.basic || type > ProgramType_t.invalid)
             {
-                return (int)ProgramType_t._MMI4;
+                return (int)ProgramType_t.invalid;
             }
             return (int)type;
         }
@@ -64,19 +64,19 @@ namespace Jalvador.SharedLibrary
         /// exactly; a zero row means supported but with no other capability.
         /// </summary>
         static ProgramTypeFlag[] s_ProgramTypeFlags = new ProgramTypeFlag[] {
-            ProgramTypeFlag.CanAutorun | ProgramTypeFlag.Editable, // _MMIENABLE
-            ProgramTypeFlag.CanAutorun | ProgramTypeFlag.Encrypted, // _MMIENABLE_ENC
-            ProgramTypeFlag.NotSupported, // _MMIARRAY
-            ProgramTypeFlag.Editable, // _MMIARRAY_C
-            ProgramTypeFlag.CanAutorun, // _MMIARRAY_M
-            ProgramTypeFlag.NotSupported, // _MMIARRAY2
-            ProgramTypeFlag.NotSupported, // _MMIARRAY3
-            ProgramTypeFlag.NotSupported, // _MMIARRAY4
-            0, // _MMISYSTEM
-            ProgramTypeFlag.Runnable | ProgramTypeFlag.Editable, // _MMIEXE
-            0, // _MMIINSTALL
-            0, // _MMIOMNI
-            ProgramTypeFlag.NotSupported, // _MMI4
+            ProgramTypeFlag.CanAutorun | ProgramTypeFlag.Editable, // basic
+            ProgramTypeFlag.CanAutorun | ProgramTypeFlag.Encrypted, // encryptedBasic
+            ProgramTypeFlag.NotSupported, // GCode
+            ProgramTypeFlag.Editable, // textFile
+            ProgramTypeFlag.CanAutorun, // iecProgram
+            ProgramTypeFlag.NotSupported, // fifoFile
+            ProgramTypeFlag.NotSupported, // tempFile
+            ProgramTypeFlag.NotSupported, // project
+            0, // binary
+            ProgramTypeFlag.Runnable | ProgramTypeFlag.Editable, // mcConfig
+            0, // iecLibrary
+            0, // hmiDesign
+            ProgramTypeFlag.NotSupported, // invalid
         };
     }
 }

@@ -16,10 +16,10 @@ namespace Jalvador.SharedLibrary
         #region private fields
         private ToolTip _tooltipInvalidCode = new ToolTip();
         /// <summary>
-        /// The icon is loaded from the AlraRen assembly resources. The message part is filled in
+        /// The icon is loaded from this assembly's resources. The message part is filled in
         /// each time a problem is shown.
         /// </summary>
-        private IconAndMessage _tooltipContent = new IconAndMessage(new BitmapImage(new System.Uri("/AlraRen;component/Images/ProhibitedIcon.png", System.UriKind.RelativeOrAbsolute)), null);
+        private IconAndMessage _tooltipContent = new IconAndMessage(new BitmapImage(new System.Uri("/JalvadorSharedLibrary;component/Images/ProhibitedIcon.png", System.UriKind.RelativeOrAbsolute)), null);
         private string _helpTopic = string.Empty;
         #endregion
 
@@ -106,12 +106,12 @@ namespace Jalvador.SharedLibrary
 
         protected string BrowseForProjectPath(bool openExisting, string path, out FolderCleanupMode cleanUp, EventHandler<ProjectValidationEventArgs> loadHandler)
         {
-            var desc = ProjectSelectFolder(openExisting ? Jalvador.SharedLibrary.UI.ProjectFolderBrowserDialog.Mode.OpenProject : 
-                Jalvador.SharedLibrary.UI.ProjectFolderBrowserDialog.Mode.SaveProject, 
+            var desc = ProjectSelectFolder(openExisting ? Jalvador.SharedLibrary.UI.ProjectFolderBrowserDialog.Mode.Open : 
+                Jalvador.SharedLibrary.UI.ProjectFolderBrowserDialog.Mode.SaveAs, 
                 path,
                 true,
                 loadHandler);
-            // On cancel the result is an empty path with FolderCleanupMode.None, never null.
+            // On cancel the result is an empty path with FolderCleanupMode.DoNothing, never null.
             if (desc != null)
             {
                 cleanUp = desc.ProjectFolderCleanupMode;
@@ -119,7 +119,7 @@ namespace Jalvador.SharedLibrary
             }
             else
             {
-                cleanUp = FolderCleanupMode.None;
+                cleanUp = FolderCleanupMode.DoNothing;
                 return string.Empty;
             }
         }

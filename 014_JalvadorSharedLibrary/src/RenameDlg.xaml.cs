@@ -30,7 +30,7 @@ namespace Jalvador.SharedLibrary
     {
       _messageWrongName = new Controls.ToolTip();
 
-      _tooltipContent = new IconAndMessage( new BitmapImage( new Uri( "/AlraRen;component/Images/ProhibitedIcon.png", UriKind.RelativeOrAbsolute ) ), null );
+      _tooltipContent = new IconAndMessage( new BitmapImage( new Uri( "/JalvadorSharedLibrary;component/Images/ProhibitedIcon.png", UriKind.RelativeOrAbsolute ) ), null );
 
       InitializeComponent();
 

@@ -439,8 +439,8 @@ namespace Jalvador.SharedLibrary {
             _mapFilters = new Dictionary<string, string>();
             // Reload discards values held in memory so that each new dialog sees what other
             // dialogs in this process have already saved.
-            Settings.Default.Reload();
-            string value = Settings.Default.FileDialogConfiguration;
+            SharedLibSettings.Default.Reload();
+            string value = SharedLibSettings.Default.FileDialogConfiguration;
             // Instruction section FileDialogConfiguration in App.config for details
             if (!string.IsNullOrEmpty(value) && value.Contains('\n') ) {
                 var lines = value.Split('\n');
@@ -486,11 +486,11 @@ namespace Jalvador.SharedLibrary {
                 }
                 // A key or folder that contains '|' or '\n' changes how the line splits when it is
                 // read back, so those characters do not survive a round trip.
-                Settings.Default.FileDialogConfiguration = sb.ToString();
+                SharedLibSettings.Default.FileDialogConfiguration = sb.ToString();
             } else {
-                Settings.Default.FileDialogConfiguration = string.Empty;
+                SharedLibSettings.Default.FileDialogConfiguration = string.Empty;
             }
-            Settings.Default.Save();
+            SharedLibSettings.Default.Save();
         }
 
 

@@ -173,7 +173,7 @@ namespace Jalvador.SharedLibrary
         protected override void OnTemplateChanged(ControlTemplate oldTemplate, ControlTemplate newTemplate)
         {
             base.OnTemplateChanged(oldTemplate, newTemplate);
-            TemplateInserter.InsertTemplate(this, "PART_ContentHost", "/AlraRen;component/Resources/TextBoxWithUpDownCTI.xml");
+            TemplateInserter.InsertTemplate(this, "PART_ContentHost", "/JalvadorSharedLibrary;component/Resources/TextBoxWithUpDownCTI.xml");
         }
 
         /// <summary>

@@ -11,9 +11,7 @@ using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
-using Jalvador.Diagnostics;
-using Jalvador.Util;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 namespace Jalvador.SharedLibrary {
 	public static class TokenTableExtensions {

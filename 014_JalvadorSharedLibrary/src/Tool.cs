@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using JalvadorCommunicationsLibrary;
+using Jalvador.CommunicationsLibrary;
 using System.Xml.Linq;
 using System.Windows.Threading;
 
@@ -117,7 +117,7 @@ namespace Jalvador.SharedLibrary
         {
             if (_hibernated)
             {
-                Controller.ConnectionStateChanging += new OnConnectionStateChange(OnControllerConnectedStateChanging);
+                Controller.ConnectionStateChanged += new OnConnectionStateChange(OnControllerConnectedStateChanging);
                 MainWindow.ControllerRemoved += new ControllerRemovedHandle(OnControllerRemoved);
 
                 MainWindow.ToolsRegistry.Register(this);
@@ -150,7 +150,7 @@ namespace Jalvador.SharedLibrary
                 Serialize();
 
                 MainWindow.ControllerRemoved -= new ControllerRemovedHandle(OnControllerRemoved);
-                Controller.ConnectionStateChanging -= new OnConnectionStateChange(OnControllerConnectedStateChanging);
+                Controller.ConnectionStateChanged -= new OnConnectionStateChange(OnControllerConnectedStateChanging);
             }
         }
 

@@ -74,6 +74,39 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>
+        /// Rebuilds the buttons when a category comes or goes, or when the components of a
+        /// category change.
+        /// </summary>
+        private void SubscribeToCategories()
+        {
+            _categories.CollectionChanged += OnCategoriesChanged;
+            foreach (ToolBoxCategory cat in _categories)
+                if (cat.Components != null)
+                    cat.Components.CollectionChanged += OnCollectionChanged;
+        }
+
+        private void UnsubscribeFromCategories()
+        {
+            _categories.CollectionChanged -= OnCategoriesChanged;
+            foreach (ToolBoxCategory cat in _categories)
+                if (cat.Components != null)
+                    cat.Components.CollectionChanged -= OnCollectionChanged;
+        }
+
+        private void OnCategoriesChanged(Object sender, NotifyCollectionChangedEventArgs args)
+        {
+            if (args.OldItems != null)
+                foreach (ToolBoxCategory cat in args.OldItems)
+                    if (cat.Components != null)
+                        cat.Components.CollectionChanged -= OnCollectionChanged;
+            if (args.NewItems != null)
+                foreach (ToolBoxCategory cat in args.NewItems)
+                    if (cat.Components != null)
+                        cat.Components.CollectionChanged += OnCollectionChanged;
+            DefferUpdateButtons();
+        }
+
+        /// <summary>
         /// Work is defferred since the category and the component
         /// collection are not set at the same time - so it
         /// ensures we don't do 2X work

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
-using JalvadorCommunicationsLibrary;
+using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.SharedLibrary
 {

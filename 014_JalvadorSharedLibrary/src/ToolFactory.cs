@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.ComponentModel;
 using System.Xml;
-using JalvadorCommunicationsLibrary;
+using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.SharedLibrary
 {
@@ -165,7 +165,7 @@ namespace Jalvador.SharedLibrary
         where TControl : IToolControl, new()
     {
         public ToolFactory(ToolPositionSettings defaultPosition)
-            : this(defaultPosition, ConnectionState.ConnTool)
+            : this(defaultPosition, ConnectionState.ToolMode)
         { }
 
         public ToolFactory(ToolPositionSettings defaultPosition, ConnectionState requiredState)
@@ -204,7 +204,7 @@ namespace Jalvador.SharedLibrary
         }
 
         public ToolFactoryWithParam(ToolPositionSettings defaultPosition)
-            : this(defaultPosition, ConnectionState.ConnTool)
+            : this(defaultPosition, ConnectionState.ToolMode)
         { }
 
         protected readonly string _toolNameBase;

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using JalvadorCommunicationsLibrary;
+using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.SharedLibrary
 {

@@ -227,12 +227,12 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         /// <param name="child">The item to be processed.</param>
         /// <returns>The submitted item's parent, if available. Otherwise null.</returns>
-        public static T TryFindParent<T>(DependencyObject child) where T : DependencyObject
+        public static T TryFindParent<T>(this DependencyObject child) where T : DependencyObject
         {
             return TryFindParent<T>(child, null);
         }
 
-        public static T TryFindParent<T>(DependencyObject child, Func<T, bool> foundOrNot) where T : DependencyObject
+        public static T TryFindParent<T>(this DependencyObject child, Func<T, bool> foundOrNot) where T : DependencyObject
         {
             if (child == null) return null;
 

@@ -12,8 +12,6 @@ using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using Jalvador.Diagnostics;
-using Jalvador.Util;
 
 namespace Jalvador.SharedLibrary {
 	public class PropertyItemDescriptorWithMetadata : PropertyItemDescriptor {

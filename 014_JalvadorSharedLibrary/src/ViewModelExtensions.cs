@@ -11,5 +11,13 @@ namespace Jalvador.SharedLibrary
 		{
 			return (This as DependencyObject).IsVisualDescendantOf(Other);
 		}
+
+		/// <summary>
+		/// Maps a point of the view into the coordinates of the given visual.
+		/// </summary>
+		public static Point TransformToVisual(this IView This, System.Windows.Media.Visual visual, Point point)
+		{
+			return This.TransformToVisual(visual).Transform(point);
+		}
 	}
 }

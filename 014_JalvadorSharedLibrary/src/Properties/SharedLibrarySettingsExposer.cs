@@ -7,7 +7,7 @@ namespace Jalvador.SharedLibrary.Properties {
 		/// </summary>
 		public static ApplicationSettingsBase Default
 		{
-			get { return Settings.Default; }
+			get { return SharedLibSettings.Default; }
 		}
 	}
 }

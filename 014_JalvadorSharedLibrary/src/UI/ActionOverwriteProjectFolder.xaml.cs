@@ -31,13 +31,13 @@ namespace Jalvador.SharedLibrary.UI
 
             __btnCleanUp.Click += delegate(Object o, System.Windows.RoutedEventArgs e)
             {
-                Action = FolderCleanupMode.WipeOut;
+                Action = FolderCleanupMode.DeleteAllFiles;
                 // Setting DialogResult closes the task dialog that hosts this control.
                 parentWindow.DialogResult = true;
             };
             __btnOverwrite.Click += delegate(Object o, System.Windows.RoutedEventArgs e)
             {
-                Action = FolderCleanupMode.Minimal;
+                Action = FolderCleanupMode.DeleteProjectFiles;
                 parentWindow.DialogResult = true;
             };
             __btnShowContent.Click += delegate(Object o, System.Windows.RoutedEventArgs e)

@@ -226,7 +226,7 @@ namespace Jalvador.SharedLibrary.UI
         public ProjectFolderBrowserDialog(IProjectManager projectManager, Mode mode, string projectPath, bool forceInitialPath,
             EventHandler<ProjectValidationEventArgs> validateHandler)
         {
-            ProjectFolderCleanupMode = FolderCleanupMode.None;
+            ProjectFolderCleanupMode = FolderCleanupMode.DoNothing;
             ProjectManager = projectManager;
             Project = ProjectManager.CreateProject();
             if (validateHandler != null)
@@ -547,7 +547,7 @@ namespace Jalvador.SharedLibrary.UI
                         ProjectFolderCleanupMode = content.Action.Value;
                     }
                     else
-                        ProjectFolderCleanupMode = FolderCleanupMode.None;
+                        ProjectFolderCleanupMode = FolderCleanupMode.DoNothing;
                 }
                 catch(Exception) // CancelableException
                 {
@@ -664,7 +664,7 @@ namespace Jalvador.SharedLibrary.UI
                 {
                     _iconsInitialized = true;
                     _iconMPV2.BeginInit();
-                    _iconMPV2.StreamSource = Application.GetResourceStream(new Uri("/AlraRen;component/Images/MPV2.ico", UriKind.Relative)).Stream;
+                    _iconMPV2.StreamSource = Application.GetResourceStream(new Uri("/JalvadorSharedLibrary;component/Images/MPV2.ico", UriKind.Relative)).Stream;
                     _iconMPV2.EndInit();
                     // Frozen so the shared bitmaps can be used by any icon rendering without
                     // copies.
@@ -708,8 +708,8 @@ namespace Jalvador.SharedLibrary.UI
 
                             // Overlays are drawn only for folders holding a project; the MPV3 flag
                             // selects the current-format icon.
-                            ImageSource img = ((folderContent & FolderContent.MPV3) != 0) ? _iconMPV3 : _iconMPV2;
-                            if((folderContent & FolderContent.Achive) != 0)
+                            ImageSource img = ((folderContent & FolderContent.ProjectVersion) != 0) ? _iconMPV3 : _iconMPV2;
+                            if((folderContent & FolderContent.ProjectArchive) != 0)
                                 grayVsl.EnableGrayDraw();
                             // The overlay takes three quarters of the icon height and keeps its
                             // own aspect ratio, anchored bottom-right. On a 16x16 icon with a

@@ -1,5 +1,4 @@
 namespace Jalvador.SharedLibrary.XSD {
-    using Jalvador.ParameterRepository;
     using Jalvador.SharedLibrary;
 
     using System.Reflection;

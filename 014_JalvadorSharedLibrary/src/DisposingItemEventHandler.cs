@@ -1,0 +1,6 @@
+using System;
+
+namespace Jalvador.SharedLibrary
+{
+    public delegate void DisposingItemEventHandler(object sender, EventArgs e);
+}

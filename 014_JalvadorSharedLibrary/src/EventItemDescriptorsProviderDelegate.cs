@@ -1,0 +1,4 @@
+namespace Jalvador.SharedLibrary
+{
+    public delegate IEventItemDescriptor[] EventItemDescriptorsProviderDelegate(object[] instances);
+}

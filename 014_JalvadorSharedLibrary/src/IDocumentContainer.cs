@@ -1,0 +1,14 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>The docked window that holds one document control (implemented by the IDE's DocumentContainer).</summary>
+    public interface IDocumentContainer
+    {
+        IMainWindow MainWindow { get; }
+        IDocumentControl Content { get; }
+        object DataContext { get; set; }
+        bool CanClose { get; set; }
+        void Install();
+        void Activate();
+        void Close();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Jalvador.SharedLibrary
+{
+    public interface IEncryptionTask
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>An event row of the property grid.</summary>
+    public interface IEventItemDescriptor
+    {
+        string Name { get; }
+        object DisplayName { get; }
+        Type Type { get; }
+    }
+}

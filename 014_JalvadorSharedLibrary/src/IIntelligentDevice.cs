@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using Jalvador.SharedLibrary.XSD;
+
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>A device on a fieldbus module, drawn in the diagram with the pins its connector info gives.</summary>
+    public interface IIntelligentDevice
+    {
+        IEnumerable<connectorInfo_t> ConnectorsInfo { get; }
+    }
+}

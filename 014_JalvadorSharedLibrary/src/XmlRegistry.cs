@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// Named XML contents (tool settings, hibernated documents...) kept together and saved as one
+    /// document: &lt;XmlRegistry&gt;&lt;Content name="..."&gt;element&lt;/Content&gt;...&lt;/XmlRegistry&gt;.
+    /// Setting a name again replaces its content; reading a missing name gives null.
+    /// </summary>
+    public class XmlRegistry
+    {
+        private const string _rootName = "XmlRegistry";
+        private const string _contentName = "Content";
+        private const string _nameAttribute = "name";
+
+        private readonly Dictionary<string, XElement> _contents = new Dictionary<string, XElement>();
+        private readonly object _lock = new object();
+
+        public XElement GetXmlContent(string name)
+        {
+            lock (_lock)
+            {
+                XElement content;
+                return _contents.TryGetValue(name, out content) ? content : null;
+            }
+        }
+
+        public XElement FindXmlContent(string name)
+        {
+            return GetXmlContent(name);
+        }
+
+        public void SetXmlContent(string name, XElement content)
+        {
+            lock (_lock)
+                _contents[name] = content;
+        }
+
+        public void RemoveXmlContent(string name)
+        {
+            lock (_lock)
+                _contents.Remove(name);
+        }
+
+        /// <summary>A copy of the names, so that callers may remove contents while going through them.</summary>
+        public IEnumerable<string> GetContentNames()
+        {
+            lock (_lock)
+                return _contents.Keys.ToList();
+        }
+
+        public void Reset()
+        {
+            lock (_lock)
+                _contents.Clear();
+        }
+
+        /// <summary>Replaces all contents with those of the registry document the reader is on.</summary>
+        public void ReadFrom(XmlReader reader)
+        {
+            XElement root = XElement.Load(reader);
+            lock (_lock)
+            {
+                _contents.Clear();
+                foreach (XElement content in root.Elements(_contentName))
+                {
+                    XAttribute name = content.Attribute(_nameAttribute);
+                    XElement element = content.Elements().FirstOrDefault();
+                    if (name != null && element != null)
+                        _contents[name.Value] = new XElement(element);
+                }
+            }
+        }
+
+        public void WriteTo(XmlWriter writer)
+        {
+            ToXml().WriteTo(writer);
+        }
+
+        public void Load(string fileName)
+        {
+            using (XmlReader reader = XmlReader.Create(fileName))
+                ReadFrom(reader);
+        }
+
+        public void Save(string fileName)
+        {
+            ToXml().Save(fileName);
+        }
+
+        private XElement ToXml()
+        {
+            lock (_lock)
+                return new XElement(_rootName,
+                    _contents.Select(c => new XElement(_contentName, new XAttribute(_nameAttribute, c.Key), c.Value)));
+        }
+    }
+}
