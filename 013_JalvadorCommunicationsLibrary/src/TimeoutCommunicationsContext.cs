@@ -8,6 +8,10 @@ namespace Jalvador.CommunicationsLibrary
     /// </summary>
     public class TimeoutCommunicationsContext : SimpleCommunicationsContext
     {
+        /// <summary>
+        /// Timeout in ms for a single command.
+        /// </summary>
+        public const int COMMANDTIMEOUT = 500;
 
         /// <summary>
         /// Communications context with no timeout.

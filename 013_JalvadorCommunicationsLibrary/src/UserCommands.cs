@@ -95,6 +95,18 @@ namespace Jalvador.CommunicationsLibrary
         }
 
         /// <summary>
+        /// Get the enable code of a given software feature.
+        /// </summary>
+        /// <param name="featureNumber">feature number on the controller</param>
+        public static bool
+        ExecuteGetFeatureCode(CommandQueue commandQueue, Int32 featureNumber, out string featureCode, ICommunicationsContext context)
+        {
+            var result = FEATURE_ENABLE.Execute(commandQueue, string.Format("?FEATURE_ENABLE({0})", featureNumber), out featureCode, context);
+            featureCode = featureCode == null ? null : featureCode.Trim();
+            return result;
+        }
+
+        /// <summary>
         /// Set the serial number and get the resulting security code.
         /// </summary>
         /// <param name="serialNumber">serial number of the controller</param>
