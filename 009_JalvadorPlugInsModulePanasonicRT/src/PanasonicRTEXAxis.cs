@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Interface;
 using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.PlugIns.ModulePanasonicRTEX

@@ -8,7 +8,7 @@ using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using System.IO;
 
-using Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
 using Jalvador.SharedLibrary.XSD;
 using System.Collections.Concurrent;
 
@@ -21,7 +21,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 	/// This class provides an interface to a RTEX drive.
 	/// It manages/abstracts the RTEX axis associated with the drive.
 	/// </summary>
-	internal class PanasonicRTEXDrive : IntelligentDeviceBase<PanasonicRTEXModuleControl, PanasonicRTEXDrive, PanasonicRTEXAxis>, IIntelligentDrive
+	internal class PanasonicRTEXDrive : IntelligentDeviceBase<PanasonicRTEXModuleControl, PanasonicRTEXDrive, PanasonicRTEXAxis>, IIntelligentDrive, IIntelligentIODevice
 	{
 		#region Data Members
 
@@ -224,10 +224,10 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 			// fall back to whatever loaded.
 			try
 			{
-				driveDataHelper.Read<driveData_t>("DriveData\\PanasonicRTEX\\PanasonicUnknown.xml", out _UnknownData);
-				driveDataHelper.Read<driveData_t>("DriveData\\PanasonicRTEX\\PanasonicA4N.xml", out _A4NData);
-				driveDataHelper.Read<driveData_t>("DriveData\\PanasonicRTEX\\PanasonicA5N.xml", out _A5NData);
-				deviceParamTree_t.Read("DriveData\\PanasonicRTEX\\ParameterTreeA5N.xml", out _A5NParamTrees);
+				driveDataHelper.Read<driveData_t>(Path.Combine("DriveData", "PanasonicRTEX", "PanasonicUnknown.xml"), out _UnknownData);
+				driveDataHelper.Read<driveData_t>(Path.Combine("DriveData", "PanasonicRTEX", "PanasonicA4N.xml"), out _A4NData);
+				driveDataHelper.Read<driveData_t>(Path.Combine("DriveData", "PanasonicRTEX", "PanasonicA5N.xml"), out _A5NData);
+				deviceParamTree_t.Read(Path.Combine("DriveData", "PanasonicRTEX", "ParameterTreeA5N.xml"), out _A5NParamTrees);
 				// Adds an "All" entry listing every A5N parameter to the tree.
 				_A5NParamTrees.AddNewEntry("All", _A5NData.parameters);
 			}

@@ -23,7 +23,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
         private ResourceDictionary _resources;
         public ResourceDictionary Resources { get { return _resources; } }
 
-        private PanasonicRTEXDescriptor _descriptor;
+        private PanasonicRTEXDescriptor _descriptor = new PanasonicRTEXDescriptor();
 
         private PanasonicRTEXPlugIn()
             : base(new IFactoryBase[] { PanasonicRTEXDriveControl.Factory })

@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.CancelableOperation;
+using static Jalvador.SharedLibrary.CancelableOperation;
 using Jalvador.SharedLibrary.XSD;
 
 #endregion
@@ -302,7 +302,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
         {
             // Only regular parameters are offered for reading and storing.
             return (from dp in driveParams
-                    where dp.type == deviceParameterType_t.PARAMETER_REGULAR
+                    where dp.type == deviceParameterType_t.parameter
                     select new ParamValue(dp)).ToArray();
         }
 

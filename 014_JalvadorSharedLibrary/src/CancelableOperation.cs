@@ -391,6 +391,12 @@ namespace Jalvador.SharedLibrary
             ExecuteInThreadCore(() => operation(context), context, delayUIforMS);
         }
 
+        /// <summary>Runs the operation in a thread with a new context of the given type.</summary>
+        public static void ExecuteInThread<TCancelableOperationContext>(Action<TCancelableOperationContext> operation, int delayUIforMS = 100) where TCancelableOperationContext : ICommunicationsContext, new()
+        {
+            ExecuteInThread(operation, new TCancelableOperationContext(), delayUIforMS);
+        }
+
         public static TRes ExecuteWithResultInThread<TCancelableOperationContext, TRes>(Func<TCancelableOperationContext, TRes> operation, TCancelableOperationContext context, int delayUIforMS = 100) where TCancelableOperationContext : ICommunicationsContext
         {
             TRes res = default(TRes);

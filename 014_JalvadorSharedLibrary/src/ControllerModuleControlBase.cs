@@ -28,7 +28,13 @@ namespace Jalvador.SharedLibrary
 
         public ControllerModule Module { get; private set; }
 
-        public IEnumerable<IModuleControl> Children
+        /// <summary>The module's devices.</summary>
+        public IEnumerable<TDevice> Children
+        {
+            get { return _children.OfType<TDevice>(); }
+        }
+
+        IEnumerable<IModuleControl> IModuleControl.Children
         {
             get { return _children; }
         }
@@ -68,7 +74,7 @@ namespace Jalvador.SharedLibrary
         public bool? IsInitialized
         {
             get { return _isInitialized; }
-            private set { if (_isInitialized != value) { _isInitialized = value; NotifyPropertyChanged(); } }
+            protected set { if (_isInitialized != value) { _isInitialized = value; NotifyPropertyChanged(); } }
         }
 
         public bool IsInError
@@ -86,7 +92,7 @@ namespace Jalvador.SharedLibrary
             SetError(null);
         }
 
-        private void SetError(string message)
+        protected void SetError(string message)
         {
             if (_errorMessage != message)
             {
@@ -156,9 +162,12 @@ namespace Jalvador.SharedLibrary
             get { return Module == null ? null : Module.Name; }
         }
 
+        private object _contextMenu;
+
         public virtual object ContextMenu
         {
-            get { return null; }
+            get { return _contextMenu; }
+            protected set { if (_contextMenu != value) { _contextMenu = value; NotifyPropertyChanged("ContextMenu"); } }
         }
 
         #region IPeriodicUpdate

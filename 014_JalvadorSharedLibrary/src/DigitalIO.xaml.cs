@@ -27,6 +27,23 @@ public partial class DigitalIO : System.Windows.Controls.UserControl {
             InitializeComponent();
         }
 
+        /// <summary>
+        /// True shows only the input banks, false only the output banks; unset shows all banks.
+        /// </summary>
+        public static readonly DependencyProperty IsInputProperty = DependencyProperty.Register(
+            "IsInput", typeof(bool?), typeof(DigitalIO), new PropertyMetadata(null, OnIsInputChanged));
+
+        public bool? IsInput {
+            get { return (bool?)GetValue(IsInputProperty); }
+            set { SetValue(IsInputProperty, value); }
+        }
+
+        private static void OnIsInputChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+            var isInput = (bool?)e.NewValue;
+            ((DigitalIO)d).__banks.SetBinding(ItemsControl.ItemsSourceProperty,
+                isInput == null ? "Banks" : (isInput.Value ? "InputBanks" : "OutputBanks"));
+        }
+
         public DigitalIOContext Context {
             get { return this.DataContext as DigitalIOContext; }
         }

@@ -16,6 +16,13 @@ namespace Jalvador.SharedLibrary
 		{
 			Init(enable, indeterminate, percentage );
 		}
+		/// <summary>
+		/// Shows the indicator (useBusyState) as a bar of percentages, or as a busy one unless
+		/// showPercentageAndTimeLeft.
+		/// </summary>
+		public SimpleProgressHelper( IProgressIndicator progress, bool useBusyState, bool showPercentageAndTimeLeft = true ):this( progress, useBusyState, !showPercentageAndTimeLeft, 0 )
+		{
+		}
 		protected readonly object _instanceLock = new object();
 		/// <summary>
 		/// progress must not be null here; PushState is called before any null check.

@@ -16,11 +16,14 @@ namespace Jalvador.SharedLibrary
         XSD.controllerStaticData_t StaticData { get; }
         int ProductId { get; }
         double FirmwareVersion { get; }
+        ITokenTable TokenTable { get; }
+        ControllerSystemVariables SysVars { get; }
         bool IsInChannelMode { get; }
         int RealIN { get; }
         int RealIO { get; }
 
         IEnumerable<IAxis> Axes { get; }
+        IEnumerable<ControllerModule> Modules { get; }
         IEnumerable<IIOLine> DigitalIOLines { get; }
         IEnumerable<IIOLine> AnalogueIOLines { get; }
 
@@ -30,5 +33,18 @@ namespace Jalvador.SharedLibrary
         event OnConnectionStateChange ConnectionStateChanged;
         event ProgramStateChangedHandler ProgramStateChanged;
         event EventHandler IOLinesChanged;
+
+        IParamBlockHandler ParamBlockHandler { get; }
+        IEnumerable<IProjectItemRemoteState> RemoteStates { get; }
+        CommEvents Events { get; }
+        ConnectionState ConnectionState { get; }
+        bool IsConnected { get; }
+        bool IsSynchronized { get; }
+        bool IsSDCardPresent { get; }
+        int RealAIN { get; }
+        int RealAOUT { get; }
+
+        string GetSecurityCode();
+        bool CanBeItemName(string name, bool mustBeNew, out string error);
     }
 }

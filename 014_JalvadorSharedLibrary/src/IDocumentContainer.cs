@@ -10,5 +10,10 @@ namespace Jalvador.SharedLibrary
         void Install();
         void Activate();
         void Close();
+
+        string Title { get; set; }
+        bool IsActiveContent { get; }
+        event System.EventHandler<System.ComponentModel.CancelEventArgs> Closing;
+        event System.EventHandler Closed;
     }
 }

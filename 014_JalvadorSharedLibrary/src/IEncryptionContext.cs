@@ -17,5 +17,22 @@ namespace Jalvador.SharedLibrary
         string FeatureEnableCode { get; set; }
 
         void LaunchHelp(string helpTopic);
+
+        string SourceProjectPath { get; set; }
+        IProject SourceProject { get; }
+        string DestinationProjectPath { get; set; }
+        FolderCleanupMode FolderCleanupMode { get; set; }
+        ProjectEncryptionType EncryptionType { get; set; }
+        string EncryptionGroup { get; set; }
+        DataFieldMode EncryptionGroupMode { get; set; }
+        string EncryptionGroupError { get; }
+        string Password { get; set; }
+        int MinPasswordLength { get; }
+        string ProjectKey { get; }
+
+        string ValidateProject(IProject project);
+        void EncryptProject();
+        void RegisterProjectItemEventHandler(PropertyChangedEventHandler handler);
+        void UnregisterProjectItemEventHandler(PropertyChangedEventHandler handler);
     }
 }

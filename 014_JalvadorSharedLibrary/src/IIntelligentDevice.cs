@@ -7,5 +7,6 @@ namespace Jalvador.SharedLibrary
     public interface IIntelligentDevice
     {
         IEnumerable<connectorInfo_t> ConnectorsInfo { get; }
+        void OpenToolWindow();
     }
 }

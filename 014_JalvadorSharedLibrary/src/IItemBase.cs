@@ -4,5 +4,10 @@ namespace Jalvador.SharedLibrary
     public interface IItemBase
     {
         IItemDescriptorBase Descriptor { get; }
+
+        /// <summary>
+        /// Called before the user deletes the item.
+        /// </summary>
+        void OnDelete();
     }
 }

@@ -46,7 +46,13 @@ namespace Jalvador.SharedLibrary
 
         public IModuleControl Parent { get; private set; }
 
-        public IEnumerable<IModuleControl> Children
+        /// <summary>The device's parts (the axes of a drive).</summary>
+        public IEnumerable<TAxis> Children
+        {
+            get { return _children.OfType<TAxis>(); }
+        }
+
+        IEnumerable<IModuleControl> IModuleControl.Children
         {
             get { return _children; }
         }
@@ -81,9 +87,12 @@ namespace Jalvador.SharedLibrary
             protected set { if (_toolTip != value) { _toolTip = value; NotifyPropertyChanged("ToolTip"); } }
         }
 
+        private object _contextMenu;
+
         public virtual object ContextMenu
         {
-            get { return null; }
+            get { return _contextMenu; }
+            protected set { if (_contextMenu != value) { _contextMenu = value; NotifyPropertyChanged("ContextMenu"); } }
         }
 
         public virtual string ProductName
@@ -108,6 +117,43 @@ namespace Jalvador.SharedLibrary
         public virtual IEnumerable<connectorInfo_t> ConnectorsInfo
         {
             get { return null; }
+        }
+
+        [ThreadStatic]
+        private static ICommunicationsContext _currentContext;
+
+        /// <summary>
+        /// Reads a value for a property getter: through the context of the initialization or
+        /// update running on this thread, else through a context of its own. A failure (or an
+        /// exception) gives false, and the caller usually retries at the next update.
+        /// </summary>
+        protected bool GetValueInContext<T>(ValueInContextGetter<T> getter, out T value)
+        {
+            T result = default(T);
+            bool ok = RunInContext(context => getter(context, out result));
+            value = result;
+            return ok;
+        }
+
+        protected bool GetValueInContext<T>(ValueInContextRefGetter<T> getter, ref T value)
+        {
+            T result = value;
+            bool ok = RunInContext(context => getter(context, ref result));
+            value = result;
+            return ok;
+        }
+
+        private static bool RunInContext(Func<ICommunicationsContext, bool> read)
+        {
+            try
+            {
+                return read(_currentContext ?? new SimpleCommunicationsContext());
+            }
+            catch (Exception ex)
+            {
+                Logger.LogMessage(LogMessageType.Error, ex.Message);
+                return false;
+            }
         }
 
         /// <summary>Announces the property again at the next update, when it could not be read now.</summary>
@@ -138,7 +184,7 @@ namespace Jalvador.SharedLibrary
             SetError(null);
         }
 
-        private void SetError(string message)
+        protected void SetError(string message)
         {
             if (_errorMessage != message)
             {
@@ -153,6 +199,8 @@ namespace Jalvador.SharedLibrary
         {
             bool childrenNeedInit = true;
             bool ok;
+            var outerContext = _currentContext;
+            _currentContext = context;
             try
             {
                 ok = InitializeCore(remote, force, ref childrenNeedInit, context);
@@ -165,6 +213,10 @@ namespace Jalvador.SharedLibrary
             {
                 ok = false;
                 SetError(ex.Message);
+            }
+            finally
+            {
+                _currentContext = outerContext;
             }
             IsInitialized = ok;
         }
@@ -213,7 +265,18 @@ namespace Jalvador.SharedLibrary
                 NotifyPropertyChanged(name);
 
             if (!_lockHelper.IsLocked && IsInitialized == true)
-                SyncUpdateCore(fullUpdate, context);
+            {
+                var outerContext = _currentContext;
+                _currentContext = context;
+                try
+                {
+                    SyncUpdateCore(fullUpdate, context);
+                }
+                finally
+                {
+                    _currentContext = outerContext;
+                }
+            }
         }
 
         /// <summary>Updates the device's parts in turn.</summary>

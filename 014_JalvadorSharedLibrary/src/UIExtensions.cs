@@ -99,6 +99,14 @@ namespace Jalvador.SharedLibrary {
 			set { base.Value = value; }
 		}
 
+		/// <summary>
+		/// Tells the grid that Value changed, for values the metadata reads from elsewhere (e.g. an
+		/// element of a collection).
+		/// </summary>
+		public void NotifyValueChanged() {
+			NotifyPropertyChanged("Value");
+		}
+
 		public PropertyItemDescriptorWithMetadata(object[] objects, System.ComponentModel.PropertyDescriptor[] descriptors, PropertyGridDescriptorMetadata metadata)
 			: base(objects, descriptors) {
 			Metadata = metadata;

@@ -253,6 +253,9 @@ namespace Jalvador.SharedLibrary.XSD
 
         enumList,
 
+        /// <remarks>A set of bit flags (read and written as an integer).</remarks>
+        bitfield,
+
         /// <summary>
         /// Unknown is -1, so it stays out of the range of the valid types that count up from zero.
         /// </summary>
