@@ -20,9 +20,11 @@ namespace Jalvador.HMIComponents.Example
 		[STAThread]
 		static int Main(string[] args)
 		{
+			// The HMI controls come from the panel runtime, as in the designer: loaded by file, not exported to TGD.
+			var client = HMIEditorControl.LoadAndRegisterAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HMIClient.exe"), false);
 			if (args.Length == 2 && args[0] == "--make-tgt")
 			{
-				MakeTGT.Write(args[1]);
+				MakeTGT.Write(args[1], client);
 				return 0;
 			}
 			string file = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Main.tgd"));
@@ -61,7 +63,7 @@ namespace Jalvador.HMIComponents.Example
 
 			var bar = new ToolStrip();
 			var drag = new ToolStripButton("Drag a Button");
-			drag.MouseDown += (s, e) => StartDrag("System.Windows.Forms.Button");
+			drag.MouseDown += (s, e) => StartDrag("Jalvador.HMI.Controls.TVBButton");
 			bar.Items.Add(drag);
 			bar.Items.Add(new ToolStripButton("Select all", null, (s, e) => _editor.EditorControl.SelectAll()));
 			bar.Items.Add(new ToolStripButton("Align lefts", null, (s, e) => _editor.EditorControl.Selected_AlignToLeft()));

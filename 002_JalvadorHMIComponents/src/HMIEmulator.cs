@@ -77,6 +77,8 @@ namespace Jalvador.HMIComponents
 				tgd.Load(Locate(page.FileName));
 				_surface.Size = tgd.Form.Size;
 				_surface.BackColor = tgd.Form.BackColor;
+				// As on the panel, a control starts from the catalogue's defaults; the page holds what differs.
+				TGT tgt = TGTRepository.GetItem(tgd.Form.Platform);
 
 				foreach (ComponentDescriptor cd in tgd.Components.Where(c => !c.IsPopup))
 				{
@@ -87,8 +89,12 @@ namespace Jalvador.HMIComponents
 					control.Name = cd.Name;
 					_surface.Controls.Add(control);
 					control.BringToFront();
+					var defaults = tgt.FindComponent(cd.ControlType);
+					if (defaults != null)
+						foreach (Property p in defaults.Properties)
+							ApplyValue(control, p.Name, p.DefaultValue);
 					foreach (ComponentDescriptor.Property p in cd.Properties)
-						ApplyValue(control, p);
+						ApplyValue(control, p.Name, p.Value);
 				}
 			}
 			finally
@@ -97,16 +103,16 @@ namespace Jalvador.HMIComponents
 			}
 		}
 
-		void ApplyValue(Control control, ComponentDescriptor.Property p)
+		void ApplyValue(Control control, string name, string value)
 		{
-			if (string.IsNullOrEmpty(p.Value))
+			if (string.IsNullOrEmpty(value))
 				return;
-			PropertyDescriptor pd = TypeDescriptor.GetProperties(control)[p.Name];
+			PropertyDescriptor pd = TypeDescriptor.GetProperties(control)[name];
 			if (pd == null || pd.IsReadOnly)
 				return;
 			try
 			{
-				pd.SetValue(control, Serializers.ParseValue(p.Value, pd.PropertyType, this));
+				pd.SetValue(control, Serializers.ParseValue(value, pd.PropertyType, this));
 			}
 			catch (Exception)
 			{

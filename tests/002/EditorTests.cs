@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
@@ -13,7 +14,8 @@ namespace Jalvador.Tests.P002
 {
 	/// <summary>
 	/// The editor jobs on a real page under Xvfb: drop components, arrange them, undo and redo,
-	/// copy and paste, save and reload, emulate. The TGT catalogues come with HMIComponents.
+	/// copy and paste, save and reload, emulate. The TGT catalogues come with HMIComponents; the
+	/// HMI controls they list are loaded from 001's HMIClient.exe, as the designer does.
 	/// </summary>
 	public class EditorTests : IDisposable
 	{
@@ -32,6 +34,21 @@ namespace Jalvador.Tests.P002
 		class Item : IHMIComponentDescription
 		{
 			public Jalvador.TGDLib.Component ComponentDescription { get; set; }
+		}
+
+		static EditorTests()
+		{
+			HMIEditorControl.LoadAndRegisterAssembly(ClientExe(), false);
+		}
+
+		/// <summary>
+		/// HMIClient.exe beside the tests (001 in the test build), else 001's own build output.
+		/// </summary>
+		static string ClientExe([CallerFilePath] string thisFile = "")
+		{
+			string beside = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HMIClient.exe");
+			return File.Exists(beside) ? beside
+				: Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "001_Jalvador", "bin", "Debug", "HMIClient.exe"));
 		}
 
 		public EditorTests()
@@ -83,16 +100,16 @@ namespace Jalvador.Tests.P002
 		public void DropArrangeUndoRedoCopyPasteSaveAndReload()
 		{
 			Control.UseObjectSnap = false;
-			ContentHost a = Drop("System.Windows.Forms.Button", new Point(100, 100));
-			ContentHost b = Drop("System.Windows.Forms.Label", new Point(300, 250));
-			Assert.Equal(new[] { "Button1", "Label1" }, Control.Hosts.Select(h => h.Content.Name).OrderBy(n => n));
+			ContentHost a = Drop("Jalvador.HMI.Controls.TVBButton", new Point(100, 100));
+			ContentHost b = Drop("Jalvador.HMI.Controls.TVBLabel", new Point(300, 250));
+			Assert.Equal(new[] { "TVBButton1", "TVBLabel1" }, Control.Hosts.Select(h => h.Content.Name).OrderBy(n => n));
 			Point aAt = a.Content.Location;
 
 			// Undo removes the dropped label, redo brings it back.
 			Control.Undo();
 			Assert.Single(Control.Hosts);
 			Control.Redo();
-			b = Control.FindHostByContentName("Label1");
+			b = Control.FindHostByContentName("TVBLabel1");
 			Assert.NotNull(b);
 
 			// Select both (the label last, so it is the anchor), move, align and size.
@@ -123,7 +140,7 @@ namespace Jalvador.Tests.P002
 			Control.CopySelectedToClipboard();
 			Control.PasteFromClipboard(null);
 			Assert.Equal(3, Control.Hosts.Count());
-			ContentHost copy = Control.FindHostByContentName("Button2");
+			ContentHost copy = Control.FindHostByContentName("TVBButton2");
 			Assert.Equal("VR:12", copy.GetPropertyHost("Text").Binding.MCSource.TGDString);
 
 			Assert.True(Control.IsPageModified);
@@ -134,16 +151,18 @@ namespace Jalvador.Tests.P002
 			var tgd = new TGDData();
 			tgd.Load(Path.Combine(_folder, _page.FileName));
 			Assert.Equal(new Size(640, 480), tgd.Form.Size);
-			var button = tgd.Components.Single(c => c.Name == "Button1");
+			var button = tgd.Components.Single(c => c.Name == "TVBButton1");
 			Assert.Equal("VR:12", button.Properties.Single(p => p.Name == "Text").Binding._mcSource);
 			Assert.Equal("GotoPage;Main", button.Events.Single(e => e.Name == "Click").Actions.Single().Action);
 
 			Rectangle saved = a.Content.Bounds;
+			Font font = a.Content.Font;
 			_editor.Unload();
 			_editor.Load(_page, new Folder(_folder), p => new PrivateTGT(p));
 			Assert.Equal(3, Control.Hosts.Count());
-			ContentHost reloaded = Control.FindHostByContentName("Button1");
+			ContentHost reloaded = Control.FindHostByContentName("TVBButton1");
 			Assert.Equal(saved, reloaded.Content.Bounds);
+			Assert.Equal(font, reloaded.Content.Font);
 			Assert.Equal("VR:12", reloaded.GetPropertyHost("Text").Binding.MCSource.TGDString);
 			Assert.False(Control.CanUndo);
 		}
@@ -151,24 +170,76 @@ namespace Jalvador.Tests.P002
 		[Fact]
 		public void DeleteIsUndone()
 		{
-			ContentHost a = Drop("System.Windows.Forms.Button", new Point(100, 100));
+			ContentHost a = Drop("Jalvador.HMI.Controls.TVBButton", new Point(100, 100));
 			Control.DeleteSelected();
 			Assert.Empty(Control.Hosts);
 			Control.Undo();
-			Assert.Equal("Button1", Control.Hosts.Single().Content.Name);
+			Assert.Equal("TVBButton1", Control.Hosts.Single().Content.Name);
+		}
+
+		/// <summary>
+		/// A left-button mouse event raised on the control as Windows Forms raises it, then the
+		/// queued work (gripper placement) is let run.
+		/// </summary>
+		static void Mouse(Control target, string handler, Point at)
+		{
+			Invoke(target, handler, new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+			Application.DoEvents();
+		}
+
+		[Fact]
+		public void MouseMovesAndResizesTheSelection()
+		{
+			Control.UseObjectSnap = false;
+			Drop("Jalvador.HMI.Controls.TVBLabel", new Point(300, 250));
+			ContentHost a = Drop("Jalvador.HMI.Controls.TVBButton", new Point(100, 100));
+			Control.SetActiveElements(null);
+			Rectangle start = a.Content.Bounds;
+
+			// Pressing on a host selects it and drags it (Mode_Move) until the button is released.
+			Mouse(a, "OnMouseDown", new Point(5, 5));
+			Assert.Same(a, Control.Selection.AnchorControl);
+			var move = (System.Windows.Forms.Control)Control.Mode;
+			Point grab = new Point(start.X + 5, start.Y + 5);
+			Mouse(move, "OnMouseMove", new Point(grab.X + 15, grab.Y + 20));
+			Mouse(move, "OnMouseMove", new Point(grab.X + 30, grab.Y + 40));
+			Mouse(move, "OnMouseUp", new Point(grab.X + 30, grab.Y + 40));
+			Rectangle moved = new Rectangle(start.X + 30, start.Y + 40, start.Width, start.Height);
+			Assert.Equal(moved, a.Content.Bounds);
+
+			// The south-east gripper (Mode_Resize) follows the corner it drags, so each step is
+			// given in its coordinates at that moment.
+			var gripper = Control.Controls.Cast<System.Windows.Forms.Control>().Single(c => c.GetType().Name == "Gripper"
+				&& Convert.ToInt32(c.GetType().GetProperty("GripDirection").GetValue(c)) == 6);
+			Point pointer = new Point(gripper.Left + 3, gripper.Top + 3);
+			Mouse(gripper, "OnMouseDown", new Point(3, 3));
+			for (int i = 0; i < 2; i++)
+			{
+				pointer.Offset(10, 20);
+				Mouse(gripper, "OnMouseMove", new Point(pointer.X - gripper.Left, pointer.Y - gripper.Top));
+			}
+			Mouse(gripper, "OnMouseUp", new Point(pointer.X - gripper.Left, pointer.Y - gripper.Top));
+			Assert.Equal(new Rectangle(moved.Location, moved.Size + new Size(20, 40)), a.Content.Bounds);
+
+			// Each drag is one undo step.
+			Control.Undo();
+			Assert.Equal(moved, a.Content.Bounds);
+			Control.Undo();
+			Assert.Equal(start, a.Content.Bounds);
 		}
 
 		[Fact]
 		public void EmulatorShowsTheSavedPage()
 		{
-			Drop("System.Windows.Forms.Button", new Point(100, 100));
+			Drop("Jalvador.HMI.Controls.TVBButton", new Point(100, 100));
 			Assert.True(Control.Save(false));
 			var emulator = new HMIEmulator() { HmiContentPath = _folder };
 			_form.Controls.Add(emulator);
 			emulator.Emulate(_page);
 			Control shown = emulator.PageControls.Cast<Control>().Single();
-			Assert.IsType<Button>(shown);
-			Assert.Equal("Button1", shown.Name);
+			Assert.Equal("Jalvador.HMI.Controls.TVBButton", shown.GetType().FullName);
+			Assert.Equal("TVBButton1", shown.Name);
+			Assert.Equal(Control.Hosts.Single().Content.Bounds, shown.Bounds);
 		}
 	}
 }

@@ -19,7 +19,7 @@ namespace Jalvador.HMIComponents.Editor
 		HMIEditorControl _context;
 		Gripper _gripper;
 		Direction _direction;
-		int _dx, _dy;
+		Point _start;
 		Dictionary<ControlHost, Rectangle> _original = new Dictionary<ControlHost, Rectangle>();
 		bool _groupOpened;
 		bool _inStop;
@@ -34,13 +34,13 @@ namespace Jalvador.HMIComponents.Editor
 		{
 			_gripper = gripper;
 			_direction = gripper.GripDirection;
-			_dx = _dy = 0;
+			_start = new Point(gripper.Left + mouseInGripper.X, gripper.Top + mouseInGripper.Y);
 			_original.Clear();
 			foreach (ControlHost h in _context.Selection.SelectedControls)
 				_original[h] = h.Bounds;
 			_groupOpened = _context.OpenUndoGroup("Resize");
 			IsEnded = false;
-			_gripper.GripperDrag += OnGripperDrag;
+			_gripper.MouseMove += OnGripperMouseMove;
 			_gripper.MouseUp += OnGripperMouseUp;
 			_gripper.MouseCaptureChanged += OnGripperCaptureChanged;
 			_gripper.KeyDown += OnGripperKeyDown;
@@ -60,11 +60,13 @@ namespace Jalvador.HMIComponents.Editor
 			return Rectangle.FromLTRB(left, top, right, bottom);
 		}
 
-		void OnGripperDrag(Gripper sender, int dx, int dy)
+		/// <summary>
+		/// The gripper follows the edge it drags, so the pointer is taken on the page (the gripper's
+		/// own coordinates shift under it) and measured from where the drag started.
+		/// </summary>
+		void OnGripperMouseMove(object sender, MouseEventArgs e)
 		{
-			_dx += dx;
-			_dy += dy;
-			Apply(_dx, _dy);
+			Apply(_gripper.Left + e.X - _start.X, _gripper.Top + e.Y - _start.Y);
 		}
 
 		/// <summary>
@@ -118,7 +120,7 @@ namespace Jalvador.HMIComponents.Editor
 				_inStop = true;
 				if (cancel)
 					_context.Selection.ApplyPositionChange(_original.Select(kv => new ControlPosition(kv.Key, kv.Value)).ToList(), true);
-				_gripper.GripperDrag -= OnGripperDrag;
+				_gripper.MouseMove -= OnGripperMouseMove;
 				_gripper.MouseUp -= OnGripperMouseUp;
 				_gripper.MouseCaptureChanged -= OnGripperCaptureChanged;
 				_gripper.KeyDown -= OnGripperKeyDown;
