@@ -83,9 +83,9 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 					var line = new ValueWithNameFromIOLine(hardwareAddress);
 					// A line whose bank is neither pure output nor pure input goes into both lists
 					// as the same instance, so Dispose reaches it twice.
-					if (hardwareAddress.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.OUTPUT)
+					if (hardwareAddress.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.Output)
 						_IN_Indices.Add(line);
-					if (hardwareAddress.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.INPUT)
+					if (hardwareAddress.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.Input)
 						_OUT_Indices.Add(line);
 				} 
 			} 
@@ -105,9 +105,9 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 				foreach (var hardwareAddress in controller.AnalogueIOLines)
 				{
 					var line = new ValueWithNameFromIOLine(hardwareAddress);
-					if (hardwareAddress.Bank.direction != Jalvador.CommunicationsLibrary.IOSPACE.Direction.OUTPUT)
+					if (hardwareAddress.Bank.direction != Jalvador.CommunicationsLibrary.IOSPACE.Direction.Output)
 						_AIN_Indices.Add(line);
-					if (hardwareAddress.Bank.direction != Jalvador.CommunicationsLibrary.IOSPACE.Direction.INPUT)
+					if (hardwareAddress.Bank.direction != Jalvador.CommunicationsLibrary.IOSPACE.Direction.Input)
 						_AOUT_Indices.Add(line);
 				}
 			}

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Linq;
 
-using ICSharpCode.Bites;
 
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;

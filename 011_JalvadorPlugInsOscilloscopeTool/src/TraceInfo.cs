@@ -1,16 +1,10 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using ICSharpCode.Bites;
-using Jalvador.UI;
-using Jalvador.Util;
-using Jalvador.MotionParameters;
-using Jalvador.Communications;
-using Jalvador.Controller;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
-using ScopeView;
+using static Jalvador.PlugIns.OscilloscopeTool.ScopeView;
 
 // linq to XML
 using System.Xml.Linq;
@@ -301,7 +295,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 				var numBuffered = xElement.GetValueOrDefault<int>(_keyNumBuffered, Trace.NumBuffered);
 				
 				// An empty Value element reads as a null sample.
-				var values = xValues.Elements(_keyValue).Select(xeValue => (double?)xeValue).ToArray();
+				var values = xValues.Elements(_keyValue).Select(xeValue => xeValue.IsEmpty ? null : (double?)xeValue).ToArray();
 
 				ParamName = paramName;
 				if (string.IsNullOrEmpty(ParamName))

@@ -127,6 +127,8 @@ namespace Jalvador.PlugIns.OscilloscopeTool
             var viewerSettings = __ScopeView.Settings;
             viewerSettings.ValueAssign(settings);
             InitTraceAndCursorColorMetadatas();
+            // The grid edits the preview's settings, which the colour entries read by name.
+            __PropGrid.Instances = new object[] { viewerSettings };
             InitScopeView( );
             InitTextSizeComboBox();
         }

@@ -384,6 +384,37 @@ namespace Jalvador.SharedLibrary
 
         public sealed class UICancelableOperationContext : SimpleCommunicationsContext
         {
+            /// <summary>The progress indicator the operation reports to.</summary>
+            public IProgressIndicator Progress
+            {
+                get { return CancelableOperation.Progress; }
+            }
+
+            public bool OperationCanceled
+            {
+                get { return Cancel; }
+                set { Cancel = value; }
+            }
+        }
+
+        public enum UICancelableOperationOption
+        {
+            Default
+        }
+
+        /// <summary>
+        /// Waits for the given time while the UI stays responsive; true when the context was
+        /// cancelled meanwhile.
+        /// </summary>
+        public static bool Sleep(string reason, ICommunicationsContext context, int milliseconds)
+        {
+            int end = Environment.TickCount + milliseconds;
+            while (end - Environment.TickCount > 0 && (context == null || !context.Cancel))
+            {
+                UpdateUI();
+                Thread.Sleep(10);
+            }
+            return context != null && context.Cancel;
         }
 
         public static void ExecuteInThread<TCancelableOperationContext>(Action<TCancelableOperationContext> operation, TCancelableOperationContext context, int delayUIforMS = 100) where TCancelableOperationContext : ICommunicationsContext
@@ -406,12 +437,17 @@ namespace Jalvador.SharedLibrary
             return res;
         }
 
-        public static void ExecuteInUIContext(Action<UICancelableOperationContext> operation, int delayUIforMS)
+        public static void ExecuteInUIContext(Action<UICancelableOperationContext> operation, UICancelableOperationOption option)
+        {
+            ExecuteInUIContext(operation);
+        }
+
+        public static void ExecuteInUIContext(Action<UICancelableOperationContext> operation, int delayUIforMS = 100)
         {
             ExecuteInUIContextCore(oc => operation(oc), delayUIforMS);
         }
 
-        public static TRes ExecuteWithResultInUIContext<TRes>(Func<UICancelableOperationContext, TRes> operation, int delayUIforMS)
+        public static TRes ExecuteWithResultInUIContext<TRes>(Func<UICancelableOperationContext, TRes> operation, int delayUIforMS = 100)
         {
             TRes res = default(TRes);
 

@@ -28,6 +28,12 @@ namespace Jalvador.SharedLibrary
 
             return -1;
         }
+
+        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (T item in items)
+                collection.Add(item);
+        }
         /// <summary>
         /// Helper function to raise all handlers for an event
         /// ensuring it is using the correct synchronization context

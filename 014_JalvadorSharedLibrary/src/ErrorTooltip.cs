@@ -114,7 +114,7 @@ namespace Jalvador.SharedLibrary
     /// is not already open. A timer, once created, is reused, and its interval is reset on every
     /// call, even to 0.
     /// </summary>
-    public void Show(UIElement placement, object message, bool staysOpen, bool trackHostDeactivation = true, int millisecondsAutoClose = 0)
+    public void Show(UIElement placement, object message, bool staysOpen = false, bool trackHostDeactivation = true, int millisecondsAutoClose = 0)
       {
       if (message == null)
         {

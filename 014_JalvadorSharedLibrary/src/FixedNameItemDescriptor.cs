@@ -16,6 +16,11 @@ namespace Jalvador.SharedLibrary
 
         public string FixedItemName { get; protected set; }
 
+        public string FixedDisplayName
+        {
+            get { return GetDisplayName(FixedItemName); }
+        }
+
         /// <summary>Only the fixed name, with or without the suffix, belongs to this descriptor.</summary>
         public override bool IsDescriptorOfItem(string name, ProgramType_t? type, ProgramStorage_t? storage)
         {

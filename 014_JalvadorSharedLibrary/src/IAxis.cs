@@ -10,5 +10,6 @@ namespace Jalvador.SharedLibrary
         string FriendlyName { get; set; }
         string FriendlyNameWithIndex { get; }
         string TypeName { get; }
+        int Type { get; }
     }
 }

@@ -33,9 +33,18 @@ namespace Jalvador.SharedLibrary
         event OnConnectionStateChange ConnectionStateChanged;
         event ProgramStateChangedHandler ProgramStateChanged;
         event EventHandler IOLinesChanged;
+        event AsyncControllerMessageHandler AsyncMessage;
 
         IParamBlockHandler ParamBlockHandler { get; }
         IEnumerable<IProjectItemRemoteState> RemoteStates { get; }
+
+        /// <summary>Copies the item to the controller and brings its remote state up to date; false on failure.</summary>
+        bool TransferToControllerAndSync(IProjectItem item, bool force);
+        /// <summary>The settings of the current connection by name (e.g. "IP").</summary>
+        Dictionary<string, string> GetConnectionParameters();
+        void RunProgram(IProjectItemRemoteState prs);
+        void RunProgram(IProjectItemRemoteState prs, int process);
+        void StopProgram(IProjectItemRemoteState prs);
         CommEvents Events { get; }
         ConnectionState ConnectionState { get; }
         bool IsConnected { get; }

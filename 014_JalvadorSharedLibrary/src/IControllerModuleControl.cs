@@ -4,5 +4,7 @@ namespace Jalvador.SharedLibrary
     public interface IControllerModuleControl : IModuleControl
     {
         ControllerModule Module { get; }
+        bool CanModifySTARTUP { get; }
+        IntelligentDriveModuleViewModel CreateViewModel();
     }
 }

@@ -4,7 +4,7 @@ namespace Jalvador.SharedLibrary
     public interface IDocumentContainer
     {
         IMainWindow MainWindow { get; }
-        IDocumentControl Content { get; }
+        IDocumentControl Content { get; set; }
         object DataContext { get; set; }
         bool CanClose { get; set; }
         void Install();
@@ -15,5 +15,8 @@ namespace Jalvador.SharedLibrary
         bool IsActiveContent { get; }
         event System.EventHandler<System.ComponentModel.CancelEventArgs> Closing;
         event System.EventHandler Closed;
+        event System.EventHandler ContentChanged;
+        event System.EventHandler IsActiveContentChanged;
+        void SetTitleBinding(System.Windows.Data.BindingBase binding);
     }
 }

@@ -3,7 +3,7 @@ using System;
 namespace Jalvador.SharedLibrary
 {
     /// <summary>An event row of the property grid.</summary>
-    public interface IEventItemDescriptor
+    public interface IEventItemDescriptor : IMemberItemDescriptor
     {
         string Name { get; }
         object DisplayName { get; }

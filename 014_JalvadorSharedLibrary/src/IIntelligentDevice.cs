@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Jalvador.SharedLibrary.XSD;
 
@@ -8,5 +9,7 @@ namespace Jalvador.SharedLibrary
     {
         IEnumerable<connectorInfo_t> ConnectorsInfo { get; }
         void OpenToolWindow();
+        Uri UriSmallImage { get; }
+        string ProductName { get; }
     }
 }

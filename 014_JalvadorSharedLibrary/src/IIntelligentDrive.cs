@@ -1,6 +1,7 @@
 namespace Jalvador.SharedLibrary
 {
-    public interface IIntelligentDrive
+    /// <summary>A drive among a module's devices (its parent, initialization and state come from IModuleControl).</summary>
+    public interface IIntelligentDrive : IModuleControl
     {
     }
 }

@@ -46,7 +46,7 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// Unlike RequestParameter, this only looks up an existing parameter.
         /// </summary>
-        IMCConfigParameter FindParameter(string name, string modifier);
+        IMCConfigParameter FindParameter(string name, string modifier = null);
         void ReleaseParameter(IMCConfigParameter parameter);
 
         /// <summary>

@@ -20,6 +20,7 @@ namespace Jalvador.SharedLibrary
         bool IsItemEncrypted { get; }
 
         ProgramStorage_t Storage { get; }
+        string FileName { get; }
         string FileNameAndPath { get; }
 
         /// <summary>
@@ -50,6 +51,7 @@ namespace Jalvador.SharedLibrary
         void PrepareForProjectCheck(UserCancelEventArgs args);
 
         void SaveContentTo(string path);
+        void OnDelete();
         /// <summary>
         /// Checksum over the item's content, used to compare it with another copy.
         /// </summary>

@@ -19,6 +19,19 @@ namespace Jalvador.SharedLibrary
         public IDiagramViewModel DiagramViewModel { get; private set; }
         public IViewModel DrivesListViewModel { get; private set; }
 
+        /// <summary>Holds off the periodic updates of the module, its diagram and its list until disposed.</summary>
+        public System.IDisposable GetUpdateLock()
+        {
+            var locks = new System.Collections.Generic.List<System.IDisposable>();
+            foreach (object part in new object[] { Control, DiagramViewModel, DrivesListViewModel })
+            {
+                var periodic = part as IPeriodicUpdate;
+                if (periodic != null)
+                    locks.Add(periodic.GetUpdateLock());
+            }
+            return new UpdateLockHelper.MultiLock(locks);
+        }
+
         /// <summary>Brings the module, its diagram and its list up to date with the controller.</summary>
         public void SyncUpdate(bool fullUpdate, ICommunicationsContext context)
         {

@@ -99,6 +99,15 @@ namespace Jalvador.SharedLibrary
         Show( outlook, parent, header, content, null, null, TaskDialogIcon.None, TaskDialogButton.OK, TaskDialogResult.OK );
     }
 
+    /// <summary>
+    /// Message-box form called with named arguments (Window:, Title:, Text:, Buttons:, DefaultResult:); shown as a warning.
+    /// </summary>
+    public static TaskDialogResult Show( Window Window, object Title, object Text, TaskDialogButton Buttons = TaskDialogButton.OK, TaskDialogResult DefaultResult = TaskDialogResult.OK )
+    {
+      return
+        Show( Outlook.Warning, Window, Title, Text, Buttons, DefaultResult );
+    }
+
     public static TaskDialogResult Show( Outlook outlook, Window parent, object header, object content, object detail )
     {
       return

@@ -8,7 +8,7 @@ namespace Jalvador.SharedLibrary
     /// One row of the property grid: a member shared by one or more selected objects, described by the
     /// first object's descriptor.
     /// </summary>
-    public class MemberItemDescriptor : NotifyPropertyChangedBase, IDisposable
+    public class MemberItemDescriptor : NotifyPropertyChangedBase, IMemberItemDescriptor, IDisposable
     {
         private readonly object[] _objects;
         private readonly MemberDescriptor[] _descriptors;

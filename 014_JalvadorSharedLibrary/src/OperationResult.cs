@@ -7,6 +7,8 @@ namespace Jalvador.SharedLibrary
     {
         OK,
         UserCancel,
-        Error
+        Error,
+        None,
+        Retry
     }
 }

@@ -12,7 +12,8 @@ namespace Jalvador.SharedLibrary
             Paused,
             Released,
             Include,
-            Error
+            Error,
+            ProgramEnd
         }
 
         public readonly int _processID;

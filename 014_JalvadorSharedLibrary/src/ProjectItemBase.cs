@@ -253,7 +253,7 @@ namespace Jalvador.SharedLibrary
         /// Descriptor must be set before SetNames, which reads it; a null storage falls back to the
         /// descriptor default.
         /// </summary>
-        protected ProjectItemBase(IProject project, string itemName, ItemDescriptor descriptor, ProgramStorage_t? storage)
+        protected ProjectItemBase(IProject project, string itemName, ItemDescriptor descriptor, ProgramStorage_t? storage = null)
         {
             _project = project;
             Descriptor = descriptor;

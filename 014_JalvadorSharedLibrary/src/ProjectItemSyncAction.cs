@@ -30,5 +30,15 @@ namespace Jalvador.SharedLibrary
         /// Indivudual Merge items on host and controller
         /// </summary>
         Merged,
+        DeleteLocalFiles,
+        AdjustForFlashReset,
+        /// <summary>The item was loaded from the project (no compatibility check).</summary>
+        ObjectLoaded,
+        /// <summary>The item was renamed.</summary>
+        Renamed,
+        /// <summary>The item's build results were cleaned.</summary>
+        CleanBuild,
+        /// <summary>A compatibility scan of the project is about to run.</summary>
+        PreCompatScan,
     }
 }

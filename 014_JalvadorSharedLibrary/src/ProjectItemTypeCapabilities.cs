@@ -20,6 +20,16 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// SingleItem limits a project to one item of this type.
         /// </summary>
-        SingleItem = 128
+        SingleItem = 128,
+        /// <summary>Items of the type can be run on the controller.</summary>
+        Run = 256,
+        /// <summary>Items of the type have a listing.</summary>
+        HasListing = 512,
+        /// <summary>Items of the type have parameters.</summary>
+        HasParameters = 1024,
+        /// <summary>Items of the type have a layout.</summary>
+        HasLayout = 2048,
+        /// <summary>Items of the type have a copy on the controller.</summary>
+        HasRemote = 4096
     }
 }

@@ -56,6 +56,20 @@ namespace Jalvador.SharedLibrary
                 _grid.EventDescriptorsSource = Provide(EventDescriptorsProvider == null ? null : new Func<object[], IEventItemDescriptor[]>(EventDescriptorsProvider));
         }
 
+        /// <summary>Asks the property provider again once the dispatcher is idle (the described members changed).</summary>
+        public void DeferredUpdateProperties()
+        {
+            Dispatcher.BeginInvoke(new Action(() => _grid.PropertyDescriptorsSource = Provide(PropertyDescriptorsProvider == null ? null : new Func<object[], IPropertyItemDescriptor[]>(PropertyDescriptorsProvider))),
+                System.Windows.Threading.DispatcherPriority.Background);
+        }
+
+        /// <summary>Asks the event provider again once the dispatcher is idle.</summary>
+        public void DeferredUpdateEvents()
+        {
+            Dispatcher.BeginInvoke(new Action(() => _grid.EventDescriptorsSource = Provide(EventDescriptorsProvider == null ? null : new Func<object[], IEventItemDescriptor[]>(EventDescriptorsProvider))),
+                System.Windows.Threading.DispatcherPriority.Background);
+        }
+
         private T[] Provide<T>(Func<object[], T[]> provider)
         {
             var instances = Instances;

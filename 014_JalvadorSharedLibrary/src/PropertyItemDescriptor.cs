@@ -8,7 +8,7 @@ namespace Jalvador.SharedLibrary
     /// A property row of the property grid. Value shows the common value of all the selected objects
     /// (null when they differ) and sets it on all of them; a change made elsewhere raises Value again.
     /// </summary>
-    public class PropertyItemDescriptor : MemberItemDescriptor
+    public class PropertyItemDescriptor : MemberItemDescriptor, IPropertyItemDescriptor
     {
         private readonly PropertyDescriptor[] _descriptors;
 

@@ -8,7 +8,7 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// Converts pString from Ptr into a string and leaves the memory intact 
         /// </summary>
-        public static string PtrToStringAnsi(IntPtr pString)
+        public static string PtrToStringAnsi(this IntPtr pString)
         {
             // A null pointer gives an empty string, not null.
             if (pString == IntPtr.Zero)

@@ -29,7 +29,7 @@ namespace Jalvador.SharedLibrary
             element.SetValue(OrderProperty, order);
         }
 
-        public static uint GetOrder(UIElement element)
+        public static uint GetOrder(this UIElement element)
         {
             return (uint)element.GetValue(OrderProperty);
         }
@@ -295,7 +295,7 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         /// <param name="child">The element to find the parent for.</param>
         /// <returns>The found parent or null if none of the parents of the element have a matching DataContext.</returns>
-        public static FrameworkElement TryFindParentWithDataContext<T>(DependencyObject child)
+        public static FrameworkElement TryFindParentWithDataContext<T>(this DependencyObject child)
         {
             if (child == null) return null;
 

@@ -30,6 +30,8 @@ namespace Jalvador.SharedLibrary
         }
 
         public IModuleControl Parent { get { return null; } }
+        public bool CanModifySTARTUP { get { return false; } }
+        public IntelligentDriveModuleViewModel CreateViewModel() { return null; }
         public IEnumerable<IModuleControl> Children { get { return Enumerable.Empty<IModuleControl>(); } }
 
         public IDiagramModuleViewModel CreateDiagramViewModel(IDiagramViewModel diagramViewModel)
