@@ -109,11 +109,12 @@ namespace Jalvador.SharedLibrary.ScriptEngine
                 return v;
             }
 
-            public bool Bool(Frame f, string message)
+            /// <summary>The Boolean value of the expression; the message (read only on error) tells what else it was.</summary>
+            public bool Bool(Frame f, Func<string> message)
             {
                 object v = Value(f);
                 if (!(v is bool))
-                    throw f.Error(this, string.Format(message, Text));
+                    throw f.Error(this, string.Format(message(), Text));
                 return (bool)v;
             }
         }
@@ -228,10 +229,10 @@ namespace Jalvador.SharedLibrary.ScriptEngine
 
             public override object Eval(Frame f)
             {
-                bool l = Left.Bool(f, ScriptEngineRes.StrLeftOperandIsNotBoolean);
+                bool l = Left.Bool(f, () => ScriptEngineRes.StrLeftOperandIsNotBoolean);
                 if (Op == "&&" ? !l : l)
                     return l;
-                return Right.Bool(f, ScriptEngineRes.StrRightOperandIsNotBoolean);
+                return Right.Bool(f, () => ScriptEngineRes.StrRightOperandIsNotBoolean);
             }
         }
 
@@ -539,7 +540,7 @@ namespace Jalvador.SharedLibrary.ScriptEngine
             public override Flow Exec(Frame f)
             {
                 f.CheckCancel();
-                if (Condition.Bool(f, ScriptEngineRes.StrExpressionIsNotBoolean))
+                if (Condition.Bool(f, () => ScriptEngineRes.StrExpressionIsNotBoolean))
                     return Then.Exec(f);
                 return Else == null ? Flow.Normal : Else.Exec(f);
             }
@@ -559,7 +560,7 @@ namespace Jalvador.SharedLibrary.ScriptEngine
                 while (true)
                 {
                     f.CheckCancel();
-                    if (Condition != null && !Condition.Bool(f, ScriptEngineRes.StrExpressionIsNotBoolean))
+                    if (Condition != null && !Condition.Bool(f, () => ScriptEngineRes.StrExpressionIsNotBoolean))
                         break;
                     Flow flow = Body.Exec(f);
                     if (flow == Flow.Break)
