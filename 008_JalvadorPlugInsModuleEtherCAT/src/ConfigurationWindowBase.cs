@@ -81,8 +81,8 @@ namespace Jalvador.PlugIns.ModuleEtherCAT {
             IProject project)
             : this(
             device,
-            new DeviceConfigurationBulk(device.ModuleControl.Module.Slot, device.Position, MPSingletons.Controller, device.VendorID, device.ProductID),
-            new DeviceConfigurationBulk(device.ModuleControl.Module.Slot, device.Position, MPSingletons.Controller, device.VendorID, device.ProductID),
+            new DeviceConfigurationBulk(device.ModuleControl.Module.Slot, (int)device.Position, MPSingletons.Controller, device.VendorID, device.ProductID),
+            new DeviceConfigurationBulk(device.ModuleControl.Module.Slot, (int)device.Position, MPSingletons.Controller, device.VendorID, device.ProductID),
             device,
             project) {
             InitializeComponent();

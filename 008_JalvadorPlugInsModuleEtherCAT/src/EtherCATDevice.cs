@@ -6,7 +6,7 @@ using System.Security.Cryptography;
 using System.Windows;
 using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.ETHERCAT;
-using Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
 using static Jalvador.CommunicationsLibrary.SystemVariable;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;
@@ -318,7 +318,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 {
                     // On failure GetCoEValue writes null, so the version is read again on a later
                     // access. Strings are limited to 64 characters.
-                    if (!GetCoEValue<string>(0x1009, 0, CO.DataType.VisibleString, out _hwVer, 64))
+                    if (!GetCoEValue<string>(0x1009, 0, CO.DataType.String, out _hwVer, 64))
                     {
                         AddPropertyForDelayedUpdate("HwVer");
                     }
@@ -335,7 +335,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             {
                 if (_swVer == null)
                 {
-                    if (!GetCoEValue<string>(0x100A, 0, CO.DataType.VisibleString, out _swVer, 64))
+                    if (!GetCoEValue<string>(0x100A, 0, CO.DataType.String, out _swVer, 64))
                     {
                         AddPropertyForDelayedUpdate("SwVer");
                     }
@@ -372,7 +372,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             object v = null;
             if (!GetValueInContext<object>((ICommunicationsContext context, out object value_) =>
                 {
-                    if (dataType == CO.DataType.VisibleString)
+                    if (dataType == CO.DataType.String)
                     {
                         return CO.ExecuteCANOpenRead(MPSingletons.CommandQueue, Slot, Address, index, subIndex, max_len, out value_, context);
                     }
@@ -598,13 +598,13 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 if (range.start <= line.Index && line.Index < range.start + range.count)
                 {
                     // Digital lines need a _bit range, and other lines need a _float32 range.
-                    if (((isDigital && range.type.HasFlag(IOType_e._bit))) || (!isDigital && range.type.HasFlag(IOType_e._float32)))
+                    if (((isDigital && range.type.HasFlag(IOType_e.Digital))) || (!isDigital && range.type.HasFlag(IOType_e.Analogue)))
                     {
                         // HasFlag with the combined value requires both input and output flags on
                         // the range.
-                        if ((lineDirection == Direction.bidirectional && range.type.HasFlag(IOType_e.input | IOType_e.output)) ||
-                            ((lineDirection == Direction.input) && range.type.HasFlag(IOType_e.input)) ||
-                            ((lineDirection == Direction.output) && range.type.HasFlag(IOType_e.output))
+                        if ((lineDirection == Direction.BiDirectional && range.type.HasFlag(IOType_e.Input | IOType_e.Output)) ||
+                            ((lineDirection == Direction.Input) && range.type.HasFlag(IOType_e.Input)) ||
+                            ((lineDirection == Direction.Output) && range.type.HasFlag(IOType_e.Output))
                             )
                         {
                             return true;

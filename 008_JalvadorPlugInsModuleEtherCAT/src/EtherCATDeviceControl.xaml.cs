@@ -1,4 +1,3 @@
-using Sid.TaskDialog;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -13,9 +12,9 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
-using Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
-using Jalvador.CommunicationsLibrary.PRMBLK;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
+using static Jalvador.CommunicationsLibrary.PRMBLK;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;
 
@@ -467,7 +466,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 if (axisIndex < 0)
                     return;
                 IParamBlockHandler pbh = Controller.ParamBlockHandler;
-                ItemsList_t driveParams = new ItemsList_t(BlockType_t.ParamDefinition,
+                ItemsList_t driveParams = new ItemsList_t(BlockType_t.Axis,
                     "MPOS", "UNITS",
                     "DRIVE_STATUS", "DRIVE_CONTROLWORD",
                     "ENCODER",
@@ -922,12 +921,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                     // A null state is treated as 0, which matches no case and so denies writing. A
                     // null access yields true, so objects with no access info stay editable.
                     switch (state ?? 0) {
-                    case State_t.PreOp:
-                        return (access & Access.Write_PreOp) != 0;
-                    case State_t.Safe_Op:
-                        return (access & Access.Write_SafeOp) != 0;
+                    case State_t.PreOperational:
+                        return (access & Access.W_PreOp) != 0;
+                    case State_t.SafeOperational:
+                        return (access & Access.W_SafeOp) != 0;
                     case State_t.Operational:
-                        return (access & Access.Write_Operational) != 0;
+                        return (access & Access.W_Op) != 0;
                     default:
                         return false;
                     }

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
-using Sid.TaskDialog;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
 {

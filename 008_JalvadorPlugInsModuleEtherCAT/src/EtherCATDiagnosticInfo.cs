@@ -409,7 +409,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 			catch (Exception ex)
 			{
 				MPMessageBox.Show(
-					MPMessageBox.Outlook.MAPI,
+					MPMessageBox.Outlook.Error,
 					_dialog,
 					SharedLibrary.Properties.Localizable.TitleCannotSendReport,
 					ex.Message);

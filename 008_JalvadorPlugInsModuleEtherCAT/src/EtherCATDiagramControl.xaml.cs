@@ -2,8 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
-using Jalvador.PlugIns.Auxiliary;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
@@ -58,7 +57,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             private static readonly State_t[] _states =
                 new[]
                 {
-                    State_t.Init, State_t.PreOp, State_t.Safe_Op, State_t.Op
+                    State_t.Init, State_t.PreOperational, State_t.SafeOperational, State_t.Operational
                 };
 
             private EtherCATModuleControl _moduleControl;
@@ -86,7 +85,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         protected override System.Windows.Documents.Adorner CreateAdorner(UIElement view)
         {
             // The ring diagram labels its two ends "IN" and "OUT".
-            return new RingDiagramAdorner(this, view, "IN", "OUT");
+            return new RingDiagramAdorner(this, view, "IN", "OUT", false);
         }
     }
 }

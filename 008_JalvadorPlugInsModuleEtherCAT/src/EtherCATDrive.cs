@@ -1,8 +1,7 @@
 using System;
 using System.Linq;
-using Jalvador.CommunicationsLibrary.ControlDLL.MotionControl;
 using static Jalvador.CommunicationsLibrary.ETHERCAT;
-using Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
 using Jalvador.SharedLibrary;
 
 using CO = Jalvador.CommunicationsLibrary.CO;

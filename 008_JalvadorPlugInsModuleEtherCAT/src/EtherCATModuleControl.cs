@@ -3,24 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using System.Text.RegularExpressions;
 using ETHERCATChannel9Messages = System.Collections.Generic.Dictionary<string, System.Text.RegularExpressions.Regex>;
-using ModuleHelperNS;
 using System.Windows.Threading;
-using Jalvador.UI;
 using System.IO;
 using System.Windows.Media.Animation;
-using IOManagerNS;
-using JalvadorProductNS;
-using SupportToolsNS;
-using EtherCATDiagramControl;
 using System.Collections;
-using Wizard;
-using Jalvador.CommunicationsLibrary.IO;
 namespace Jalvador.PlugIns.ModuleEtherCAT
 {
     /// <summary>
@@ -329,10 +321,10 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                                     MasterState = State_t.Init;
                                     break;
                                 case 2:
-                                    MasterState = State_t.PreOp;
+                                    MasterState = State_t.PreOperational;
                                     break;
                                 case 4:
-                                    MasterState = State_t.SafeOp;
+                                    MasterState = State_t.SafeOperational;
                                     break;
                                 case (1 << 3):
                                     MasterState = State_t.Operational;

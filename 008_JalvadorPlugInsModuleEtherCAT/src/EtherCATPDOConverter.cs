@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 
 using Jalvador.SharedLibrary;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using System.Windows.Data;
 
 #endregion
@@ -53,44 +53,44 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 				first = true;
 				switch (e.Type)
 				{
-					case PDOType_e.TPt: sb.Append("p"); break;
-					case PDOType_e.TPointerIMP: sb.Append("ptr"); break;
-					case PDOType_e.TAxisStatus: sb.Append("SW"); break;
-					case PDOType_e.TAxisPosition: sb.Append("AP"); break;
-					case PDOType_e.TAxisSpeed: sb.Append("AS"); break;
-					case PDOType_e.TAxisTorque: sb.Append("AT"); break;
-					case PDOType_e.TAxisDigitIn: sb.Append("DI"); break;
-					case PDOType_e.TAxisAnalogIn: sb.Append("AI"); break;
-					case PDOType_e.TAxisVelocityM: sb.Append("AVm"); break;
-					case PDOType_e.TAxisVelocityI: sb.Append("AVi"); break;
-					case PDOType_e.TAxisVelocityU: sb.Append("AVu"); break;
-					case PDOType_e.TAxisDesiredPos: sb.Append("ADP"); break;
-					case PDOType_e.TAxisSetPoint: sb.Append("ASP"); break;
-					case PDOType_e.TAxisCurrentM: sb.Append("ACM"); break;
-					case PDOType_e.TAxisFollowingE: sb.Append("AFE"); break;
-					case PDOType_e.TAxisCams: sb.Append("AC"); break;
-					case PDOType_e.TAxisTPValue: sb.Append("TPS"); break;
-					case PDOType_e.TAxisTP11Value: sb.Append("TP11"); break;
-					case PDOType_e.TAxisTP12Value: sb.Append("TP12"); break;
-					case PDOType_e.TAxisTP21Value: sb.Append("TP21"); break;
-					case PDOType_e.TAxisTP22Value: sb.Append("TP22"); break;
-					case PDOType_e.TControlWord: sb.Append("CW"); break;
-					case PDOType_e.TTransitionParameter: sb.Append("TP"); break;
-					case PDOType_e.TTargetSpeed: sb.Append("TS"); break;
-					case PDOType_e.TTargetTorque: sb.Append("TT"); break;
-					case PDOType_e.TDigitalOut: sb.Append("DO"); break;
-					case PDOType_e.TAnalogOut: sb.Append("AO"); break;
-					case PDOType_e.TTargetVelocityM: sb.Append("TVm"); break;
-					case PDOType_e.TTargetVelocityI: sb.Append("TVi"); break;
-					case PDOType_e.TTargetVelocityU: sb.Append("TVu"); break;
-					case PDOType_e.TTargetPosition: sb.Append("TDP"); break;
-					case PDOType_e.TSetPosition: sb.Append("TSP"); break;
-					case PDOType_e.TTargetCurrentM: sb.Append("TCM"); break;
-					case PDOType_e.TTargetCurrentI: sb.Append("TCM"); break;
-					case PDOType_e.TTargetCurrentU: sb.Append("TCM"); break;
-					case PDOType_e.TU_SL_Threshold: sb.Append("TUSL"); break;
-					case PDOType_e.TL_SL_Threshold: sb.Append("TLSL"); break;
-					case PDOType_e.TPFValue: sb.Append("TPF"); break;
+					case PDOType_e.PaddingParam: sb.Append("p"); break;
+					case PDOType_e.PtrToTelegram: sb.Append("ptr"); break;
+					case PDOType_e.StatusWord: sb.Append("SW"); break;
+					case PDOType_e.ActualPosition: sb.Append("AP"); break;
+					case PDOType_e.ActualSpeed: sb.Append("AS"); break;
+					case PDOType_e.ActualTorque: sb.Append("AT"); break;
+					case PDOType_e.DigitalInputs: sb.Append("DI"); break;
+					case PDOType_e.AnalogueInputs: sb.Append("AI"); break;
+					case PDOType_e.ActualVRMapped: sb.Append("AVm"); break;
+					case PDOType_e.ActualVRint: sb.Append("AVi"); break;
+					case PDOType_e.ActualVRuint: sb.Append("AVu"); break;
+					case PDOType_e.ActualDriveParam: sb.Append("ADP"); break;
+					case PDOType_e.ActualSlaveParam: sb.Append("ASP"); break;
+					case PDOType_e.ActualControlMode: sb.Append("ACM"); break;
+					case PDOType_e.ActualFE: sb.Append("AFE"); break;
+					case PDOType_e.ActualCurrent: sb.Append("AC"); break;
+					case PDOType_e.TouchProbeStatus: sb.Append("TPS"); break;
+					case PDOType_e.TouchProbe1Pos1: sb.Append("TP11"); break;
+					case PDOType_e.TouchProbe1Pos2: sb.Append("TP12"); break;
+					case PDOType_e.TouchProbe2Pos1: sb.Append("TP21"); break;
+					case PDOType_e.TouchProbe2Pos2: sb.Append("TP22"); break;
+					case PDOType_e.ControlWord: sb.Append("CW"); break;
+					case PDOType_e.TargetPosition: sb.Append("TP"); break;
+					case PDOType_e.TargetSpeed: sb.Append("TS"); break;
+					case PDOType_e.TargetTorque: sb.Append("TT"); break;
+					case PDOType_e.DigitalOutputs: sb.Append("DO"); break;
+					case PDOType_e.AnalogueOutputs: sb.Append("AO"); break;
+					case PDOType_e.TargetVRMapped: sb.Append("TVm"); break;
+					case PDOType_e.TargetVRint: sb.Append("TVi"); break;
+					case PDOType_e.TargetVRuint: sb.Append("TVu"); break;
+					case PDOType_e.TargetDriveParam: sb.Append("TDP"); break;
+					case PDOType_e.TargetSlaveParam: sb.Append("TSP"); break;
+					case PDOType_e.TargetControlMode: sb.Append("TCM"); break;
+					case PDOType_e.TargetMaxTorque: sb.Append("TCM"); break;
+					case PDOType_e.TargetMaxCurrent: sb.Append("TCM"); break;
+					case PDOType_e.TargetUpperSpeedLimit: sb.Append("TUSL"); break;
+					case PDOType_e.TargetLowerSpeedLimit: sb.Append("TLSL"); break;
+					case PDOType_e.TouchProbeFunction: sb.Append("TPF"); break;
 
 					// An unlisted type still gets a "?" code, so the number of codes always equals
 					// the number of entries.

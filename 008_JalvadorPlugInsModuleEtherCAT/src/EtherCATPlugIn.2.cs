@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
@@ -88,9 +88,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         private void OnControllerConnectionStateChanged( object sender, ConnectionStateChangeArgs e )
         {
             IController controller = MPSingletons.Controller;
-            // Enum ordering is used: states at or above Connected count as connected. Only changes
+            // Enum ordering is used: states at or above DirectMode (the first connected state) count as connected. Only changes
             // that cross that boundary act; moves between connected states are ignored.
-            if( e.NewState < ControllerConnectionState.Connected && e.OldState >= ControllerConnectionState.Connected )
+            if( e.NewState < ConnectionState.DirectMode && e.OldState >= ConnectionState.DirectMode )
             {
                 //we just disconnected from the controller
                 EtherCATStaticData.SaveCachedData();
@@ -98,7 +98,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 // session that just ended.
                 EtherCATStaticData.Reset();
             }
-            else if(e.NewState >= ControllerConnectionState.Connected && e.OldState < ControllerConnectionState.Connected)
+            else if(e.NewState >= ConnectionState.DirectMode && e.OldState < ConnectionState.DirectMode)
             {
                 //we just connected to the controller...determine whether or not the controller supports ECAT
                 IsSupported = controller.TokenTable.HasToken<TokenNormal_t>("ETHERCAT");

@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Jalvador.SharedLibrary;
-using Jalvador.CommunicationsLibrary.CO;
-using Jalvador.CommunicationsLibrary.CO.Objects;
+using static Jalvador.CommunicationsLibrary.CO;
 using System.ComponentModel;
 using System.Windows;
 using Jalvador.SharedLibrary.XSD;
-using Jalvador.SharedLibrary.MPC;
-using Jalvador.PlugIns.Auxiliary;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
-using Sid.TaskDialog;
 using System.Windows.Controls;
 using System.Security.Cryptography;
 using System.Diagnostics;
@@ -144,10 +140,10 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 return false;
             }
 
-            bool success = dataType == Jalvador.CommunicationsLibrary.CO.DataType.STRING ? 
+            bool success = dataType == Jalvador.CommunicationsLibrary.CO.DataType.String ? 
                 (address.axisIndex >= 0 
-                    ? CO.ExecuteCANOpenReadAxis(commandQueue, address.axisIndex, index, subIndex, Jalvador.CommunicationsLibrary.CO.DataType.S64, out receivedValue, context) 
-                    : CO.ExecuteCANOpenRead(commandQueue, address.slotIndex, address.deviceAddress, index, subIndex, Jalvador.CommunicationsLibrary.CO.DataType.S64, out receivedValue, context))
+                    ? CO.ExecuteCANOpenReadAxis(commandQueue, address.axisIndex, index, subIndex, Jalvador.CommunicationsLibrary.CO.DataType.Int64, out receivedValue, context) 
+                    : CO.ExecuteCANOpenRead(commandQueue, address.slotIndex, address.deviceAddress, index, subIndex, Jalvador.CommunicationsLibrary.CO.DataType.Int64, out receivedValue, context))
                 : (address.axisIndex >= 0 
                     ? CO.ExecuteCANOpenReadAxis(commandQueue, address.axisIndex, index, subIndex, dataType, out receivedValue, context)
                     : CO.ExecuteCANOpenRead(commandQueue, address.slotIndex, address.deviceAddress, index, subIndex, dataType, out receivedValue, context));

@@ -4,7 +4,7 @@ using System.Text;
 using System.Windows.Data;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Tuple_State_Image = System.Tuple<string, System.Windows.Media.SolidColorBrush>;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
@@ -72,13 +72,13 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         {
             // Null, or a state with no map entry, falls back to State_Invalid, so this never
             // throws while that key is present.
-            return s_ValuesMap[(state.HasValue && s_ValuesMap.ContainsKey(state.Value)) ? state.Value : State_t.State_Invalid].Item1;
+            return s_ValuesMap[(state.HasValue && s_ValuesMap.ContainsKey(state.Value)) ? state.Value : State_t.Unknown].Item1;
         }
         #endregion To String
         #region To Brush
         public static Brush StateToBrush(State_t? state)
         {
-            return s_ValuesMap[(state.HasValue && s_ValuesMap.ContainsKey(state.Value)) ? state.Value : State_t.State_Invalid].Item2;
+            return s_ValuesMap[(state.HasValue && s_ValuesMap.ContainsKey(state.Value)) ? state.Value : State_t.Unknown].Item2;
         }
         #endregion To Brush
         #endregion Public Members
@@ -97,12 +97,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         private static void InitValuesMap()
         {
             // Fallback entry; the lookups in StateToString and StateToBrush depend on it.
-            s_ValuesMap[State_t.State_Invalid] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrUnknown, Brushes.LightGray);
-            s_ValuesMap[State_t.State_Bootstrap] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrBootstrap, Brushes.Aqua);
-            s_ValuesMap[State_t.State_Init] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrInit, Brushes.OrangeRed);
-            s_ValuesMap[State_t.State_Preoperational] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrPreOperational, Brushes.Orange);
-            s_ValuesMap[State_t.State_Safeoperational] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrSafeOperational, Brushes.Gold);
-            s_ValuesMap[State_t.State_Operational] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrOperational, Brushes.LightGreen);
+            s_ValuesMap[State_t.Unknown] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrUnknown, Brushes.LightGray);
+            s_ValuesMap[State_t.Bootstrap] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrBootstrap, Brushes.Aqua);
+            s_ValuesMap[State_t.Init] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrInit, Brushes.OrangeRed);
+            s_ValuesMap[State_t.PreOperational] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrPreOperational, Brushes.Orange);
+            s_ValuesMap[State_t.SafeOperational] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrSafeOperational, Brushes.Gold);
+            s_ValuesMap[State_t.Operational] = new Tuple_State_Image(Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrOperational, Brushes.LightGreen);
         }
         #endregion Initialize
         #endregion Private Members

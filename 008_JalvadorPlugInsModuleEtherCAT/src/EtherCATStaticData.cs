@@ -136,7 +136,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         {
           var newCommandQueue = MPSingletons.CommandQueue;
           var progressIndicator = CancelableOperation.Progress;
-          progressIndicator.LogMessage(Localizable.StrFetchingKnownEtherCATVendors);
+          progressIndicator.LogMessage(Properties.Localizable.StrFetchingKnownEtherCATVendors);
           IEnumerable<NameAndId> vendors;
           using (new SimpleProgressHelper(progressIndicator, useBusyState: true, showPercentageAndTimeLeft: true))
           {
@@ -205,7 +205,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
           var progressIndicator = CancelableOperation.Progress;
           var vendor = vendorAndProducts.Item1;
           var vid = vendor.Id;
-          progressIndicator.LogMessage(string.Format(Localizable.StrFetchingKnownEtherCATProductsFor_0_, vendor.Name));
+          progressIndicator.LogMessage(string.Format(Properties.Localizable.StrFetchingKnownEtherCATProductsFor_0_, vendor.Name));
           IEnumerable<NameAndId> productIdsAndNames;
           using (var sph = new SimpleProgressHelper(progressIndicator, useBusyState: true, showPercentageAndTimeLeft: true))
           {
@@ -277,7 +277,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
           var newCommandQueue = MPSingletons.CommandQueue;
           var progressIndicator = CancelableOperation.Progress;
           var product = productAndProfiles.Item1;
-          progressIndicator.LogMessage(string.Format(Localizable.StrFetchingKnownEtherCATProfilesFor_0_, product.Name));
+          progressIndicator.LogMessage(string.Format(Properties.Localizable.StrFetchingKnownEtherCATProfilesFor_0_, product.Name));
           string[] rawPDOData;
           using (new SimpleProgressHelper(progressIndicator, useBusyState: true, showPercentageAndTimeLeft: true))
           {

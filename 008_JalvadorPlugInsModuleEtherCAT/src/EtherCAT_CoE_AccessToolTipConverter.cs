@@ -34,24 +34,24 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 				var Sb = new StringBuilder();
 				// The "readable" heading appears only when at least one readable state bit is set,
 				// with each state listed under it.
-				if ((access & Access.READABLE_ALL) != 0)
+				if ((access & Access.R_All) != 0)
 				{
 					Sb.AppendLine(Properties.Localizable.StrReadableIn);
-					if (access.HasFlag(Access.READABLE_PreOp)) Sb.AppendLine(Properties.Localizable.StrPreOperationalState);
-					if (access.HasFlag(Access.READABLE_SafeOp)) Sb.AppendLine(Properties.Localizable.StrSafeOperationalState);
-					if (access.HasFlag(Access.READABLE_Op)) Sb.AppendLine(Properties.Localizable.StrOperationalState);
+					if (access.HasFlag(Access.R_PreOp)) Sb.AppendLine(Properties.Localizable.StrPreOperationalState);
+					if (access.HasFlag(Access.R_SafeOp)) Sb.AppendLine(Properties.Localizable.StrSafeOperationalState);
+					if (access.HasFlag(Access.R_Op)) Sb.AppendLine(Properties.Localizable.StrOperationalState);
 				}
-				if ((access & Access.WRITABLE_ALL) != 0)
+				if ((access & Access.W_All) != 0)
 				{
 					Sb.AppendLine(Properties.Localizable.StrWritableIn);
-					if (access.HasFlag(Access.WRITABLE_PreOp)) Sb.AppendLine(Properties.Localizable.StrPreOperationalState);
-					if (access.HasFlag(Access.WRITABLE_SafeOp)) Sb.AppendLine(Properties.Localizable.StrSafeOperationalState);
-					if (access.HasFlag(Access.WRITABLE_Op)) Sb.AppendLine(Properties.Localizable.StrOperationalState);
+					if (access.HasFlag(Access.W_PreOp)) Sb.AppendLine(Properties.Localizable.StrPreOperationalState);
+					if (access.HasFlag(Access.W_SafeOp)) Sb.AppendLine(Properties.Localizable.StrSafeOperationalState);
+					if (access.HasFlag(Access.W_Op)) Sb.AppendLine(Properties.Localizable.StrOperationalState);
 				}
-				if (access.HasFlag(Access.MAPPABLE_RxPDO)) Sb.AppendLine(Properties.Localizable.StrMappableInRxPDOProfile);
-				if (access.HasFlag(Access.BACKUP)) Sb.AppendLine(Properties.Localizable.StrCanBeUsedForBackup);
-				if (access.HasFlag(Access.SETTING)) Sb.AppendLine(Properties.Localizable.StrCanBeUsedForSettings);
-				if (access.HasFlag(Access.MAPPABLE_TxPDO)) Sb.AppendLine(Properties.Localizable.StrMappableInTxPDOProfile);
+				if (access.HasFlag(Access.RxPDO)) Sb.AppendLine(Properties.Localizable.StrMappableInRxPDOProfile);
+				if (access.HasFlag(Access.Backup)) Sb.AppendLine(Properties.Localizable.StrCanBeUsedForBackup);
+				if (access.HasFlag(Access.Settings)) Sb.AppendLine(Properties.Localizable.StrCanBeUsedForSettings);
+				if (access.HasFlag(Access.TxPDO)) Sb.AppendLine(Properties.Localizable.StrMappableInTxPDOProfile);
 
 				// TrimEnd drops the trailing newline left by the final AppendLine.
 				return Sb.ToString().TrimEnd();

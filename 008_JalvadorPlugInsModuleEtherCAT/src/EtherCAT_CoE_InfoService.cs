@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using static Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
@@ -320,18 +320,18 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         {
             switch (dataType)
             {
-                case CommunicationsLibrary.CO.DataType.DT_BOOL: return paramDataType_t.boolean;
-                case CommunicationsLibrary.CO.DataType.DT_INT8: return paramDataType_t.int8;
-                case CommunicationsLibrary.CO.DataType.DT_UINT8: return paramDataType_t.uint8;
-                case CommunicationsLibrary.CO.DataType.DT_INT16: return paramDataType_t.int16;
-                case CommunicationsLibrary.CO.DataType.DT_UINT16: return paramDataType_t.uint16;
-                case CommunicationsLibrary.CO.DataType.DT_INT32: return paramDataType_t.int32;
-                case CommunicationsLibrary.CO.DataType.DT_UINT32: return paramDataType_t.uint32;
-                case CommunicationsLibrary.CO.DataType.DT_INT64: return paramDataType_t.int64;
-                case CommunicationsLibrary.CO.DataType.DT_UINT64: return paramDataType_t.uint64;
-                case CommunicationsLibrary.CO.DataType.DT_REAL: return paramDataType_t.real;
-                case CommunicationsLibrary.CO.DataType.DT_LREAL: return paramDataType_t.lreal;
-                case CommunicationsLibrary.CO.DataType.DT_STRING: return paramDataType_t.@string;
+                case CommunicationsLibrary.CO.DataType.Bool: return paramDataType_t.@bool;
+                case CommunicationsLibrary.CO.DataType.Int8: return paramDataType_t.@sbyte;
+                case CommunicationsLibrary.CO.DataType.Uint8: return paramDataType_t.@byte;
+                case CommunicationsLibrary.CO.DataType.Int16: return paramDataType_t.@short;
+                case CommunicationsLibrary.CO.DataType.Uint16: return paramDataType_t.@ushort;
+                case CommunicationsLibrary.CO.DataType.Int32: return paramDataType_t.@int;
+                case CommunicationsLibrary.CO.DataType.Uint32: return paramDataType_t.@uint;
+                case CommunicationsLibrary.CO.DataType.Int64: return paramDataType_t.@long;
+                case CommunicationsLibrary.CO.DataType.Uint64: return paramDataType_t.@ulong;
+                case CommunicationsLibrary.CO.DataType.Real32: return paramDataType_t.@float;
+                case CommunicationsLibrary.CO.DataType.Real64: return paramDataType_t.@double;
+                case CommunicationsLibrary.CO.DataType.String: return paramDataType_t.@string;
             }
             return (paramDataType_t)(-1);
         }
@@ -339,21 +339,21 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         {
             switch (dataType)
             {
-                case paramDataType_t.boolean: return CommunicationsLibrary.CO.DataType.DT_BOOL;
-                case paramDataType_t.int8: return CommunicationsLibrary.CO.DataType.DT_INT8;
-                case paramDataType_t.uint8: return CommunicationsLibrary.CO.DataType.DT_UINT8;
-                case paramDataType_t.int16: return CommunicationsLibrary.CO.DataType.DT_INT16;
-                case paramDataType_t.uint16: return CommunicationsLibrary.CO.DataType.DT_UINT16;
-                case paramDataType_t.int32:
-                case paramDataType_t.enumeration:
-                case paramDataType_t.bitfield: return CommunicationsLibrary.CO.DataType.DT_INT32;
-                case paramDataType_t.uint32: return CommunicationsLibrary.CO.DataType.DT_UINT32;
-                case paramDataType_t.int64: return CommunicationsLibrary.CO.DataType.DT_INT64;
-                case paramDataType_t.uint64: return CommunicationsLibrary.CO.DataType.DT_UINT64;
-                case paramDataType_t.real: return CommunicationsLibrary.CO.DataType.DT_REAL;
-                case paramDataType_t.lreal: return CommunicationsLibrary.CO.DataType.DT_LREAL;
+                case paramDataType_t.@bool: return CommunicationsLibrary.CO.DataType.Bool;
+                case paramDataType_t.@sbyte: return CommunicationsLibrary.CO.DataType.Int8;
+                case paramDataType_t.@byte: return CommunicationsLibrary.CO.DataType.Uint8;
+                case paramDataType_t.@short: return CommunicationsLibrary.CO.DataType.Int16;
+                case paramDataType_t.@ushort: return CommunicationsLibrary.CO.DataType.Uint16;
+                case paramDataType_t.@int:
+                case paramDataType_t.enumList:
+                case paramDataType_t.bitfield: return CommunicationsLibrary.CO.DataType.Int32;
+                case paramDataType_t.@uint: return CommunicationsLibrary.CO.DataType.Uint32;
+                case paramDataType_t.@long: return CommunicationsLibrary.CO.DataType.Int64;
+                case paramDataType_t.@ulong: return CommunicationsLibrary.CO.DataType.Uint64;
+                case paramDataType_t.@float: return CommunicationsLibrary.CO.DataType.Real32;
+                case paramDataType_t.@double: return CommunicationsLibrary.CO.DataType.Real64;
                 case paramDataType_t.@string:
-                case paramDataType_t.string_array: return CommunicationsLibrary.CO.DataType.DT_STRING;
+                case paramDataType_t.stringList: return CommunicationsLibrary.CO.DataType.String;
             }
             return (CommunicationsLibrary.CO.DataType)(-1);
         }
@@ -367,9 +367,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             if (objectInfo == null)
                 return null;
             XElement xeObject = new XElement(_keyObjectInfo, new XAttribute(_keyIndex, objectInfo.Index), new XAttribute(_keyObjType, (int)objectInfo.ObjType), new XAttribute(_keyDataType, (int)objectInfo.DataType));
-            if (objectInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.Name))
+            if (objectInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.name))
                 xeObject.Add(new XAttribute(_keyName, objectInfo.Name));
-            if (objectInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.MaxSubIndex))
+            if (objectInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.maxSubIndex))
                 xeObject.Add(new XAttribute(_keyMaxSubIndex, objectInfo.MaxSubIndex));
             return xeObject;
         }
@@ -394,18 +394,18 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 return null;
             ObjectInfo objInfo = new ObjectInfo { Index = (uint)xaIndex, ObjType = (CommunicationsLibrary.ETHERCAT.CoE.ObjType)(int)xaObjType,
                     DataType = (CommunicationsLibrary.CO.DataType)(int)xaDataType,
-                    ValidFields = CommunicationsLibrary.ETHERCAT.CoE.InfoFields.ObjType | CommunicationsLibrary.ETHERCAT.CoE.InfoFields.DataType | CommunicationsLibrary.ETHERCAT.CoE.InfoFields.Index };
+                    ValidFields = CommunicationsLibrary.ETHERCAT.CoE.InfoFields.objType | CommunicationsLibrary.ETHERCAT.CoE.InfoFields.dataType | CommunicationsLibrary.ETHERCAT.CoE.InfoFields.index };
             XAttribute xaName = xeObjectInfo.Attribute(_keyName);
             if (xaName != null)
             {
                 objInfo.Name = (string)xaName;
-                objInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.Name;
+                objInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.name;
             }
             XAttribute xaMaxSubIndex = xeObjectInfo.Attribute(_keyMaxSubIndex);
             if (xaMaxSubIndex != null)
             {
                 objInfo.MaxSubIndex = (uint)xaMaxSubIndex;
-                objInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.MaxSubIndex;
+                objInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.maxSubIndex;
             }
 
             return objInfo;
@@ -420,13 +420,13 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             if (entryInfo == null)
                 return null;
             XElement xeEntry = new XElement(_keyEntryInfo, new XAttribute(_keyIndex, entryInfo.Index), new XAttribute(_keySubIndex, entryInfo.SubIndex), new XAttribute(_keyDataType, (int)entryInfo.DataType));
-            if (entryInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.Data))
+            if (entryInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.data))
                 xeEntry.Add(new XAttribute(_keyData, entryInfo.Data));
-            if (entryInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.Access))
+            if (entryInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.access))
                 xeEntry.Add(new XAttribute(_keyAccess, (uint)entryInfo.Access));
-            if (entryInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.BitLength))
+            if (entryInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.bitLength))
                 xeEntry.Add(new XAttribute(_keyBitLength, entryInfo.BitLength));
-            if (entryInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.ValueInfo))
+            if (entryInfo.ValidFields.HasFlag(CommunicationsLibrary.ETHERCAT.CoE.InfoFields.valueInfo))
                 xeEntry.Add(new XAttribute(_keyValueInfo, (uint)entryInfo.ValueInfo));
             return xeEntry;
         }
@@ -451,30 +451,30 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 return null;
             EntryInfo entryInfo = new EntryInfo { Index = (uint)xaIndex, SubIndex = (uint)xaSubIndex,
                 DataType = (CommunicationsLibrary.CO.DataType)(int)xaDataType,
-                ValidFields = CommunicationsLibrary.ETHERCAT.CoE.InfoFields.Index | CommunicationsLibrary.ETHERCAT.CoE.InfoFields.SubIndex | CommunicationsLibrary.ETHERCAT.CoE.InfoFields.DataType };
+                ValidFields = CommunicationsLibrary.ETHERCAT.CoE.InfoFields.index | CommunicationsLibrary.ETHERCAT.CoE.InfoFields.subIndex | CommunicationsLibrary.ETHERCAT.CoE.InfoFields.dataType };
             XAttribute xaData = xeEntryInfo.Attribute(_keyData);
             if (xaData != null)
             {
                 entryInfo.Data = (string)xaData;
-                entryInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.Data;
+                entryInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.data;
             }
             XAttribute xaAccess = xeEntryInfo.Attribute(_keyAccess);
             if (xaAccess != null)
             {
                 entryInfo.Access = (CommunicationsLibrary.ETHERCAT.CoE.Access)(uint)xaAccess;
-                entryInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.Access;
+                entryInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.access;
             }
             XAttribute xaBitLength = xeEntryInfo.Attribute(_keyBitLength);
             if (xaBitLength != null)
             {
                 entryInfo.BitLength = (uint)xaBitLength;
-                entryInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.BitLength;
+                entryInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.bitLength;
             }
             XAttribute xaValueInfo = xeEntryInfo.Attribute(_keyValueInfo);
             if (xaValueInfo != null)
             {
                 entryInfo.ValueInfo = (CommunicationsLibrary.ETHERCAT.CoE.ValueInfo)(uint)xaValueInfo;
-                entryInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.ValueInfo;
+                entryInfo.ValidFields |= CommunicationsLibrary.ETHERCAT.CoE.InfoFields.valueInfo;
             }
             return entryInfo;
         }

@@ -6,7 +6,7 @@ using System.Windows;
 using System.ComponentModel;
 
 using Jalvador.SharedLibrary;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
 {
@@ -504,7 +504,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
 			// The name and the array indexers are both taken from the context's parsing. A
 			// parameter that cannot be parsed as an array is never a device parameter.
-			if (!context.ParseParameterArrayIndexers(parameter, ref name, ref indexers))
+			if (!context.ParseParameterArrayIndexers(parameter, out name, out indexers))
 			{
 				return (false);
 			}

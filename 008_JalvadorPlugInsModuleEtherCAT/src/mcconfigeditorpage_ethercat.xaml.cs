@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Collections.Generic;
 using Jalvador.SharedLibrary;
+using Sid.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
 using System.Xml.Linq;
 
@@ -361,15 +362,15 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 if ( _context.Controller.StaticData.CommsBus == null || _context.Controller.StaticData.CommsBus.CommsSlots <= 0)
                 {
                     // that's rather unfortunate, isn't it?
-                    MPMessageBox.Show( MPMessageBox.Outlook.Stop, _context.Controller.MainWindow.Window, 
+                    MPMessageBox.Show( MPMessageBox.Outlook.Error, _context.Controller.MainWindow.Window, 
                         Properties.Localizable.StrNoSlotsDetected, Properties.Localizable.StrControllerDoesNotSupportAnySlots,
-                        MPMessageBox.DefaultButtons.Ok, MPMessageBox.DialogResults.Cmd1);
+                        TaskDialogButton.OK, TaskDialogResult.OK);
                     return false;
                 }
                 // Any answer other than Cmd1 cancels the add.
-                if ( MPMessageBox.Show( MPMessageBox.Outlook.Configuration, _context.Controller.MainWindow.Window, 
+                if ( MPMessageBox.Show( MPMessageBox.Outlook.Question, _context.Controller.MainWindow.Window, 
                     Properties.Localizable.StrNoEtherCATSlotsDetected, Properties.Localizable.StrPromptNoEtherCatModules,
-                    MPMessageBox.DefaultButtons.Yes_No, MPMessageBox.DialogResults.Cmd1) != MPMessageBox.DialogResults.Cmd1)
+                    TaskDialogButton.Yes | TaskDialogButton.No, TaskDialogResult.Yes) != TaskDialogResult.Yes)
                     return false;
                 addDevice = false;
             }
@@ -412,7 +413,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
             if ( availableAxes.Count == 0)
             {
-                MPMessageBox.Show( MPMessageBox.Outlook.Stop, _context.Controller.MainWindow.Window, 
+                MPMessageBox.Show( MPMessageBox.Outlook.Error, _context.Controller.MainWindow.Window, 
                     Properties.Localizable.StrNoAssignableAxes, Properties.Localizable.StrNoAxesAvailable);
                 return false;
             }

@@ -7,6 +7,8 @@ namespace Jalvador.SharedLibrary
         IDocumentControl Content { get; set; }
         object DataContext { get; set; }
         bool CanClose { get; set; }
+        /// <summary>The document is shown locked (read only).</summary>
+        bool IsLocked { get; set; }
         void Install();
         void Activate();
         void Close();

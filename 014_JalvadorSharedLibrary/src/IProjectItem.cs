@@ -53,6 +53,10 @@ namespace Jalvador.SharedLibrary
         void SaveContentTo(string path);
         void OnDelete();
         /// <summary>
+        /// Called once the user has added the item to the project (created or imported).
+        /// </summary>
+        void OnAddedByUser();
+        /// <summary>
         /// Checksum over the item's content, used to compare it with another copy.
         /// </summary>
         byte[] GetCRC();

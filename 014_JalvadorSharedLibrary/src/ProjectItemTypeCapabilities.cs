@@ -30,6 +30,10 @@ namespace Jalvador.SharedLibrary
         /// <summary>Items of the type have a layout.</summary>
         HasLayout = 2048,
         /// <summary>Items of the type have a copy on the controller.</summary>
-        HasRemote = 4096
+        HasRemote = 4096,
+        DebugOnController = 8192,
+        HasSubItems = 16384,
+        InTreeOfPrograms = 32768,
+        UploadDownload = 65536
     }
 }
