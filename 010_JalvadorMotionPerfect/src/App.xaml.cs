@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Threading;
-using Jalvador.MC.Editor;
-using Jalvador.Motion.Controls;
 using Jalvador.SharedLibrary;
 using Jalvador.MotionPerfect.Editor;
 using Jalvador.MotionPerfect.LocalResources;

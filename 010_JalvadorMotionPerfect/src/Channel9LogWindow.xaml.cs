@@ -14,7 +14,7 @@ namespace Jalvador.MotionPerfect
     {
         #region Factory
 
-        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.DockableBottom);
+        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Bottom);
         private static ToolFactory<Channel9LogWindow> _factory = new ToolFactory<Channel9LogWindow>(_defaultPosition);
 
         public static ToolFactory<Channel9LogWindow> Factory

@@ -18,7 +18,7 @@ namespace Jalvador.MotionPerfect
         /// The factory is parameterised by channel number, so each channel gets its own tool and
         /// reference name.
         /// </summary>
-        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.DockableRight);
+        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Right);
         private static ToolFactoryWithParam<ChannelSnifferWindow, int> _factory = new ToolFactoryWithParam<ChannelSnifferWindow, int>(_defaultPosition);
 
         public static ToolFactoryWithParam<ChannelSnifferWindow, int> Factory
@@ -60,7 +60,7 @@ namespace Jalvador.MotionPerfect
         private void ChannelMonitor(object sender, JalvadorEventArgs e)
         {
             // Incoming traffic is prefixed with ◄ and outgoing with ►.
-            __Log.AsyncAppendMessage((e.eventDirection == ChannelDirection_t.IN ? "◄" : "►") + e.eventString);
+            __Log.AsyncAppendMessage((e.eventDirection == ChannelDirection_t.ControllerToPc ? "◄" : "►") + e.eventString);
         }
         
         private class MyTool : Tool<ChannelSnifferWindow>
@@ -115,16 +115,16 @@ namespace Jalvador.MotionPerfect
             /// </summary>
             private static readonly JalvadorEventArgs.JalvadorEventType_t[] s_map =
             {
-                JalvadorEventArgs.JalvadorEventType_t.CHANNEL_0,
+                JalvadorEventArgs.JalvadorEventType_t.monitorChannel0,
                 JalvadorEventArgs.JalvadorEventType_t.NONE,
                 JalvadorEventArgs.JalvadorEventType_t.NONE,
                 JalvadorEventArgs.JalvadorEventType_t.NONE,
                 JalvadorEventArgs.JalvadorEventType_t.NONE,
-                JalvadorEventArgs.JalvadorEventType_t.CHANEVENT_5,
-                JalvadorEventArgs.JalvadorEventType_t.CHANEVENT_6,
-                JalvadorEventArgs.JalvadorEventType_t.CHANEVENT_7,
-                JalvadorEventArgs.JalvadorEventType_t.CHANEVENT_8,
-                JalvadorEventArgs.JalvadorEventType_t.CHANEVENT_9,
+                JalvadorEventArgs.JalvadorEventType_t.monitorChannel5,
+                JalvadorEventArgs.JalvadorEventType_t.monitorChannel6,
+                JalvadorEventArgs.JalvadorEventType_t.monitorChannel7,
+                JalvadorEventArgs.JalvadorEventType_t.monitorChannel8,
+                JalvadorEventArgs.JalvadorEventType_t.monitorChannel9,
             };
         }
 

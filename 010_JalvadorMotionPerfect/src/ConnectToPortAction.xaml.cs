@@ -78,7 +78,7 @@ namespace Jalvador.MotionPerfect
         {
             var taskDlg = new Sid::TaskDialog();
 
-            MPMessageBox.SetOutlook(taskDlg, MPMessageBox.Outlook.JalvadorBlue);
+            MPMessageBox.SetOutlook(taskDlg, MPMessageBox.Outlook.Question);
 
             taskDlg.Header = StringTable.StrConnectToController;
             taskDlg.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(MainWindow.Instance).Handle;

@@ -5,10 +5,10 @@ using System.Text;
 using Jalvador.SharedLibrary;
 using System.Text.RegularExpressions;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ProgramProtocol;
+using static Jalvador.CommunicationsLibrary.ProgramProtocol;
 using System.IO.Ports;
 using System.Threading;
-using Jalvador.CommunicationsLibrary.PROJECT_ENCRYPTION;
+using static Jalvador.CommunicationsLibrary.PROJECT_ENCRYPTION;
 
 namespace Jalvador.MotionPerfect
 {
@@ -263,7 +263,7 @@ namespace Jalvador.MotionPerfect
 						// Any storage value other than sd, ignoring case, is treated as RAM; the
 						// regex allows only sd and ram.
 						ProgramStorage_t storage = "SD".Equals(gr["storage"].Value, StringComparison.InvariantCultureIgnoreCase) ?
-							ProgramStorage_t.SD : ProgramStorage_t.RAM;
+							ProgramStorage_t.sdcardStorage : ProgramStorage_t.internalStorage;
 
 						string stateValue = gr["state"].Value;
 						ControllerFileStateEventArgs.State state = ControllerFileStateEventArgs.State.Unknown;
@@ -351,7 +351,7 @@ namespace Jalvador.MotionPerfect
 
         public Connection()
         { 
-            ProgramTransferMode = ProgramProtocol.ProgramTransferType_t.PING_PONG_PROTOCOL;
+            ProgramTransferMode = ProgramProtocol.ProgramTransferType_t.fast;
 			Events = new CommEvents();
         }
 
@@ -404,7 +404,7 @@ namespace Jalvador.MotionPerfect
                                 string.Format(LocalResources.StringTable.StrFormatConnAttempt_X, i + 1));
                         }
 
-                        if (_comm.Open(CommunicationsCapability_t.CC_SERVER, context))
+                        if (_comm.Open(CommunicationsCapability_t.mpe, context))
                         {
                             break;
                         }
@@ -434,7 +434,7 @@ namespace Jalvador.MotionPerfect
                     // Connect can always start again.
                     if (IsConnected)
                     {
-                        _comm.Close(CommunicationsCapability_t.CC_ALL);
+                        _comm.Close(CommunicationsCapability_t.all);
                         _comm.cancel = true;
                     }
                 }
@@ -455,7 +455,7 @@ namespace Jalvador.MotionPerfect
             get
             {
                 CommunicationsPort cp = _comm;
-                return cp != null ? cp.IsOpen(CommunicationsCapability_t.CC_ALL) : false;
+                return cp != null ? cp.IsOpen(CommunicationsCapability_t.all) : false;
             } 
         }
 
@@ -464,7 +464,7 @@ namespace Jalvador.MotionPerfect
             get
             {
                 CommunicationsPort cp = _comm;
-                return cp != null ? cp.GetChannelMode() != ChannelMode_t.NORMAL_CHANNEL : false;
+                return cp != null ? cp.GetChannelMode() != ChannelMode_t.off : false;
             }
         }
 
@@ -498,7 +498,7 @@ namespace Jalvador.MotionPerfect
                 context.PollTimeoutMilliSeconds = 250;
                 
                 // clear up all communications buffers
-                while (!context.IsExpired && _comm.Read(Channel_t.PC_COMMAND, out dummy, context) && dummy.Length > 0) { };
+                while (!context.IsExpired && _comm.Read(Channel_t.channel0, out dummy, context) && dummy.Length > 0) { };
                 return context.IsExpired;
             }
         }
@@ -519,7 +519,7 @@ namespace Jalvador.MotionPerfect
                 }
 
                 context.InitTimeout(500);
-                if(!_comm.Write(Channel_t.PC_COMMAND, command, context))
+                if(!_comm.Write(Channel_t.channel0, command, context))
                 {
                     throw new ApplicationException(LocalResources.StringTable.ErrSendCmdString + command);
                 }
@@ -533,7 +533,7 @@ namespace Jalvador.MotionPerfect
                 while(!context.Cancel && Environment.TickCount < tickEnd)
                 {
                     context.InitTimeout(500);
-                    if (!_comm.Read(CommunicationsLibrary.Channel_t.PC_COMMAND, ref buf, out read, context))
+                    if (!_comm.Read(CommunicationsLibrary.Channel_t.channel0, ref buf, out read, context))
                     {
                         throw new ApplicationException(LocalResources.StringTable.ErrReceiveCmdResponseTimeout);
                     }
@@ -590,7 +590,7 @@ namespace Jalvador.MotionPerfect
             {
                 if (IsConnected )
                 {
-                    ChannelMode_t mode = enable ? ChannelMode_t.CHANNEL_MODE : ChannelMode_t.NORMAL_CHANNEL;
+                    ChannelMode_t mode = enable ? ChannelMode_t.on : ChannelMode_t.off;
                     if (internalOnly)
                     {
                         _comm.SetInternalChannelMode(mode);
@@ -705,7 +705,7 @@ namespace Jalvador.MotionPerfect
             }
         }
 
-        public bool ProgramComparePcAndController(IEnumerable<ProgramEntry> programList, ICommunicationsContext context)
+        public bool ProgramComparePcAndController(IEnumerable<ProgramProtocol.ProgramEntry> programList, ICommunicationsContext context)
         {
             lock(_commLock)
             {
@@ -713,7 +713,7 @@ namespace Jalvador.MotionPerfect
             }
         }
 
-        internal bool TransferProgramToController(IEnumerable<ProgramEntry> programList, KeyType_t keyType, string key, ICommunicationsContext context)
+        internal bool TransferProgramToController(IEnumerable<ProgramProtocol.ProgramEntry> programList, KeyType_t keyType, string key, ICommunicationsContext context)
         {
             lock(_commLock)
             {
@@ -721,7 +721,7 @@ namespace Jalvador.MotionPerfect
             }
         }
         
-        internal bool TransferProgramFromController(IEnumerable<ProgramEntry> programList, ICommunicationsContext context)
+        internal bool TransferProgramFromController(IEnumerable<ProgramProtocol.ProgramEntry> programList, ICommunicationsContext context)
         {
             lock (_commLock)
             {
@@ -744,9 +744,9 @@ namespace Jalvador.MotionPerfect
         {
             switch (state)
             {
-                case Jalvador.SharedLibrary.ConnectionState.Direct: return LocalResources.StringTable.ttDirectMode;
-                case Jalvador.SharedLibrary.ConnectionState.Tool: return LocalResources.StringTable.ttToolMode;
-                case Jalvador.SharedLibrary.ConnectionState.Sync: return LocalResources.StringTable.ttSyncMode;
+                case Jalvador.SharedLibrary.ConnectionState.DirectMode: return LocalResources.StringTable.ttDirectMode;
+                case Jalvador.SharedLibrary.ConnectionState.ToolMode: return LocalResources.StringTable.ttToolMode;
+                case Jalvador.SharedLibrary.ConnectionState.SyncMode: return LocalResources.StringTable.ttSyncMode;
                 case Jalvador.SharedLibrary.ConnectionState.Disconnected: return LocalResources.StringTable.ttDisconnected;
                 default: return null;
             }

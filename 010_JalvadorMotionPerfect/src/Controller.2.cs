@@ -262,24 +262,24 @@ namespace Jalvador.MotionPerfect
 				List<IOSPACE.Bank> outBanks = new List<IOSPACE.Bank>();
 				// Channels 0 to 7 are built-in inputs whose outputs are reserved; the built-in
 				// block then runs up to externalIOCount for both directions.
-				inBanks.Add(new IOSPACE.BuiltInBank(IOSPACE.Direction.RO, true, 0, builtInLineCount));
-				outBanks.Add(new IOSPACE.ReservedBank(IOSPACE.Direction.WO, true, 0, builtInLineCount));
-				inBanks.Add(new IOSPACE.BuiltInBank(IOSPACE.Direction.RO, true, builtInLineCount, externalIOCount - builtInLineCount));
-				outBanks.Add(new IOSPACE.BuiltInBank(IOSPACE.Direction.WO, true, builtInLineCount, externalIOCount - builtInLineCount));
+				inBanks.Add(new IOSPACE.BuiltInBank(IOSPACE.Direction.Input, true, 0, builtInLineCount));
+				outBanks.Add(new IOSPACE.ReservedBank(IOSPACE.Direction.Output, true, 0, builtInLineCount));
+				inBanks.Add(new IOSPACE.BuiltInBank(IOSPACE.Direction.Input, true, builtInLineCount, externalIOCount - builtInLineCount));
+				outBanks.Add(new IOSPACE.BuiltInBank(IOSPACE.Direction.Output, true, builtInLineCount, externalIOCount - builtInLineCount));
 				// Controller lines beyond the static external start are added as an unknown bank,
 				// so real hardware the static data does not describe is still listed.
 				if (realLineCount > externalIOCount)
 				{
-					inBanks.Add(new IOSPACE.UnknownBank(IOSPACE.Direction.RO, true, externalIOCount, realLineCount - externalIOCount));
+					inBanks.Add(new IOSPACE.UnknownBank(IOSPACE.Direction.Input, true, externalIOCount, realLineCount - externalIOCount));
 				}
 				if (realIOCount > externalIOCount)
 				{
-					outBanks.Add(new IOSPACE.UnknownBank(IOSPACE.Direction.WO, true, externalIOCount, realIOCount - externalIOCount));
+					outBanks.Add(new IOSPACE.UnknownBank(IOSPACE.Direction.Output, true, externalIOCount, realIOCount - externalIOCount));
 				}
 				// The virtual banks start where the real lines stop, so with 32 real inputs and
 				// 256 total channels, inputs 32 to 255 are virtual.
-				inBanks.Add(new IOSPACE.VirtualBank(IOSPACE.Direction.RO, true, realLineCount, virtualIOCount - realLineCount));
-				outBanks.Add(new IOSPACE.VirtualBank(IOSPACE.Direction.WO, true, realIOCount, virtualIOCount - realIOCount));
+				inBanks.Add(new IOSPACE.VirtualBank(IOSPACE.Direction.Input, true, realLineCount, virtualIOCount - realLineCount));
+				outBanks.Add(new IOSPACE.VirtualBank(IOSPACE.Direction.Output, true, realIOCount, virtualIOCount - realIOCount));
 				iomap.Populate(inBanks, outBanks, true);
 			}
 
@@ -313,8 +313,8 @@ namespace Jalvador.MotionPerfect
 
 			if (aiomap == null)
 			{
-				IOSPACE.AnalogueInfo builtInPolarityResolution = GetPolarityAndNumBits(analogueConfig == null ? analogueInput_t.PositiveOnly12Bit : analogueConfig.BuiltInInputType);
-				IOSPACE.AnalogueInfo externalPolarityResolution = GetPolarityAndNumBits(analogueConfig == null ? analogueInput_t.PositiveOnly12Bit : analogueConfig.ExternalInputType);
+				IOSPACE.AnalogueInfo builtInPolarityResolution = GetPolarityAndNumBits(analogueConfig == null ? analogueInput_t.Unipolar12Bit : analogueConfig.BuiltInInputType);
+				IOSPACE.AnalogueInfo externalPolarityResolution = GetPolarityAndNumBits(analogueConfig == null ? analogueInput_t.Unipolar12Bit : analogueConfig.ExternalInputType);
 
 				// Create a IOSPACE_MAP the old way (where banks are contiguous)
 				aiomap = new IOSPACE.IOSPACE_MAP();
@@ -325,14 +325,14 @@ namespace Jalvador.MotionPerfect
 				// External analogue inputs take the low channel numbers from 0, and the built-in
 				// inputs sit at the fixed default offset.
 				if (externalAiChans > 0)
-					inBanks.Add(new IOSPACE.UnknownBank(IOSPACE.Direction.RO, false, 0, externalAiChans) { analogueInfo = externalPolarityResolution });
-				inBanks.Add(new IOSPACE.BuiltInBank(IOSPACE.Direction.RO, false, defaultAInOffset, builtInAiChans) { analogueInfo = builtInPolarityResolution });
+					inBanks.Add(new IOSPACE.UnknownBank(IOSPACE.Direction.Input, false, 0, externalAiChans) { analogueInfo = externalPolarityResolution });
+				inBanks.Add(new IOSPACE.BuiltInBank(IOSPACE.Direction.Input, false, defaultAInOffset, builtInAiChans) { analogueInfo = builtInPolarityResolution });
 				if (realAOutCount > 0)
 				{
 					outBanks = new List<IOSPACE.Bank>();
 					// Analogue outputs are given the external input's polarity and resolution,
 					// because no output type is read from the static data.
-					outBanks.Add(new IOSPACE.UnknownBank(IOSPACE.Direction.WO, false, 0, realAOutCount) { analogueInfo = externalPolarityResolution });
+					outBanks.Add(new IOSPACE.UnknownBank(IOSPACE.Direction.Output, false, 0, realAOutCount) { analogueInfo = externalPolarityResolution });
 				}
 				aiomap.Populate(inBanks, outBanks, false);
 			}
@@ -350,16 +350,16 @@ namespace Jalvador.MotionPerfect
 		{
 			switch (analogueInputType)
 			{
-				case analogueInput_t.PositiveOnly10Bit:
+				case analogueInput_t.Unipolar10Bit:
 					return new IOSPACE.AnalogueInfo(10, false, 0);
-				case analogueInput_t.PositiveOnly12Bit:
+				case analogueInput_t.Unipolar12Bit:
 					return new IOSPACE.AnalogueInfo(12, false, 0);
 				case analogueInput_t.PositiveOnlyStepper12Bit:
 					// The stepper types use _defaultInternalIOCount as their bit count.
 					return new IOSPACE.AnalogueInfo(_defaultInternalIOCount, false, 0);
-				case analogueInput_t.PositiveAndNegative10Bit:
+				case analogueInput_t.Bipolar10Bit:
 					return new IOSPACE.AnalogueInfo(10, true, 0);
-				case analogueInput_t.PositiveAndNegative12Bit:
+				case analogueInput_t.Bipolar12Bit:
 					return new IOSPACE.AnalogueInfo(12, true, 0);
 				case analogueInput_t.PositiveAndNegativeStepper12Bit:
 					return new IOSPACE.AnalogueInfo(_defaultInternalIOCount, true, 0);
@@ -457,7 +457,7 @@ namespace Jalvador.MotionPerfect
 		{
 			// To improve performance, only log ASCII enriched text messages
 			DiagnosticEventsLogger.Instance.AsyncAddEvent(NativeDiagnosticsEvents.IDDiagCommsTransmitReceive,
-				() => String.Format("{0}: {1}", e.eventDirection == ChannelDirection_t.ChannelDirectionTX ? "Tx" : "Rx",
+				() => String.Format("{0}: {1}", e.eventDirection == ChannelDirection_t.PcToController ? "Tx" : "Rx",
 					ASCIIControlCharsConverter.Convert(e.eventString)));
 		}
 
@@ -515,7 +515,7 @@ namespace Jalvador.MotionPerfect
 			ControllerFileStateEventArgs.State fileState = e.FileState;
 			ProgramStorage_t fileStorage = e.FileStorage;
 			string fileName = e.FileName;
-			if (fileStorage == ProgramStorage_t.Flash) 
+			if (fileStorage == ProgramStorage_t.internalStorage) 
 			{
 				// Flash files count only when their path matches _mcFilesPath, and only the "name"
 				// group is used for the lookup.
@@ -594,12 +594,12 @@ namespace Jalvador.MotionPerfect
 							{
 								ProjectCheckItem pci = new ProjectCheckItem();
 								pci.Build(this, mw.Project);
-								if (pci.ProgChecks.Any(pc => pc.Action != ProjectItemSyncAction.NoAction)) 
+								if (pci.ProgChecks.Any(pc => pc.Action != ProjectItemSyncAction.Ignore)) 
 								{
 									TaskDialog td = new TaskDialog();
 									TaskDialogWindow tdw = td.TaskDialogWindow;
 									tdw.ShowInTaskbar = false;
-									td.SetOutlook(MPMessageBox.Outlook.Question);
+									MPMessageBox.SetOutlook(td, MPMessageBox.Outlook.Question);
 									td.Header = StringTable.StrFilesOnControllerChanged;
 									td.TaskDialogButton = TaskDialogButton.None;
 									var pcia = new ControllerFilesChangedAction(tdw);

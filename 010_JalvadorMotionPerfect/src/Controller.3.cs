@@ -129,7 +129,7 @@ namespace Jalvador.MotionPerfect
 
         // Only an internal to internal copy uses the controller COPY command. Every other
         // combination transfers the local file.
-        var isControllerCopy = targetStorage == ProgramStorage_t.PS_internal && prs.Storage == ProgramStorage_t.PS_internal;
+        var isControllerCopy = targetStorage == ProgramStorage_t.internalStorage && prs.Storage == ProgramStorage_t.internalStorage;
         if (isControllerCopy)
         {
           CancelableOperation.Progress.LogMessage(string.Format(StringTable.MsgCopyingProgramX, copyName));
@@ -274,19 +274,19 @@ namespace Jalvador.MotionPerfect
         // Error 31 is logged as diagnostic only, and every other error is logged as a runtime
         // error.
         if (e._programError == 31)
-          Logger.LogMessage(LogMessageType.Diagnostic, e._originalMessage);
+          Logger.LogMessage(LogMessageType.Message, e._rawMessage);
         else
-          Logger.LogMessage(LogMessageType.Error, string.Format(StringTable.StrRuntimeErrorIn_0_1_, programName, e._originalMessage));
+          Logger.LogMessage(LogMessageType.Error, string.Format(StringTable.StrRuntimeErrorIn_0_1_, programName, e._rawMessage));
       }
 
       switch (e._programState)
       {
-        case ProgramStateEvent.State.PS_Stop:
+        case ProgramStateEvent.State.ProgramEnd:
           // The process has stopped.
           // Remove it, we know is is not running any longer.
           RemoveProcess(e._processID);
           break;
-        case ProgramStateEvent.State.PS_HaltStep:
+        case ProgramStateEvent.State.Paused:
           // When in single step mode we get an event every time we pass a certain
           // point in the program. Keep this up to date to show the user the
           // program is running.
@@ -299,17 +299,17 @@ namespace Jalvador.MotionPerfect
             ri.InStepMode = true;
           }
           break;
-        case ProgramStateEvent.State.PS_Run:
+        case ProgramStateEvent.State.Running:
           // We only get this event when an autorun process has started, the MP internal code uses GetActiveProcesses to
           // populate the list - here we just assume that the EVT_LINE event will be the next event we receive for this
           // process id.
-          Logger.LogMessage(LogMessageType.Diagnostic, e._originalMessage);
+          Logger.LogMessage(LogMessageType.Message, e._rawMessage);
           var prs = FindRemoteStateByName(e._programName) as ProgramRemoteState;
           // ReSharper disable PossibleNullReferenceException
           prs.Processes.Add(new RunningProcess(prs, e._processID, false, e._programLine));
           // ReSharper restore PossibleNullReferenceException
           break;
-        case ProgramStateEvent.State.PS_HaltSWCall:
+        case ProgramStateEvent.State.Released:
           // Exiting out of a single step debug mode, so update the process list to inform the
           // user that the process is no longer being debugged.
           var ri1 = FindProcess(e._processID);
@@ -322,7 +322,7 @@ namespace Jalvador.MotionPerfect
       }
 
       // Raise the event so listeners get a chance to see what just happened.
-      var psce = yd;
+      var psce = ProgramStateChanged;
       // The handler is copied to a local first, so an unsubscribe between the check and the call
       // cannot cause a null call.
       if (psce != null)
@@ -506,14 +506,14 @@ namespace Jalvador.MotionPerfect
           throw new ApplicationException(StringTable.StrDirectoryCorrupt);
 
         // Use the programs command to get the details back in one go.
-        var dirMode = DIR.Mode_t.DIR_program;
-        // Checks go from the newest firmware down, so 2.0232 and later get DIR_SB combined with
-        // DIR_CH, 2.0229 up to 2.0232 get DIR_SB only, and older firmware falls back to
-        // DIR_program. Reordering these would make the lower threshold match first.
+        var dirMode = DIR.Mode_t.Extended;
+        // Checks go from the newest firmware down, so 2.0232 and later also get the MC_CONFIG
+        // state, 2.0229 up to 2.0232 get the autorun details only, and older firmware falls back
+        // to the extended listing. Reordering these would make the lower threshold match first.
         if (FirmwareVersion >= 2.0232)
-          dirMode = DIR.Mode_t.DIR_SB | DIR.Mode_t.DIR_CH;
+          dirMode = DIR.Mode_t.ExtendedAutoRunMcConfig;
         else if (FirmwareVersion >= 2.0229)
-          dirMode = DIR.Mode_t.DIR_SB;
+          dirMode = DIR.Mode_t.ExtendedAutoRun;
 
         string response = null;
         CancelableOperation.ExecuteInThread(oc =>
@@ -527,7 +527,7 @@ namespace Jalvador.MotionPerfect
         var parseAction = new ParsedDIREntryDelegate((string name, ProgramType_t type, int codeSize, int compiledSize, int autorunProcess, bool isEditable, bool isAutorun) =>
         {
           // Find the IProjectItemDescriptor for the item or create one from the types.
-          var descriptor = RegistryProjectItemDescriptors.FindDescriptor(name, type, ProgramStorage_t.PS_internal);
+          var descriptor = RegistryProjectItemDescriptors.FindDescriptor(name, type, ProgramStorage_t.internalStorage);
           if (type.IsSupportedType() && descriptor != null)
           {
             // Find the existing remote state with this name, or create one.
@@ -575,7 +575,7 @@ namespace Jalvador.MotionPerfect
       else
       {
         // Remove any controller items that are no longer on the controller.
-        itemsToLeave.AddRange(RemoteStates.Where(rs => rs.Storage == ProgramStorage_t.PS_internal));
+        itemsToLeave.AddRange(RemoteStates.Where(rs => rs.Storage == ProgramStorage_t.internalStorage));
       }
 
       if ((mask & StorageMask.sdcardStorage) == StorageMask.sdcardStorage)
@@ -613,7 +613,7 @@ namespace Jalvador.MotionPerfect
               var fileSize = long.Parse(m.Groups["fs"].Value);
 
               // Is the item a program or a file.
-              var descriptor = RegistryProjectItemDescriptors.FindDescriptor(name, ProgramType_t.PROG3, ProgramStorage_t.PS_sdcard);
+              var descriptor = RegistryProjectItemDescriptors.FindDescriptor(name, ProgramType_t.invalid, ProgramStorage_t.sdcardStorage);
               if (descriptor != null)
               {
                 // Find the existing remote state with this name, or create one.
@@ -634,7 +634,7 @@ namespace Jalvador.MotionPerfect
               {
                 // Files with no program descriptor are looked up without a type and fall back to a
                 // PROGA unknown descriptor.
-                descriptor = RegistryProjectItemDescriptors.FindDescriptor(name, null, ProgramStorage_t.PS_sdcard) ?? UnknownProjectItemDescriptor.Instance(ProgramType_t.PROGA);
+                descriptor = RegistryProjectItemDescriptors.FindDescriptor(name, null, ProgramStorage_t.sdcardStorage) ?? UnknownProjectItemDescriptor.Instance(ProgramType_t.invalid);
 
                 _unknownRemoteStates.Add(new RemoteStateSDCard(this, name, descriptor, fileSize));
               }
@@ -645,7 +645,7 @@ namespace Jalvador.MotionPerfect
       else
       {
         // Remove any controller items that are on the SD drive anymore.
-        itemsToLeave.AddRange(RemoteStates.Where(rs => rs.Storage == ProgramStorage_t.PS_sdcard));
+        itemsToLeave.AddRange(RemoteStates.Where(rs => rs.Storage == ProgramStorage_t.sdcardStorage));
       }
 
       // Remove any items that were not refreshed and are no longer on the list.

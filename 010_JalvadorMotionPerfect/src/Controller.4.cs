@@ -28,7 +28,7 @@ namespace Jalvador.MotionPerfect
            bool modeChanged = false;
            // This context serves the initialisation calls made while the lock is held, separate
            // from the per-step contexts used in the worker thread.
-           SimpleCommunicationsContext oc = new SimpleCommunicationsContext(TimeoutCommunicationsContext.COMMANDTIMEOUT);
+           SimpleCommunicationsContext oc = new TimeoutCommunicationsContext(TimeoutCommunicationsContext.COMMANDTIMEOUT);
             lock (_isInChannelModeLock)
             {
                 if (!_isInChannelMode)
@@ -67,7 +67,7 @@ namespace Jalvador.MotionPerfect
                                             {
                                                 TaskDialog mgbx = new TaskDialog();
                                                 //设置弹出的提示框的外观
-                                                MPMessageBox.SetOutlook(mgbx, MPMessageBox.Outlook.Vista); 
+                                                MPMessageBox.SetOutlook(mgbx, MPMessageBox.Outlook.Warning); 
                                                 mgbx.Header = StringTable.StrContinuousStreamDetected;
 
                                                 //弹出窗口的提示框和主窗口依附在一起

@@ -7,6 +7,7 @@ using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
+using XSD = Jalvador.SharedLibrary.XSD;
 using StringTable = Jalvador.MotionPerfect.LocalResources.StringTable;
 
 namespace Jalvador.MotionPerfect
@@ -456,14 +457,14 @@ namespace Jalvador.MotionPerfect
 						});
 				}
 
-				string[] noCodeNeeded = featureData.NoCodeFeatures;
+				int[] noCodeNeeded = featureData.NoCodeFeatures;
 				if (noCodeNeeded != null && noCodeNeeded.Length > 0)
 				{
 					for (int n = 0; n < noCodeNeeded.Length; n++)
 					{
-						// Features that need no code are matched by their display name, not by
-						// their number. A name that matches nothing is ignored.
-						Feature f = _features.FirstOrDefault(x => x.Name == noCodeNeeded[n]);
+						// Features that need no code are listed by number. A number that matches
+						// nothing is ignored.
+						Feature f = _features.FirstOrDefault(x => x.Number == noCodeNeeded[n]);
 						if (f != null)
 						{
 							f.NoCodeNeeded = true;
@@ -487,7 +488,7 @@ namespace Jalvador.MotionPerfect
 						{
 							// An error code of 2012 is passed over for that feature, and the loop
 							// moves on. Any other error stops the whole refresh.
-							if (oc.Error.ErrorCode != 2012)
+							if (oc.Error.ErrorNumber != 2012)
 							{
 								throw new ApplicationException(oc.Error.ErrorString);
 							}
@@ -639,7 +640,7 @@ namespace Jalvador.MotionPerfect
 						throw new ApplicationException(StringTable.ErrNoSDCardPresent);
 					}
 				}
-				else if (storage == ProgramStorage_t.userStorage)
+				else if (storage == ProgramStorage_t.internalStorage)
 				{
 					// On user storage, the item is removed with the NEW command.
 					if (!NEW.Execute(CommandQueue, itemName, oc))

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
@@ -47,7 +47,7 @@ namespace Jalvador.MotionPerfect
 
                     // A failed read is turned into an exception so that the background operation
                     // reports the controller's error text.
-                    if (!SETCOM.ExecuteGet(controller.CommandQueue, this._params.PortNumber, ref serialParameters, oc))
+                    if (!SETCOM.ExecuteGet(controller.CommandQueue, this._params.PortNumber, out serialParameters, oc))
                         throw new ApplicationException(oc.Error.ErrorString);
 
                     CopySerialData(this._params, serialParameters);
@@ -96,10 +96,10 @@ namespace Jalvador.MotionPerfect
             @out.DataBits = (serialDataBits_t)@in.dataBits;
             @out.Parity = (serialParity_t)@in.parity;
             @out.StopBits = (serialStopBits_t)@in.stopBits;
-            @out.OperatingMode = @in.mode;
-            @out.ModbusTarget = @in.variable;
+            @out.OperatingMode = (serialPortMode_t)@in.mode;
+            @out.ModbusTarget = (dataArea_t)@in.variable;
             @out.Timeout_ms = @in.timeout;
-            @out.LineType = @in.portMode;
+            @out.LineType = (serialLine_t)@in.portMode;
         }
 
         /// <summary>
@@ -114,10 +114,10 @@ namespace Jalvador.MotionPerfect
                 dataBits = (int)_params.DataBits,
                 stopBits = (int)_params.StopBits,
                 parity = (int)_params.Parity,
-                mode = _params.OperatingMode,
-                variable = _params.ModbusTarget,
+                mode = (CommunicationsMode_t)_params.OperatingMode,
+                variable = (CommunicationsModbusDestination_t)_params.ModbusTarget,
                 timeout = _params.Timeout_ms,
-                portMode = _params.LineType
+                portMode = (CommunicationsRS485Mode_t)_params.LineType
             };
         }
 

@@ -3,10 +3,12 @@ using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.MotionPerfect
 {
+    public enum AutoDetectMode { Off, On }
+
     /// <summary>
     /// This class extends the CommunicationsLibrary functionality, adding background reading. 
     /// </summary>
-    public class ControllerConnection : Jalvador.CommunicationsLibrary.Connection
+    public class ControllerConnection : Jalvador.MotionPerfect.Connection
     {
         /// <summary>
         /// Enable MPE dispatch of data back to the Comm library client.
@@ -24,11 +26,11 @@ namespace Jalvador.MotionPerfect
                 {
                     // All five channels share one handler; it routes by channel id into
                     // OnDataInChannel.
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.SERVO_X, MpeReceiveChannelHandler); 
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.USER_X, MpeReceiveChannelHandler); 
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.USER_Y, MpeReceiveChannelHandler); 
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.USER_Z, MpeReceiveChannelHandler); 
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.CANOPEN, MpeReceiveChannelHandler); 
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel5, MpeReceiveChannelHandler); 
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel6, MpeReceiveChannelHandler); 
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel7, MpeReceiveChannelHandler); 
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel8, MpeReceiveChannelHandler); 
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel9, MpeReceiveChannelHandler); 
                 }
             }
         }
@@ -42,11 +44,11 @@ namespace Jalvador.MotionPerfect
             {
                 if (_comm != null)
                 {
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.SERVO_X, null);
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.USER_X, null); 
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.USER_Y, null);
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.USER_Z, null); 
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.CANOPEN, null);
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel5, null);
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel6, null); 
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel7, null);
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel8, null); 
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel9, null);
                 }
             }
 
@@ -73,7 +75,13 @@ namespace Jalvador.MotionPerfect
 
             return length;
         }
-        Jalvador.Utilities.ReaderPump _reader = new Jalvador.Utilities.ReaderPump();
+        /// <summary>
+        /// Whether the connection detects the controller's mode by itself; the IDE switches
+        /// modes explicitly, so it stays Off.
+        /// </summary>
+        public AutoDetectMode AutoDetectMode { get; set; }
+
+        Jalvador.MotionPerfect.ReaderPump _reader = new Jalvador.MotionPerfect.ReaderPump();
         /// <summary>
         /// Indexed by Channel_t value; a null entry means that channel has no listener.
         /// </summary>

@@ -113,7 +113,7 @@ namespace Jalvador.MotionPerfect
                 string dirResponse;
                 // On failure this throws with the communications error text, and RefreshDisplay is
                 // not called, so the grid keeps its previous rows.
-                if (!DIR.Execute(c.CommandQueue, DIR.Mode_t.WithSize, out dirResponse, oc))
+                if (!DIR.Execute(c.CommandQueue, DIR.Mode_t.Extended, out dirResponse, oc))
                     throw new ApplicationException(String.Format(StringTable.ErrGetProgramNamesErrorX, oc.Error.ErrorString));
                 c.ParseDirResponse(dirResponse, (name, type, codeSize, compiledSize, autorunProcess, isEditable, isAutorun) =>
                 {
@@ -155,7 +155,7 @@ namespace Jalvador.MotionPerfect
                                 // actual location, and falls back to the unknown descriptor for
                                 // the type. Any exception leaves rsb null, so the program is left
                                 // out of this refresh.
-                                var descriptor = RegistryProjectItemDescriptors.FindDescriptor(name, type, ProgramStorage_t.Internal) ?? UnknownProjectItemDescriptor.Instance(type);
+                                var descriptor = RegistryProjectItemDescriptors.FindDescriptor(name, type, ProgramStorage_t.internalStorage) ?? UnknownProjectItemDescriptor.Instance(type);
                                 if (descriptor != null)
                                 {
                                     rsb = new ProgramRemoteState(c, name, descriptor);
@@ -257,9 +257,9 @@ namespace Jalvador.MotionPerfect
             // Storage values other than Internal and SdCard are never shown.
             switch (storage.Value)
             {
-                case ProgramStorage_t.Internal:
+                case ProgramStorage_t.internalStorage:
                     return (DisplayFilesType & DisplayFiles.DisplayInternal) != 0;
-                case ProgramStorage_t.SdCard:
+                case ProgramStorage_t.sdcardStorage:
                     return (DisplayFilesType & DisplayFiles.DisplaySDCard) != 0;
             }
             return false;

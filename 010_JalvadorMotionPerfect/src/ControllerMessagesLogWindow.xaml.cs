@@ -13,7 +13,7 @@ namespace Jalvador.MotionPerfect
     {
         #region Factory
 
-        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.DockableBottom);
+        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Bottom);
         private static ToolFactory<ControllerMessagesLogWindow> _factory = new ToolFactory<ControllerMessagesLogWindow>(_defaultPosition);
 
         public static ToolFactory<ControllerMessagesLogWindow> Factory
@@ -75,7 +75,7 @@ namespace Jalvador.MotionPerfect
             {
                 base.OnWakeUp();
 
-                Controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.CONTROLLER_MESSAGE, _control.OnControllerMessage);
+                Controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.message, _control.OnControllerMessage);
             }
 
             /// <summary>
@@ -86,7 +86,7 @@ namespace Jalvador.MotionPerfect
             {
                 base.OnHibernate();
 
-                Controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.CONTROLLER_MESSAGE, _control.OnControllerMessage);
+                Controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.message, _control.OnControllerMessage);
             }
         }
     }

@@ -185,11 +185,11 @@ namespace Jalvador.MotionPerfect
 
             bool IsProgramLineInvalid()
             {
-                // -1 means the controller reported no line. While the status is Trapped, a line is
+                // -1 means the controller reported no line. While the status is PAUSED, a line is
                 // shown only once the same value has been reported at least twice in a row.
                 // _countSameValue starts at 1 and is reset to 1 on every change.
                 return (_programLineNumber == -1 ||
-                        ((_status == ProcessEntry.ProcessStatus.Trapped) && _countSameValue < 2));
+                        ((_status == ProcessEntry.ProcessStatus.PAUSED) && _countSameValue < 2));
             }
 
             #endregion
@@ -385,7 +385,7 @@ namespace Jalvador.MotionPerfect
 
             public static bool IsSystemProcessType(ProcessEntry.ProcessType procType)
             {
-                return (procType == ProcessEntry.ProcessType.SystemProcess);
+                return (procType == ProcessEntry.ProcessType.PROCESS_SYS);
             }
 
             
@@ -522,7 +522,7 @@ namespace Jalvador.MotionPerfect
                 if (speed == UpdateSpeed.High && Properties.Settings.Default.DisplayHighSpeedWarningForProcessViewer)
                 {
                     Sid.Windows.Controls.TaskDialog d = new Sid.Windows.Controls.TaskDialog();
-                    SharedLibrary.MPMessageBox.SetOutlook(d, SharedLibrary.MPMessageBox.Outlook.Outlook2k10);
+                    SharedLibrary.MPMessageBox.SetOutlook(d, SharedLibrary.MPMessageBox.Outlook.Question);
                     d.Header = Jalvador.MotionPerfect.LocalResources.StringTable.StrDoYouWantToChangeUpdateRate;
 
                     // Set dialog owner to MainWindow that creates the dialog
@@ -759,7 +759,7 @@ namespace Jalvador.MotionPerfect
                             RemoteStateBase rs = c.FindRemoteStateByName(newProcess.programName);
                             // The program type comes from the controller's remote state with the
                             // same name, or unknownE if there is none.
-                            var pi = new ProcessItem(newProcess, rs == null ? ProgramType_t.unknownE : rs.Type);
+                            var pi = new ProcessItem(newProcess, rs == null ? ProgramType_t.invalid : rs.Type);
                             // Skipped system processes are not stored anywhere. If the option is
                             // switched on later, they are re-added on the next update because no
                             // row matches them.
@@ -786,8 +786,8 @@ namespace Jalvador.MotionPerfect
 
             static bool IsSystemType(ProcessEntry.ProcessType processType)
             {
-                return (processType == ProcessEntry.ProcessType.SystemProcess ||
-                        processType == ProcessEntry.ProcessType.FirmwareProcess);
+                return (processType == ProcessEntry.ProcessType.PROCESS_SYS ||
+                        processType == ProcessEntry.ProcessType.PROCESS_SYS);
             }
 
             bool _deferredResize = false;

@@ -114,8 +114,8 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (Exception e)
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.MotionPerfect,
-                                       MainWindow.Instance,
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error,
+                                       Jalvador.MotionPerfect.MainWindow.Instance,
                                        StringTable.StrOperationFailed,
                                        e.Message);
                 }

@@ -8,10 +8,8 @@ using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
 using System.Windows.Input;
 using System.Windows.Controls;
-using Jalvador.SharedLibrary.Expressions.CIL;
 using System.Windows.Media.TextFormatting;
 using LTrace = System.Diagnostics.Trace;
-using Jalvador.SharedLibrary.Expressions.CIL.IL;
 using System.Diagnostics;
 using System.Xml.Linq;
 
@@ -361,7 +359,7 @@ namespace Jalvador.MotionPerfect
 
         #region Type members
         private static ToolPositionSettings _defaultPosition =
-            new ToolPositionSettings(DockHint.DockableLeft);
+            new ToolPositionSettings(DockHint.Left);
         private static readonly ToolFactory<ControllerTreeControl> _factory =
             new ToolFactory<ControllerTreeControl>(_defaultPosition);
 
@@ -416,7 +414,7 @@ namespace Jalvador.MotionPerfect
                 base.OnWakeUp();
                 // The setting is in seconds and the updater takes milliseconds: a value of 2
                 // becomes 2000.
-                _updater = Controller.PeriodicUpdater.StartUpdate(Properties.Settings.Default.WatchdogRefresh * 1000);
+                _updater = ((Jalvador.MotionPerfect.Controller)Controller).PeriodicUpdater.StartUpdate(Properties.Settings.Default.WatchdogRefresh * 1000);
                 _control.Interpolator.Enable();
                 // Queues a full update immediately instead of waiting for the first period.
                 AsyncUpdate(true);

@@ -101,10 +101,10 @@ namespace Jalvador.MotionPerfect
         {
             switch (direction)
             {
-                case IOSPACE.Direction.input:
+                case IOSPACE.Direction.Input:
                     return LocalResources.StringTable.StrIn;
 
-                case IOSPACE.Direction.output:
+                case IOSPACE.Direction.Output:
                     return LocalResources.StringTable.StrOut;
 
                 default:
@@ -240,14 +240,14 @@ namespace Jalvador.MotionPerfect
 
                 switch (hwBank.hardware)
                 {
-                    case IOSPACE.Hardware.builtin: return new DeviceBuiltIn(hwBank);
-                    case IOSPACE.Hardware.virt: return new DeviceVirtual(hwBank);
-                    case IOSPACE.Hardware.reserved: return new DeviceReserved(hwBank);
-                    case IOSPACE.Hardware.module: return new DeviceModule(hwBank);
-                    case IOSPACE.Hardware.canio: return new DeviceCANIO(hwBank);
-                    case IOSPACE.Hardware.canopen: return new DeviceCANopen(hwBank);
-                    case IOSPACE.Hardware.rtex: return new DeviceRTEX(hwBank);
-                    case IOSPACE.Hardware.ethercat: return new DeviceECAT(hwBank);
+                    case IOSPACE.Hardware.BuiltIn: return new DeviceBuiltIn(hwBank);
+                    case IOSPACE.Hardware.Virtual: return new DeviceVirtual(hwBank);
+                    case IOSPACE.Hardware.Reserved: return new DeviceReserved(hwBank);
+                    case IOSPACE.Hardware.Module: return new DeviceModule(hwBank);
+                    case IOSPACE.Hardware.CANIO: return new DeviceCANIO(hwBank);
+                    case IOSPACE.Hardware.CANopen: return new DeviceCANopen(hwBank);
+                    case IOSPACE.Hardware.RTEX: return new DeviceRTEX(hwBank);
+                    case IOSPACE.Hardware.ECAT: return new DeviceECAT(hwBank);
                     default: return new DeviceUnknown(hwBank);
                 }
             }
@@ -276,7 +276,7 @@ namespace Jalvador.MotionPerfect
                 DigitalIOBank digitalIOBank = bankStatus.Bank;
                 IOSPACE.Bank hwBank = digitalIOBank.HwBank;
                 // All virtual banks fall into one device.
-                return null != hwBank ? (IOSPACE.Hardware.virt == hwBank.hardware) : false;
+                return null != hwBank ? (IOSPACE.Hardware.Virtual == hwBank.hardware) : false;
             }
         }
 
@@ -289,7 +289,7 @@ namespace Jalvador.MotionPerfect
             {
                 DigitalIOBank digitalIOBank = bankStatus.Bank;
                 IOSPACE.Bank hwBank = digitalIOBank.HwBank;
-                return null != hwBank ? (IOSPACE.Hardware.reserved == hwBank.hardware) : false;
+                return null != hwBank ? (IOSPACE.Hardware.Reserved == hwBank.hardware) : false;
             }
         }
 
@@ -302,7 +302,7 @@ namespace Jalvador.MotionPerfect
                 DigitalIOBank digitalIOBank = bankStatus.Bank;
                 IOSPACE.Bank iobank = digitalIOBank.HwBank;
                 // All built-in banks fall into one device.
-                return null != iobank ? (IOSPACE.Hardware.builtin == iobank.hardware) : false;
+                return null != iobank ? (IOSPACE.Hardware.BuiltIn == iobank.hardware) : false;
             }
         }
 
@@ -320,7 +320,7 @@ namespace Jalvador.MotionPerfect
                 IOSPACE.Bank iobank = digitalIOBank.HwBank;
                 if (null != iobank)
                 {
-                    if (iobank.hardware != IOSPACE.Hardware.module)
+                    if (iobank.hardware != IOSPACE.Hardware.Module)
                     {
                         return false;
                     }
@@ -349,7 +349,7 @@ namespace Jalvador.MotionPerfect
                 IOSPACE.Bank iobank = digitalIOBank.HwBank;
                 if (null != iobank)
                 {
-                    if (iobank.hardware != IOSPACE.Hardware.canio)
+                    if (iobank.hardware != IOSPACE.Hardware.CANIO)
                     {
                         return false;
                     }
@@ -381,7 +381,7 @@ namespace Jalvador.MotionPerfect
             {
                 DigitalIOBank digitalIOBank = bankStatus.Bank;
                 IOSPACE.Bank iobank = digitalIOBank.HwBank;
-                return null != iobank ? (IOSPACE.Hardware.canopen == iobank.hardware) : false;
+                return null != iobank ? (IOSPACE.Hardware.CANopen == iobank.hardware) : false;
             }
         }
 
@@ -398,7 +398,7 @@ namespace Jalvador.MotionPerfect
                 IOSPACE.Bank iobank = digitalIOBank.HwBank;
                 if (null != iobank)
                 {
-                    if (iobank.hardware != IOSPACE.Hardware.rtex)
+                    if (iobank.hardware != IOSPACE.Hardware.RTEX)
                     {
                         return false;
                     }
@@ -428,7 +428,7 @@ namespace Jalvador.MotionPerfect
                 IOSPACE.Bank iobank = digitalIOBank.HwBank;
                 if (null != iobank)
                 {
-                    if (iobank.hardware != IOSPACE.Hardware.ethercat)
+                    if (iobank.hardware != IOSPACE.Hardware.ECAT)
                     {
                         return false;
                     }
@@ -457,7 +457,7 @@ namespace Jalvador.MotionPerfect
             {
                 DigitalIOBank digitalIOBank = bankStatus.Bank;
                 IOSPACE.Bank iobank = digitalIOBank.HwBank;
-                return null != iobank ? (IOSPACE.Hardware.unknown == iobank.hardware) : false;
+                return null != iobank ? (IOSPACE.Hardware.Unknown == iobank.hardware) : false;
             }
         }
 

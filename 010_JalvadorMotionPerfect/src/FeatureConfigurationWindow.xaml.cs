@@ -13,7 +13,6 @@ using System.Windows.Threading;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Extensions;
 
 namespace Jalvador.MotionPerfect
 {
@@ -154,7 +153,7 @@ namespace Jalvador.MotionPerfect
 						catch (System.Exception)
 						{
 							MPMessageBox.Show(
-								MPMessageBox.Outlook.Urgent, this,
+								MPMessageBox.Outlook.Error, this,
 								StringTable.TitleErrorWritingFile,
 								StringTable.StrTheFeatureCodeFileCannotBeOverwritten);
 						}
@@ -224,7 +223,7 @@ namespace Jalvador.MotionPerfect
 				string content = String.Format(strFmt, feature.Number, feature.Name, feature.Code);
 
 				var result = MPMessageBox.Show(
-					MPMessageBox.Outlook.Normal, this,
+					MPMessageBox.Outlook.Question, this,
 					StringTable.TitleFeatureCodeChange,
 					content,
 					TaskDialogButton.OKCancel);
@@ -375,7 +374,7 @@ namespace Jalvador.MotionPerfect
 							else
 							{
 								MPMessageBox.Show(
-									MPMessageBox.Outlook.Urgent, this,
+									MPMessageBox.Outlook.Error, this,
 									StringTable.TitleCodeFailed,
 									StringTable.StrTheCodeWasRejectedByController);
 								// Reset previous code
@@ -626,7 +625,7 @@ namespace Jalvador.MotionPerfect
 						StringTable.StrError_ + exception.Message + "\n\n" +
 						StringTable.StrNoFeatureCodesHaveBeenRead;
 					MPMessageBox.Show(
-						MPMessageBox.Outlook.Urgent, this,
+						MPMessageBox.Outlook.Error, this,
 						title,
 						content);
 				}
@@ -649,7 +648,7 @@ namespace Jalvador.MotionPerfect
 				catch (Exception)
 				{
 					MPMessageBox.Show(
-						MPMessageBox.Outlook.Urgent, this,
+						MPMessageBox.Outlook.Error, this,
 						StringTable.TitleErrorCreatingFile,
 						StringTable.StrTheFeatureCodeFileCannotBeCreated);
 				}
@@ -682,7 +681,7 @@ namespace Jalvador.MotionPerfect
 				catch (Exception)
 				{
 					MPMessageBox.Show(
-						MPMessageBox.Outlook.Urgent, this,
+						MPMessageBox.Outlook.Error, this,
 						StringTable.TitleErrorReadingFile,
 						StringTable.StrTheFeatureCodeFileCannotBeRead);
 				}

@@ -29,20 +29,20 @@ namespace Jalvador.MotionPerfect
         /// program type.
         /// </summary>
         static FileTypeDescriptor[] _descriptors = new FileTypeDescriptor[] {
-            new FileTypeDescriptor(ProgramType_t.UNKNOWN, "pack://application:,,,/JalvadorSharedLibrary;component/Images/File.png", "", "Unknown"),
-            new FileTypeDescriptor(ProgramType_t.REGISTRY, "pack://application:,,,/JalvadorSharedLibrary;component/Images/File.png", "", "Binary"),
-            new FileTypeDescriptor(ProgramType_t.BASIC, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramBASIC.png", ".bas", "BASIC"),
-            new FileTypeDescriptor(ProgramType_t.ENCRYPTED_BASIC, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramEncryptedBASIC.png", ".enc", "Encrypted BASIC"),
-            new FileTypeDescriptor(ProgramType_t.GCODE, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramGCODE.png", ".gco", "G-code"),
-            new FileTypeDescriptor(ProgramType_t.TEXT, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramTEXT.png", ".txt", "Text"),
-            new FileTypeDescriptor(ProgramType_t.MC_CONFIG, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramMC_Config.png", "*.bas", "MC Config file"),
-            new FileTypeDescriptor(ProgramType_t.IEC, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramIEC.png", "", "IEC"),
-            new FileTypeDescriptor(ProgramType_t.IECLIBRARY, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramIECLibrary.png", "", "IEC"),
-            new FileTypeDescriptor(ProgramType_t.FIFO, "pack://application:,,,/JalvadorSharedLibrary;component/Images/File.png", ".tmp", "FIFO"),
-            new FileTypeDescriptor(ProgramType_t.TEMP, "pack://application:,,,/JalvadorSharedLibrary;component/Images/File.png", ".tmp", "Temp file"),
-            new FileTypeDescriptor(ProgramType_t.SYSTEM, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramSystem_16.png", "", "Reserved file"),
-            new FileTypeDescriptor(ProgramType_t.UNKNOWN, "pack://application:,,,/MotionPerfectV3;component/Images/FileProject2.png", ".prj", "Motion Perfect v2 project"),
-            new FileTypeDescriptor(ProgramType_t.UNKNOWN, "pack://application:,,,/MotionPerfectV3;component/Images/FileProject3.png", ".mpv3prj", "Motion Perfect v3 project"),
+            new FileTypeDescriptor(ProgramType_t.invalid, "pack://application:,,,/JalvadorSharedLibrary;component/Images/File.png", "", "Unknown"),
+            new FileTypeDescriptor(ProgramType_t.binary, "pack://application:,,,/JalvadorSharedLibrary;component/Images/File.png", "", "Binary"),
+            new FileTypeDescriptor(ProgramType_t.basic, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramBASIC.png", ".bas", "BASIC"),
+            new FileTypeDescriptor(ProgramType_t.encryptedBasic, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramEncryptedBASIC.png", ".enc", "Encrypted BASIC"),
+            new FileTypeDescriptor(ProgramType_t.GCode, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramGCODE.png", ".gco", "G-code"),
+            new FileTypeDescriptor(ProgramType_t.textFile, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramTEXT.png", ".txt", "Text"),
+            new FileTypeDescriptor(ProgramType_t.mcConfig, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramMC_Config.png", "*.bas", "MC Config file"),
+            new FileTypeDescriptor(ProgramType_t.iecProgram, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramIEC.png", "", "IEC"),
+            new FileTypeDescriptor(ProgramType_t.iecLibrary, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramIECLibrary.png", "", "IEC"),
+            new FileTypeDescriptor(ProgramType_t.fifoFile, "pack://application:,,,/JalvadorSharedLibrary;component/Images/File.png", ".tmp", "FIFO"),
+            new FileTypeDescriptor(ProgramType_t.tempFile, "pack://application:,,,/JalvadorSharedLibrary;component/Images/File.png", ".tmp", "Temp file"),
+            new FileTypeDescriptor(ProgramType_t.project, "pack://application:,,,/JalvadorSharedLibrary;component/Images/ProgramSystem_16.png", "", "Reserved file"),
+            new FileTypeDescriptor(ProgramType_t.invalid, "pack://application:,,,/MotionPerfectV3;component/Images/FileProject2.png", ".prj", "Motion Perfect v2 project"),
+            new FileTypeDescriptor(ProgramType_t.invalid, "pack://application:,,,/MotionPerfectV3;component/Images/FileProject3.png", ".mpv3prj", "Motion Perfect v3 project"),
         };
 
         public static string IconFromProgramType(ProgramType_t t)

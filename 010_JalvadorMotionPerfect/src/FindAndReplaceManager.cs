@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.Classes.Projects;
 
 namespace Jalvador.MotionPerfect
 {

@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Linq;
-using Jalvador.Controls;
-using Jalvador.Converters;
-using Jalvador.MotionPerfect.IDE.Project;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Classes.Documents;
-using Jalvador.SharedLibrary.Classes.Projects;
 using Jalvador.SharedLibrary.Interfaces;
 
 namespace Jalvador.MotionPerfect
@@ -120,7 +115,7 @@ namespace Jalvador.MotionPerfect
             return Instance._hibernators[xml.Name.ToString()].CreateHibernation(xml);
         }
 
-        public static IHibernatedContent CreateDefaultEditorFor(IItemBase prs, object parameter)
+        public static IHibernatedContent CreateDefaultEditorFor(IItemBase prs, object parameter = null)
         {
             // Find a hibernation manager that can re-present this param and item
             foreach (IHibernationManager hiber in Instance._hibernators.Values)

@@ -169,7 +169,7 @@ namespace Jalvador.MotionPerfect
 
                 // The returned handle keeps one-second periodic updates running until it is
                 // disposed in OnHibernate.
-                _updateInfo = Controller.PeriodicUpdater.StartUpdate(1000);
+                _updateInfo = ((Jalvador.MotionPerfect.Controller)Controller).PeriodicUpdater.StartUpdate(1000);
 
             }
 
@@ -262,7 +262,7 @@ namespace Jalvador.MotionPerfect
             {
                 get
                 {
-                    return !Controller.SysVars.SystemError.HasFlag(SystemError.RemoteAxesConfigError);
+                    return !Controller.SysVars.SystemError.HasFlag(SystemError.RemoteAxesConfigurationError);
                 }
             }
 
@@ -421,7 +421,7 @@ namespace Jalvador.MotionPerfect
             if (!_tool.Controller.IsSynchronized)
             {
                 // STARTUP program can be modified only if the controller is synchronized
-                MPMessageBox.Show(MPMessageBox.Outlook.MotionPerfect,
+                MPMessageBox.Show(MPMessageBox.Outlook.Error,
                     mainWindow,
                     StringTable.StrModifySTARTUPProgram,
                     StringTable.ErrCannotOpenProgramWhenNotSynchronized);
@@ -445,7 +445,7 @@ namespace Jalvador.MotionPerfect
             catch (Exception ex)
             {
                 // Errors from creating the wizard, showing it or saving are all reported here.
-                MPMessageBox.Show(MPMessageBox.Outlook.MotionPerfect,
+                MPMessageBox.Show(MPMessageBox.Outlook.Error,
                     mainWindow,
                     StringTable.StrModifySTARTUPProgram,
                     string.Format(StringTable.StrSTARTUPProgramGenerationToolFailed_0_, ex.Message));

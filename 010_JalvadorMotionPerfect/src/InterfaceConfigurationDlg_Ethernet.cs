@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using Jalvador.CommunicationsLibrary.ETHERNET;
+using static Jalvador.CommunicationsLibrary.ETHERNET;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
@@ -41,12 +41,12 @@ namespace Jalvador.MotionPerfect
                     switch (type)
                     {
                         case Function_t.IPAddress: return _defaults.IPAddress;
-                        case Function_t.SubnetMask: return _defaults.SubnetMask;
-                        case Function_t.ControllerPort: return _defaults.MPLinkPort.ToString();
-                        case Function_t.Gateway: return _defaults.DefaultGateway;
+                        case Function_t.IPSubnetMask: return _defaults.SubnetMask;
+                        case Function_t.DefaultPort: return _defaults.MPLinkPort.ToString();
+                        case Function_t.IPDefaultGateway: return _defaults.DefaultGateway;
                         case Function_t.TokenPort: return _defaults.TokenLinkPort.ToString();
                         case Function_t.DataConfiguration: return _defaults.DataConfiguration;
-                        case Function_t.ModbusTcpPort: return _defaults.ModbusTcpPort.ToString();
+                        case Function_t.ModbusTCPPort: return _defaults.ModbusTcpPort.ToString();
                     }
                     // Functions without a factory default yield UnsetValue, which LoadDefaultValue
                     // treats as nothing to load.
@@ -291,7 +291,7 @@ namespace Jalvador.MotionPerfect
 
         private void DefaultPort_Default_Click(object sender, RoutedEventArgs e)
         {
-            LoadDefaultValue(Function_t.ControllerPort);
+            LoadDefaultValue(Function_t.DefaultPort);
         }
         #endregion
 

@@ -89,9 +89,9 @@ namespace Jalvador.MotionPerfect
 
                 // One tab for each of endpoints 0, 1 and 2, in tab order.
                 _data = new TabData[]{
-                    new TabData(_slotID, ETHERNET.EndpointID_t.EndpointID_t_Endpoint0, Jalvador.MotionPerfect.LocalResources.StringTable.StrModbusTCP, nameProvider),
-                    new TabData(_slotID, ETHERNET.EndpointID_t.EndpointID_t_Endpoint1, StringTable.StrEthernetIpInput100, nameProvider),
-                    new TabData(_slotID, ETHERNET.EndpointID_t.EndpointID_t_Endpoint2, StringTable.StrEthernetIpOutput101, nameProvider)
+                    new TabData(_slotID, ETHERNET.EndpointID_t.ModbusTCP, Jalvador.MotionPerfect.LocalResources.StringTable.StrModbusTCP, nameProvider),
+                    new TabData(_slotID, ETHERNET.EndpointID_t.EthernetIPInput, StringTable.StrEthernetIpInput100, nameProvider),
+                    new TabData(_slotID, ETHERNET.EndpointID_t.EthernetIPOutput, StringTable.StrEthernetIpOutput101, nameProvider)
                 };
 
                 foreach (var item in _data)
@@ -479,7 +479,7 @@ namespace Jalvador.MotionPerfect
             InterfaceConfigurationDlg_Ethernet dlg = this.TryFindParent<InterfaceConfigurationDlg_Ethernet>();
             if (dlg != null)
             {
-                dlg.LoadDefaultValue(ETHERNET.Function_t.Function_t_Modbus_ConfigureUser2);
+                dlg.LoadDefaultValue(ETHERNET.Function_t.ModbusTCPPort);
             }
         }
     }

@@ -12,12 +12,10 @@ using System.Windows.Input;
 using System.Xml.Linq;
 
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.BASIC;
-using Jalvador.CommunicationsLibrary.IOSPACE;
-using Jalvador.CommunicationsLibrary.PRMBLK;
-using Jalvador.CommunicationsLibrary.SYSTEM;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.PRMBLK;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.AsyncActionHelper;
+using static Jalvador.SharedLibrary.AsyncActionHelper;
 using Jalvador.SharedLibrary.XSD;
 
 using StringTable = Jalvador.MotionPerfect.LocalResources.StringTable;
@@ -279,14 +277,14 @@ public partial class JogAxesControl : UserControl, IToolControl
 			IController controller = Controller;
 
 			// Entry -1 is placed first to represent "no input" in the combo boxes.
-			_inputIndices.Add(new IOLine(-1, new ReservedBank(Direction.IN, true, -1, 1)));
+			_inputIndices.Add(new IOLine(-1, new ReservedBank(Direction.Input, true, -1, 1)));
 
 			IEnumerable<IIOLine> digitalIOLines = controller.DigitalIOLines;
 			if (digitalIOLines != null)
 			{
 				foreach (IIOLine line in digitalIOLines)
 				{
-					if (line.Bank.direction == Direction.IN) { _inputIndices.Add(line); }
+					if (line.Bank.direction == Direction.Input) { _inputIndices.Add(line); }
 				}
 				// Sort by line index so the list runs in numeric order whatever order the banks
 				// report.
@@ -298,7 +296,7 @@ public partial class JogAxesControl : UserControl, IToolControl
 				// 16 = 1024. Lines 8 to count-1 are offered, e.g. 1016 lines for 1024, because
 				// inputs 0 to 7 cannot be jogged.
 				int totalDigital = (controller.StaticData.IO != null && controller.StaticData.IO.Digital != null) ? controller.StaticData.IO.Digital.TotalChannels : (8 * 8 * 16);
-				UnknownBank bank = new UnknownBank(Direction.IN, true, 8, totalDigital - 8);
+				UnknownBank bank = new UnknownBank(Direction.Input, true, 8, totalDigital - 8);
 				for (int index = 8; index < totalDigital; index++) { _inputIndices.Add(new IOLine(index, bank)); }
 			}
 		}
@@ -614,7 +612,7 @@ public partial class JogAxesControl : UserControl, IToolControl
 		private void _woken(ICommunicationsContext context)
 		{
 			IParamBlockHandler pbh = Controller.ParamBlockHandler;
-			_blockJog = pbh.AllocateBlock(new ItemsList_t(BlockType_t.AxisOnly, _paramsArray), context);
+			_blockJog = pbh.AllocateBlock(new ItemsList_t(BlockType_t.Axis, _paramsArray), context);
 			_blockJog.BlockReset += OnBlockReset;
 		}
 	}

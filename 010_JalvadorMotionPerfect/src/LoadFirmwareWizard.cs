@@ -43,7 +43,7 @@ namespace Jalvador.MotionPerfect
                     context.InitTimeout(timeout);
                     // An empty command string is sent by CheckIfInBootMode only to make the queue
                     // detect boot mode.
-                    return Command.Execute(commandQueue, Channel_t.CMD, command, context);
+                    return Command.Execute(commandQueue, Channel_t.channel0, command, context);
                 }
                 finally
                 {

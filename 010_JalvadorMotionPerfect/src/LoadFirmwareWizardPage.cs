@@ -1,11 +1,9 @@
 using System;
-using MsdnMag;
 using System.Windows;
 using System.Windows.Controls;
 using JalvadorCommunicationsLibrary = Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.COMMDLOAD;
 using Jalvador.MotionPerfect.LocalResources;
 
 namespace Jalvador.MotionPerfect

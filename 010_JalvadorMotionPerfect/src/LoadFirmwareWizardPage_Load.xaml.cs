@@ -25,7 +25,7 @@ namespace Jalvador.MotionPerfect
 
 		void OnMessageLogged(string message)
 		{
-            Logger.LogMessage(LogMessageType.InformationalMessage, message);
+            Logger.LogMessage(LogMessageType.Message, message);
 		}
 
 		#endregion

@@ -10,6 +10,7 @@ using Jalvador.MotionPerfect.LocalResources;
 using ICommunicationsContext = Jalvador.CommunicationsLibrary.ICommunicationsContext;
 using Sid.Windows.Controls;
 using Jalvador.SharedLibrary.XSD;
+using XSD = Jalvador.SharedLibrary.XSD;
 namespace Jalvador.MotionPerfect
 {
     /// <summary>
@@ -39,7 +40,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         void OnMessageLogged(string message)
         {
-            Logger.LogMessage(LogMessageType.Info, message);
+            Logger.LogMessage(LogMessageType.Message, message);
         }
 
         ProgressIndicator nullProgress = new ProgressIndicator();
@@ -244,7 +245,7 @@ namespace Jalvador.MotionPerfect
             {
                 Context.ReconnectionPhase = LoadFirmwareContext.ReconnectPhase.SecondAttempt;
                 __TextBox.AsyncAppendMessage(StringTable.MsgPowerCycleAndReconnect + "\n");
-                TaskDialogResult result = MPMessageBox.Show(MPMessageBox.Outlook.Restored, Wizard,
+                TaskDialogResult result = MPMessageBox.Show(MPMessageBox.Outlook.Information, Wizard,
                     StringTable.TitleLoadSystemSoftware, StringTable.MsgPowerCycleAndReconnect,
                     TaskDialogButton.OKCancel, TaskDialogResult.OK);
 
@@ -363,7 +364,7 @@ namespace Jalvador.MotionPerfect
                 __TextBox.AsyncAppendMessage("\n" + StringTable.ErrFailedToRestoreConnection + "\n");
                 // A first failure starts one power-cycle retry unless the user cancelled; any
                 // later failure shows the final warning.
-                if (Context.ReconnectionPhase == LoadFirmwareContext.ReconnectPhase.NotStarted && !hasWizardBeenCancelled)
+                if (Context.ReconnectionPhase == LoadFirmwareContext.ReconnectPhase.FirstAttempt && !hasWizardBeenCancelled)
                 {
                     Context.ReconnectionPhase = LoadFirmwareContext.ReconnectPhase.ConfirmSecondAttempt;
                     Reconnect();
@@ -385,7 +386,7 @@ namespace Jalvador.MotionPerfect
                         IEnumerable<FPGA_PROGRAM.FPGAImage_t> images = null;
                         CancelableOperation.ExecuteInThread(oc =>
                         {
-                            FPGA_PROGRAM.ExecuteEnumImages(Controller.CommandQueue, ref images, oc);
+                            FPGA_PROGRAM.ExecuteEnumImages(Controller.CommandQueue, out images, oc);
                         },
                         new SimpleCommunicationsContext(), 500);
                         // The low byte holds the programmed minor version and the next 7 bits the

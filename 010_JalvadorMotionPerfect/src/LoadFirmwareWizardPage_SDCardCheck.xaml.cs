@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Jalvador.SharedLibrary;
 using Microsoft.Win32;
-using Jalvador.JalvadorDevice;
 using Jalvador.MotionPerfect.LocalResources;
 
 namespace Jalvador.MotionPerfect

@@ -27,7 +27,7 @@ namespace Jalvador.MotionPerfect
 
         void OnMessageLogged(string message)
         {
-            Logger.LogMessage(LogMessageType.Info, message);
+            Logger.LogMessage(LogMessageType.Message, message);
         }
 
         ProgressIndicator nullProgress = new ProgressIndicator();

@@ -3,8 +3,6 @@ using System.ComponentModel;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
-using Jalvador.SharedLibrary.MVVM;
-using Jalvador.SharedLibrary.Converter;
 using System;
 
 namespace Jalvador.MotionPerfect
@@ -81,7 +79,7 @@ namespace Jalvador.MotionPerfect
                     Action<SimpleCommunicationsContext> unlockAction = delegate(SimpleCommunicationsContext oc)
                     {
                         string hint = string.Empty;
-                        if (LOCK.ExecuteGetLockCode(controller.CommandQueue, ref hint, oc))
+                        if (LOCK.ExecuteGetLockCode(controller.CommandQueue, out hint, oc))
                         {
                             lockHint = hint;
                         }

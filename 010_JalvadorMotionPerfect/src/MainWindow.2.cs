@@ -24,46 +24,24 @@ using Aga.Controls;
 using Aga.Controls.Tree;
 
 using Xceed.Wpf.AvalonDock;
-using Xceed.Wpf.AvalonDock.Commands;
 using Xceed.Wpf.AvalonDock.Layout;
 using Xceed.Wpf.AvalonDock.Controls;
-using Xceed.Wpf.AvalonDock.Resize;
 
 using Microsoft.Win32;
 
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.ErrorHandling;
-using Jalvador.SharedLibrary.Diagnostics;
-using Jalvador.SharedLibrary.EditingCoreComponents;
-using Jalvador.SharedLibrary.EditSessions;
-using Jalvador.SharedLibrary.ItemContentsManagement;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.Interfaces.Adapters;
-using Jalvador.SharedLibrary.Debug;
 
 using Jalvador.CommunicationsLibrary;
 
 using Jalvador.MotionPerfect.StartupProgram;
-using Jalvador.MotionPerfect.PropertySheets;
-using Jalvador.MotionPerfect.Editor.CNM_CONFIG;
-using Jalvador.MotionPerfect.Editor.PRINTER_CONFIG;
 using Jalvador.MotionPerfect.Editor.MC_CONFIG;
-using Jalvador.MotionPerfect.DigitalDashboard;
-using Jalvador.MotionPerfect.Editor.UI_EDITOR;
-using Jalvador.MotionPerfect.Editor.LIVE_VALUES;
-using Jalvador.MotionPerfect.Editor.FILTER_POS;
-using PresetEditor = Jalvador.MotionPerfect.Editor.PRESET_EDITOR;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.MotionPerfect.Search;
-using Jalvador.MotionPerfect.ProjectBrowser;
 using System.Threading;
 
-using EC = Jalvador.CommunicationsLibrary.ExchangeCommunication;
 using System.Runtime.InteropServices.ComTypes;
-using Jalvador.MotionPerfect.Editor.SystemConfig;
 #endregion
 
-using ObjectVersionEditor = Jalvador.MotionPerfect.Editor.OBJECTVERSION_EDITOR;
 
 namespace Jalvador.MotionPerfect
 {
@@ -475,10 +453,10 @@ namespace Jalvador.MotionPerfect
         {
             switch (windowType)
             {
-                case RunnableCFGWindow.AutoRun:
+                case RunnableCFGWindow.RW_AUTORUN:
                     ShowProgramAutorunDialog(selectedProgram);
                     break;
-                case RunnableCFGWindow.RunOnProcess:
+                case RunnableCFGWindow.RW_RUNONPROCESS:
                     ShowProgramRunOnProcessDialog(selectedProgram);
                     break;
                 default:
@@ -572,6 +550,11 @@ namespace Jalvador.MotionPerfect
         public IStartupProgramEditHelper CreateStartupProgramEditHelper()
         {
             return new StartupProgramEditHelper(this);
+        }
+
+        public bool RunTryCatchBlock(Action op, string titleOnError)
+        {
+            return RunTryCatchBlock(op, true, titleOnError);
         }
 
         /// <summary>

@@ -32,21 +32,21 @@ namespace Jalvador.MotionPerfect {
 				AnchorSide anchorSide;
 				Orientation groupOrientation, panelOrientation;
 				switch (tps.dockHint) {
-					case DockHint.LEFT: {
+					case DockHint.Left: {
 						anchorSide = AnchorSide.Left;
 						atBeginning = true;
 						groupOrientation = Orientation.Vertical;
 						panelOrientation = Orientation.Horizontal;
 						break;
 					}
-					case DockHint.TOP: {
+					case DockHint.Top: {
 						anchorSide = AnchorSide.Top;
 						atBeginning = true;
 						groupOrientation = Orientation.Horizontal;
 						panelOrientation = Orientation.Vertical;
 						break;
 					}
-					case DockHint.RIGHT:
+					case DockHint.Right:
 					// Any dock hint that is not recognised falls back to the right side.
 					default: {
 						anchorSide = AnchorSide.Right;
@@ -55,7 +55,7 @@ namespace Jalvador.MotionPerfect {
 						panelOrientation = Orientation.Horizontal;
 						break;
 					}
-					case DockHint.BOTTOM: {
+					case DockHint.Bottom: {
 							  anchorSide = AnchorSide.Bottom;
 							  atBeginning = false;
 							  groupOrientation = Orientation.Horizontal;
@@ -284,7 +284,7 @@ namespace Jalvador.MotionPerfect {
 										// windows when its tool becomes active.
 										IntPtr hwnd = (new WindowInteropHelper(fwc)).Handle;
 										WindowExtensions.SetWindowPos(hwnd, WindowExtensions.HWND_TOP, 
-											0, 0, 0, 0, (WindowExtensions.SetWindowPosFlags)( WindowExtensions.SetWindowPosFlags.SWP_NOSIZE | WindowExtensions.SetWindowPosFlags.SWP_NOMOVE));
+											0, 0, 0, 0, (WindowExtensions.SetWindowPosFlags)( WindowExtensions.SetWindowPosFlags.IgnoreResize | WindowExtensions.SetWindowPosFlags.IgnoreMove));
 									}
 								}
 							}
@@ -340,7 +340,7 @@ namespace Jalvador.MotionPerfect {
 						// layout from finishing, so the limit warning is shown only outside
 						// deserialization. The tool is refused either way.
 						if (this._notDeserializingLayout) { // LoadLayout 過程如果彈出視窗，會導致 Layout 無法繼續恢復
-							MPMessageBox.Show(MPMessageBox.Outlook.OK, mainWindow, LocalResources.StringTable.StrOpeningDriveControlToolWindow,
+							MPMessageBox.Show(MPMessageBox.Outlook.Warning, mainWindow, LocalResources.StringTable.StrOpeningDriveControlToolWindow,
 								LocalResources.StringTable.StrWarningIntelligentDriveControlToolWindows___);
 						}
 						return null;

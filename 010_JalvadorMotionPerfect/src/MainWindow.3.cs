@@ -49,7 +49,7 @@ namespace Jalvador.MotionPerfect
             }
 
             // i.e. DirectMode?
-            if (String.IsNullOrEmpty(lockHint) && Controller.ConnectionState == ConnectionState.Directed) {
+            if (String.IsNullOrEmpty(lockHint) && Controller.ConnectionState == ConnectionState.DirectMode) {
                 lockHint = StringTable.MsgNotAvailableInDirectMode;
             }
 
@@ -60,7 +60,7 @@ namespace Jalvador.MotionPerfect
                 var dialogResult = ShowChildDialog(dlg);
 
                 if (!dialogResult ?? true) {
-                    result = OperationResult.Canceled;
+                    result = OperationResult.UserCancel;
                     break;
                 }
 
@@ -73,7 +73,7 @@ namespace Jalvador.MotionPerfect
                             Controller.LockController(lockController, dlg.LockCode, oc);
                         }, new SimpleCommunicationsContext(), 500);
                 } catch (CancelableOperationException) {
-                    result = OperationResult.Canceled; 
+                    result = OperationResult.UserCancel; 
                 } catch (Exception ex) {
                     Logger.LogMessage(LogMessageType.Error, ex.Message);
                     MPMessageBox.Show(MPMessageBox.Outlook.Error, this,
@@ -155,7 +155,7 @@ namespace Jalvador.MotionPerfect
                     Controller.ResetController(oc);
                     Controller.SaveSystemSettingsForBootMode(oc);
 #endif
-                    oc.Progress.UpdateProgressIndicator(70);
+                    oc.Progress.Percentage = 70;
                     oc.Progress.LogMessage(StringTable.ResetMessage2);
 
                     // wait for reset
@@ -168,7 +168,7 @@ namespace Jalvador.MotionPerfect
                     try {
                         Controller.UpdateControllerInfo(oc);
                         // Once connection is established we must lock again:
-                        if (Controller.ConnectionState == ConnectionState.Directed) {
+                        if (Controller.ConnectionState == ConnectionState.DirectMode) {
                             Controller.SaveAndApplyInitAppSettings();
                             SetConnectionState(ConnectionState.Connected, oc);
                         }
@@ -319,7 +319,7 @@ namespace Jalvador.MotionPerfect
                 switch (ext.ToUpper()) {
                     case "PRJ":
                         var result = ProjectSelectFolder(
-                            ProjectFolderBrowserDialog.Mode.CreateNewProject,
+                            ProjectFolderBrowserDialog.Mode.New,
                             String.Empty);
                         if (result == null)
                             break;
@@ -343,7 +343,7 @@ namespace Jalvador.MotionPerfect
                             break;
 
                         this.RunTryCatchBlock(() => {
-                            if( ProjectSave( Project, ProjectComponent.All ) != OperationResult.Canceled )
+                            if( ProjectSave( Project, ProjectComponent.All ) != OperationResult.UserCancel )
                                 Project.SaveToZIP(dlg.FileName);
                             }, StringTable.StrProjectExportError);
                         break;
@@ -368,8 +368,8 @@ namespace Jalvador.MotionPerfect
                 using (var dlg = new ProjectEncryptor(this, MPV3Help)) {
                     // share our multi-password input field:
                     dlg.EncryptionGroupMode = Settings.Default.EnableMultiPasswordEncryption
-                                                  ? DataFieldMode.Stateless
-                                                  : DataFieldMode.None;
+                                                  ? DataFieldMode.Modifyable
+                                                  : DataFieldMode.Hidden;
                     ProjectEncryptorMain.ShowDialog(Singleton<ProjectEncryptorTaskRegistry>.Instance.GetTasks(dlg), dlg,
                                                     null, false);
                 }
@@ -451,7 +451,7 @@ namespace Jalvador.MotionPerfect
                 }
 
                 if (dlgLayout.TaskDialogWindow.DialogResult ?? false) {
-                    if (ctrl.Option == ResetDesktopAction.ResetOption.None)
+                    if (ctrl.Option == ResetDesktopAction.ResetOption.Cancel)
                         return;
                     resetDesktopAndTools = ctrl.Option == ResetDesktopAction.ResetOption.DesktopAndTool;
                 } else {
@@ -506,7 +506,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         /// <param name="promptUser">If true the user will be prompted to save the project.
         /// (Recommended.)</param>
-        /// <returns>The result of the close operation. OperationResult.Canceled if the user cancels.</returns>
+        /// <returns>The result of the close operation. OperationResult.UserCancel if the user cancels.</returns>
         public OperationResult ProjectClose(bool promptUser)
         {
             if (!Project.IsProject) {
@@ -516,14 +516,14 @@ namespace Jalvador.MotionPerfect
             if (promptUser) {
                 bool statusForced;
                 if (!Project.CanBeClosed(out statusForced)) {
-                    return OperationResult.Canceled;
+                    return OperationResult.UserCancel;
                 }
 
                 var e = new UserCancelEventArgs();
                 ProjectPrepareForProjectCheck(e);
                 if (e.Cancel) {
                     return e.UserPrompted
-                               ? OperationResult.Canceled
+                               ? OperationResult.UserCancel
                                : OperationResult.Error;
                 }
             }
@@ -564,7 +564,7 @@ namespace Jalvador.MotionPerfect
 
             var result = OperationResult.OK;
             if (p.IsDirty) {
-                result = ProjectSave(p, ProjectComponent.PrgsVarsPosns);
+                result = ProjectSave(p, ProjectComponent.ProjectFile | ProjectComponent.ItemsContent);
             }
 
             return result;
@@ -587,20 +587,20 @@ namespace Jalvador.MotionPerfect
         /// Save the current project, with a prompt if the project has
         /// never been saved previously.
         /// </summary>
-        public OperationResult ProjectSave(Project p, ProjectComponent componentsToSave)
+        public OperationResult ProjectSave(Project p, ProjectComponent componentsToSave = ProjectComponent.All)
         {
             if (!p.IsProject) {
                 return OperationResult.OK;
             }
 
-            var cleanup = FolderCleanupMode.KeepIfChecked; 
+            var cleanup = FolderCleanupMode.DoNothing; 
             var fileName = p.FileName;
 
             // Prompt for location if project has not yet been stored to a file:
             if (String.IsNullOrEmpty(fileName)) {
-                var result = ProjectSelectFolder(ProjectFolderBrowserDialog.Mode.CreateNewProject, fileName);
+                var result = ProjectSelectFolder(ProjectFolderBrowserDialog.Mode.New, fileName);
                 if (result == null)
-                    return OperationResult.Canceled;
+                    return OperationResult.UserCancel;
                 
                 fileName = result.ProjectFile;
                 cleanup  = result.ProjectFolderCleanupMode;
@@ -650,7 +650,7 @@ namespace Jalvador.MotionPerfect
         /// <summary>
         /// Returns whether or not the project was saved successfully.
         /// </summary>
-        protected bool ProjectSave(Project prj, string fileName, FolderCleanupMode cleanup, ProjectComponent componentsToSave)
+        protected bool ProjectSave(Project prj, string fileName, FolderCleanupMode cleanup, ProjectComponent componentsToSave = ProjectComponent.All)
         {
             try {
                 // this is required to unlock the folder:
@@ -667,18 +667,18 @@ namespace Jalvador.MotionPerfect
                 //Set the project to unmodified
                 prj.IsDirty = false;
 
-                if ((componentsToSave & ProjectComponent.Items) != 0) {
+                if ((componentsToSave & ProjectComponent.ItemContentsFile) != 0) {
                     //Save tool and document contents
                     ItemsContentsSave(Path.ChangeExtension(fileName, ".mpv3ic"));
                 }
 
-                if ((componentsToSave & ProjectComponent.RemoteProjectData) == ProjectComponent.RemoteProjectData) {
+                if ((componentsToSave & ProjectComponent.RemoteContentsFile) == ProjectComponent.RemoteContentsFile) {
                     //Save remote utility settings
                     Controller.SaveRemoteProjectData(false, Path.ChangeExtension(fileName, ".mpv3rc"));
                 }
 
                 //Save desktop settings
-                if ((componentsToSave & ProjectComponent.Desktop) == ProjectComponent.Desktop) {
+                if ((componentsToSave & ProjectComponent.DesktopLayoutFile) == ProjectComponent.DesktopLayoutFile) {
                     string file = Path.ChangeExtension(fileName, ".mpv3dlt");
                     DesktopSave(file);
                 }

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using Microsoft.Win32;
-using PKIControls;
 using Sid.Windows.Controls;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.ProjectCheck;
@@ -13,8 +12,6 @@ using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
 using Xceed.Wpf.AvalonDock;
 using Xceed.Wpf.AvalonDock.Layout;
-using Xceed.Wpf.AvalonDock.Themes;
-using CF = Jalvador.CommunicationsLibrary.CodeFormats;
 using Exception = System.Exception;
 using Settings = Jalvador.MotionPerfect.Properties.Settings;
 using System.Windows.Resources;
@@ -78,8 +75,8 @@ namespace Jalvador.MotionPerfect
         {
             // ComponentsToLoad is a flag set; a component whose bit is clear is reset to defaults
             // rather than kept as it was.
-            bool loadToolSettings = ((ComponentsToLoad & ProjectComponent.ToolSettings) != 0);
-            bool loadDesktop = ((ComponentsToLoad & ProjectComponent.Desktop) != 0);
+            bool loadToolSettings = ((ComponentsToLoad & ProjectComponent.ItemContentsFile) != 0);
+            bool loadDesktop = ((ComponentsToLoad & ProjectComponent.DesktopLayoutFile) != 0);
 
             // Nothing is loaded until the docking manager exists and is loaded; a call made
             // earlier is dropped, not queued.
@@ -167,7 +164,7 @@ namespace Jalvador.MotionPerfect
                 if (ex != null)
                 {
                     var msg = ex.Message;
-                    Logger.LogMessage(LogMessageType.ProcessError, LocalResources.StringTable.StrDesktopLoadFailed + msg);
+                    Logger.LogMessage(LogMessageType.Error, LocalResources.StringTable.StrDesktopLoadFailed + msg);
                 }
             }
         }
@@ -186,7 +183,7 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (Exception e)
                 {
-                    Logger.LogMessage(LogMessageType.ProcessError, e.Message);
+                    Logger.LogMessage(LogMessageType.Error, e.Message);
                 }
             }
         }
@@ -327,7 +324,7 @@ namespace Jalvador.MotionPerfect
                         programs.Where
                             (
                             i => (string.Compare(i.EncryptionGroup, group) == 0) &&
-                               (i.Type == ProgramType_t.Text)
+                               (i.Type == ProgramType_t.textFile)
                             ));
 
                     if (topMessage != null)
@@ -363,7 +360,7 @@ namespace Jalvador.MotionPerfect
                             encryptionTask =
                                 Singleton<ProjectEncryptorTaskRegistry>.Instance.FindTask(StringTable.TitleGenerateProjectKey, encryptor);
                         }
-                        else if (action.Option == ProjectKeyAction.ProjectKeyOption.EnterExisting)
+                        else if (action.Option == ProjectKeyAction.ProjectKeyOption.UseExisting)
                         {
                             encryptionTask =
                                 Singleton<ProjectEncryptorTaskRegistry>.Instance.FindTask(StringTable.TitleProjectKey, encryptor);
@@ -414,7 +411,7 @@ namespace Jalvador.MotionPerfect
                 // on disk.
                 if (project.IsDirty)
                 {
-                    ProjectSave(project, ProjectComponent.Solution | ProjectComponent.Backups);
+                    ProjectSave(project, ProjectComponent.ProjectFile | ProjectComponent.ItemsContent | ProjectComponent.Backups);
                 }
 
                 // Any non-None result from the controller type or SD card checks stops the sync
@@ -448,7 +445,7 @@ namespace Jalvador.MotionPerfect
                     // A cancel the user chose is reported as Cancel; a cancel raised without
                     // prompting them is reported as Error.
                     if (cancelEventArgs.UserPrompted)
-                        return OperationResult.Cancel;
+                        return OperationResult.UserCancel;
                     return OperationResult.Error;
                 }
 
@@ -463,9 +460,9 @@ namespace Jalvador.MotionPerfect
 
                             // Remote project data on the controller is deleted unless environment
                             // settings are among the components being loaded.
-                            if ((ComponentsToLoad & ProjectComponent.EnvironmentSettings) == 0)
+                            if ((ComponentsToLoad & ProjectComponent.RemoteContentsFile) == 0)
                             {
-                                projectCheck.SetAction_RemoteProjectData(ProjectItemSyncAction.DeleteAll);
+                                projectCheck.SetAction_RemoteProjectData(ProjectItemSyncAction.Remove);
                             }
 
                             break;
@@ -489,7 +486,7 @@ namespace Jalvador.MotionPerfect
                             {
                                 var window1 = new TaskDialog();
 
-                                MPMessageBox.SetOutlook(window1, MPMessageBox.Outlook.Normal);
+                                MPMessageBox.SetOutlook(window1, MPMessageBox.Outlook.Question);
 
                                 window1.TaskDialogWindow.IsCloseButtonEnabled = true;
                                 window1.TaskDialogWindow.ShowInTaskbar = false;
@@ -510,7 +507,7 @@ namespace Jalvador.MotionPerfect
                                 if ((window1.TaskDialogWindow.DialogResult != true) ||
                                     (window1.TaskDialogWindow.DialogResult == null))
                                 {
-                                    return OperationResult.Cancel;
+                                    return OperationResult.UserCancel;
                                 }
 
                                 if (action1.Method == ProjectCreateMethod.LoadOntoController)
@@ -526,7 +523,7 @@ namespace Jalvador.MotionPerfect
                 // Despite its name, this is true only when some program is stored on the SD card
                 // and the controller reports no card.
                 bool pCheckItemsDoNotAllHaveAnAction =
-                    project.Programs.Any(p => p.Storage == ProgramStorage_t.SDCard);
+                    project.Programs.Any(p => p.Storage == ProgramStorage_t.sdcardStorage);
 
                 pCheckItemsDoNotAllHaveAnAction =
                     (pCheckItemsDoNotAllHaveAnAction && (!Controller.IsSDCardPresent));
@@ -541,7 +538,7 @@ namespace Jalvador.MotionPerfect
 
                     if ((result1 != true) || (result1 == null))
                     {
-                        return OperationResult.Cancel;
+                        return OperationResult.UserCancel;
                     }
                 }
 
@@ -552,18 +549,18 @@ namespace Jalvador.MotionPerfect
                     // Keys are asked only for encrypted items being sent, one prompt per distinct
                     // group; a null group merges with the empty one.
                     if ((progCheck.ProjectItem != null) && progCheck.ProjectItem.Type.IsEncrypted()
-                        && progCheck.Action == ProjectItemSyncAction.SendToController)
+                        && progCheck.Action == ProjectItemSyncAction.CopyToController)
                     {
                         var group = progCheck.ProjectItem.EncryptionGroup;
                         groups.Add(string.IsNullOrEmpty(group) ? string.Empty : group);
                     }
                 }
 
-                projectCheck.EncryptionKeys = PromptForProjectKey(project.Programs, groups, DataFieldMode.DeviceID);
+                projectCheck.EncryptionKeys = PromptForProjectKey(project.Programs, groups, DataFieldMode.ReadOnly);
 
                 if (projectCheck.EncryptionKeys == null)
                 {
-                    return OperationResult.Cancel;
+                    return OperationResult.UserCancel;
                 }
 
                 // The backup is taken before the current project is replaced and before anything
@@ -590,7 +587,7 @@ namespace Jalvador.MotionPerfect
 
                 if (project.IsDirty)
                 {
-                    ProjectSave(project, ProjectComponent.Solution | ProjectComponent.Backups);
+                    ProjectSave(project, ProjectComponent.ProjectFile | ProjectComponent.ItemsContent | ProjectComponent.Backups);
                 }
 
                 project.CreateBackup(StringTable.StrAfterSync, false, false);
@@ -651,9 +648,9 @@ namespace Jalvador.MotionPerfect
                     if ((window.TaskDialogWindow.DialogResult != true) ||
                         (window.TaskDialogWindow.DialogResult == null))
                     {
-                        return OperationResult.Cancel;
+                        return OperationResult.UserCancel;
                     }
-                    else if (action.UserChoice == ControllerTypeResolveAction.Action.CreateNewProjectOption)
+                    else if (action.UserChoice == ControllerTypeResolveAction.Action.ChangeProject)
                     {
                         return ProjectCreate();
                     }
@@ -669,7 +666,7 @@ namespace Jalvador.MotionPerfect
 
         private OperationResult CheckSDCardStorageItems(Project project)
         {
-            var hasSDCardItems = project.Programs.Any(p => p.Storage == ProgramStorage_t.SDCard);
+            var hasSDCardItems = project.Programs.Any(p => p.Storage == ProgramStorage_t.sdcardStorage);
 
             // Retry refreshes card presence in a worker and asks again; Continue goes on without a
             // card; Cancel stops the sync.
@@ -704,7 +701,7 @@ namespace Jalvador.MotionPerfect
                 // Evaluate results.
                 if (action == TaskDialogResult.Button3)
                 {
-                    return OperationResult.Cancel;
+                    return OperationResult.UserCancel;
                 }
                 else if (action == TaskDialogResult.Button2)
                 {
@@ -778,7 +775,7 @@ namespace Jalvador.MotionPerfect
 
                             try
                             {
-                                if (controller.ConnectionSettings.ConnectionType == ConnectionType.NoConnection)
+                                if (controller.ConnectionSettings.ConnectionType == ConnectionType.Type)
                                 {
                                     throw new ApplicationException(StringTable.StrNoConnectionSettings);
                                 }
@@ -843,16 +840,16 @@ namespace Jalvador.MotionPerfect
                             }
                             catch (CancelableOperationException)
                             {
-                                return OperationResult.Cancel;
+                                return OperationResult.UserCancel;
                             }
                             catch (ApplicationException e)
                             {
                                 // With no connection settings the failure prompt is skipped and
                                 // the user goes straight to editing the settings.
-                                if ((Controller.ConnectionSettings.ConnectionType != ConnectionType.NoConnection)
+                                if ((Controller.ConnectionSettings.ConnectionType != ConnectionType.Type)
                                     || (e.Message != StringTable.StrNoConnectionSettings))
                                 {
-                                    Logger.LogMessage(LogMessageType.ProcessError, StringTable.ErrModeTransitionFailed + "\n" + e.Message);
+                                    Logger.LogMessage(LogMessageType.Error, StringTable.ErrModeTransitionFailed + "\n" + e.Message);
 
                                     switch (ConnectionFailedAction.PromptForConnectionFailure(
                                         String.Format(StringTable.ErrUnableToChangeToX, Connection.GetStateUIName(newState)), e.Message,
@@ -866,7 +863,7 @@ namespace Jalvador.MotionPerfect
 
                                         case ConnectionFailedAction.ActionType.Cancel:
                                         default:
-                                            return OperationResult.Cancel;
+                                            return OperationResult.UserCancel;
                                     }
                                 }
 
@@ -874,7 +871,7 @@ namespace Jalvador.MotionPerfect
                                 // ends the attempt as a cancel.
                                 if (!EditConnectionSettings(controller, ref newState, this))
                                 {
-                                    return OperationResult.Cancel;
+                                    return OperationResult.UserCancel;
                                 }
 
                                 // The project is marked dirty so the edited connection settings
@@ -883,7 +880,7 @@ namespace Jalvador.MotionPerfect
 
                                 if (newState == ConnectionState.Disconnected)
                                 {
-                                    return OperationResult.Cancel;
+                                    return OperationResult.UserCancel;
                                 }
                             }
                         }
@@ -896,11 +893,11 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (CancelableOperationException)
                 {
-                    return OperationResult.Cancel;
+                    return OperationResult.UserCancel;
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogMessage(LogMessageType.ProcessError, StringTable.ErrModeTransitionFailed + "\n" + ex.Message);
+                    Logger.LogMessage(LogMessageType.Error, StringTable.ErrModeTransitionFailed + "\n" + ex.Message);
                     return OperationResult.Error;
                 }
             }

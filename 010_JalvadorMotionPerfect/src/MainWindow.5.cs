@@ -6,8 +6,8 @@ using System.Threading;
 using System.Windows;
 using Sid.Windows.Controls;
 using Xceed.Wpf.AvalonDock.Layout;
-using Jalvador.CommunicationsLibrary.ProgramProtocol;
-using Jalvador.CommunicationsLibrary.PROJECT_ENCRYPTION;
+using static Jalvador.CommunicationsLibrary.ProgramProtocol;
+using static Jalvador.CommunicationsLibrary.PROJECT_ENCRYPTION;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.UI;
 using Jalvador.MotionPerfect.LocalResources;
@@ -23,7 +23,7 @@ namespace Jalvador.MotionPerfect
         /// <returns>
         /// The result of loading or creating the project.
         /// </returns>
-        public OperationResult ProjectCreate(ProjectCreateMethod? method)
+        public OperationResult ProjectCreate(ProjectCreateMethod? method = null)
         {
             // A null method falls through to a chooser dialog; any non-null value, including the
             // enum default, skips the dialog and goes straight to ProjectLoad.
@@ -51,7 +51,7 @@ namespace Jalvador.MotionPerfect
                 // Closing the dialog, or any result other than an explicit true, counts as a
                 // cancel and nothing is loaded.
                 if (dlg.TaskDialogWindow.DialogResult != true)
-                    return OperationResult.Cancel;
+                    return OperationResult.UserCancel;
 
                 mthd = content.Method;
             }
@@ -110,11 +110,11 @@ namespace Jalvador.MotionPerfect
                             isNew = true;
                     }
 
-                    FolderCleanupMode cleanup = FolderCleanupMode.KeepFilesIntact;
+                    FolderCleanupMode cleanup = FolderCleanupMode.DoNothing;
 
                     if (isNew)
                     {
-                        var mode = ProjectFolderBrowserDialog.Mode.None;
+                        var mode = ProjectFolderBrowserDialog.Mode.Load;
                         switch (action)
                         {
                             case ProjectCreateMethod.NewProject:
@@ -122,13 +122,13 @@ namespace Jalvador.MotionPerfect
                                 mode = ProjectFolderBrowserDialog.Mode.New;
                                 break;
                             case ProjectCreateMethod.CreateFromController:
-                                mode = ProjectFolderBrowserDialog.Mode.Save;
+                                mode = ProjectFolderBrowserDialog.Mode.SaveAs;
                                 break;
                             case ProjectCreateMethod.SyncExisting:
-                                mode = ProjectFolderBrowserDialog.Mode.Sync;
+                                mode = ProjectFolderBrowserDialog.Mode.Open;
                                 break;
                             default:
-                                mode = ProjectFolderBrowserDialog.Mode.None;
+                                mode = ProjectFolderBrowserDialog.Mode.Load;
                                 break;
                         }
 
@@ -141,7 +141,7 @@ namespace Jalvador.MotionPerfect
                             // Only Sync mode checks the chosen path; an archive or older-format
                             // project cannot be synced as is, and the user must confirm (which
                             // later falls back to LoadOntoController) or the choice is cancelled.
-                            if (dlgSender.OperationMode == ProjectFolderBrowserDialog.Mode.Sync)
+                            if (dlgSender.OperationMode == ProjectFolderBrowserDialog.Mode.Open)
                             {
                                 if (ProjectManager.IsArchive(dlgSender.ProjectPath))
                                 {
@@ -170,17 +170,17 @@ namespace Jalvador.MotionPerfect
                         var desc = ProjectSelectFolder(mode, safeFile, clb, false,
                             DefaultProjectValidator.CreateDefaultValidator(ProjectManager, Controller));
                         if (desc == null)
-                            return OperationResult.Cancel;
+                            return OperationResult.UserCancel;
 
                         // XOR clears the flag only when it is set on entry; if Registry was
                         // already cleared, this sets it again.
                         if (desc.LoadDesktopLayout == false)
-                            ComponentsToLoad ^= ProjectComponent.Registry;
+                            ComponentsToLoad ^= ProjectComponent.DesktopLayoutFile;
 
                         // The same toggle applies to both Updates and Global together, so each one
                         // flips independently of the other.
                         if (desc.LoadToolSettings == false)
-                            ComponentsToLoad ^= ProjectComponent.Updates | ProjectComponent.Global;
+                            ComponentsToLoad ^= ProjectComponent.ItemContentsFile | ProjectComponent.RemoteContentsFile;
 
                         projectFile = desc.ProjectFile;
                         cleanup = desc.ProjectFolderCleanupMode;
@@ -220,7 +220,7 @@ namespace Jalvador.MotionPerfect
                                     StringTable.TitleEraseControllerContent,
                                     StringTable.StrNewProjectProgramsOnTheControllerWillBeLost,
                                     TaskDialogButton.ProceedCancel, TaskDialogResult.None) != TaskDialogResult.Proceed)
-                                    return OperationResult.Cancel;
+                                    return OperationResult.UserCancel;
                             }
 
                             // The current project is closed before the controller is wiped, so a
@@ -245,7 +245,7 @@ namespace Jalvador.MotionPerfect
                             controller.RemoteProjectData.Reset();
                             controller.DeserializeRemoteProjectData();
 
-                            if (!ProjectSave(project, projectFile, cleanup, ProjectComponent.Programs))
+                            if (!ProjectSave(project, projectFile, cleanup, ProjectComponent.ProjectFile | ProjectComponent.ItemsContent))
                                 return OperationResult.Error;
 
                             // The project becomes current only after a successful save; the
@@ -271,7 +271,7 @@ namespace Jalvador.MotionPerfect
                             // The controller's values are saved to disk first, then
                             // ProjectSynchronize pulls the controller contents into that saved
                             // project.
-                            if (!ProjectSave(project, projectFile, cleanup, ProjectComponent.Programs))
+                            if (!ProjectSave(project, projectFile, cleanup, ProjectComponent.ProjectFile | ProjectComponent.ItemsContent))
                                 return OperationResult.Error;
 
                             res = ProjectSynchronize(project, action);
@@ -295,26 +295,26 @@ namespace Jalvador.MotionPerfect
                                     if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.StrImportProject,
                                                           StringTable.StrImportingTheBackupOntoTheController,
                                                           TaskDialogButton.OKCancel, TaskDialogResult.None) != TaskDialogResult.OK)
-                                        return OperationResult.Cancel;
+                                        return OperationResult.UserCancel;
                                 }
                                 else if (isProject)
                                 {
                                     if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.StrOverwrite,
                                                           StringTable.StrLoadingTheProjectOntoTheController,
                                                           TaskDialogButton.OKCancel, TaskDialogResult.None) != TaskDialogResult.OK)
-                                        return OperationResult.Cancel;
+                                        return OperationResult.UserCancel;
                                 }
                                 else
                                 {
                                     if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.StrImportProject,
                                                           StringTable.StrImportingTheProjectOntoTheController,
                                                           TaskDialogButton.OKCancel, TaskDialogResult.None) != TaskDialogResult.OK)
-                                        return OperationResult.Cancel;
+                                        return OperationResult.UserCancel;
                                 }
                             }
 
                             project = new Project();
-                            var updateTools = ProjectComponent.Programs | ProjectComponent.Libraries;
+                            var updateTools = ProjectComponent.ProjectFile | ProjectComponent.ItemsContent;
 
                             project.LoadFromFile(projectFile, ProjectComponent.All, failureHandler);
                             // The failure handler can repair data while loading, so its
@@ -335,28 +335,28 @@ namespace Jalvador.MotionPerfect
                                 }
                             }
 
-                            KeyStringCollection keys = PromptForProjectKey(project.Programs, groups, DataFieldMode.Device);
+                            KeyStringCollection keys = PromptForProjectKey(project.Programs, groups, DataFieldMode.ReadOnly);
 
                             // No build codes entered, abort loading the project altogether
                             if (keys == null)
-                                return OperationResult.Cancel;
+                                return OperationResult.UserCancel;
 
                             // With no encrypted items the controller's project key is cleared, so
                             // a key from an earlier project does not stay active.
                             if (groups.Count == 0)
-                                controller.SetProjectKey(String.Empty, KeyType_t.Invalid);
+                                controller.SetProjectKey(String.Empty, KeyType_t.NoKey);
 
                             ProjectFolderBrowserDescriptor desc = null;
                             // The assumption here is that if the project file is not existing, the project is either just imported or has a different format version
                             if (!isProject || isArchive)
                             {
                                 desc = ProjectSelectFolder(
-                                    ProjectFolderBrowserDialog.Mode.Save,
+                                    ProjectFolderBrowserDialog.Mode.SaveAs,
                                     String.Empty,
                                     (o, e) =>
                                     {
                                         var dlgSender = o as ProjectFolderBrowserDialog;
-                                        if (dlgSender.OperationMode == ProjectFolderBrowserDialog.Mode.Sync)
+                                        if (dlgSender.OperationMode == ProjectFolderBrowserDialog.Mode.Open)
                                         {
                                             if (ProjectManager.IsArchive(dlgSender.ProjectPath))
                                             {
@@ -383,7 +383,7 @@ namespace Jalvador.MotionPerfect
                                     DefaultProjectValidator.CreateDefaultValidator(ProjectManager, Controller));
 
                                 if (desc == null)
-                                    return OperationResult.Cancel;
+                                    return OperationResult.UserCancel;
 
                                 var pf = desc.ProjectFile;
                                 project.SaveContentToFile(pf, ProjectComponent.All, desc.ProjectFolderCleanupMode, true);
@@ -422,7 +422,7 @@ namespace Jalvador.MotionPerfect
                                 controller.SaveRemoteProjectData(false, remoteFile);
                                 // Imported projects also save tool registry, updates and global
                                 // settings; a plain project saves only programs and libraries.
-                                updateTools |= ProjectComponent.Registry | ProjectComponent.Updates | ProjectComponent.Global;
+                                updateTools |= ProjectComponent.DesktopLayoutFile | ProjectComponent.ItemContentsFile | ProjectComponent.RemoteContentsFile;
                             }
                             ProjectStorePath();
 
@@ -476,7 +476,7 @@ namespace Jalvador.MotionPerfect
                 // finally block resets the current project.
                 controller.IsSynchronized = false;
                 Logger.LogMessage(LogMessageType.Error, ex.Message);
-                return OperationResult.Cancel;
+                return OperationResult.UserCancel;
             }
             catch (ApplicationException ex)
             {
@@ -506,7 +506,7 @@ namespace Jalvador.MotionPerfect
                         if (singleEx != null)
                             MPMessageBox.Show(MPMessageBox.Outlook.Error, this, StringTable.TitleProjectItemLoadFailed, singleEx.Message);
                         else if (ex.CheckFor<OperationCanceledException>() != null)
-                            return OperationResult.Cancel;
+                            return OperationResult.UserCancel;
                     }
                 }
 
@@ -553,7 +553,7 @@ namespace Jalvador.MotionPerfect
             {
                 // The project must be closed before the connection is replaced; a cancel leaves
                 // the current connection alone.
-                if (ProjectClose(true) == OperationResult.Cancel)
+                if (ProjectClose(true) == OperationResult.UserCancel)
                     return;
 
                 SetConnectionState(ConnectionState.Disconnected);
@@ -627,8 +627,8 @@ namespace Jalvador.MotionPerfect
             var cs = Controller.ConnectionState;
             // A closing window only saves when synchronized; a cancelled save stops the close only
             // when CanCancelClosing allows it.
-            if (cs == ConnectionState.Synchronized &&
-                ProjectSave(Project, ProjectComponent.All) == OperationResult.Cancel && CanCancelClosing)
+            if (cs == ConnectionState.SyncMode &&
+                ProjectSave(Project, ProjectComponent.All) == OperationResult.UserCancel && CanCancelClosing)
             {
                 e.Cancel = true;
             }
@@ -656,11 +656,11 @@ namespace Jalvador.MotionPerfect
 
             // This relies on ConnectionState being ordered, so any drop below Synchronized
             // (including to a lower connected state) runs the handling below.
-            if (newState < ConnectionState.Synchronized)
+            if (newState < ConnectionState.SyncMode)
             {
                 // Changed items are uploaded to the controller while the old connection is still
                 // available; one failing item is logged and skipped so the others still go up.
-                if (oldState == ConnectionState.Synchronized && Project.IsProject)
+                if (oldState == ConnectionState.SyncMode && Project.IsProject)
                 {
                     List<ProgramEntry> list = null;
                     foreach (var pi in Project.Programs)

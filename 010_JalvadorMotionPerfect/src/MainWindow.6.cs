@@ -9,7 +9,6 @@ using Sid.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.HTMLExtensions;
 
 #pragma warning disable 436 // Type conflicts with orthogonal type in shared code
 
@@ -342,7 +341,7 @@ namespace Jalvador.MotionPerfect
                             // Don't hang around for responses at this point.
                             tc.InitTimeout(1500);
                         }
-                        Execute(controller.CommandQueue, Channel_t.NOT_IN_CHANNEL, "?VERSION", oc);
+                        Execute(controller.CommandQueue, Channel_t.channelMinus1, "?VERSION", oc);
                     }
                     finally
                     {
@@ -417,7 +416,7 @@ namespace Jalvador.MotionPerfect
                             },
                             Header = StringTable.StrItemInTheProjectFailedToLoad
                         };
-                        MPMessageBox.SetOutlook(td, MPMessageBox.Outlook.None);
+                        MPMessageBox.SetOutlook(td, MPMessageBox.Outlook.Warning);
                         td.Detail = null;
                         // The main window's handle is the dialog's parent, so the dialog sits over
                         // it rather than as a separate top-level window.

@@ -256,7 +256,7 @@ namespace Jalvador.MotionPerfect
                 }
             catch (Exception ex)
                 {
-                MPMessageBox.Show(MPMessageBox.Outlook.Critical, this, LocalResources.StringTable.StrError, ex.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, this, LocalResources.StringTable.StrError, ex.Message);
                 }
 
             e.Handled = true;
@@ -327,7 +327,7 @@ namespace Jalvador.MotionPerfect
             // if we're already connected, then ask if we want to disconnect and reconnect
             if (newState != ConnectionState.Disconnected)
                 {
-                if (MPMessageBox.Show(MPMessageBox.Outlook.Asking, this, LocalResources.StringTable.StrBreakConnection, string.Format(LocalResources.StringTable.AskBreakExistingConnectionX, Controller.ConnectionInfo), Sid.Windows.Controls.TaskDialogButton.YesNo) != Sid.Windows.Controls.TaskDialogResult.Yes)
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, LocalResources.StringTable.StrBreakConnection, string.Format(LocalResources.StringTable.AskBreakExistingConnectionX, Controller.ConnectionInfo), Sid.Windows.Controls.TaskDialogButton.YesNo) != Sid.Windows.Controls.TaskDialogResult.Yes)
                     return;
                 }
             else
@@ -381,7 +381,7 @@ namespace Jalvador.MotionPerfect
                     return;
 
                 if (((portnumber == 0) && !Controller.IsConnected) &&
-                    (Jalvador.SharedLibrary.OperationResult.Success != SetConnectionState(ConnectionState.Normal)))
+                    (Jalvador.SharedLibrary.OperationResult.OK != SetConnectionState(ConnectionState.Normal)))
                     {
                     return;
                     }
@@ -596,7 +596,7 @@ namespace Jalvador.MotionPerfect
                     MPMessageBox.Show(this,
                                       initializer =>
                                       {
-                                          initializer.outlook = failedItems == 0 ? MPMessageBox.Outlook.Normal : MPMessageBox.Outlook.Asking;
+                                          initializer.outlook = failedItems == 0 ? MPMessageBox.Outlook.Information : MPMessageBox.Outlook.Warning;
                                           initializer.header = msg;
                                           initializer.button = Sid.Windows.Controls.TaskDialogButton.OK;
                                           // The cast to object is needed because the two branches
@@ -797,7 +797,7 @@ namespace Jalvador.MotionPerfect
                 }
             catch (Exception ee)
                 {
-                MPMessageBox.Show(MPMessageBox.Outlook.Critical, this, LocalResources.StringTable.StrModifySTARTUPProgram, string.Format(LocalResources.StringTable.StrSTARTUPProgramGenerationToolFailed_0_, ee.Message));
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, this, LocalResources.StringTable.StrModifySTARTUPProgram, string.Format(LocalResources.StringTable.StrSTARTUPProgramGenerationToolFailed_0_, ee.Message));
                 }
             finally
                 {
@@ -811,7 +811,7 @@ namespace Jalvador.MotionPerfect
 
         private void Cmd_ModifyStartupProgram_CanExecute(object sender, CanExecuteRoutedEventArgs e)
             {
-            e.CanExecute = (Controller != null) && (Controller.ConnectionState == ConnectionState.Synchronized);
+            e.CanExecute = (Controller != null) && (Controller.ConnectionState == ConnectionState.SyncMode);
             e.ContinueRouting = false;
             return;
             }

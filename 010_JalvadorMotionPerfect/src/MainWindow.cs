@@ -13,7 +13,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using ICSharpCode.AvalonEdit.Search;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.Properties;
 using Jalvador.MotionPerfect.LocalResources;
@@ -296,10 +295,10 @@ namespace Jalvador.MotionPerfect
                 // adding an event.
                 if (_controller != null)
                 {
-                    _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.JALVADOR_ET_CTRL_TERMINAL_MSG, OnControllerError);
-                    _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.JALVADOR_ET_SEND_ERROR, OnControllerError);
-                    _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.JALVADOR_ET_RECONNECT_START, OnControllerReconnectStart);
-                    _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.JALVADOR_ET_AFTER_CALLBACK, OnControllerReconnectStop);
+                    _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.message, OnControllerError);
+                    _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.writeFail, OnControllerError);
+                    _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.reconnectionStart, OnControllerReconnectStart);
+                    _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.reconnectionStop, OnControllerReconnectStop);
                     _controller.ControllerDirectoryCorrupted -= OnControllerDirectoryCorrupted;
                     _controller.ConnectionChangesDepth.DepthChanged -= OnConnectionChangesDepthChanged;
                     _controller.ConnectionStateChanging -= OnConnectionStateChanging;
@@ -317,10 +316,10 @@ namespace Jalvador.MotionPerfect
                     _controller.ConnectionStateChanging += OnConnectionStateChanging;
                     _controller.ConnectionChangesDepth.DepthChanged += OnConnectionChangesDepthChanged;
                     _controller.ControllerDirectoryCorrupted += OnControllerDirectoryCorrupted;
-                    _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.JALVADOR_ET_AFTER_CALLBACK, OnControllerReconnectStop);
-                    _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.JALVADOR_ET_RECONNECT_START, OnControllerReconnectStart);
-                    _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.JALVADOR_ET_CTRL_TERMINAL_MSG, OnControllerError);
-                    _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.JALVADOR_ET_SEND_ERROR, OnControllerError);
+                    _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.reconnectionStop, OnControllerReconnectStop);
+                    _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.reconnectionStart, OnControllerReconnectStart);
+                    _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.message, OnControllerError);
+                    _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.writeFail, OnControllerError);
                 }
                 NotifyPropertyChanged("Controller");
             }
@@ -500,7 +499,7 @@ namespace Jalvador.MotionPerfect
                 return;
             // Non-data messages get a trailing newline so each one starts on its own line; data
             // text is appended as is, since it may be one piece of a longer stream.
-            if (type != LogMessageType.Data && !text.EndsWith("\n"))
+            if (type != LogMessageType.RawMessage && !text.EndsWith("\n"))
                 text += "\n";
             // Appending is asynchronous, so the text need not show at once.
             OutputLog.AsyncAppendMessage(text);
@@ -523,7 +522,7 @@ namespace Jalvador.MotionPerfect
             });
         }
 
-        public static void ToBeImplemented(string msg)
+        public static void ToBeImplemented(string msg = "")
         {
             MessageBox.Show(msg, "To be implemented");
         }
@@ -560,7 +559,7 @@ namespace Jalvador.MotionPerfect
         /// When memo is null, the parameter will be used to initialize the new document.
         /// Parameter can also be null, and is only used when a new document has to be created from scratch.
         /// </remarks>
-        public IDocumentControl OpenProgramEditor(IProjectItem item, object parameter, IHibernatedContent memo)
+        public IDocumentControl OpenProgramEditor(IProjectItem item, object parameter = null, IHibernatedContent memo = null)
         {
             // A null item still goes on to the hibernation manager; only a known item whose type
             // cannot be edited is rejected here.

@@ -11,12 +11,10 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.MotionPerfect.DynamicHostIO;
 using Jalvador.SharedCode;
 using Jalvador.SharedLibrary;
 using Jalvador.MotionPerfect.StartupProgram;
 using System.Collections.ObjectModel;
-using Jalvador.MotionPerfect.Bindings;
 using Xceed.Wpf.AvalonDock.Layout;
 using Xceed.Wpf.AvalonDock.Layout.Serialization;
 
@@ -32,6 +30,7 @@ namespace Jalvador.MotionPerfect
         INotifyPropertyChanged,
         IComponentHost
     {
+#if false // repeats of MainWindow.cs / MainWindow.2.cs, which build
         public static readonly Jalvador.SharedLibrary.Help.DisplayHelp MPV3Help;
         private Jalvador.SharedLibrary.SoftwareUpdateChecker _softwareUpdateChecker = null;
 
@@ -47,16 +46,21 @@ namespace Jalvador.MotionPerfect
         private static BitmapImage _imageSourceLogo = null;
         private static Jalvador.SharedCode.MainWindowInfo? _mainWindowInfo = null;
         #endregion
+#endif
 
+#if false // named elements of MainWindow.xaml
         internal System.Windows.Controls.MenuItem __miController;
         internal System.Windows.Controls.Button __buttonUpdateAvailable;
+#endif
 
+#if false // repeats of MainWindow.cs / MainWindow.2.cs, which build
         public Xceed.Wpf.AvalonDock.DockingManager MainDockingManager
         {
             get;
             private set;
         }
         public static System.Windows.DependencyProperty SkipSizeChangedProperty;
+#endif
         // ==================================================================================================
         #region IDocumentContainerManager
         // --------------------------------------------------------------------------------------------------
@@ -242,10 +246,12 @@ namespace Jalvador.MotionPerfect
         // --------------------------------------------------------------------------------------------------
         #region PublicMembers
         // --------------------------------------------------------------------------------------------------
+#if false // repeats of MainWindow.cs / MainWindow.2.cs, which build
         public System.Windows.Window Window
         {
             get { return this; }
         }
+#endif
         public bool IsToolVisible(string toolName)
         {
             if (MainDockingManager == null)
@@ -313,7 +319,9 @@ namespace Jalvador.MotionPerfect
         // ==================================================================================================
         // INotifyPropertyChanged Members
         // --------------------------------------------------------------------------------------------------
+#if false // repeats of MainWindow.cs / MainWindow.2.cs, which build
         public event PropertyChangedEventHandler PropertyChanged;
+#endif
         private void NotifyPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
@@ -577,8 +585,10 @@ namespace Jalvador.MotionPerfect
         // --------------------------------------------------------------------------------------------------
         #region IMainWindow
         // --------------------------------------------------------------------------------------------------
+#if false // repeats of MainWindow.cs / MainWindow.2.cs, which build
         private List<INavigator<IBreakpoint>> _breakpointNavigators;
         private ObservableCollection<IDocumentContainer> _documentContainers = new ObservableCollection<IDocumentContainer>();
+#endif
         #region Public Members
         // --------------------------------------------------------------------------------------------------
         public void NavigateTo(IBreakpoint bp)

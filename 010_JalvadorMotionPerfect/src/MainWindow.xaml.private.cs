@@ -32,8 +32,8 @@ namespace Jalvador.MotionPerfect
                // Sync is lost only when the card change touches Psc storage: a card appearing
                // while the controller holds Psc programs, or vanishing while the project expects
                // them.
-               if (isSDCardPresent && this.Controller.RemoteStates.Any(rs => rs.Storage == ProgramStorage_t.Psc) ||
-                   !isSDCardPresent && this.Project.Programs.Any(p => p.Storage == ProgramStorage_t.Psc))
+               if (isSDCardPresent && this.Controller.RemoteStates.Any(rs => rs.Storage == ProgramStorage_t.sdcardStorage) ||
+                   !isSDCardPresent && this.Project.Programs.Any(p => p.Storage == ProgramStorage_t.sdcardStorage))
                {
                   // Raised off the UI thread, so the message box and the switch to tool mode are
                   // posted to the dispatcher and do not block the caller.
@@ -41,7 +41,7 @@ namespace Jalvador.MotionPerfect
                       {
                          MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, isSDCardPresent ? RName.StrSDCardInserted : RName.StrSDCardRemoved,
                             RName.StrProjectNoLongerSynchronizedWithControllerSwitchingToToolMode);
-                         SetConnectionState(ConnectionState.Offline);
+                         SetConnectionState(ConnectionState.Disconnected);
                       }));
                }
             }
@@ -52,7 +52,7 @@ namespace Jalvador.MotionPerfect
       private void OnProgramStateChanged(ProgramStateEvent e)
       {
          this.Dispatcher.BeginInvoke(new Action(CommandManager.InvalidateRequerySuggested));
-         if (e._programState == ProgramStateEvent.State.ProgramError)
+         if (e._programState == ProgramStateEvent.State.Error)
          {
             // Errors with code 31 open no runtime error window.
             if (e._programError != 31)
@@ -150,7 +150,7 @@ namespace Jalvador.MotionPerfect
                {
                   // A cancelled operation is logged; any other exception from the reconnect
                   // display is swallowed.
-                  Logger.LogMessage(LogMessageType.Information, RName.StrReconnectionWasCancelledByUser);
+                  Logger.LogMessage(LogMessageType.Message, RName.StrReconnectionWasCancelledByUser);
                }
                catch (Exception)
                {

@@ -11,7 +11,7 @@ using System.ComponentModel;
 using System.Text.RegularExpressions;
 using Sid.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ProgramProtocol;
+using static Jalvador.CommunicationsLibrary.ProgramProtocol;
 using Jalvador.SharedLibrary;
 using System.Collections.ObjectModel;
 using System.Globalization;
@@ -68,7 +68,7 @@ namespace Jalvador.MotionPerfect
 			{
 				if (!folder.IsEmpty)
 				{
-					if (MPMessageBox.Show(MPMessageBox.Outlook.None, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleDirectoryIsNotEmpty,
+					if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleDirectoryIsNotEmpty,
 						string.Format(Jalvador.MotionPerfect.LocalResources.StringTable.StrTheDirectory_0_IsNotEmptyAllOfItsContentWillBeLost, folder.Name),
 						TaskDialogButton.OKCancel, TaskDialogResult.Cancel) != TaskDialogResult.OK)
 					{
@@ -92,7 +92,7 @@ namespace Jalvador.MotionPerfect
 			Folder folder = __viewFolders.SelectedValue as Folder;
 			if (folder != null)
 			{
-				if (MPMessageBox.Show(MPMessageBox.Outlook.None, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleDeleteFiles,
+				if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleDeleteFiles,
 					Jalvador.MotionPerfect.LocalResources.StringTable.StrDoYouWantToDeleteSelectedFiles,
 					TaskDialogButton.YesNo, TaskDialogResult.No) == TaskDialogResult.Yes)
 				{
@@ -209,7 +209,7 @@ namespace Jalvador.MotionPerfect
 				ContentStringList cf = new ContentStringList(Jalvador.MotionPerfect.LocalResources.StringTable.StrTheFollowingFilesAlreadyExistOnTheController,
 					buf.ToString(0, buf.Length - 1),
 					"Please confirm you want to overwrite these items");
-				if (MPMessageBox.Show(MPMessageBox.Outlook.None, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleOverwriteExistingFiles, cf,
+				if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleOverwriteExistingFiles, cf,
 					null, null, TaskDialogIcon.None, TaskDialogButton.OKCancel, TaskDialogResult.Cancel) == TaskDialogResult.Cancel)
 					return;
 			}
@@ -268,7 +268,7 @@ namespace Jalvador.MotionPerfect
 				ContentStringList cf = new ContentStringList(Jalvador.MotionPerfect.LocalResources.StringTable.StrTheFollowingFilesAreNotSupportedByTheProject,
 					buf.ToString(0, buf.Length - 1),
 					"Those files will be ignored");
-				MPMessageBox.Show(MPMessageBox.Outlook.None, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleUnsupportedFiles,
+				MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleUnsupportedFiles,
 					cf, null, null, TaskDialogIcon.None, TaskDialogButton.OK, TaskDialogResult.OK);
 			}
 			if (entries.Count > 0)
@@ -361,7 +361,7 @@ namespace Jalvador.MotionPerfect
 					// The overwrite prompt appears only when a selected item's file name already
 					// exists in this folder, compared without case.
 					if (!nameClash ||
-						MPMessageBox.Show(MPMessageBox.Outlook.None, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleOverwriteFiles,
+						MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleOverwriteFiles,
 						Jalvador.MotionPerfect.LocalResources.StringTable.StrSomeOfTheFilesAlreadyExistAndWillGetOverwritten,
 						TaskDialogButton.OKCancel, TaskDialogResult.Cancel) == TaskDialogResult.OK)
 					{
@@ -433,7 +433,7 @@ namespace Jalvador.MotionPerfect
 							Jalvador.MotionPerfect.LocalResources.StringTable.StrProjectFileNameNeedsToMatchContainingFolderName);
 						return;
 					}
-					if (MPMessageBox.Show(MPMessageBox.Outlook.None, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleEraseControllerContent,
+					if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleEraseControllerContent,
 						Jalvador.MotionPerfect.LocalResources.StringTable.StrProgramsOnTheControllerWillBeLost,
 						TaskDialogButton.OKCancel, TaskDialogResult.Cancel) != TaskDialogResult.OK)
 					{
@@ -446,7 +446,7 @@ namespace Jalvador.MotionPerfect
 						controller.mcChDir(parentFolder.Parent.GetAbsolutePath());
 						controller.mcLoadProject(project);
 					}
-					if (_mainWindow.ProjectCreate(method: ProjectCreateMethod.CreateFromController) != OperationResult.Cancel)
+					if (_mainWindow.ProjectCreate(method: ProjectCreateMethod.CreateFromController) != OperationResult.UserCancel)
 					{
 						_mainWindow.ProjectClose(false);
 					}
@@ -473,7 +473,7 @@ namespace Jalvador.MotionPerfect
 			{
 				// Asks for confirmation when any program in the project has an encrypted type.
 				if (_mainWindow.Project.Programs.FirstOrDefault(p => p.Type.IsEncrypted()) != null &&
-					MPMessageBox.Show(MPMessageBox.Outlook.None, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleEncryptedContent,
+					MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleEncryptedContent,
 					Jalvador.MotionPerfect.LocalResources.StringTable.StrThereAreEncryptedProgramsOnTheController,
 					TaskDialogButton.OKCancel, TaskDialogResult.OK) != TaskDialogResult.OK)
 				{
@@ -514,7 +514,7 @@ namespace Jalvador.MotionPerfect
 						existing = folder.Folders.FirstOrDefault(f => SameNames(f.Name, folderName));
 						if (existing != null)
 						{
-							if (MPMessageBox.Show(MPMessageBox.Outlook.None, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleFolderExists,
+							if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, Jalvador.MotionPerfect.LocalResources.StringTable.TitleFolderExists,
 								Jalvador.MotionPerfect.LocalResources.StringTable.StrAFolderWithSuchNameAlreadyExists,
 								TaskDialogButton.YesNo, TaskDialogResult.No) != TaskDialogResult.Yes)
 							{

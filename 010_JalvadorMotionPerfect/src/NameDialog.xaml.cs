@@ -107,9 +107,9 @@ namespace Jalvador.MotionPerfect
                 // Without an SD card the result is always Flash, whatever was stored. Otherwise
                 // the explicit choice wins, then the root's default, then Flash.
                 if (!(Project.Controller.IsSDCardPresent))
-                    return Jalvador.CommunicationsLibrary.ProgramStorage_t.Flash;
+                    return Jalvador.CommunicationsLibrary.ProgramStorage_t.internalStorage;
                 
-				return this._itemStorage ?? (this.RootItemDescriptor != null ? this.RootItemDescriptor.DefaultStorage : Jalvador.CommunicationsLibrary.ProgramStorage_t.Flash);
+				return this._itemStorage ?? (this.RootItemDescriptor != null ? this.RootItemDescriptor.DefaultStorage : Jalvador.CommunicationsLibrary.ProgramStorage_t.internalStorage);
 			}
 			set
 			{
@@ -337,7 +337,7 @@ namespace Jalvador.MotionPerfect
                     // When the card appears or disappears, a type without sub-items is reset to
                     // the default. ItemStorage is re-raised because its getter reads
                     // IsSDCardPresent.
-                    if (!this.RootItemDescriptor.Capabilities.IsSet(Jalvador.SharedLibrary.ProjectItemTypeCapabilities.HasSubItems))
+                    if (!Jalvador.SharedLibrary.ProjectItemTypeCapabilitiesExensions.IsSet(this.RootItemDescriptor.Capabilities, Jalvador.SharedLibrary.ProjectItemTypeCapabilities.HasSubItems))
                     { // set focus to task
                         this.InitItemDescriptor();
                     }

@@ -101,7 +101,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Native, context.MainWindow.Window, StringTable.StrError, ex.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, context.MainWindow.Window, StringTable.StrError, ex.Message);
             }
 
             // Always reports false, whatever the dialog returns; the validation key task does the
@@ -121,7 +121,7 @@ namespace Jalvador.MotionPerfect
             {
                 // Any error from building or showing the wizard is shown to the user and reported
                 // as false instead of being thrown.
-                MPMessageBox.Show(MPMessageBox.Outlook.Native, context.MainWindow.Window, StringTable.StrError, ex.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, context.MainWindow.Window, StringTable.StrError, ex.Message);
                 return false;
             }
         }
@@ -135,7 +135,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Native, context.MainWindow.Window, StringTable.StrError, ex.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, context.MainWindow.Window, StringTable.StrError, ex.Message);
                 return false;
             }
         }
@@ -149,7 +149,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Native, context.MainWindow.Window, StringTable.StrError, ex.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, context.MainWindow.Window, StringTable.StrError, ex.Message);
             }
 
             return false;
@@ -173,7 +173,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Native, context.MainWindow.Window, StringTable.StrError, ex.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, context.MainWindow.Window, StringTable.StrError, ex.Message);
                 return false;
             }
         }

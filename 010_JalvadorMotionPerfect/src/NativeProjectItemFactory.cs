@@ -57,7 +57,7 @@ namespace Jalvador.MotionPerfect
                     canBeDuplicated: false,
                     name: type.ToString(),
                     type: type,
-                    storage: ProgramStorage_t.LOCAL,
+                    storage: ProgramStorage_t.internalStorage,
                     capabilities: capabilities,
                     canCreateTestOrderId: canCreateTestOrder,
                     fileExtensions: fileExtensions)
@@ -83,7 +83,7 @@ namespace Jalvador.MotionPerfect
         public class MCConfigItemDescriptor : FixedNameItemDescriptor
         {
             public const string mcConfigName      = "MC_CONFIG";
-            private const ProgramType_t mcConfigType = ProgramType_t.PROG_NETWORK_CONFIG;
+            private const ProgramType_t mcConfigType = ProgramType_t.mcConfig;
             public MCConfigItemDescriptor() :
                 base(
                     mcConfigName,
@@ -93,7 +93,7 @@ namespace Jalvador.MotionPerfect
                     false,
                     mcConfigType.ToString(),
                     mcConfigType,
-                    ProgramStorage_t.LOCAL,
+                    ProgramStorage_t.internalStorage,
                     ProjectItemTypeCapabilities.DebugOnController | CreateOpenCompile | ProjectItemTypeCapabilities.UploadDownload,
                     new List<string>() { Program.GetFileExtension(mcConfigType) })
             {
@@ -120,30 +120,30 @@ namespace Jalvador.MotionPerfect
             }
         }
         public static readonly ItemDescriptor _cidBAS = new NativeItemDescription(
-                        Jalvador.CommunicationsLibrary.ProgramType_t.PROG_MOTION_BASIC,
+                        Jalvador.CommunicationsLibrary.ProgramType_t.basic,
                         1,
                         ProjectItemTypeCapabilities.UploadDownload | ProjectItemTypeCapabilities.DebugOnController | CreateOpenCompile,
-                        new List<string>() { Program.GetFileExtension(ProgramType_t.PROG_MOTION_BASIC) }             // because extensions are fixed in item descriptor there is no possibility for conflict
+                        new List<string>() { Program.GetFileExtension(ProgramType_t.basic) }             // because extensions are fixed in item descriptor there is no possibility for conflict
                     );
         /// <summary>
         /// Event programs, like PROG_TBASIC below, lack DebugOnController, unlike BASIC and text
         /// programs.
         /// </summary>
         public static readonly ItemDescriptor _cidEBAS  = new NativeItemDescription(
-                        CommunicationsLibrary.ProgramType_t.PROG_EVENT,
+                        CommunicationsLibrary.ProgramType_t.encryptedBasic,
                         1,
                         CreateOpenCompile | UploadDownload,
-                        new List<string>() { Program.GetFileExtension(ProgramType_t.PROG_EVENT) });
+                        new List<string>() { Program.GetFileExtension(ProgramType_t.encryptedBasic) });
 
         public static readonly ItemDescriptor _cidTXT   = new NativeItemDescription(
-                        CommunicationsLibrary.ProgramType_t.PROG_TEXT,
+                        CommunicationsLibrary.ProgramType_t.textFile,
                         1,
                         ProjectItemTypeCapabilities.UploadDownload | ProjectItemTypeCapabilities.DebugOnController | CreateOpenCompile,
-                        new List<string>() { Program.GetFileExtension(ProgramType_t.PROG_TEXT) });
+                        new List<string>() { Program.GetFileExtension(ProgramType_t.textFile) });
 
         public static readonly ItemDescriptor _cidMCConfig = new MCConfigItemDescriptor( );
 
-        public static readonly ItemDescriptor _cidTEMP = new NativeItemDescription(ProgramType_t.PROG_TBASIC, 1, CreateOpenCompile | UploadDownload, new List<string>() { Program.GetFileExtension(ProgramType_t.PROG_TBASIC) });
+        public static readonly ItemDescriptor _cidTEMP = new NativeItemDescription(ProgramType_t.tempFile, 1, CreateOpenCompile | UploadDownload, new List<string>() { Program.GetFileExtension(ProgramType_t.tempFile) });
         /// <summary>
         /// Static initializers run in textual order, so this must stay after the descriptor fields.
         /// Otherwise the constructor would receive null descriptors.

@@ -68,7 +68,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // The log text box is shared from the main window rather than owned by
                         // this pane. It is scrolled to the end so the latest output shows on wake.
-                        LogViewerTextBox tb = MainWindow.Instance.OutputLog;
+                        LogViewerTextBox tb = Jalvador.MotionPerfect.MainWindow.Instance.OutputLog;
                         _control.Content = tb;
                         tb.ScrollToEnd();
                     });

@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using Jalvador.SharedLibrary;
-using Jalvador.Xml;
-using Jalvador.Utilities;
 using Microsoft.VisualBasic.FileIO;
 using Jalvador.MotionPerfect.LocalResources;
 using SearchOption = System.IO.SearchOption;
@@ -99,7 +97,7 @@ namespace Jalvador.MotionPerfect
         if (!ProjectEncryptor.SourceProject.IsProject)
           return false;
         //must have at least one program chosen
-        if (ProjectEncryptor.Entries.Count(e => e.MarkForEncryption) <= 0)
+        if (((ProjectEncryptor)ProjectEncryptor).Entries.Count(e => e.MarkForEncryption) <= 0)
           return false;
 
         return true;
@@ -141,7 +139,7 @@ namespace Jalvador.MotionPerfect
 
     private void OnSelectAll(object sender, RoutedEventArgs e)
     {
-      foreach (var obj in ProjectEncryptor.Entries)
+      foreach (var obj in ((ProjectEncryptor)ProjectEncryptor).Entries)
       {
         // Select all skips entries that cannot be marked. Clear all unmarks every entry.
         if (obj.CanBeMarkedForEncryption)
@@ -153,7 +151,7 @@ namespace Jalvador.MotionPerfect
 
     private void OnClearAll(object sender, RoutedEventArgs e)
     {
-      foreach (var obj in ProjectEncryptor.Entries)
+      foreach (var obj in ((ProjectEncryptor)ProjectEncryptor).Entries)
       {
         obj.MarkForEncryption = false;
       }

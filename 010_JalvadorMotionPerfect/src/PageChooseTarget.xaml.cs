@@ -4,7 +4,6 @@ using System.Windows;
 using System.IO;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
-using Jalvador.Xml;
 using Jalvador.MotionPerfect.ProjectCheck;
 using DataFormats = System.Windows.DataFormats;
 using DragDropEffects = System.Windows.DragDropEffects;
@@ -112,7 +111,7 @@ namespace Jalvador.MotionPerfect
 
     private void __btnBrowse_Click(object sender, RoutedEventArgs e)
     {
-      FolderCleanupMode modeFolderCleanup = FolderCleanupMode.Disabled;
+      FolderCleanupMode modeFolderCleanup = FolderCleanupMode.DoNothing;
       string path = BrowseForProjectPath(false, ProjectEncryptor.DestinationProjectPath, out modeFolderCleanup, DestinationProjectIsSourceProject);
       if (!string.IsNullOrEmpty(path))
       {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.MotionPerfect.Simulator;
-using Jalvador.MotionPerfect.SolutionExplorer;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.MotionPerfect

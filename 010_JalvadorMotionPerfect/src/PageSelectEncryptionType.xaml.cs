@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
-using Jalvador.Utilities;
 using System.ComponentModel;
 
 namespace Jalvador.MotionPerfect
@@ -63,10 +62,10 @@ namespace Jalvador.MotionPerfect
       base.OnActivatePage();
       // The controller key is not allowed for validation keys, so a ControllerKey carried over
       // from earlier is switched to UserKey when the page opens.
-      if (ProjectEncryptor.EncryptionType == ProjectEncryptionType.ControllerKey &&
+      if (ProjectEncryptor.EncryptionType == ProjectEncryptionType.Controller &&
         this.Mode == PageMode.GenerateValidationKeys)
       {
-        ProjectEncryptor.EncryptionType = ProjectEncryptionType.UserKey;
+        ProjectEncryptor.EncryptionType = ProjectEncryptionType.User;
       }
     }
 
@@ -103,38 +102,38 @@ namespace Jalvador.MotionPerfect
 
     public bool IsControllerKeyEncryption
     {
-      get { return ProjectEncryptor.EncryptionType == ProjectEncryptionType.ControllerKey; }
+      get { return ProjectEncryptor.EncryptionType == ProjectEncryptionType.Controller; }
       // Setting false does nothing. The option being cleared sends false, and only the newly
       // chosen option's true changes the type.
       set
       {
         if (value)
         {
-          ProjectEncryptor.EncryptionType = ProjectEncryptionType.ControllerKey;
+          ProjectEncryptor.EncryptionType = ProjectEncryptionType.Controller;
         }
       }
     }
 
     public bool IsOemKeyEncryption
     {
-      get { return ProjectEncryptor.EncryptionType == ProjectEncryptionType.OemKey; }
+      get { return ProjectEncryptor.EncryptionType == ProjectEncryptionType.Oem; }
       set
       {
         if (value)
         {
-          ProjectEncryptor.EncryptionType = ProjectEncryptionType.OemKey;
+          ProjectEncryptor.EncryptionType = ProjectEncryptionType.Oem;
         }
       }
     }
 
     public bool IsUserKeyEncryption
     {
-      get { return ProjectEncryptor.EncryptionType == ProjectEncryptionType.UserKey; }
+      get { return ProjectEncryptor.EncryptionType == ProjectEncryptionType.User; }
       set
       {
         if (value)
         {
-          ProjectEncryptor.EncryptionType = ProjectEncryptionType.UserKey;
+          ProjectEncryptor.EncryptionType = ProjectEncryptionType.User;
         }
       }
     }

@@ -28,7 +28,7 @@ namespace Jalvador.MotionPerfect
       __Editor.FontWeight = Jalvador.MotionPerfect.Properties.EditorSettings.Default.FontWeight;
 
       // The preview is drawn with the customized colours, so edits show before they are saved.
-      __Editor.LoadDemoCode(ProgramType_t.PROG_TYPE_MPL, CustomizedColors);
+      __Editor.LoadDemoCode(ProgramType_t.basic, CustomizedColors);
     }
 
     #region INotifyPropertyChanged Support

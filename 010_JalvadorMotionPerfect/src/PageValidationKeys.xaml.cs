@@ -57,7 +57,7 @@ namespace Jalvador.MotionPerfect
     {
       get 
       {
-        return (ProjectEncryptor.EncryptionType == ProjectEncryptionType.OEM) ?
+        return (ProjectEncryptor.EncryptionType == ProjectEncryptionType.Oem) ?
           LocalResources.StringTable.StrGenerateOemValidationKeys :
           LocalResources.StringTable.StrGenerateUserValidationKeys;
       }
@@ -141,7 +141,7 @@ namespace Jalvador.MotionPerfect
       string securityCode = string.Empty;
       FileEncryptor.GetValidationKeyDelegate fn = null;
 
-      if (ProjectEncryptor.EncryptionType == ProjectEncryptionType.OEM)
+      if (ProjectEncryptor.EncryptionType == ProjectEncryptionType.Oem)
       {
         fn = FileEncryptor.GetOemValidationKey;
         securityCode = ProjectEncryptor.OemSecurityCode;

@@ -151,7 +151,7 @@ namespace Jalvador.MotionPerfect
 
         /// <summary>
         /// Takes the first free slot and defines the block on the controller. On any failure, and
-        /// unless the type is ServoPeriodCommandType, a LegacyBlock is returned instead, which uses
+        /// unless the type is Locals, a LegacyBlock is returned instead, which uses
         /// plain get and set commands. Throws when the handler is not initialised.
         /// </summary>
         public IParamBlock AllocateBlock(PRMBLK.ItemsList_t items, ICommunicationsContext context)
@@ -180,16 +180,16 @@ namespace Jalvador.MotionPerfect
                 catch (Exception ex)
                 {
                     // the firmware block could not be used, so fall back to legacy mode
-                    if (items.blockType != PRMBLK.BlockType_t.ServoPeriodCommandType)
+                    if (items.blockType != PRMBLK.BlockType_t.Locals)
                     {
-                        Logger.LogMessage(LogMessageType.Info, StringTable.StrAllocatingParameterBlockWorkingInLegacyMode);
+                        Logger.LogMessage(LogMessageType.Message, StringTable.StrAllocatingParameterBlockWorkingInLegacyMode);
                         var newBlock = new LegacyBlock(this);
                         newBlock.AddBlockParams(true, items, context); // fill the block's param list
                         return newBlock;
                     }
 
                     // this block type can't be handled in legacy mode
-                    Logger.LogMessage(LogMessageType.Debug, ex.Message);
+                    Logger.LogMessage(LogMessageType.Message, ex.Message);
                     // Rethrows, keeping the original stack trace.
                     throw;
                 }
@@ -466,8 +466,8 @@ namespace Jalvador.MotionPerfect
 
                 switch (this._items.blockType)
                 {
-                    case PRMBLK.BlockType_t.LocalVariablesType:
-                    case PRMBLK.BlockType_t.CommsTableType:
+                    case PRMBLK.BlockType_t.TABLE:
+                    case PRMBLK.BlockType_t.VR:
                         if (paramNames.Length == 0)
                             return 0;
 
@@ -711,8 +711,8 @@ namespace Jalvador.MotionPerfect
                 _items.blockType = items.blockType;
                 switch (_items.blockType)
                 {
-                    case PRMBLK.BlockType_t.LocalVariablesType:
-                    case PRMBLK.BlockType_t.CommsTableType:
+                    case PRMBLK.BlockType_t.TABLE:
+                    case PRMBLK.BlockType_t.VR:
                         // convert "1..3" type names to "1, 2, 3"
                         var allNames = new List<string>();
                         foreach (string name in paramNames)
@@ -741,10 +741,10 @@ namespace Jalvador.MotionPerfect
                         }
                         paramNames = allNames.ToArray();
                         break;
-                    case PRMBLK.BlockType_t.LegacyBlockType:
+                    case PRMBLK.BlockType_t.Axis:
                         // do nothing
                         break;
-                    case PRMBLK.BlockType_t.ServoPeriodCommandType:
+                    case PRMBLK.BlockType_t.Locals:
                         throw new ApplicationException(StringTable.StrLocalVariablesNotSupportedInLegacyModeYet);
                 }
                 // Replacing drops all old names; appending keeps them and puts the new names after
@@ -837,7 +837,7 @@ namespace Jalvador.MotionPerfect
                         var item = new PRMBLK.ItemValue_t
                                        {
                                            axisIndex = axisIndex,
-                                           type = LOOKUP.SymbolType_t.ErrorType
+                                           type = LOOKUP.SymbolType_t.INVALID
                                        };
                         // Throws if names is null; AddBlockParams always sets names before any
                         // fetch is expected.
@@ -901,7 +901,7 @@ namespace Jalvador.MotionPerfect
                     {
                         switch (_block._items.blockType)
                         {
-                            case PRMBLK.BlockType_t.LegacyBlockType:
+                            case PRMBLK.BlockType_t.Axis:
                                 // ?name AXIS(n):?name AXIS(n):...
                                 CreateGetCommands(listGetCommands, name =>
                                 {
@@ -912,7 +912,7 @@ namespace Jalvador.MotionPerfect
                                     _commandBuilder.Append("):");
                                 });
                                 break;
-                            case PRMBLK.BlockType_t.CommsTableType:
+                            case PRMBLK.BlockType_t.VR:
                                 // ?VR(name):?VR(name):...
                                 CreateGetCommands(listGetCommands, name =>
                                 {
@@ -921,7 +921,7 @@ namespace Jalvador.MotionPerfect
                                     _commandBuilder.Append("):");
                                 });
                                 break;
-                            case PRMBLK.BlockType_t.LocalVariablesType:
+                            case PRMBLK.BlockType_t.TABLE:
                                 // ?TABLE(name):?TABLE(name):...
                                 CreateGetCommands(listGetCommands, name =>
                                 {
@@ -930,7 +930,7 @@ namespace Jalvador.MotionPerfect
                                     _commandBuilder.Append("):");
                                 });
                                 break;
-                            case PRMBLK.BlockType_t.ReservedCommandType:
+                            case PRMBLK.BlockType_t.System:
                                 // ?name:?name:...
                                 CreateGetCommands(listGetCommands, name =>
                                 {
@@ -1019,17 +1019,17 @@ namespace Jalvador.MotionPerfect
                     // given, with no quoting.
                     switch (_block._items.blockType)
                     {
-                        case PRMBLK.BlockType_t.LegacyBlockType:
+                        case PRMBLK.BlockType_t.Axis:
                             setCommand = String.Format("{0} AXIS({1}) = {2}", paramAlias, axisIndex, value);
                             break;
-                        case PRMBLK.BlockType_t.LocalVariablesType:
+                        case PRMBLK.BlockType_t.TABLE:
                             // For example alias "7" and value "1.5" give "TABLE(7,1.5)".
                             setCommand = String.Format("TABLE({0},{1})", paramAlias, value);
                             break;
-                        case PRMBLK.BlockType_t.CommsTableType:
+                        case PRMBLK.BlockType_t.VR:
                             setCommand = String.Format("VR({0}) = {1}", paramAlias, value);
                             break;
-                        case PRMBLK.BlockType_t.ReservedCommandType:
+                        case PRMBLK.BlockType_t.System:
                             setCommand = String.Format("{0} = {1}", paramAlias, value);
                             break;
                         default:

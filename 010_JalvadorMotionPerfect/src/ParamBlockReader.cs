@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Jalvador.CommunicationsLibrary.PRMBLK;
+using static Jalvador.CommunicationsLibrary.PRMBLK;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.LOOK;
-using Jalvador.CommunicationsLibrary.LOOKUP;
+using static Jalvador.CommunicationsLibrary.LOOKUP;
 using Jalvador.SharedLibrary;
 using System.Diagnostics;
 using System.Globalization;
@@ -67,7 +66,7 @@ namespace Jalvador.MotionPerfect
                     if (tempParams != parameters) Array.Copy(parameters, iStart, tempParams, 0, size);
 
                     // Perform the read
-                    ItemsList_t itemlist = new ItemsList_t(BlockType_t.NONE, tempParams);
+                    ItemsList_t itemlist = new ItemsList_t(BlockType_t.Invalid, tempParams);
                     
                     using (ParamBlockHelper paramHelperAxis = new ParamBlockHelper(context, _handler, itemlist, null, null))
                     {
@@ -83,7 +82,7 @@ namespace Jalvador.MotionPerfect
                                 double v;
                                 // A value that has a type flag or is not an invariant-culture
                                 // number becomes NaN instead of failing.
-                                if (pi.ValueType != SymbolType_t.VT_NONE || !double.TryParse(pi.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+                                if (pi.ValueType != SymbolType_t.INVALID || !double.TryParse(pi.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                                     v = double.NaN;
                                 
                                 values[iaxis][iStart + iparam] = v;
@@ -167,7 +166,7 @@ namespace Jalvador.MotionPerfect
                                 for (int iparam = 0; iparam < tempParams.Length; iparam++)
                                 {
                                     ParamInfo pi = paramHelperAxis.GetValue(tempParams[iparam], axis);
-                                    if (pi.ValueType != SymbolType_t.VT_NONE || !double.TryParse(pi.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out values[iStart + iparam]))
+                                    if (pi.ValueType != SymbolType_t.INVALID || !double.TryParse(pi.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out values[iStart + iparam]))
                                         values[iStart + iparam] = double.NaN;
                                 }
                                 iStart += tempParams.Length;

@@ -97,10 +97,10 @@ namespace Jalvador.MotionPerfect
         #region Private consts
         static readonly string s_MPV3PlugInsSubFolder = Path.Combine(AppFolders.s_MainAssemblyFolder, s_PlugInsFolderName);
         /// <summary>
-        /// The trailing backslash is required. Without it MakeRelativeUri treats "PlugIns" as a
+        /// The trailing separator is required. Without it MakeRelativeUri treats "PlugIns" as a
         /// file and yields paths like "PlugIns/Vendor/x.dll".
         /// </summary>
-        static readonly Uri uriPlugInsSubFolder = new Uri(s_MPV3PlugInsSubFolder + '\\');
+        static readonly Uri uriPlugInsSubFolder = new Uri(s_MPV3PlugInsSubFolder + Path.DirectorySeparatorChar);
         #endregion
 
         #region Public consts
@@ -231,9 +231,9 @@ namespace Jalvador.MotionPerfect
         {
             // Create uri and make it relative to the uriPlugInsSubFolder
             string relativeUri = Uri.UnescapeDataString(uriPlugInsSubFolder.MakeRelativeUri(new Uri(path)).ToString());
-            // Convert Unix path separator to Dos path separator
+            // Convert the URI separator to the file system's path separator
             if (relativeUri[0] != '.')
-                return relativeUri.Replace('/', '\\');
+                return relativeUri.Replace('/', Path.DirectorySeparatorChar);
             else
                 return path;
         }

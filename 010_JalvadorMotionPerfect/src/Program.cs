@@ -36,11 +36,11 @@ namespace Jalvador.MotionPerfect
 
         private static Dictionary<ProgramType_t, string> _fileExtensionMap = new Dictionary<ProgramType_t, string>()
         {
-            { ProgramType_t.PROGRAM_TYPE_BASIC, ".bas" },
-            { ProgramType_t.PROGRAM_TYPE_ENCRYPTED, ".enc" },
-            { ProgramType_t.PROGRAM_TYPE_TEXT, ".txt" },
-            { ProgramType_t.PROGRAM_TYPE_MOTIONCOMPILER, ".mcc" },
-            { ProgramType_t.PROGRAM_TYPE_BIN, ".tmp" },
+            { ProgramType_t.basic, ".bas" },
+            { ProgramType_t.encryptedBasic, ".enc" },
+            { ProgramType_t.textFile, ".txt" },
+            { ProgramType_t.mcConfig, ".mcc" },
+            { ProgramType_t.binary, ".tmp" },
         };
 
         public delegate void NotifyCodeFileChangedHandler(object sender, Program p);
@@ -56,7 +56,7 @@ namespace Jalvador.MotionPerfect
         private void UpdateIncludesFromCodeFile()
         {
             // Only BASIC programs have include statements to parse.
-            if (Type != ProgramType_t.PROGRAM_TYPE_BASIC)
+            if (Type != ProgramType_t.basic)
                 return;
 
             _includes.UpdateFromSourceFile();
@@ -415,7 +415,7 @@ namespace Jalvador.MotionPerfect
                 SaveSourceCode(context.GetResult());
 
                 if (!Controller.TransferToControllerAndSync(this, false))
-                    MPMessageBox.Show(MPMessageBox.Outlook.OK, MainWindow.Instance, StringTable.StrError, StringTable.StrCannotUploadFileToTheController);
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error, MainWindow.Instance, StringTable.StrError, StringTable.StrCannotUploadFileToTheController);
             }
 
             return results;
@@ -657,7 +657,7 @@ namespace Jalvador.MotionPerfect
         public static ProgramType_t GetProgramTypeFromExtension(string fileExtension)
         {
             if (string.IsNullOrEmpty(fileExtension))
-                return ProgramType_t.PROGRAM_TYPE_UNKNOWN;
+                return ProgramType_t.invalid;
 
             string ext = fileExtension.ToLower();
             // The map has one extension per type, so the first match is the only match.
@@ -666,7 +666,7 @@ namespace Jalvador.MotionPerfect
                 if (tt.Value == ext)
                     return tt.Key;
             }
-            return ProgramType_t.PROGRAM_TYPE_UNKNOWN;
+            return ProgramType_t.invalid;
         }
 
         public void SetDirty()
@@ -1153,8 +1153,8 @@ namespace Jalvador.MotionPerfect
 
             switch (action)
             {
-                case ProjectItemSyncAction.Compare:
-                case ProjectItemSyncAction.MatchController:
+                case ProjectItemSyncAction.Ignore:
+                case ProjectItemSyncAction.Merged:
                     // Every sync action except deleting local files first makes line endings
                     // uniform, so line numbers match the controller.
                     ca.UnifyEndOfLine(this, true);
@@ -1162,7 +1162,7 @@ namespace Jalvador.MotionPerfect
                     SaveMetadata();
                     Includes.UpdateFromSourceFile();
                     break;
-                case ProjectItemSyncAction.Upload:
+                case ProjectItemSyncAction.CopyToController:
                     ca.UnifyEndOfLine(this, true);
                     ca.WriteBreakpointsToController(this);
                     if (IsRunnableType)
@@ -1171,7 +1171,7 @@ namespace Jalvador.MotionPerfect
                         ca.CompileProgram(RemoteState);
                     }
                     break;
-                case ProjectItemSyncAction.Download:
+                case ProjectItemSyncAction.CopyToProject:
                     ca.UnifyEndOfLine(this, true);
                     ca.ReadBreakpointsFromController(this);
                     // Bookmarks are cleared because downloaded source may not match the old lines.
@@ -1191,7 +1191,7 @@ namespace Jalvador.MotionPerfect
                         // eat up exception, this is no critical error
                     }
                     break;
-                case ProjectItemSyncAction.Erase:
+                case ProjectItemSyncAction.Remove:
                     ca.UnifyEndOfLine(this, true);
                     Breakpoints.Clear();
                     Bookmarks.Clear();
@@ -1347,7 +1347,7 @@ namespace Jalvador.MotionPerfect
         {
             // Export only happens when the item type allows it; File.Copy throws if the target
             // file exists.
-            if (Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.ExportAllowed))
+            if (Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.UserCanExport))
                 File.Copy(FileNameAndPath, fileName);
         }
         #endregion

@@ -232,7 +232,7 @@ namespace Jalvador.MotionPerfect
                 // the base constructor is not given.
                 switch (Type)
                 {
-                    case CommunicationsLibrary.ProgramType_t.Basic:
+                    case CommunicationsLibrary.ProgramType_t.basic:
                         var _uri = new Uri("/MotionPerfectV3;component/ApplicationSettings/SampleProgram.bas", UriKind.RelativeOrAbsolute);
                         using (System.IO.Stream _stream = System.Windows.Application.GetResourceStream(_uri).Stream)
                         using (var _streamReader = new System.IO.StreamReader(_stream))
@@ -269,7 +269,7 @@ namespace Jalvador.MotionPerfect
             {
                 switch (Type)
                 {
-                    case CommunicationsLibrary.ProgramType_t.Basic:
+                    case CommunicationsLibrary.ProgramType_t.basic:
                         //NOTE: ControllerCommands
                         var _hrControllerCommands = new HighlightingRule();
                         // Whole-word, case-insensitive keywords that only occur in the sample

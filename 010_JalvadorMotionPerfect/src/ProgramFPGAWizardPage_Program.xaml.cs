@@ -31,7 +31,7 @@ namespace Jalvador.MotionPerfect
 
 		private void OnMessageLogged(string message)
 		{
-			Logger.LogMessage(LogMessageType.Info, message);
+			Logger.LogMessage(LogMessageType.Message, message);
 		}
 		
         #region Constructor

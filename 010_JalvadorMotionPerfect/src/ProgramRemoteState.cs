@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 
-using Jalvador.CommunicationsLibrary.ErrorContext;
+using static Jalvador.CommunicationsLibrary.ErrorContext;
 using Jalvador.SharedLibrary;
 using Jalvador.MotionPerfect.LocalResources;
 

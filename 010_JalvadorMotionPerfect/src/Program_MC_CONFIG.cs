@@ -8,7 +8,6 @@ using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.MotionPerfect.Editor.MC_CONFIG;
 using System.IO;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.SharedLibrary.DocumentEditor2;
 using Jalvador.MotionPerfect.LocalResources;
 
 namespace Jalvador.MotionPerfect
@@ -394,7 +393,7 @@ namespace Jalvador.MotionPerfect
                             MC_CONFIG_IPResolveAction content = null;
                             MPMessageBox.Show(MainWindow.Instance, delegate(MPMessageBox.Initializer m)
                             {
-                                m.outlook = MPMessageBox.Outlook.Modern;
+                                m.outlook = MPMessageBox.Outlook.Question;
                                 content = new MC_CONFIG_IPResolveAction(
                                     m.dlg.TaskDialogWindow, 
                                     file.DisplayName, 
@@ -541,7 +540,7 @@ namespace Jalvador.MotionPerfect
                                     {
                                         MPMessageBox.Show(MainWindow.Instance, delegate(MPMessageBox.Initializer m)
                                         {
-                                            m.outlook = MPMessageBox.Outlook.Modern;
+                                            m.outlook = MPMessageBox.Outlook.Warning;
                                             m.content = new IPSubNetMismatchMessage(file.DisplayName, gatewayInMC_CONFIG, ipIP, ipGateway);
                                             m.button = Sid.Windows.Controls.TaskDialogButton.Close;
                                             m.header = StringTable.TitleIPSubnetMismatch;

@@ -103,18 +103,18 @@ namespace Jalvador.MotionPerfect
                     //Add check to find correct type 
                     string fullPath = Path.Combine(projPath, projItem);
                     if (File.Exists(Path.ChangeExtension(fullPath, ".bas")))
-                        nType = (int)ProgramType_t.B;
+                        nType = (int)ProgramType_t.basic;
                     else if (File.Exists(Path.ChangeExtension(fullPath, ".txt")))
-                        nType =(int)ProgramType_t.TXT;
+                        nType =(int)ProgramType_t.textFile;
                     else if (File.Exists(Path.ChangeExtension(fullPath, ".enc")))
-                        nType = (int)ProgramType_t.ENC;
+                        nType = (int)ProgramType_t.encryptedBasic;
                     else if (File.Exists(Path.ChangeExtension(fullPath, ".gco")))
-                        nType = (int)ProgramType_t.GO;
+                        nType = (int)ProgramType_t.GCode;
                     else if (File.Exists(Path.ChangeExtension(fullPath, ".iec")))//File ext is iec
                     {
                         // An .iec item is never added to the project: with no handler it is
                         // skipped, and a handler returning false cancels the whole load.
-                        if (failureHandler == null || failureHandler.ProjectItemLoadFailureHandler(this, projItem, ProgramType_t.IEC, string.Format(StringTable.StrProgramXHasNoMeaning, projItem)))
+                        if (failureHandler == null || failureHandler.ProjectItemLoadFailureHandler(this, projItem, ProgramType_t.iecProgram, string.Format(StringTable.StrProgramXHasNoMeaning, projItem)))
                             continue;
                         throw new OperationCanceledException(); //canceled
                     }
@@ -128,8 +128,8 @@ namespace Jalvador.MotionPerfect
 
                 // GO items are loaded as TXT, so a project loaded from a .prj file and saved again
                 // records them as TXT.
-                if (type == ProgramType_t.GO)
-                    type = ProgramType_t.TXT;
+                if (type == ProgramType_t.GCode)
+                    type = ProgramType_t.textFile;
 
                 Program prog = CreateAndAddItem(projItem, type, null, false, true) as Program;
 
@@ -649,7 +649,7 @@ namespace Jalvador.MotionPerfect
             // prompt user use message box to confirm delete
             TaskDialogResult res = promptUser ?
                         MPMessageBox.Show(
-                                  MPMessageBox.Outlook.Ask,
+                                  MPMessageBox.Outlook.Question,
                                   MainWindow.Instance,
                                   StringTable.TitleDeleteBackup,
                                   string.Format(StringTable.StrDelete_0_Backup, backup.FolderName),
@@ -1415,17 +1415,17 @@ namespace Jalvador.MotionPerfect
                 {
                     // Each side file is copied, or the destination's copy deleted when the source
                     // has none, so stale files do not survive.
-                    if (IsSet(components, ProjectComponent.Includes))
+                    if (IsSet(components, ProjectComponent.ItemContentsFile))
                         CopyOrDeleteFile(FileName, filename, ".mpv3ic");
 
-                    if (IsSet(components, ProjectComponent.ControllerTree))
+                    if (IsSet(components, ProjectComponent.RemoteContentsFile))
                         CopyOrDeleteFile(FileName, filename, ".mpv3rc");
 
-                    if (IsSet(components, ProjectComponent.IOTree))
+                    if (IsSet(components, ProjectComponent.DesktopLayoutFile))
                         CopyOrDeleteFile(FileName, filename, ".mpv3dlt");
                 }
 
-                if (IsSet(components, ProjectComponent.Items))
+                if (IsSet(components, ProjectComponent.ItemsContent))
                 {
                     foreach (IProjectItem ip in Programs)
                     {
@@ -1436,7 +1436,7 @@ namespace Jalvador.MotionPerfect
                     }
                 }
 
-                if (IsSet(components, ProjectComponent.Backup))
+                if (IsSet(components, ProjectComponent.Backups))
                 {
                     if (copyFile)
                     {
@@ -1616,8 +1616,8 @@ namespace Jalvador.MotionPerfect
                     // A null resolver stops the document from fetching external resources.
                     doc.XmlResolver = null;
                     doc.Load(filename);
-                    bool upToDate = LoadFromXml(doc.DocumentElement, IsSet(components, ProjectComponent.Items), failureHandler);
-                    if (IsSet(components, ProjectComponent.Backup))
+                    bool upToDate = LoadFromXml(doc.DocumentElement, IsSet(components, ProjectComponent.ItemsContent), failureHandler);
+                    if (IsSet(components, ProjectComponent.Backups))
                         ReadBackupList();
                     // An older file version leaves the project dirty so it is saved in the current
                     // format.

@@ -113,7 +113,7 @@ namespace Jalvador.MotionPerfect
             // Saving to the backup folder would clear the dirty flag; it is restored so the real
             // project still shows unsaved changes.
             var wasDirty = p.IsDirty;
-            p.SaveContentToFolder(folderPath, (ProjectComponent.All & ~ProjectComponent.SaveForShare), FolderCleanupMode.CleanAll);
+            p.SaveContentToFolder(folderPath, (ProjectComponent.All & ~ProjectComponent.Backups), FolderCleanupMode.DeleteAllFiles);
             p.IsDirty = wasDirty;
             result.TotalCRC = Project.GetProjectCRC(Project.FileFromFolder(folderPath));
             result.UpdateInfo();
@@ -329,9 +329,9 @@ namespace Jalvador.MotionPerfect
          // files are moved only when the component is selected, otherwise the copied file is
          // deleted.
          ProcessFileFromBackup(backupProjectPath, projectFilePath, null, true);
-         ProcessFileFromBackup(backupProjectPath, projectFilePath, ".mpv3ic", Project.IsSet(components, ProjectComponent.Includes));
-         ProcessFileFromBackup(backupProjectPath, projectFilePath, ".mpv3rc", Project.IsSet(components, ProjectComponent.Includes));
-         ProcessFileFromBackup(backupProjectPath, projectFilePath, ".mpv3dlt", Project.IsSet(components, ProjectComponent.Configurations));
+         ProcessFileFromBackup(backupProjectPath, projectFilePath, ".mpv3ic", Project.IsSet(components, ProjectComponent.ItemContentsFile));
+         ProcessFileFromBackup(backupProjectPath, projectFilePath, ".mpv3rc", Project.IsSet(components, ProjectComponent.RemoteContentsFile));
+         ProcessFileFromBackup(backupProjectPath, projectFilePath, ".mpv3dlt", Project.IsSet(components, ProjectComponent.DesktopLayoutFile));
 
          var backupInfoPath = Path.ChangeExtension(backupProjectPath, s_BackupExtension);
          // The copied backup info file is removed so it does not stay in the project folder.

@@ -27,8 +27,8 @@ namespace Jalvador.MotionPerfect
 
       string helpTopic = "Project_Encryption_Storing_a_User_Secutirty_Code";
 
-      wd.AddPage(new PageFEC(wd, isUser: true, helpTopic: helpTopic));
-      wd.AddPage(new PageStoreSecurityCode(wd, isUser: true, helpTopic: helpTopic));
+      wd.AddPage(new PageFEC(wd, isUserEncryptionPage: true, helpTopic: helpTopic));
+      wd.AddPage(new PageStoreSecurityCode(wd, isUserEncryptionPage: true, helpTopic: helpTopic));
 
       return wd;
     }

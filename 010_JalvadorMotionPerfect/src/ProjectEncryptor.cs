@@ -14,7 +14,7 @@ namespace Jalvador.MotionPerfect
     /// Core Project encryption class. All controller project encryption functionality is provided
     /// by this class.
     /// </summary>
-    public class ProjectEncryptor : NotifyPropertyChangedBase, IDisposable, IEncryptionContext
+    public partial class ProjectEncryptor : NotifyPropertyChangedBase, IDisposable, IEncryptionContext
     {
         #region Private Members =============================================================================
         private SharedLibrary.Help.DisplayHelp _help;
@@ -45,7 +45,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         private string _sourceProjectLoadError = LocalResources.StringTable.StrNoProjectSelected;
         private IProject _sourceProject;
-        private FolderCleanupMode _folderCleanupMode = FolderCleanupMode.RemoveUnused;
+        private FolderCleanupMode _folderCleanupMode = FolderCleanupMode.DeleteProjectFiles;
         private bool _projectKeyLock = false;
     
         #endregion Private Members
@@ -791,7 +791,7 @@ namespace Jalvador.MotionPerfect
                     ProjectComponent components = ProjectComponent.All;
                     // The whole project is saved to the destination with no folder cleanup before
                     // any marked item is protected and saved.
-                    this.MainWindow.ProjectManager.SaveProjectAs(SourceProject, DestinationProjectPath, components, FolderCleanupMode.None);
+                    this.MainWindow.ProjectManager.SaveProjectAs(SourceProject, DestinationProjectPath, components, FolderCleanupMode.DoNothing);
 
                     // It makes sense to move controller security code to the front of the MRU
                     RecentlyUsedControllerKeys.AddControllerKey(ControllerSecurityCode, true);

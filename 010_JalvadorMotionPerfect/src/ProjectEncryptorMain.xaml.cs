@@ -49,7 +49,7 @@ namespace Jalvador.MotionPerfect
 
           dlg.TaskDialogWindow.IsCloseButtonEnabled = true;
           dlg.Header = LocalResources.StringTable.StrManageEncryptionTasks;
-          dlg.SetOutlook(MPMessageBox.Outlook.Package);
+          MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Information);
           dlg.Detail = null;
           // Owner is given as the main window's Win32 handle.
           dlg.ParentWindowHandle = wih.Handle;

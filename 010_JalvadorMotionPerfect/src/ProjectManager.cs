@@ -57,7 +57,7 @@ namespace Jalvador.MotionPerfect
       Project newProject = new Project();
       try
       {
-        newProject.LoadFromFile(projectPath, ProjectComponent.Project, null);
+        newProject.LoadFromFile(projectPath, ProjectComponent.ProjectFile, null);
         project = newProject;
       }
       finally
@@ -80,7 +80,7 @@ namespace Jalvador.MotionPerfect
 
       try
       {
-        mpProject.LoadFromFile(projectPath, ProjectComponent.Project, null);
+        mpProject.LoadFromFile(projectPath, ProjectComponent.ProjectFile, null);
       }
       finally
       {

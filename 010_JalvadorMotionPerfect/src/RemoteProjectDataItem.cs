@@ -41,10 +41,10 @@ namespace Jalvador.MotionPerfect
         {
             public MyDescriptor()
                 : base("PROJECT_DATA", AppExtensions.s_extRemoteContentsFile,
-                    new Uri(FileIconConverter.IconFromProgramType(ProgramType_t.PROG_PROJECT_METADATA), UriKind.RelativeOrAbsolute), StringTable.StrRemoteProjectData,
+                    new Uri(FileIconConverter.IconFromProgramType(ProgramType_t.project), UriKind.RelativeOrAbsolute), StringTable.StrRemoteProjectData,
                     false, "RemoteProjectData",
-                    ProgramType_t.PROG_PROJECT_METADATA, ProgramStorage_t.PROGRAM_INVALID,
-                    ProjectItemTypeCapabilities.REMOTECONTENTS_DEFAULT, new List<string>() { AppExtensions.s_extRemoteContentsFile })
+                    ProgramType_t.project, ProgramStorage_t.PROGRAM_INVALID,
+                    ProjectItemTypeCapabilities.SingleItem | ProjectItemTypeCapabilities.InternalStorageAllowed, new List<string>() { AppExtensions.s_extRemoteContentsFile })
             {
             }
 

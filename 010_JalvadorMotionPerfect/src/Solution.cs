@@ -463,7 +463,7 @@ namespace Jalvador.MotionPerfect
             {
                 switch (ci.Name.LocalName)
                 {
-                    case SolutionItem.s_keyProjectInfo:
+                    case SolutionItem._keyProjectInfo:
                         {
                             var si = this.CreateItem();
                             si.Item.LoadFromXmlString(ci.ToString());

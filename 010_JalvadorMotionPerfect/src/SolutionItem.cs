@@ -319,6 +319,10 @@ namespace Jalvador.MotionPerfect
 				// Now that we have a window and a windows dispatcher, we can hook up an object to call Invoke to execute the command
 				Controller = new Controller(this);
 				Controller.PropertyChanged += OnControllerPropertyChanged;
+				// Handed on to the plug-ins, which install into the App and reach the controller through MPSingletons
+				MPSingletons.App = app;
+				MPSingletons.Controller = Controller;
+				MPSingletons.CommandQueue = Controller.CommandQueue;
 
 				// Create and initialize the plug-ins here
 				foreach (PlugInsManager.PlugInInfo item in solution.GetPlugIns())
@@ -593,12 +597,12 @@ namespace Jalvador.MotionPerfect
 			{
 				// Otherwise figure something out
 				// If there's no connection information, we may as well be disconnected
-				if (ConnectionSettings.ConnectionType == ConnectionType.None)
+				if (ConnectionSettings.ConnectionType == ConnectionType.Type)
 					StartupState = ConnectionState.Disconnected;
 				else if (string.IsNullOrEmpty(ProjectPath))
-					StartupState = ConnectionState.DownloaderOnly;
+					StartupState = ConnectionState.DirectMode;
 				else
-					StartupState = ConnectionState.Synchronized;
+					StartupState = ConnectionState.SyncMode;
 			}
 			// The setters above mark the solution dirty. Reset it so freshly loaded data counts as
 			// unchanged.
@@ -653,11 +657,11 @@ namespace Jalvador.MotionPerfect
 				case StartupMode.Disconnected:
 					return ConnectionState.Disconnected;
 				case StartupMode.ConnDirect:
-					return ConnectionState.DownloaderOnly;
+					return ConnectionState.DirectMode;
 				case StartupMode.ConnTool:
-					return ConnectionState.Diagnostics;
+					return ConnectionState.ToolMode;
 				case StartupMode.ConnSync:
-					return ConnectionState.Synchronized;
+					return ConnectionState.SyncMode;
 				case StartupMode.Prompt:
 					{
 						ConnectionState resultState = PromptForConnectionState(out userSelection);
@@ -737,7 +741,7 @@ namespace Jalvador.MotionPerfect
 							SharedLibrary.Singleton<ProjectEncryptorTaskRegistry>.Instance.GetTasks(encryptor),
 							encryptor,
 							openingHandler,
-							useUnicode: true);
+							runningStandalone: true);
 					}
 				}
 				catch (Exception ex)
@@ -781,7 +785,7 @@ namespace Jalvador.MotionPerfect
 
 				// Without any connection settings, start synchronized unless the user chose otherwise
 				if (!userSelection && c.ConnectionSettings.GetType() == typeof(ConnectionSettingsVoid))
-					startupState = ConnectionState.Synchronized;
+					startupState = ConnectionState.SyncMode;
 
 				// Affect the requested change in connection state...
 				if (startupState != ConnectionState.Disconnected)
@@ -789,13 +793,13 @@ namespace Jalvador.MotionPerfect
 					OperationResult result = win.SetConnectionState(startupState);
 					switch (result)
 					{
-						case OperationResult.Cancelled:
+						case OperationResult.UserCancel:
 							// Nothing to do here...
 							break;
-						case OperationResult.Failed:
+						case OperationResult.Error:
 							Logger.LogMessage(LogMessageType.Error, StringTable.StrErrorConnectingToTheController);
 							break;
-						case OperationResult.Successful:
+						case OperationResult.OK:
 							// If the connect was a success, don't display anything at the end
 							// If the connect failed, need to display something (perhaps the previous settings)
 							if(!c.IsConnected)
@@ -840,6 +844,7 @@ namespace Jalvador.MotionPerfect
 				Controller c = Controller;
 				c.ConnectionSettings = ConnectionSettings; // Important. Always do this before taking the MainWindow's ConnectionSettings field and assigning.
 				Application.Current.MainWindow = win = MainWindow = new MainWindow(this);
+				MPSingletons.MainWindow = win;
 
 				// This event handler is going to take care of the window's working lifetime
 				win.Closed += MainWindowClosedHandler;

@@ -152,7 +152,7 @@ namespace Jalvador.MotionPerfect
 			// MaxAddress 1000 the range 0 to 999 is valid but 0 to 1000 is not.
 			if ((newRange.StartAddress > newRange.EndAddress) || (newRange.StartAddress < 0) || (newRange.EndAddress >= _tool.MaxAddress))
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.Default, Window.GetWindow(uiParent), StringTable.MsgInvalidRange, StringTable.ErrInvalidRangeDefinition);
+				MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(uiParent), StringTable.MsgInvalidRange, StringTable.ErrInvalidRangeDefinition);
 				return false;
 			}
 
@@ -167,10 +167,10 @@ namespace Jalvador.MotionPerfect
 				// complete overlap.
 				if (iSizeNew > (newRange.EndAddress - newRange.StartAddress))
 				{
-					if (MPMessageBox.Show(MPMessageBox.Outlook.Default, Window.GetWindow(uiParent), StringTable.MsgRangeOverlap, StringTable.MsgNewRangeOverlappedCompletely, TaskDialogButton.OK | TaskDialogButton.Cancel, TaskDialogResult.Cancel) != TaskDialogResult.OK)
+					if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(uiParent), StringTable.MsgRangeOverlap, StringTable.MsgNewRangeOverlappedCompletely, TaskDialogButton.OK | TaskDialogButton.Cancel, TaskDialogResult.Cancel) != TaskDialogResult.OK)
 						return false;
 				}
-				else if (MPMessageBox.Show(MPMessageBox.Outlook.Default, Window.GetWindow(uiParent), StringTable.MsgRangeOverlap, StringTable.MsgNewRangeOverlappedPartially, TaskDialogButton.OK | TaskDialogButton.Cancel, TaskDialogResult.Cancel) != TaskDialogResult.OK)
+				else if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(uiParent), StringTable.MsgRangeOverlap, StringTable.MsgNewRangeOverlappedPartially, TaskDialogButton.OK | TaskDialogButton.Cancel, TaskDialogResult.Cancel) != TaskDialogResult.OK)
 					return false;
 			}
 
@@ -248,7 +248,7 @@ namespace Jalvador.MotionPerfect
 					{
 						var vsivw = new SystemVariable.InfoWithParam_t("VR", iAddress)
 						            {
-							            value = dValue.ToStringForController()
+							            value = Jalvador.CommunicationsLibrary.Command.ToStringForController(dValue)
 						            };
 
 						// Writing stops at the first address that fails, so any later addresses in
@@ -565,7 +565,7 @@ namespace Jalvador.MotionPerfect
 						// gives 3 blocks, holding 10, 10 and 5 addresses.
 						var blocksCount = (count + maxParams - 1) / maxParams;
 
-						var blocksType = _control._isVRTable ? PRMBLK.BlockType_t.VR : PRMBLK.BlockType_t.Table;
+						var blocksType = _control._isVRTable ? PRMBLK.BlockType_t.VR : PRMBLK.BlockType_t.TABLE;
 						_blocks = new IParamBlock[blocksCount];
 						for (var partialIndex = 0; partialIndex < blocksCount; ++partialIndex)
 						{
@@ -642,7 +642,7 @@ namespace Jalvador.MotionPerfect
 
 				if ((param != null) && param.Changed)
 				{
-					var address = Controller.StringToInt(param.Alias);
+					var address = Jalvador.MotionPerfect.Controller.StringToInt(param.Alias);
 					// Each controller value is matched to every entry in the current _fetchables
 					// that has its address. Updates for addresses that are no longer fetched find
 					// no entry and are dropped.
@@ -650,7 +650,7 @@ namespace Jalvador.MotionPerfect
 					if (entries.Count() > 0)
 					{
 						foreach (var entry in entries)
-							entry.SetValueFromController(Controller.StringToDouble(param.Value));
+							entry.SetValueFromController(Jalvador.MotionPerfect.Controller.StringToDouble(param.Value));
 					}
 				}
 			}

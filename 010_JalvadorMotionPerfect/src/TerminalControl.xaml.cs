@@ -31,7 +31,7 @@ namespace Jalvador.MotionPerfect
         
         public const string s_kwChannel = "Channel";
 
-        static private ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.DockedBottom);
+        static private ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Bottom);
         static private readonly TerminalToolFactory _factory = new TerminalToolFactory(_defaultPosition);
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Main;
 using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 

@@ -6,8 +6,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.PRMBLK;
-using Jalvador.CommunicationsLibrary.LOOKUP;
+using static Jalvador.CommunicationsLibrary.PRMBLK;
+using static Jalvador.CommunicationsLibrary.LOOKUP;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Globalization;
@@ -19,6 +19,7 @@ using Jalvador.MotionPerfect.Editor;
 using resStrings = Jalvador.MotionPerfect.LocalResources.StringTable;
 using System.Threading;
 using Jalvador.MotionPerfect.Properties;
+using SharedLibSettings = Jalvador.SharedLibrary.Properties.SharedLibSettings;
 
 namespace Jalvador.MotionPerfect
 {
@@ -181,7 +182,7 @@ namespace Jalvador.MotionPerfect
 					}
 					catch (System.Exception e)
 					{
-						Logger.LogMessage(LogMessageType.Important, e.Message);
+						Logger.LogMessage(LogMessageType.Warning, e.Message);
 					}
 				}
 			}
@@ -300,7 +301,7 @@ namespace Jalvador.MotionPerfect
 						{
 							if (!variableContext.SetValue(variableEntry, newValue, context))
 							{
-								Logger.LogMessage(LogMessageType.Important, resStrings.ErrFiledToSetNewValue);
+								Logger.LogMessage(LogMessageType.Warning, resStrings.ErrFiledToSetNewValue);
 							}
 							SyncUpdate(true, context);
 						}, 2);	// priority 2, to get it done ahead of the next periodic update if in progress
@@ -546,7 +547,7 @@ namespace Jalvador.MotionPerfect
 				}
 				catch (ApplicationException ex)
 				{
-					Logger.LogMessage(LogMessageType.Important, ex.Message);
+					Logger.LogMessage(LogMessageType.Warning, ex.Message);
 					Reset(context);
 				}
 			}
@@ -651,7 +652,7 @@ namespace Jalvador.MotionPerfect
 								}
 								catch (ApplicationException ex)
 								{
-									Logger.LogMessage(LogMessageType.Important, string.Format(resStrings.ErrFailedToAddXInContextY, grp.Key, this.Description) + ": " + ex.Message);
+									Logger.LogMessage(LogMessageType.Warning, string.Format(resStrings.ErrFailedToAddXInContextY, grp.Key, this.Description) + ": " + ex.Message);
 
 									foreach (VariableEntry v in grp)
 									{
@@ -663,7 +664,7 @@ namespace Jalvador.MotionPerfect
 					}
 					catch (ApplicationException e)
 					{
-						Logger.LogMessage(LogMessageType.Important, e.Message);
+						Logger.LogMessage(LogMessageType.Warning, e.Message);
 						Reset(context);
 					}
 				}
@@ -692,7 +693,7 @@ namespace Jalvador.MotionPerfect
 						}
 						catch (ApplicationException e)
 						{
-							Logger.LogMessage(LogMessageType.Important, e.Message);
+							Logger.LogMessage(LogMessageType.Warning, e.Message);
 						}
 						finally
 						{
@@ -767,12 +768,12 @@ namespace Jalvador.MotionPerfect
 							v.ValueType = param.ValueType;
 							switch (v.ValueType)
 							{
-								case SymbolType_t.Float:
+								case SymbolType_t.SCALAR:
 									// Floats are re-formatted in invariant culture, so the stored
 									// text does not depend on the locale of the UI thread.
 									v.Value = ValueToInvariantStringConverter.ConvertToString<double>(Controller.StringToDouble(param.Value));
 									break;
-								case SymbolType_t.String:
+								case SymbolType_t.STRING:
 									v.Value = param.Value;
 									break;
 								default:
@@ -812,13 +813,13 @@ namespace Jalvador.MotionPerfect
 				// has been read at least once.
 				switch ((SymbolType_t)variableEntry.ValueType)
 				{
-					case SymbolType_t.Float:
+					case SymbolType_t.SCALAR:
 						double v;
 						if (!ValueToInvariantStringConverter.ConvertFromString<double>(newValue, out v))
 							return false;
 						valueToSet = v.ToString(CultureInfo.InvariantCulture);
 						break;
-					case SymbolType_t.String:
+					case SymbolType_t.STRING:
 						valueToSet = newValue;
 						break;
 					default:
@@ -924,7 +925,7 @@ namespace Jalvador.MotionPerfect
 			private const string _SYSTEM = "SYSTEM";
 
 			public ContextSystem()
-				: base(_SYSTEM, BlockType_t.system)
+				: base(_SYSTEM, BlockType_t.System)
 			{
 			}
 
@@ -945,7 +946,7 @@ namespace Jalvador.MotionPerfect
 			private const string _TABLE = "TABLE";
 
 			public ContextTABLE()
-				: base(_TABLE, BlockType_t.table)
+				: base(_TABLE, BlockType_t.TABLE)
 			{
 			}
 
@@ -974,7 +975,7 @@ namespace Jalvador.MotionPerfect
 			private const string _VR = "VR";
 
 			public ContextVR()
-				: base(_VR, BlockType_t.vr)
+				: base(_VR, BlockType_t.VR)
 			{
 			}
 
@@ -1034,7 +1035,7 @@ namespace Jalvador.MotionPerfect
 
 			protected override ItemsList_t InitItemsList(string variableName)
 			{
-				return new ItemsList_t(BlockType_t.axis, variableName);
+				return new ItemsList_t(BlockType_t.Axis, variableName);
 			}
 
 			public override string GenerateComposedVariableName(string baseName)
@@ -1250,7 +1251,7 @@ namespace Jalvador.MotionPerfect
 					}
 					catch (ApplicationException e)
 					{
-						Logger.LogMessage(LogMessageType.Important, e.Message);
+						Logger.LogMessage(LogMessageType.Warning, e.Message);
 						Reset(context);
 					}
 				}

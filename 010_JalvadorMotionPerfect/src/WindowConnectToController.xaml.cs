@@ -78,17 +78,17 @@ namespace Jalvador.MotionPerfect
 
         private void btnApplyAndConnectSync_Click(object sender, RoutedEventArgs e)
         {
-            ApplyConnectionSettings(ConnectionState.Synchronising);
+            ApplyConnectionSettings(ConnectionState.SyncMode);
         }
 
         private void btnApplyAndConnectTool_Click(object sender, RoutedEventArgs e)
         {
-            ApplyConnectionSettings(ConnectionState.Tool);
+            ApplyConnectionSettings(ConnectionState.ToolMode);
         }
 
         private void btnApplyAndConnectDirect_Click(object sender, RoutedEventArgs e)
         {
-            ApplyConnectionSettings(ConnectionState.Direct);
+            ApplyConnectionSettings(ConnectionState.DirectMode);
         }
 
         /// <summary>

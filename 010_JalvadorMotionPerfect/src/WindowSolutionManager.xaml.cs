@@ -88,7 +88,7 @@ namespace Jalvador.MotionPerfect
 			{
 				if (sln.IsDirty)
 				{
-					AppSolution app = App.Current as AppSolution;
+					AppSolution app = AppSolution.Current;
 					app.SaveSolution();
 				}
 
@@ -130,7 +130,7 @@ namespace Jalvador.MotionPerfect
 			{
 				if (!sln.IsSolution)
 				{
-					if (MPMessageBox.Show(MPMessageBox.Outlook.DefaultCurrent, this, StringTable.StrMultipleControllers, StringTable.StrNeedToSaveAsSolution, TaskDialogButton.OKCancel, TaskDialogResult.Ok) != TaskDialogResult.Ok)
+					if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.StrMultipleControllers, StringTable.StrNeedToSaveAsSolution, TaskDialogButton.OKCancel, TaskDialogResult.Ok) != TaskDialogResult.Ok)
 						return;
 				}
 
@@ -143,7 +143,7 @@ namespace Jalvador.MotionPerfect
 
 				duplicateConnection = sln.CheckDuplicateConnection( wnd.Settings );
 
-				if (duplicateConnection && (MPMessageBox.Show(MPMessageBox.Outlook.DefaultCurrent, this, StringTable.TitleDuplicatedConnection, StringTable.StrSuchConnectionAlreadyExistsInTheSolution, TaskDialogButton.OKCancel, TaskDialogResult.None) == TaskDialogResult.Ok))
+				if (duplicateConnection && (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleDuplicatedConnection, StringTable.StrSuchConnectionAlreadyExistsInTheSolution, TaskDialogButton.OKCancel, TaskDialogResult.None) == TaskDialogResult.Ok))
 					return;
 
 				tryToConnect = wnd.TryToConnect;
@@ -181,7 +181,7 @@ namespace Jalvador.MotionPerfect
 		public static RoutedUICommand Cmd_RemoveController = new RoutedUICommand();
 		private void Cmd_RemoveController_Execute(object sender, ExecutedRoutedEventArgs e)
 		{
-			if (MPMessageBox.Show(MPMessageBox.Outlook.DefaultCurrent, this, StringTable.TitleRemoveControllers, StringTable.StrDoYouWantToRemoveSelectedControllers, TaskDialogButton.OKCancel, TaskDialogResult.None) != TaskDialogResult.Ok)
+			if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleRemoveControllers, StringTable.StrDoYouWantToRemoveSelectedControllers, TaskDialogButton.OKCancel, TaskDialogResult.None) != TaskDialogResult.Ok)
 				return;
 			
 			// Each Dispose has to take the item out of SelectedItems, otherwise this loop never
@@ -255,7 +255,7 @@ namespace Jalvador.MotionPerfect
 		public static RoutedUICommand Cmd_DefaultSolution = new RoutedUICommand();
 		private void Cmd_DefaultSolution_Execute(object sender, ExecutedRoutedEventArgs e)
 		{
-			AppSolution app = App.Current as AppSolution;
+			AppSolution app = AppSolution.Current;
 			bool result = false;
 
 			try
@@ -282,7 +282,7 @@ namespace Jalvador.MotionPerfect
 		public static RoutedUICommand Cmd_OpenSolution = new RoutedUICommand();
 		private void Cmd_OpenSolution_Execute(object sender, ExecutedRoutedEventArgs e)
 		{
-			AppSolution app = App.Current as AppSolution;
+			AppSolution app = AppSolution.Current;
 			var dlg = new Jalvador.SharedLibrary.FileOpenDialog(".mpv3sol");
 			dlg.FileName = "";
 			dlg.Filter = Solution.s_MPV3SolutionFileDlgWildcards;

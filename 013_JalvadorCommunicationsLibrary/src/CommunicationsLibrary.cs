@@ -290,7 +290,14 @@ namespace Jalvador.CommunicationsLibrary
     public enum ProgramStorage_t
     {
         internalStorage,
-        sdcardStorage
+        sdcardStorage,
+        /// <summary>
+        /// Items that may run only on process 0 or only on process 8, and the storage of an item
+        /// of unknown type.
+        /// </summary>
+        PROC0_ONLY_e,
+        PROC8_ONLY_e,
+        PROGRAM_INVALID
     }
 
     public enum ProgramType_t

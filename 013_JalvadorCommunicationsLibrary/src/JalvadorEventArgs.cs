@@ -81,6 +81,10 @@ namespace Jalvador.CommunicationsLibrary
         /// </summary>
         public enum JalvadorEventType_t : uint
         {
+            /// <summary>
+            /// No event: a channel with no monitor event.
+            /// </summary>
+            NONE = 0,
             // Failure events
             writeFail = 0x00000001, /*!< From Controller – A write to the communications port has failed, more detail is reported in the String field. */
             /// <summary>

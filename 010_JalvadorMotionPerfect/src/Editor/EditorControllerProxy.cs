@@ -11,7 +11,6 @@ using ICSharpCode.AvalonEdit.Rendering;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.Utils;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Indentation;
 
@@ -521,7 +520,7 @@ namespace Jalvador.MotionPerfect.Editor
 						bool confirm = CancelableOperation.ExecuteWithResultInUIContext(
 							(oc) =>
 							{
-								return MPMessageBox.Show(MPMessageBox.Outlook.NORMAL, Window.GetWindow(_editor),
+								return MPMessageBox.Show(MPMessageBox.Outlook.Question, Window.GetWindow(_editor),
 									LocalResources.StringTable.StrCancelSynchronization,
 									LocalResources.StringTable.StrConfirmEditsCancelLoseUndo,
 									new string[] { LocalResources.StringTable.StrDoNotCancel, LocalResources.StringTable.StrYesCancelIt },

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ICSharpCode.AvalonEdit.Highlighting;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.MotionPerfect.Editor.BASIC;
 using ICSharpCode.AvalonEdit.Rendering;
 using Jalvador.MotionPerfect.LocalResources;

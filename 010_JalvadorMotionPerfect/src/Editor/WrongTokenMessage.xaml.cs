@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Jalvador.MotionPerfect.LocalResources;
 
 using ICSharpCode.AvalonEdit.Indentation;
-using ICSharpCode.AvalonEdit.Utils;
 
 namespace Jalvador.MotionPerfect.Editor
 {

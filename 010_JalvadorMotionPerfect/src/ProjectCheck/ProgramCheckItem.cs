@@ -30,7 +30,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
         /// </summary>
         public bool HasAction
         {
-            get { return Action != ProjectItemSyncAction.DoNothing; }
+            get { return Action != ProjectItemSyncAction.Ignore; }
         }
 
         public ProjectCheckItem Parent { get; set; }
@@ -103,7 +103,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
         public ProgramCheckItem(ProjectCheckItem parent)
         {
             Parent = parent;
-            Action = ProjectItemSyncAction.DoNothing;
+            Action = ProjectItemSyncAction.Ignore;
         }
     }
 }

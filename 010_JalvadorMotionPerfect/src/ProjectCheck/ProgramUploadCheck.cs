@@ -9,14 +9,12 @@ namespace Jalvador.MotionPerfect.ProjectCheck
     using ICSharpCode.AvalonEdit.Document;
     using Sid.Windows.Controls;
     using Jalvador.SharedLibrary;
-    using Jalvador.SharedLibrary.Win32;
     using Jalvador.CommunicationsLibrary;
-    using Jalvador.CommunicationsLibrary.ProgramProtocol;
-    using Jalvador.CommunicationsLibrary.TOKENTABLE;
+    using static Jalvador.CommunicationsLibrary.ProgramProtocol;
+    using static Jalvador.CommunicationsLibrary.TOKENTABLE;
     using SWC = System.Windows.Controls;
     using LR = Jalvador.MotionPerfect.LocalResources;
     using SharedLib = Jalvador.SharedLibrary.Properties.Localizable;
-    using SharedLibLR = Jalvador.SharedLibrary.Properties.LocalResources;
 
     /// <summary>
     /// Checks programs after upload to a controller and resolves mismatches, either by fixing names

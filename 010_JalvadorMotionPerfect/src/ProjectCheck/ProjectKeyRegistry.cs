@@ -57,17 +57,17 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                 throw new ApplicationException(String.Format(LocalResources.StringTable.StrMissingKeyForGroupX, group));
             }
 
-            // Encrypt maps to the project key, Sign to validation and VerifySign to verification;
-            // any other type falls back to the project key type.
+            // Controller, Oem and User map to the controller, OEM and user key;
+            // any other type falls back to the controller key type.
             controller.SetProjectKey(
                 key.ProjectKey, 
-                key.EncryptionType == ProjectEncryptionType.Encrypt 
-                    ? PROJECT_ENCRYPTION.KeyType_t.KT_PROJECT 
-                    : key.EncryptionType == ProjectEncryptionType.Sign 
-                        ? PROJECT_ENCRYPTION.KeyType_t.KT_VALIDATION 
-                        : key.EncryptionType == ProjectEncryptionType.VerifySign 
-                            ? PROJECT_ENCRYPTION.KeyType_t.KT_VERIFICATION 
-                            : PROJECT_ENCRYPTION.KeyType_t.KT_PROJECT   // default should be consistent with the FW
+                key.EncryptionType == ProjectEncryptionType.Controller 
+                    ? PROJECT_ENCRYPTION.KeyType_t.ControllerKey 
+                    : key.EncryptionType == ProjectEncryptionType.Oem 
+                        ? PROJECT_ENCRYPTION.KeyType_t.OemKey 
+                        : key.EncryptionType == ProjectEncryptionType.User 
+                            ? PROJECT_ENCRYPTION.KeyType_t.UserKey 
+                            : PROJECT_ENCRYPTION.KeyType_t.ControllerKey   // default should be consistent with the FW
                 );
         }
 

@@ -3,18 +3,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.IO;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.MotionPerfect.UserControls.BusyExecute;
-using Jalvador.Ftp;
-using Jalvador.MotionPerfect.HMI.Devices;
 using Jalvador.SharedLibrary;
 using Jalvador.MotionPerfect.ProjectCheck;
-using Jalvador.HostCommunications;
-using Jalvador.Utilities;
-using Jalvador.UserInterface;
-using Jalvador.MotionPerfect.FileXfer;
 using Sid.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Jalvador.DataBindings;
 using IOPath = System.IO.Path;
 using Microsoft.VisualBasic.FileIO;
 

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using LR = Jalvador.MotionPerfect.LocalResources;
 
 namespace Jalvador.MotionPerfect.ProjectCheck

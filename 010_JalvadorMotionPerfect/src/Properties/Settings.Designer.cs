@@ -170,9 +170,9 @@ namespace Jalvador.MotionPerfect.Properties {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("combined")]
-        public global::AXISSTATUSVisualisation AXISSTATUSVisualisation {
+        public global::Jalvador.MotionPerfect.AXISSTATUSVisualisation AXISSTATUSVisualisation {
             get {
-                return ((global::AXISSTATUSVisualisation)(this["AXISSTATUSVisualisation"]));
+                return ((global::Jalvador.MotionPerfect.AXISSTATUSVisualisation)(this["AXISSTATUSVisualisation"]));
             }
             set {
                 this["AXISSTATUSVisualisation"] = value;
@@ -218,9 +218,9 @@ namespace Jalvador.MotionPerfect.Properties {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("LastUsed")]
-        public global::StartupMode StartupMode {
+        public global::Jalvador.MotionPerfect.StartupMode StartupMode {
             get {
-                return ((global::StartupMode)(this["StartupMode"]));
+                return ((global::Jalvador.MotionPerfect.StartupMode)(this["StartupMode"]));
             }
             set {
                 this["StartupMode"] = value;

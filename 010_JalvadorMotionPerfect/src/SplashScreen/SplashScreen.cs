@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 
 using Jalvador.SharedCode;
-using Jalvador.MotionPerfect.SplashScreen.NativeCalls;
 
 namespace Jalvador.MotionPerfect.SplashScreen
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Jalvador.MotionPerfect.StartupProgram.Generators;
-using Jalvador.CommunicationsLibrary.ETHERNET;
+using static Jalvador.CommunicationsLibrary.ETHERNET;
 
 namespace Jalvador.MotionPerfect.StartupProgram
 {

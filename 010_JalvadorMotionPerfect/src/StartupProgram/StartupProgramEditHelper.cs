@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using Jalvador.SharedLibrary;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.Utilities;
 using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.MotionPerfect.StartupProgram
@@ -369,7 +368,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
         {
           _startupProgram = project.CreateAndAddItem(
             StartupProgramName,
-            ProgramType_t.mpProgTypeRawText,
+            ProgramType_t.textFile,
             null, // We aren't interested in the real location here, old STARTUP compilers were always sending the default location.
             throwException: false,
             disableEvents: true

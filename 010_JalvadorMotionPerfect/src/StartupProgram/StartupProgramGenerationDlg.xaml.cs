@@ -10,7 +10,6 @@ using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.MotionPerfect.Download.UI;
 
 namespace Jalvador.MotionPerfect.StartupProgram
 {
@@ -32,6 +31,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
 		[Flags]
 		public enum Section
 		{
+			Unknown		= 0,
 			Axes		= 0x0001,
 			VR			= 0x0002,
 			TABLE		= 0x0004,
@@ -229,7 +229,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
 			}
 			catch (Exception ex)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.Normal, this, Localizable.StrError, ex.Message);
+				MPMessageBox.Show(MPMessageBox.Outlook.Error, this, Localizable.StrError, ex.Message);
 			}
 		}
 	}

@@ -5,11 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 using Jalvador.SharedLibrary;
 
-using Jalvador.MotionPerfect.Download.UI;
 
 using Jalvador.MotionPerfect.LocalResources;
 

@@ -330,7 +330,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
                 {
                     // A failure while updating MC_CONFIG is only shown to the user. The startup
                     // section below is written anyway.
-                    MPMessageBox.Show(MPMessageBox.Outlook.Critical, MainWindow.Instance, StringTable.StrError, ex.Message);
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error, MainWindow.Instance, StringTable.StrError, ex.Message);
                 }
                 _speh.SetSectionContent("Ethernet port section", lines);
             }

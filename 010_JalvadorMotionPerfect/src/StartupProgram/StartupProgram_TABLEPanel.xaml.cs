@@ -8,7 +8,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
     using System.Windows.Controls;
 
     using Jalvador.CommunicationsLibrary;
-    using Jalvador.CommunicationsLibrary.TOKENTABLE;
+    using static Jalvador.CommunicationsLibrary.TOKENTABLE;
     using Jalvador.MotionPerfect.StartupProgram.Generators;
     using Jalvador.MotionPerfect.LocalResources;
     using Jalvador.SharedLibrary;

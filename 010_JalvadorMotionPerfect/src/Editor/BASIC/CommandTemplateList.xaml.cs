@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using Parser_BAS;
+using static Jalvador.MotionPerfect.Editor.BASIC.Parser_BAS;
 
 namespace Jalvador.MotionPerfect.Editor.BASIC
 {

@@ -7,8 +7,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC {
   using System.Text;
   using System.Text.RegularExpressions;
   using ICSharpCode.AvalonEdit.Highlighting;
-  using Jalvador.CommunicationsLibrary.TOKENTABLE;
-  using Jalvador.MotionPerfect.Settings;
+  using static Jalvador.CommunicationsLibrary.TOKENTABLE;
   using Jalvador.SharedLibrary;
 
   #endregion

@@ -97,7 +97,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
             // container and brings the existing one forward.
             if (null != docAlreadyOpen)
             {
-                if (MPMessageBox.Show(MPMessageBox.Outlook.YES_NO, mainWindow.Window,
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mainWindow.Window,
                     StringTable.StrItemAlreadyEditedHeader, StringTable.StrItemAlreadyEditedPrompt,
                     Sid.Windows.Controls.TaskDialogButton.Cancel, Sid.Windows.Controls.TaskDialogResult.Yes)
                     == Sid.Windows.Controls.TaskDialogResult.Yes)

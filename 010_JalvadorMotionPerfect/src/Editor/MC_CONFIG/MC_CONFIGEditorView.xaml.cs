@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Controls;
-using Jalvador.SharedLibrary.TaskDialog;
 
 namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
 {

@@ -15,12 +15,10 @@ using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using ICSharpCode.AvalonEdit.Indentation;
 using ICSharpCode.AvalonEdit.Rendering;
-using ICSharpCode.AvalonEdit.Search;
 
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.MotionPerfect.Editor.BASIC;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.MotionPerfect.Workspace;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Help;
 

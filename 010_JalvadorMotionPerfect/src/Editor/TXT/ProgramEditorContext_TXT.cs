@@ -2,7 +2,7 @@ using System;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Highlighting;
 using Jalvador.SharedLibrary;
-using Jalvador.CommunicationsLibrary.ErrorContext;
+using static Jalvador.CommunicationsLibrary.ErrorContext;
 
 namespace Jalvador.MotionPerfect.Editor.TXT
 {

@@ -5,7 +5,6 @@ using System.Xml;
 using System.IO;
 using System.Text.RegularExpressions;
 using Jalvador.SharedLibrary;
-using Jalvador.JalvadorCommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.Editor.BASIC;
 using __res = Jalvador.MotionPerfect.LocalResources.StringTable;
@@ -287,7 +286,7 @@ namespace Jalvador.MotionPerfect.StartupProgram.Generators
         public static bool WarnAboutMissingValues(System.Windows.Window parent)
         {
             var dialogResult = MPMessageBox.Show(
-                MPMessageBox.Outlook.Normal,
+                MPMessageBox.Outlook.Warning,
                 parent, 
                 __res.TitleMissingValuesOnTheController, 
                 __res.StrNaNsOnControllerWillBeReplacedByZeroes, 

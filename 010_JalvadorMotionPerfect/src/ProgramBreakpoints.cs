@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Specialized;
+using System.Xml;
+using Jalvador.SharedLibrary;
+
+namespace Jalvador.MotionPerfect
+{
+	/// <summary>
+	/// A breakpoint on a zero-based line of a program.
+	/// </summary>
+	public class Breakpoint : CodeLineElement, IBreakpoint
+	{
+		public Breakpoint(Program program, int line, bool isEnabled)
+		{
+			Program = program;
+			Line = line;
+			IsEnabled = isEnabled;
+		}
+
+		public Program Program { get; private set; }
+
+		public bool IsEnabled { get; set; }
+
+		public int BkpLine
+		{
+			get { return Line; }
+		}
+
+		protected override void OnLineChanged()
+		{
+			NotifyPropertyChanged("BkpLine");
+		}
+	}
+
+	/// <summary>
+	/// The breakpoints of a program, saved in its metadata as
+	/// &lt;Breakpoints&gt;&lt;Breakpoint Line="n" Enabled="true"/&gt;&lt;/Breakpoints&gt;.
+	/// </summary>
+	public class ProgramBreakpoints : CodeLineElementCollection<Breakpoint>
+	{
+		private Program _program;
+
+		public ProgramBreakpoints(Program program)
+		{
+			_program = program;
+		}
+
+		protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+		{
+			base.OnCollectionChanged(e);
+			if (_program != null)
+				_program.NotifyBreakpointsChanged();
+		}
+
+		public void SaveAsXml(XmlWriter writer)
+		{
+			writer.WriteStartElement("Breakpoints");
+			foreach (Breakpoint bp in this)
+			{
+				writer.WriteStartElement("Breakpoint");
+				writer.WriteAttributeString("Line", bp.Line.ToString());
+				writer.WriteAttributeString("Enabled", bp.IsEnabled ? "true" : "false");
+				writer.WriteEndElement();
+			}
+			writer.WriteEndElement();
+		}
+
+		public void LoadFromXml(XmlElement node)
+		{
+			foreach (XmlNode child in node.ChildNodes)
+			{
+				XmlElement element = child as XmlElement;
+				int line;
+				if (element == null || element.Name != "Breakpoint" || !int.TryParse(element.GetAttribute("Line"), out line))
+					continue;
+				if (FindAtLine(line) == null)
+					AddSorted(new Breakpoint(_program, line, element.GetAttribute("Enabled") != "false"));
+			}
+		}
+	}
+
+	/// <summary>
+	/// A bookmark on a zero-based line of a program.
+	/// </summary>
+	public class Bookmark : CodeLineElement
+	{
+	}
+
+	/// <summary>
+	/// The bookmarks of a program, saved in its metadata as
+	/// &lt;Bookmarks&gt;&lt;Bookmark Line="n"/&gt;&lt;/Bookmarks&gt;.
+	/// </summary>
+	public class ProgramBookmarks : CodeLineElementCollection<Bookmark>
+	{
+		/// <summary>Sets the bookmark on the line, or removes it when there is one. True when set.</summary>
+		public bool Toggle(int line)
+		{
+			Bookmark bm = FindAtLine(line);
+			if (bm != null)
+			{
+				Remove(bm);
+				return false;
+			}
+			AddSorted(new Bookmark() { Line = line });
+			return true;
+		}
+
+		public void SaveAsXml(XmlWriter writer)
+		{
+			writer.WriteStartElement("Bookmarks");
+			foreach (Bookmark bm in this)
+			{
+				writer.WriteStartElement("Bookmark");
+				writer.WriteAttributeString("Line", bm.Line.ToString());
+				writer.WriteEndElement();
+			}
+			writer.WriteEndElement();
+		}
+
+		public void LoadFromXml(XmlElement node)
+		{
+			foreach (XmlNode child in node.ChildNodes)
+			{
+				XmlElement element = child as XmlElement;
+				int line;
+				if (element == null || element.Name != "Bookmark" || !int.TryParse(element.GetAttribute("Line"), out line))
+					continue;
+				if (FindAtLine(line) == null)
+					AddSorted(new Bookmark() { Line = line });
+			}
+		}
+	}
+}
