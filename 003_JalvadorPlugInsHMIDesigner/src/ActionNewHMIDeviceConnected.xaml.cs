@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using Sid.Windows.Controls;
 
-using DesignItem;
+using static Jalvador.PlugIns.HMIDesigner.DesignItem;
 using Jalvador.SharedLibrary;
 
 
@@ -34,7 +34,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             private set;
         }
 
-        public ActionNewHMIDeviceConnected(TaskDialogWindow parentWindow, ConnectionInfo device, bool allowBindButton, bool canDisableWizard)
+        public ActionNewHMIDeviceConnected(TaskDialogWindow parentWindow, Jalvador.CommunicationsLibrary.HMI_SERVER.HmiClientData device, bool allowBindButton, bool canDisableWizard)
         {
             // Captured before any UI exists so the Closed handler can tell whether the checkbox
             // binding changed the setting during this dialog.

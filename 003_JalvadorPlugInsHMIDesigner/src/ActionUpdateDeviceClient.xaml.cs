@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using Sid.Windows.Controls;
 using Jalvador.SharedLibrary;
-using DesignItem;
+using static Jalvador.PlugIns.HMIDesigner.DesignItem;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {
@@ -43,7 +43,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         public ActionUpdateDeviceClient(
             TaskDialogWindow parentWindow,
             string titleMessage,
-            ConnectionInfo con,
+            Jalvador.CommunicationsLibrary.HMI_SERVER.HmiClientData con,
             Version deviceVersion,
             DialogMode mode,
             CancelMode cancelMode)
@@ -54,7 +54,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             DataContext = con;
             // Above 3 the full version string is shown; otherwise FormatSmart is used, so the
             // displayed precision follows VersionFieldCheck.
-            var clientVersionText = Properties.Settings.Default.VersionFieldCheck > 3 ? con.ClientVer.ToString() : VersionCheck.FormatSmart(con.ClientVer);
+            var clientVersionText = Properties.Settings.Default.VersionFieldCheck > 3 ? con.version.ToString() : VersionCheck.FormatSmart(con.version);
             var deviceVersionText = Properties.Settings.Default.VersionFieldCheck > 3 ? deviceVersion.ToString() : VersionCheck.FormatSmart(deviceVersion);
             // The version texts are computed first, but the named controls only exist after this
             // call.

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Jalvador.CommunicationsLibrary;
 using VariableEntry = Jalvador.CommunicationsLibrary.EDPROG.VariableEntry;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.SharedLibrary;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
@@ -178,7 +178,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 return false;
             IRunnableItem ri =
                 _controller.MainWindow.Project.Items.FirstOrDefault(
-                    p => p.Type == ProgramType_t.BASIC &&
+                    p => p.Type == ProgramType_t.basic &&
                          string.CompareOrdinal(p.ItemName, programName) == 0) as IRunnableItem;
             if (ri == null)
                 return false;
@@ -235,7 +235,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             get
             {
                 return from p in _controller.RemoteStates
-                       where p.Type == ProgramType_t.BASIC
+                       where p.Type == ProgramType_t.basic
                        orderby p.DisplayName
                        select p.DisplayName;
             }

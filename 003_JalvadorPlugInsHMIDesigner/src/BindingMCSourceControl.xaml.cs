@@ -11,7 +11,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.SharedLibrary;
@@ -267,6 +267,32 @@ namespace Jalvador.PlugIns.HMIDesigner
 				}
 			}
 			mcs = mcs1;
+			return true;
+		}
+
+		/// <summary>
+		/// Runs the action with the validator and the bound source, when the source is a T.
+		/// </summary>
+		private void ExecuteForMCSource<T>(ContextMenu menu, Action<IBindingAndEventActionValidator, T> action) where T : MCSourceBase
+		{
+			T mcs = MCSource as T;
+			IBindingAndEventActionValidator validator = ValidatorHelper.GetValidator(this);
+			if (mcs != null && validator != null)
+				action(validator, mcs);
+		}
+
+		/// <summary>
+		/// A typed number passes unless the bound source is a T and the validator's check rejects it;
+		/// then errorString gets the message.
+		/// </summary>
+		private bool VerifyValueForMCSource<T>(object sender, int value, string message, Func<IBindingAndEventActionValidator, int, bool> check, ref string errorString) where T : MCSourceBase
+		{
+			IBindingAndEventActionValidator validator = ValidatorHelper.GetValidator(this);
+			if (MCSource is T && validator != null && !check(validator, value))
+			{
+				errorString = message;
+				return false;
+			}
 			return true;
 		}
 

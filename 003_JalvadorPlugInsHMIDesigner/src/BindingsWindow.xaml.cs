@@ -10,14 +10,12 @@ using System.Runtime.CompilerServices;
 using Sid.Windows.Controls;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.HMIComponents;
-using Jalvador.HMIComponents.Utility;
 using Jalvador.HMIComponents.Properties;
 using Jalvador.TGDLib;
 using System.Windows.Threading;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Jalvador.SharedLibrary;
-using Jalvador.HMIComponents.UI;
 using System.Windows.Data;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 
@@ -299,6 +297,17 @@ namespace Jalvador.PlugIns.HMIDesigner
          DeleteCommon( sender, e, _eventActions );
       }
 
+      /// <summary>
+      /// Removes the row whose delete button was clicked.
+      /// </summary>
+      private void DeleteCommon<T>( object sender, RoutedEventArgs e, ObservableCollection<T> items ) where T : class
+      {
+         var item = ( sender as FrameworkElement )?.DataContext as T;
+         if ( item != null )
+            items.Remove( item );
+         e.Handled = true;
+      }
+
       private void OnControlName_Click( object sender, RoutedEventArgs e )
       {
          // The menu item's DataContext is one of _validator.Controls. CommandParameter is the
@@ -425,14 +434,14 @@ namespace Jalvador.PlugIns.HMIDesigner
          //
          if ( typeof( PropertyDataBinding ).Equals( fe.Tag ) )
          {
-            _propertyBindings.Add( new PropertyDataBinding( ) );
+            _propertyBindings.Add( new PropertyDataBinding( null, null, null, HMIBindingMode.ReadOnly, HMIBindingMode.ReadWrite, null, BindingsRefreshTime ) );
             list = __PropertyBindingsList;
          }
          // Add an Event Handler
          //
          else if ( typeof( EventActionList ).Equals( fe.Tag ) )
          {
-            _eventActions.Add( new EventActionList( ) );
+            _eventActions.Add( new EventActionList( null ) );
             list = __EventBindingsList;
          }
          else

@@ -69,7 +69,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
 			// Scanned once per process; without a V2 client this holds a default Update with null
 			// fields.
-			_editorHMIComponentsAssembly = ClientUpdates.Find(Platform.V2).GetValueOrDefault();
+			_editorHMIComponentsAssembly = ClientUpdates.Find(Platform.WindowsCE).GetValueOrDefault();
 		}
 
 		public static Update? Find(Platform platform)

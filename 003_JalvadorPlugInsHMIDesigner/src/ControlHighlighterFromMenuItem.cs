@@ -31,7 +31,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         ContentHost contentHost = host.EditorControl.FindHostByContentName(control.Name);
         if (contentHost != null)
         {
-          contentHost.SetVisualEffect(ContentHost.VisualEffect.ObjectSelectLight, (bool)e.NewValue);
+          contentHost.SetVisualEffect(ContentHost.VisualEffect.ContentHighlight, (bool)e.NewValue);
         }
       }
     }

@@ -46,7 +46,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         if (item != null)
         { 
           HMIEditorControl control = item.EditorControl;
-          if (control.HasControlWithName(name))
+          if (control.FindHostByContentName(name) != null)
           {
             return new ValidationResult(false, Properties.Localizable.StrNameAlreadyInUse);
           }

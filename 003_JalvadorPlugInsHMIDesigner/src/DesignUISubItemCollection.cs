@@ -12,7 +12,6 @@ using Sid.Windows.Controls;
 using Jalvador.HMIComponents;
 using Jalvador.SharedLibrary;
 using Jalvador.TGDLib;
-using Jalvador.UI.Controls.PropertyGrid;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {

@@ -7,7 +7,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Drawing.Design;
 
-using Jalvador.HMIComponents.Editor.ContentHost;
+using static Jalvador.HMIComponents.Editor.ContentHost;
 using Jalvador.HMIComponents;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.HMIDesigner.Properties;
@@ -148,6 +148,20 @@ namespace Jalvador.PlugIns.HMIDesigner
 			} else {
 				coll.Add(ea);
 			}
+		}
+
+		/// <summary>
+		/// Runs the action with this control's validator and the event action the menu was opened on
+		/// (its placement target's data context), when that action is a T.
+		/// </summary>
+		void ExecuteForEventAction<T>(System.Windows.Controls.ContextMenu cm, Action<IBindingAndEventActionValidator, T> action) where T : class
+		{
+			if(cm == null) return;
+			var target = cm.PlacementTarget as FrameworkElement;
+			var ea = (target != null ? target.DataContext : cm.DataContext) as T;
+			var v = ValidatorHelper.GetValidator(this);
+			if(ea != null && v != null)
+				action(v, ea);
 		}
 
 		void OnPageName_Click(object sender, RoutedEventArgs e)

@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 using Jalvador.SharedLibrary;
 using Jalvador.HMIComponents;
-using Jalvador.HMIComponents.Editor.ContentHost;
+using static Jalvador.HMIComponents.Editor.ContentHost;
 
 using W = System.Windows.Forms;
 

@@ -7,14 +7,12 @@ using System.Windows.Controls;
 
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
-using Jalvador.HMIComponents.Basic;
 
 using Jalvador.HMIComponents.Editor;
-using Jalvador.HMIComponents.Design;
 using System.IO;
 using Jalvador.HMIComponents;
 using Jalvador.PlugIns.HMIDesigner.Properties;
-using PageEditor;
+using static Jalvador.PlugIns.HMIDesigner.PageEditor;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {
@@ -49,7 +47,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             );
 
             // prepare win32 HMI platform update in advance to avoid delays in connecting to HMI
-            ClientUpdates.Find(TGDLib.Platform.plWin32);
+            ClientUpdates.Find(TGDLib.Platform.WindowsDesktop);
 
             #region color coding
             {
@@ -95,9 +93,9 @@ namespace Jalvador.PlugIns.HMIDesigner
             internal static HMIItemDescriptor _rootItemDescriptor = new HMIItemDescriptor();
             internal static PageItemDescriptor _pageSubItemDescriptor = new PageItemDescriptor(
                 Jalvador.PlugIns.HMIDesigner.RootItem.UriImageIcon, Jalvador.PlugIns.HMIDesigner.Properties.Localizable.StrHMIPage,
-                isSubItemRemovable : true, 
-                parent : _rootItemDescriptor, 
-                rootItemCreateSubDelegate : RootItem.CreateSubItem);
+                itemNameIsFileName : true, 
+                parentItemDescriptor : _rootItemDescriptor, 
+                creator : RootItem.CreateSubItem, fileExtensions : null, importer : null);
 
             public HMIRootFactory()
                 : base(new ItemDescriptor[] { _rootItemDescriptor })
@@ -110,7 +108,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 // OnUnregister.
                 base.OnRegister();
                 IApplication a = MPSingletons.App;
-                a.InstallComponent("App.ProjectItemHibernation", "HMIPage", Singleton<global::PageEditor.HibernationManager>.Instance);
+                a.InstallComponent("App.ProjectItemHibernation", "HMIPage", Singleton<PageEditor.HibernationManager>.Instance);
                 a.InstallComponent("App.MainWindowOpen", RootItem._itemType, new MainWindowOpenDelegate(this.OnMainWindowOpened));
             }
             protected override void OnUnregister()
@@ -150,7 +148,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 public HMIItemDescriptor()
                     : base(DesignItem.FixedFileSuffix, new Uri("/HMIDesigner.MPV3PlugIn;component/Images/itemDevice.png", UriKind.RelativeOrAbsolute),
                             Localizable.StrHMIDesign, true,
-                            RootItem._itemType, ProgramType_t.prHMIDevice, ProgramStorage_t.ptFlash, (ProjectItemTypeCapabilities)183,
+                            RootItem._itemType, ProgramType_t.hmiDesign, ProgramStorage_t.internalStorage, (ProjectItemTypeCapabilities)183,
                             new List<string>() { DesignItem.FixedFileSuffix })
                 {
                 }
@@ -172,7 +170,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     IController contr = (project.Controller ?? MPSingletons.Controller);
                     // Firmware is checked only while the controller is online; offline creation is
                     // allowed.
-                    if (contr != null && contr.ConnectionState >= ConnectionState_t.csOnline)
+                    if (contr != null && contr.ConnectionState >= ConnectionState.DirectMode)
                     {
                         string fwerr = CheckFirmwareCompatibility(contr);
                         // Creation is aborted with the compatibility message so no item is

@@ -29,7 +29,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             {
                 // Find looks up the client update for the platform-neutral entry; when nothing is
                 // found the plug-in reports no dependent executables rather than failing.
-                ClientUpdates.Update? updateInfo = ClientUpdates.Find( TGDLib.Platform.plNone );
+                ClientUpdates.Update? updateInfo = ClientUpdates.Find( TGDLib.Platform.Generic );
                 // The nullable may be null or empty; both cases yield an empty list.
                 if( updateInfo == null || updateInfo.HasValue == false ) return new string[0];
                 return new string[]{ updateInfo.Value._exe }; 

@@ -28,7 +28,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             string result = Path.GetDirectoryName(assemblyLocation);
             return result;
         }
-        public static void LaunchGeneralHelp(string topic)
+        public static void LaunchGeneralHelp(string topic = null)
         {
             HMIGeneralHelp.LaunchHelp(PrepareKeyword(topic));
         }

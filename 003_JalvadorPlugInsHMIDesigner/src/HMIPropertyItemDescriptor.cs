@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.SharedLibrary;
 using Jalvador.TGDLib;
-using HMIDesigner.Bindings;
-using HMIDesigner.BindingEditor;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using System.ComponentModel.Design;
 

@@ -66,7 +66,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         }
     }
 
-    internal class HMIToolBoxComponent : NotifyPropertyChangedBase, IToolBoxComponent, IHMIComponentDescription
+    internal class HMIToolBoxComponent : SharedLibrary.NotifyPropertyChangedBase, IToolBoxComponent, IHMIComponentDescription
     {
         private bool _isSelected;
         private TGDLib.Component _componentDescription;

@@ -1,5 +1,6 @@
 using System;
 using Jalvador.HMIComponents;
+using Jalvador.TGDLib;
 using System.ComponentModel;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using System.Drawing;
@@ -132,9 +133,9 @@ namespace Jalvador.PlugIns.HMIDesigner
                             break;
                         default:
                             // Any attribute other than File is reported unknown to the reader.
-                            return Jalvador.TGDLib.XmlNodeReadResult.IsUnknown;
+                            return Jalvador.TGDLib.XmlNodeReadResult.Unknown;
                     }
-                    return TGDLib.XmlNodeReadResult.WasConsumed;
+                    return TGDLib.XmlNodeReadResult.Parsed;
                 },
                 null
                 );

@@ -15,9 +15,7 @@ using NWD = System.Reflection.Assembly;
 using System.ComponentModel;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using MPHMIProjTStruct_FINAL;
-using ClientUpdates;
-using Jalvador.HMIComponents.EventActions;
+using static Jalvador.PlugIns.HMIDesigner.ClientUpdates;
 using System.Windows.Controls.Primitives;
 using Sid.Windows.Controls;
 
@@ -705,7 +703,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // while it is attached, Settings.Default holds a reference to this editor.
             Jalvador.PlugIns.HMIDesigner.Properties.Settings.Default.PropertyChanged += OnSettingsPropertyChanged;
             InitializeComponent();
-            var uni = ClientUpdates.ClientUpdates.Find(Platform.UNIPLAY_V3_100);
+            var uni = ClientUpdates.Find(Platform.WindowsCE);
             // No editor can be built without the Uniplay components, so construction stops here.
             if (!uni.HasValue)
                 throw new System.ApplicationException(Properties.Localizable.ErrCannotLoadUniplayComponents);
@@ -769,7 +767,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 return null;
 
             var w = container.MainWindow;
-            var cs = ClientUpdates.ClientUpdates.CurrentHMIComponentsVersion;
+            var cs = ClientUpdates.CurrentHMIComponentsVersion;
             // Any device using the page whose minimum client major version differs from the
             // running components' major version blocks opening. For example, a device at 4.1
             // against components at 3.7 is refused, while 3.1 against 3.7 opens.
@@ -777,7 +775,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (user.Device.MinClientVersion.Major != cs._version.Major)
                 {
                     MPMessageBox.Show(
-                        MPMessageBox.Outlook.OK,
+                        MPMessageBox.Outlook.Information,
                         w.Window,
                         Properties.Localizable.StrIncompatibleVersion,
                         string.Format(
@@ -921,7 +919,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 var content = new UnhandledHMIElements(converter);
                 MPMessageBox.Show(uiParent.Window, delegate(MPMessageBox.Initializer d)
                 {
-                    d.outlook = MPMessageBox.Outlook.OK;
+                    d.outlook = MPMessageBox.Outlook.Information;
                     d.header = Properties.Localizable.StrIncompatibilityDetected;
                     d.content = content;
                     d.button = TaskDialogButton.Custom;
@@ -962,7 +960,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (myDev == null) return false;
                 var myServ = myDev.Owner;
                 if (myServ == null) return false;
-                var cs = ClientUpdates.ClientUpdates.CurrentHMIComponentsVersion;
+                var cs = ClientUpdates.CurrentHMIComponentsVersion;
                 // A device's minimum client version is raised to the current one only within the
                 // same major version. With components at 3.5, a device at 3.2 becomes 3.5, while
                 // 3.6 or 4.0 stay as they are.

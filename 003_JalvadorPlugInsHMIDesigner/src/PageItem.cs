@@ -8,13 +8,11 @@ using System.Linq;
 using System.Windows;
 
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.EDPROG;
-using Jalvador.HMI;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
 
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Downloading;
 using Jalvador.SharedLibrary.Interfaces;
 
 using Jalvador.TGDLib;
@@ -64,7 +62,7 @@ namespace Jalvador.PlugIns.HMIDesigner
     /// A page entry of a device in the project file; the page content itself lives in a separate
     /// TGD file named by the page.
     /// </summary>
-    public class PageItem : NotifyPropertyChangedBase, ISubItem
+    public class PageItem : SharedLibrary.NotifyPropertyChangedBase, ISubItem
     {
         #region Find & Replace
         /// <summary>
@@ -341,10 +339,10 @@ namespace Jalvador.PlugIns.HMIDesigner
                         break;
 
                     default:
-                        return XmlNodeReadResult.NameValueIsInvalid;
+                        return XmlNodeReadResult.Unknown;
                 }
 
-                return XmlNodeReadResult.OK;
+                return XmlNodeReadResult.Parsed;
             },
             null);
         }

@@ -4,17 +4,17 @@ using t = Jalvador.TGDLib;
 namespace Jalvador.PlugIns.HMIDesigner
 {
     /// <summary>
-    /// Maps HmiPlatform to TGDLib Platform. Any value other than PIETAPC or SIGMAPC becomes
-    /// eSIGMAPC.
+    /// Maps HmiPlatform to TGDLib Platform. Any value other than WindowsDesktop or WindowsCE becomes
+    /// WindowsCE.
     /// </summary>
     public static class PlatformEnumBridge
     {
         public static t.Platform ToHmiEnum(this i.HmiPlatform value)
         {
             // Must come from TgdLib namespace
-            if(value == i.HmiPlatform.eHMI_PIETAPC) { return t.Platform.ePIETAPC; }
-            else if(value == i.HmiPlatform.eHMI_SIGMAPC) { return t.Platform.eSIGMAPC; }
-            return t.Platform.eSIGMAPC;
+            if(value == i.HmiPlatform.WindowsDesktop) { return t.Platform.WindowsDesktop; }
+            else if(value == i.HmiPlatform.WindowsCE) { return t.Platform.WindowsCE; }
+            return t.Platform.WindowsCE;
         }
     }
 }

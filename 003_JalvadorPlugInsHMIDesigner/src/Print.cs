@@ -12,7 +12,6 @@ using System.Windows.Documents;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using System.Windows.Xps.Serialization;
-using System.Windows.Xps.Printing;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.HMIDesigner

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Data;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using System.Windows;
 
 using Jalvador.SharedLibrary;

@@ -9,8 +9,6 @@ using System.ComponentModel.Design;
 using Jalvador.TGDLib;
 using Jalvador.SharedLibrary;
 using Jalvador.HMIComponents;
-using Jalvador.Tecp;
-using Jalvador.TecpClient;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using Microsoft.Win32;
 

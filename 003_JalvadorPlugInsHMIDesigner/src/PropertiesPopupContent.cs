@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
-using Jalvador.HMIComponents.Editor.ContentHost;
+using static Jalvador.HMIComponents.Editor.ContentHost;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.SharedLibrary;
 

@@ -97,7 +97,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 }
             }
 
-            public const ContentHost.VisualEffect VisualEffect = ContentHost.VisualEffect.Highlight;
+            public const ContentHost.VisualEffect VisualEffect = ContentHost.VisualEffect.ContentHighlight;
 
             private PageEditor _editor;
 

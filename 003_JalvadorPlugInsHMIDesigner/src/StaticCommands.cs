@@ -9,9 +9,7 @@ using System.Threading;
 using System.Printing;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Jalvador.JalvadorIO;
 using Jalvador.TGDLib;
-using Jalvador.JalvadorObjects.PageObjects;
 using System.Diagnostics;
 using Sid.Windows.Controls;
 
@@ -47,7 +45,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         /// Looked up once per process for the x86 platform. When no update entry is found, the
         /// launch command stays disabled for the whole session.
         /// </summary>
-        private static ClientUpdates.Update? s_win32HMIClient = ClientUpdates.Find(TGDLib.Platform.X86);
+        private static ClientUpdates.Update? s_win32HMIClient = ClientUpdates.Find(TGDLib.Platform.WindowsDesktop);
         public static readonly RoutedUICommand Cmd_LounchWin32HMIClient =
             new RoutedUICommand(Properties.Localizable.Cmd_LounchWin32HMIClient,
                               "Cmd_LounchWin32HMIClient",
@@ -246,7 +244,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             catch (Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Failed, mw as Window, Properties.Localizable.MsgSynchronizationWithControllerFailed, ex.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, mw as Window, Properties.Localizable.MsgSynchronizationWithControllerFailed, ex.Message);
             }
         }
 
@@ -261,7 +259,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             catch (System.Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Failed, 
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, 
                     Window.GetWindow(editor), 
                     Properties.Localizable.MsgPrintPreviewFailed, ex.Message);
             }
@@ -278,7 +276,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             catch (System.Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Failed,
+                MPMessageBox.Show(MPMessageBox.Outlook.Error,
                    Window.GetWindow(editor),
                    Properties.Localizable.MsgPageSetupFailed, ex.Message);
             }
@@ -301,7 +299,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             catch (System.Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Failed, 
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, 
                     Application.Current.MainWindow,
                     Properties.Localizable.StrError, ex.Message);
             }
@@ -358,7 +356,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     {
                         // A failed upload stops the launch, so the client never starts against
                         // pages the controller does not have.
-                        MPMessageBox.Show(MPMessageBox.Outlook.Failed, mw as Window, Properties.Localizable.MsgSynchronizationWithControllerFailed, ex.Message);
+                        MPMessageBox.Show(MPMessageBox.Outlook.Error, mw as Window, Properties.Localizable.MsgSynchronizationWithControllerFailed, ex.Message);
                         return;
                     }
                     // The mutex is only opened, never created or waited on, so its existence is
@@ -396,7 +394,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 }
                 catch (Exception ex)
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Failed,
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error,
                         Window.GetWindow(sender as DependencyObject),
                         Properties.Localizable.StrError, ex.Message);
                 }

@@ -35,7 +35,7 @@ namespace Jalvador.PlugIns.HMIDesigner
     /// </summary>
     public static IList<string> GetAvailableLocalesFromClient()
     {
-      ClientUpdates.Update? hmiClientUpdate = ClientUpdates.Find(TGDLib.Platform.V2);
+      ClientUpdates.Update? hmiClientUpdate = ClientUpdates.Find(TGDLib.Platform.WindowsCE);
       if (!hmiClientUpdate.HasValue)
       {
         return null;

@@ -52,7 +52,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         public void Reset()
         {
             ConfingName = string.Empty;
-            Platform = Platform.plWin32;
+            Platform = Platform.WindowsDesktop;
             _pageSize.Width = _pageSize.Height = 0;
             PollBase = PollGranularity = 0;
         }

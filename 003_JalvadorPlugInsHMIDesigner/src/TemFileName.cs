@@ -18,8 +18,8 @@ namespace Jalvador.PlugIns.HMIDesigner
 
 		private static KeyValuePair<ProgramStorage_t, string>[] s_storages = new KeyValuePair<ProgramStorage_t, string>[]
 		{
-			new KeyValuePair<ProgramStorage_t, string>(ProgramStorage_t.RamStorage, @"RAM:"),
-			new KeyValuePair<ProgramStorage_t, string>(ProgramStorage_t.SdStorage, @"SD:")
+			new KeyValuePair<ProgramStorage_t, string>(ProgramStorage_t.internalStorage, @"RAM:"),
+			new KeyValuePair<ProgramStorage_t, string>(ProgramStorage_t.sdcardStorage, @"SD:")
 		};
 
 		public string FileAndPath {
@@ -68,7 +68,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 		// returns null if wrong filename; the storage can be overwritten by a RAM:/SD: prefix in the name
 		public static TemFileName FromString(string fullName)
 		{
-			const ProgramStorage_t defaultStorage = ProgramStorage_t.SdStorage;
+			const ProgramStorage_t defaultStorage = ProgramStorage_t.sdcardStorage;
 
 			// Names without any prefix are taken as SD storage.
 			var dsps = defaultStorage;

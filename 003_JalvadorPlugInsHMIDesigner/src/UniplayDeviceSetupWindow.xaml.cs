@@ -18,8 +18,7 @@ using System.Windows.Threading;
 using Sid.Windows.Controls;
 
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.Networking.PLC.ConfigurePLC;
-using Jalvador.CommunicationsLibrary.HMI_SERVER;
+using static Jalvador.CommunicationsLibrary.HMI_SERVER;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.TGDLib;
@@ -199,7 +198,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 {
                     foreach (var conDev in device.ConnectedDevices)
                     {
-                        AddToRecentIPList(conDev.ClientIP);
+                        AddToRecentIPList(conDev.address);
                     }
                 }
             }
@@ -268,7 +267,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // the upload succeeded.
             if (VerifyData() && WriteParametersToDevice(_connectionIP))
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.OK, this, Localizable.StrDeviceSettingsChanged, Localizable.StrDeviceSettingsChangedNote);
+                MPMessageBox.Show(MPMessageBox.Outlook.Information, this, Localizable.StrDeviceSettingsChanged, Localizable.StrDeviceSettingsChangedNote);
 
                 // IP address change - device is disconnected
                 if (string.CompareOrdinal(_connectionIP.ToString(), _deviceIPAddress.Trim()) != 0)
@@ -571,7 +570,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             {
                 string msg = string.Format(Localizable.MsgIP0DoesNotMatchControllerIP1, __serverIP.Text, _currentControllerIP);
                 // Button1, which uses the current motion controller's address, is the default.
-                if (MPMessageBox.Show(MPMessageBox.Outlook.AnswerYesNo, this, Localizable.TitteIPMismatch, msg, new[] { Localizable.StrUseCurrentMC, Localizable.StrKeepSelected }, TaskDialogResult.Button1) == TaskDialogResult.Button1)
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, Localizable.TitteIPMismatch, msg, new[] { Localizable.StrUseCurrentMC, Localizable.StrKeepSelected }, TaskDialogResult.Button1) == TaskDialogResult.Button1)
                 {
                     ControllerIPAddress = _currentControllerIP.ToString();
                 }
@@ -593,7 +592,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     {
                         content = new ActionUpdateDeviceClientExplicit(init.dlg.TaskDialogWindow, _uniplaySWVersion, _availableUpdate.Value._version);
                         init.content = content;
-                        init.outlook = MPMessageBox.Outlook.Custom;
+                        init.outlook = MPMessageBox.Outlook.Question;
                         init.header = Localizable.StrUpdateHMIDeviceSoftware;
                         init.dlg.TaskDialogWindow.IsCloseButtonEnabled = true;
                         init.button = TaskDialogButton.Cancel;
@@ -603,7 +602,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     {
                         return;
                     }
-                    if (content.Action == ActionUpdateDeviceClientExplicit.UserChoice.Yes)
+                    if (content.Action == ActionUpdateDeviceClientExplicit.UserChoice.ApplyDefaultVersion)
                     {
                         executableName = _availableUpdate.Value._exe;
                     }
@@ -640,7 +639,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                  __uniplaySWVersion.Text = string.Format(Localizable.StrUpdatedToVersionX, VersionCheck.FormatSmart(fVersionInfo.ProductMajorPart, fVersionInfo.ProductMinorPart, fVersionInfo.ProductBuildPart));
                 UniplaySWVersion = new Version(fVersionInfo.ProductMajorPart, fVersionInfo.ProductMinorPart, fVersionInfo.ProductBuildPart, fVersionInfo.ProductPrivatePart);
 
-                MPMessageBox.Show(MPMessageBox.Outlook.OK, this, Localizable.StrDeviceSoftwareUploaded, Localizable.StrDeviceSoftwareUpdatedNote);
+                MPMessageBox.Show(MPMessageBox.Outlook.Information, this, Localizable.StrDeviceSoftwareUploaded, Localizable.StrDeviceSoftwareUpdatedNote);
             }
             catch (Exception ex)
             {
@@ -654,7 +653,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // way, even if the write fails.
             if (IsDataModified(ControllerIPAddress, DeviceIPAddress, DeviceGateway))
             {
-                if (MPMessageBox.Show(MPMessageBox.Outlook.AnswerYesNo, this, Localizable.StrApplyChanges, Localizable.StrYouHaveUnappliedChanges, new[] { Localizable.StrApply, Localizable.StrDiscard }, TaskDialogResult.Button1) == TaskDialogResult.Button1)
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, Localizable.StrApplyChanges, Localizable.StrYouHaveUnappliedChanges, new[] { Localizable.StrApply, Localizable.StrDiscard }, TaskDialogResult.Button1) == TaskDialogResult.Button1)
                 {
                     WriteSettings();
                 }

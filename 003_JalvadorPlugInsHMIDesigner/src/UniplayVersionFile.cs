@@ -43,7 +43,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         {
             WindowsVersion = TECPVersion = string.Empty;
             ClientVersion = new Version();
-            Platform = Platform.plWin32;
+            Platform = Platform.WindowsDesktop;
             _canvasSize.Width = _canvasSize.Height = 0;
         }
 

@@ -1366,7 +1366,7 @@ namespace Jalvador.PlugIns.HMIDesigner.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Action.
+        ///   Looks up a localized string similar to Action {0}.
         /// </summary>
         public static string StrActionX {
             get {
@@ -1492,7 +1492,7 @@ namespace Jalvador.PlugIns.HMIDesigner.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Binding.
+        ///   Looks up a localized string similar to Binding {0}.
         /// </summary>
         public static string StrBindingX {
             get {
@@ -1744,7 +1744,7 @@ namespace Jalvador.PlugIns.HMIDesigner.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Component.
+        ///   Looks up a localized string similar to Component {0}.
         /// </summary>
         public static string StrComponentX {
             get {
@@ -2168,7 +2168,7 @@ namespace Jalvador.PlugIns.HMIDesigner.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Event.
+        ///   Looks up a localized string similar to Event {0}.
         /// </summary>
         public static string StrEventX {
             get {
@@ -3089,7 +3089,7 @@ namespace Jalvador.PlugIns.HMIDesigner.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Property.
+        ///   Looks up a localized string similar to Property {0}.
         /// </summary>
         public static string StrPropertyX {
             get {
@@ -4772,6 +4772,78 @@ namespace Jalvador.PlugIns.HMIDesigner.Properties {
         public static string ttWrongIPAddress {
             get {
                 return ResourceManager.GetString("ttWrongIPAddress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cancel.
+        /// </summary>
+        public static string CancelButton {
+            get {
+                return ResourceManager.GetString("CancelButton", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OK.
+        /// </summary>
+        public static string OkButton {
+            get {
+                return ResourceManager.GetString("OkButton", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Decrement.
+        /// </summary>
+        public static string SrtDecOp {
+            get {
+                return ResourceManager.GetString("SrtDecOp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Increment.
+        /// </summary>
+        public static string SrtIncOp {
+            get {
+                return ResourceManager.GetString("SrtIncOp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Keypad target.
+        /// </summary>
+        public static string SrtKeyPadTargetTitle {
+            get {
+                return ResourceManager.GetString("SrtKeyPadTargetTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete.
+        /// </summary>
+        public static string StrDelete {
+            get {
+                return ResourceManager.GetString("StrDelete", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Move down.
+        /// </summary>
+        public static string StrMoveDown {
+            get {
+                return ResourceManager.GetString("StrMoveDown", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Move up.
+        /// </summary>
+        public static string StrMoveUp {
+            get {
+                return ResourceManager.GetString("StrMoveUp", resourceCulture);
             }
         }
     }
