@@ -183,15 +183,6 @@ namespace Jalvador.MotionPerfect
             {
                 CancelableOperation.Progress.LogMessage(string.Format(StringTable.MsgConnectingTo, settings.Description));
                 _conn.Connect(settings, oc);
-                try
-                {
-                    UpdateControllerInfo(oc);
-                }
-                catch (Exception)
-                {
-                    _conn.Disconnect();
-                    throw;
-                }
             }, new TimeoutCommunicationsContext(TimeoutCommunicationsContext.COMMANDTIMEOUT), 0);
             _isConnected = true;
             Logger.LogMessage(LogMessageType.Message, string.Format(StringTable.MsgConnectedToX, settings.Description));
@@ -286,12 +277,18 @@ namespace Jalvador.MotionPerfect
         }
 
         /// <summary>
-        /// Reads the controller's identity (type, version, serial number, FPGA, lock state) in
-        /// direct mode, as after connecting or a reset.
+        /// Reads the controller's identity (type, version, serial number, FPGA, lock state) again,
+        /// as after a reset or a lock change.
         /// </summary>
         public void UpdateControllerInfo(ICommunicationsContext context)
         {
             GetModelAndVersionInfo(context);
+            ReadIdentity(context);
+        }
+
+        private void ReadIdentity(ICommunicationsContext context)
+        {
+            ProductNumber = StaticData != null ? StaticData.ProductNumber.ToString(CultureInfo.InvariantCulture) : null;
             ProductName = StaticData != null && !string.IsNullOrEmpty(StaticData.Name) ? StaticData.Name : ProductId.ToString(CultureInfo.InvariantCulture);
             SerialNumber = GetSystemVariable("SERIAL_NUMBER", context);
             VersionFPGA = StaticData != null && StaticData.HasFPGAVersion ? GetVersionFPGAString(-1, context) : string.Empty;
@@ -310,6 +307,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         private void ReadControllerParameters(ICommunicationsContext context)
         {
+            ReadIdentity(context);
             UpdateTokenTable(context);
             UpdateFeatures();
             SecurityCode = GetSecurityCode();

@@ -392,7 +392,7 @@ public partial class JogAxesControl : UserControl, IToolControl
 					speed = 0;
 					Logger.LogMessage(LogMessageType.Warning, string.Format(StringTable.StrIncorrectValueForJOGSPEEDReceivedForAxis_0_, ax));
 				}
-				jai.Speed = speed;
+				jai.SetSpeedFromController(speed);
 			}
 			pi = _blockJog.GetParamInfo("FWD_JOG", ax);
 			int fwdInput;

@@ -148,7 +148,7 @@ namespace Jalvador.MotionPerfect
                             }
                         },
                         new CancelableOperation.UICancelableOperationContext(
-                            StringTable.StrResetting,
+                            StringTable.StrResettingController,
                             this,
                             HtmlEx.Blue,
                             destroyStatusSection: false));

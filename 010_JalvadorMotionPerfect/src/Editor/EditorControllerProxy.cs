@@ -189,7 +189,7 @@ namespace Jalvador.MotionPerfect.Editor
 													(c) =>
 													{
 														CancelableOperation.Progress.LogMessage(string.Format(LocalResources.StringTable.StrInsertingLine_0_, edit._lineController));
-														if (!EDPROG.ExecuteInsertLine(commandQueue, _editor.Program.ItemName, edit._lineController, ctlLineTextIn, ref lineTextOut, c))
+														if (!EDPROG.ExecuteInsertLine(commandQueue, _editor.Program.ItemName, edit._lineController, ctlLineTextIn, out lineTextOut, c))
 															throw new ApplyEditsException(c.Error, edit._lineEditor);								
 													}, new SimpleCommunicationsContext(), 500);
 											}
@@ -199,7 +199,7 @@ namespace Jalvador.MotionPerfect.Editor
 													(c) =>
 													{
 														CancelableOperation.Progress.LogMessage(string.Format(LocalResources.StringTable.StrReplacingLine_0_, edit._lineController));
-														if (!EDPROG.ExecuteReplaceLine(commandQueue, _editor.Program.ItemName, edit._lineController, ctlLineTextIn, ref lineTextOut, c))
+														if (!EDPROG.ExecuteReplaceLine(commandQueue, _editor.Program.ItemName, edit._lineController, ctlLineTextIn, out lineTextOut, c))
 															throw new ApplyEditsException(c.Error, edit._lineEditor);																
 													}, new SimpleCommunicationsContext(), 500);
 											}
@@ -280,19 +280,19 @@ namespace Jalvador.MotionPerfect.Editor
 
 									// more than 1 line or bigger than 32 chars => compile
 									{
-										int lineCount = 0;
+										int docLineCount = 0;
 										int lineChar = 0;
 										// Stop counting at two newlines, because only "more than
 										// one" matters. A single line up to 32 characters goes
 										// through the cheaper clear-and-insert path instead of a
 										// full transfer.
-										while ((lineChar = strCtlDocument.IndexOf('\n', lineChar)) >= 0 && lineCount <= 1) 
+										while ((lineChar = strCtlDocument.IndexOf('\n', lineChar)) >= 0 && docLineCount <= 1) 
 										{ 
-											lineCount++;
+											docLineCount++;
 											lineChar++;
 										}
 
-										if (lineCount > 1 || strCtlDocument.Length > 32)
+										if (docLineCount > 1 || strCtlDocument.Length > 32)
 										{
 											bool prevTrackEdits = _editor.TrackEditChanges;
 
@@ -362,7 +362,7 @@ namespace Jalvador.MotionPerfect.Editor
 														throw new ApplyEditsException(c.Error, 0);
 
 													CancelableOperation.Progress.LogMessage(LocalResources.StringTable.StrInsertingLine);
-													if (!EDPROG.ExecuteInsertLine(commandQueue, _editor.Program.ItemName, 0, lineToInsert, ref lineTextOut, c))
+													if (!EDPROG.ExecuteInsertLine(commandQueue, _editor.Program.ItemName, 0, lineToInsert, out lineTextOut, c))
 														throw new ApplyEditsException(c.Error, 0);
 												}, new SimpleCommunicationsContext(), 500);
 

@@ -67,7 +67,7 @@ namespace Jalvador.MotionPerfect.Simulator
                     switch (childNode.Name)
                     {
                         case KeyHostName: this[KeyHostName] = childNode.InnerText; break;
-                        case KeyIP: this[KeyIP] = System.Net.IPAddress.Parse(childNode.InnerText); break;
+                        case KeyIP: UInt32 ip; this[KeyIP] = UInt32.TryParse(childNode.InnerText, out ip) ? new System.Net.IPAddress(ip) : System.Net.IPAddress.Parse(childNode.InnerText); break;
                         case KeyFlashPath: this[KeyFlashPath] = childNode.InnerText; break;
                         case KeySDCardPath: this[KeySDCardPath] = childNode.InnerText; break;
                         case KeyMPEPort: this[KeyMPEPort] = UInt16.Parse(childNode.InnerText); break;

@@ -654,7 +654,7 @@ public class IntellisenseItem
         {
             var a = typeof(Intellisense_BAS).Assembly;
             // Read from a file beside the assembly, not from an embedded resource.
-            var fileName = Path.Combine(Path.GetDirectoryName(a.Location), @"XMLData\MinoLin\MinoLin.xml");
+            var fileName = Path.Combine(Path.GetDirectoryName(a.Location), "XMLData", "MinoLin", "MinoLin.xml");
             var inst = new Intellisense_BAS();
             inst.LoadFromFile(fileName, onlyWithParameters);
             return inst;

@@ -755,7 +755,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
                     int chunkLen = txtLen;
                     if (chunkLen > maxCharsPerLine)
                     {
-                        int quotePos;
+                        int quotePos = -1;
                         int maxPos = startPos + maxCharsPerLine - 1;
                         inQuote = !inComment && Parser_BAS.IsInQuotedString(line, maxPos, out quotePos);
                         if (inQuote)
