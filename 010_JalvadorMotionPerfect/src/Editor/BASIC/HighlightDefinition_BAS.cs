@@ -68,7 +68,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC {
           hr = null;
 
         if(hr == null) {
-          List<TokenBase_t> list = new List<TokenBase_t>(c.TokenTable.FilterTokens<TokenBase_t>(t => t._type == TokenType_t.Command || t._type == TokenType_t.Function));
+          List<TokenBase_t> list = new List<TokenBase_t>(c.TokenTable.FilterTokens<TokenBase_t>(t => t._type == TokenType_t.Normal));
           // An empty token list builds no rule and caches nothing, so the field stays null and the
           // next editor tries again.
           if(list.Count > 0) {

@@ -252,11 +252,10 @@ public class IntellisenseItem
         {
             switch(type)
             {
-                case TokenType_t.Command: return 'C';
+                case TokenType_t.Normal: return 'C';
                 case TokenType_t.Constant: return 'S';
-                case TokenType_t.Variable: return 'V';
-                case TokenType_t.Function: return 'M';
-                case TokenType_t.Type: return 'T';
+                case TokenType_t.SystemVariable: return 'V';
+                case TokenType_t.TokenModifier: return 'T';
                 default: throw new ArgumentException(string.Format(LocalResources.StringTable.StrTokenTypeOfUnknownValue_0_, type));
             }
         }
@@ -680,7 +679,7 @@ public class IntellisenseItem
 
             foreach(var e in filter.Tokens)
             {
-                if (e._type == TokenType_t.Command || e._type == TokenType_t.Function) // check for commands and functions only
+                if (e._type == TokenType_t.Normal) // check for commands and functions only
                     filterTokens.Add(e._name);
             }
 

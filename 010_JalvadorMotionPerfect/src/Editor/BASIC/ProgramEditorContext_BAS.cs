@@ -133,7 +133,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
                         _textHighlighting.RuleControllerConstants.Color
                     };
 
-                var completions = _editor.Program.Controller.TokenTable.FilterTokens<TokenBase_t>(t => t._type != TokenType_t.TOKEN_LABEL);
+                var completions = _editor.Program.Controller.TokenTable.FilterTokens<TokenBase_t>(t => t._type != TokenType_t.Special);
                 foreach (var t in completions)
                 {
                     ControllerTokenCompletionData ctcd = new ControllerTokenCompletionData(t);
