@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Controls;
 using Jalvador.PlugIns.IECProjectProvider.IEC61331;
-using Jalvador.UI.Windows;
 
 namespace Jalvador.PlugIns.IECProjectProvider
 {

@@ -6,15 +6,13 @@ using System.Windows;
 using System.Windows.Threading;
 using System.Xml;
 using Sid.Windows.Controls;
-using Sid.Windows.Controls.Helpers;
 using Jalvador.PlugIns.IECProjectProvider.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.PlugIns.IECProjectProvider.IEC61331;
 using Jalvador.PlugIns.IECProjectProvider.Windows;
-using Jalvador.PlugIns.IECProjectProvider.Windows.K5EditorControl;
+using static Jalvador.PlugIns.IECProjectProvider.Windows.K5EditorControl;
 using System.Collections.ObjectModel;
-using Jalvador.PlugIns.IECProjectProvider.Windows.FBD;
 
 namespace Jalvador.PlugIns.IECProjectProvider
 {
@@ -256,7 +254,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
             /// </summary>
             private IECTaskItemDescriptor()
                 : base(IECTask.FixedSuffix, new Uri("/JalvadorSharedLibrary;component/Images/ProgramIEC.png", UriKind.RelativeOrAbsolute),
-                Localizable.TitleIECTask, false, "IEC", ProgramType_t.IEC, ProgramStorage_t.ProcessorFlash,
+                Localizable.TitleIECTask, false, "IEC", ProgramType_t.iecProgram, ProgramStorage_t.internalStorage,
                 ProjectItemTypeCapabilities.Run | ProjectItemTypeCapabilities.HasListing | ProjectItemTypeCapabilities.HasParameters |
                 ProjectItemTypeCapabilities.HasLayout | ProjectItemTypeCapabilities.HasRemote,
                 new List<string> { IECTask.FixedSuffix })
@@ -391,7 +389,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 
             private IECLibraryItemDescriptor()
                 : base(IECLibrary.FixedSuffix, new Uri("/JalvadorSharedLibrary;component/Images/ProgramIECLibrary.png", UriKind.RelativeOrAbsolute),
-                Localizable.TitleIECLibrary, false, "IECLIB", ProgramType_t.IECLibrary, ProgramStorage_t.ProcessorFlash,
+                Localizable.TitleIECLibrary, false, "IECLIB", ProgramType_t.iecLibrary, ProgramStorage_t.internalStorage,
                 ProjectItemTypeCapabilities.Run | ProjectItemTypeCapabilities.HasListing | ProjectItemTypeCapabilities.HasParameters |
                 ProjectItemTypeCapabilities.HasLayout | ProjectItemTypeCapabilities.HasRemote,
                 new List<string> { IECLibrary.FixedSuffix })

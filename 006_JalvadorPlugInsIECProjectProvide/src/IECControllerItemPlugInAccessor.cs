@@ -26,10 +26,10 @@ namespace Jalvador.PlugIns.IECProjectProvider
             /// </summary>
             internal IECPlugin() :
                 base(
-                    IECControllerItemFactory.Instance,
+                    Singleton<IECControllerItemFactory>.Instance,
                     IECVariablesToolControl.Factory,
                     IECErrorListToolControl.Factory,
-                    IECUIFactory.Instance
+                    Singleton<IECUIFactory>.Instance
                 )
             {
 

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Documents;
 using Jalvador.PlugIns.IECProjectProvider.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.ClassFactories;
 using Jalvador.PlugIns.IECProjectProvider.Internal;
 
 namespace Jalvador.PlugIns.IECProjectProvider

@@ -20,7 +20,6 @@ namespace Jalvador.PlugIns.IECProjectProvider
 	using Jalvador.PlugIns.IECProjectProvider.IEC61331;
 	using Jalvador.PlugIns.IECProjectProvider.Windows;
 	using Jalvador.SharedLibrary;
-    using Jalvador.SharedLibrary.PInvoke;
 	using Button = System.Windows.Controls.Button;
 	using Window = System.Windows.Window;
 
@@ -219,7 +218,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
             catch (Exception exception)
             {
                 Logger.LogMessage(LogMessageType.Error, exception.Message);
-                MPMessageBox.Show(MPMessageBox.Outlook.Standard, Window.GetWindow(mw as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(mw as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
 
                 return null;
             }
@@ -373,7 +372,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			}
 			catch (Exception exception)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.Standard, Window.GetWindow((sender as DependencyObject)), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
+				MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow((sender as DependencyObject)), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
                 return;
 			}
 		}
@@ -397,7 +396,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			dialog.TaskDialogWindow.IsCloseButtonEnabled = true;
 			dialog.TaskDialogWindow.ShowInTaskbar = false;
 			dialog.Header = Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleDeleteProgram;
-			MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.None);
+			MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Information);
 			dialog.Detail = null;
 			dialog.ParentWindowHandle = new WindowInteropHelper(Window.GetWindow(sender as DependencyObject)).Handle;
 			dialog.TaskDialogButton = TaskDialogButton.YesNo;
@@ -460,7 +459,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			dialog.TaskDialogWindow.IsCloseButtonEnabled = true;
 			dialog.TaskDialogWindow.ShowInTaskbar = false;
 			dialog.Header = Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleDeleteProject;
-			MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.None);
+			MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Information);
 			dialog.Detail = null;
 			dialog.ParentWindowHandle = new WindowInteropHelper(Window.GetWindow(sender as DependencyObject)).Handle;
 			dialog.TaskDialogButton = TaskDialogButton.YesNo;
@@ -519,7 +518,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
             }
 			catch (Exception exception)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.Standard, item.MainWindow.Window, Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
+				MPMessageBox.Show(MPMessageBox.Outlook.Error, item.MainWindow.Window, Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
 			}
 		}
 
@@ -621,7 +620,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
             }
             catch (Exception exception)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Standard, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
             }
 		}
 
@@ -642,7 +641,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			{
 				IItemDescriptorBase descriptor = item.InternalGetDescriptor();
 				// Items whose descriptor has no file extensions show no dialog and export nothing.
-				if (((descriptor != null) && (descriptor.FileExtensions != null)) && (descriptor.FileExtensions.Count > 0))
+				if (((descriptor != null) && (descriptor.FileExtensions != null)) && (descriptor.FileExtensions.Count() > 0))
 				{
 					StringBuilder builder = new StringBuilder();
 					
@@ -670,7 +669,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			}
 			catch (Exception exception)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.Standard, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
+				MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
 			}
 		}
 
@@ -807,7 +806,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
             }
 			catch (Exception exception)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.Standard, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
+				MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
                 return;
 			}
             return;
@@ -950,7 +949,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			}
 			catch (Exception exception)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.Standard, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
+				MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
                 return;
 			}
 		}
@@ -1022,7 +1021,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
             }
             catch (Exception exception)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Standard, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleError, exception.Message);
                 return;
             }
 		}
@@ -1047,7 +1046,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
                 {
                     if (controller2.IsRunning)
                     {
-                        if (MPMessageBox.Show(MPMessageBox.Outlook.Exclaim, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleIECTask, Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.PromptStopBeforeBuild, TaskDialogButton.YesNo, TaskDialogResult.Yes) != Sid.Windows.Controls.TaskDialogResult.Yes)
+                        if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleIECTask, Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.PromptStopBeforeBuild, TaskDialogButton.YesNo, TaskDialogResult.Yes) != Sid.Windows.Controls.TaskDialogResult.Yes)
                         {
                             return;
                         }
@@ -1057,11 +1056,11 @@ namespace Jalvador.PlugIns.IECProjectProvider
                     // compiled task goes straight to the run dialog.
                     if (!controller2.Compile())
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Standard, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleCompilationFailure, Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.PromptRunPrevious, TaskDialogButton.OK, TaskDialogResult.OK);
+                        MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleCompilationFailure, Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.PromptRunPrevious, TaskDialogButton.OK, TaskDialogResult.OK);
                         return;
                     }
                 }
-                controller2.MainWindow.ShowRunnableCfgWindow(controller2, RunnableCFGWindow.RunOnProcess, null);
+                controller2.MainWindow.ShowRunnableCfgWindow(controller2, RunnableCFGWindow.RW_RUNONPROCESS, null);
 			}
 		}
 		
@@ -1080,7 +1079,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			IECProject controller = ItemFromEventSender(sender);
 			if (((controller != null) && controller is IRunnableItem))
 			{
-                controller.MainWindow.ShowRunnableCfgWindow(controller as IRunnableItem, RunnableCFGWindow.Autorun, null);
+                controller.MainWindow.ShowRunnableCfgWindow(controller as IRunnableItem, RunnableCFGWindow.RW_AUTORUN, null);
 			}
 		}
 

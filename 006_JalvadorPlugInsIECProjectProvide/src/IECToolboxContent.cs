@@ -10,7 +10,6 @@ namespace Jalvador.PlugIns.IECProjectProvider
   using System.Windows.Controls;
   using Jalvador.SharedLibrary;
   using Jalvador.PlugIns.IECProjectProvider.Controls;
-  using IEC61331 = Jalvador.PlugIns.IECProjectProvider.IEC61331;
 
   /// <summary>
   /// Fills the toolbox categories for user function blocks and library function blocks and keeps

@@ -4,7 +4,6 @@ namespace Jalvador.PlugIns.IECProjectProvider
   using System.Runtime.InteropServices;
 
   using Jalvador.PlugIns.IECProjectProvider.Internal;
-  using IEC61331 = Jalvador.PlugIns.IECProjectProvider.IEC61331;
   using Jalvador.SharedLibrary;
 
   /// <summary>
@@ -57,7 +56,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
         {
           string message = Marshal.PtrToStringAnsi(lParam);
           if (this._interface.OutputAllowed)
-            Logger.LogMessage(LogMessageType.Information, message);
+            Logger.LogMessage(LogMessageType.Message, message);
 
           if (this._interface != null && this._interface.LogLineCallback != null)
             this._interface.LogLineCallback(message);

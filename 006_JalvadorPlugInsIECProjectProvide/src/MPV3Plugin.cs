@@ -15,7 +15,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
     using System.Text;
     using System.Runtime.InteropServices;
     using System.Windows.Input;
-    using JalvadorCommunicationsLibrary;
+    using Jalvador.CommunicationsLibrary;
     using SysTxt = global::System.Text;
     using System.Linq;
     using Jalvador.PlugIns.IECProjectProvider.Internal;
@@ -810,7 +810,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Internal
     using System.IO;
     using System.Linq;
     using System.Windows.Input;
-    using JalvadorCommunicationsLibrary;
+    using Jalvador.CommunicationsLibrary;
     using System.Text;
     using Jalvador.PlugIns.IECProjectProvider.Controls;
     using System.Runtime.InteropServices;

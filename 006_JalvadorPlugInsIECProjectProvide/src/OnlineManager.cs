@@ -11,15 +11,15 @@ using System.ComponentModel;
 
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.PlugIns.IECProjectProvider.Framework;
 using Jalvador.PlugIns.IECProjectProvider.Internal;
 using Jalvador.PlugIns.IECProjectProvider.Controls;
 using Jalvador.PlugIns.IECProjectProvider.Properties;
-using Jalvador.PlugIns.IECProjectProvider.Framework.Nodes;
 using Jalvador.PlugIns.IECProjectProvider.IEC61331;
 using Jalvador.PlugIns.IECProjectProvider.Windows;
 
 using Sid.Windows.Controls;
+// The item descriptor names the kind of item (its URN).
+using JalvadorURN = Jalvador.SharedLibrary.IItemDescriptorBase;
 
 namespace Jalvador.PlugIns.IECProjectProvider
 {
@@ -1020,7 +1020,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
             catch (ApplicationException ex)
             {
                 Disconnect();
-                Logger.LogMessage(LogMessageType.OutputWindow, ex.Message);
+                Logger.LogMessage(LogMessageType.RawMessage, ex.Message);
                 return;
             }
 
@@ -1294,7 +1294,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
                     {
                         // Only the Unavailable event for the chosen process ends the wait. Events
                         // for other processes are ignored.
-                        if (programStateEvent._processID == processNumber && programStateEvent._programState == ProgramStateEvent.State.Unavailable)
+                        if (programStateEvent._processID == processNumber && programStateEvent._programState == ProgramStateEvent.State.Released)
                         {
                             // The handler may be raised off the UI thread, so the frame release is
                             // marshalled onto the project's dispatcher.

@@ -3,7 +3,6 @@ using Jalvador.PlugIns.IECProjectProvider;
 using Jalvador.PlugIns.IECProjectProvider.Internal;
 using Jalvador.PlugIns.IECProjectProvider.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.JalvadorCommunicationsLibrary.CommObjects.Commands;
 
 namespace Jalvador.PlugIns.IECProjectProvider
 {

@@ -1,19 +1,15 @@
 using System.Windows;
 using System.Windows.Controls;
 using ICSharpCode.SharpZipLib.Zip;
-using JalvadorCommLib;
+using Jalvador.CommunicationsLibrary;
 using System.Net.NetworkInformation;
 using System.Linq;
 using Aga.Controls.Tree;
 
-using JalvadorCommLib;
-using Jalvador.UI.Windows;
+using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.IECProjectProvider.IEC61331;
-using Jalvador.PlugIns.IECProjectProvider.IEC61131Parser;
-using Jalvador.PlugIns.IECProjectProvider.IEC61131PLCOpen;
 using Jalvador.PlugIns.IECProjectProvider.Windows;
-using Jalvador.PlugIns.IECProjectProvider.Dialogs;
 using Jalvador.PlugIns.IECProjectProvider;
 
 namespace Jalvador.PlugIns.IECProjectProvider

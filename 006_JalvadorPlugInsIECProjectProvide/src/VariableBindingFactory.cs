@@ -4,7 +4,6 @@ using Jalvador.PlugIns.IECProjectProvider.IEC61331;
 using Jalvador.PlugIns.IECProjectProvider.Properties;
 using System.Windows.Input;
 using Jalvador.SharedLibrary;
-using Jalvador.PlugIns.IECProjectProvider.Settings;
 
 namespace Jalvador.PlugIns.IECProjectProvider
 {

@@ -126,13 +126,13 @@ namespace Jalvador.PlugIns.IECProjectProvider
                                     switch (Mode)
                                     {
                                         case IOModeID.DigitalInput:
-                                            error = (line.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.input);
+                                            error = (line.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.Input);
                                             break;
                                         case IOModeID.DigitalOutput:
-                                            error = (line.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.output);
+                                            error = (line.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.Output);
                                             break;
                                         case IOModeID.DigitalOutputReadout:
-                                            error = (line.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.output);
+                                            error = (line.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.Output);
                                             break;
                                     }
 
@@ -176,10 +176,10 @@ namespace Jalvador.PlugIns.IECProjectProvider
                                     switch (Mode)
                                     {
                                         case IOModeID.AnalogInput:
-                                            error = (line.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.input);
+                                            error = (line.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.Input);
                                             break;
                                         case IOModeID.AnalogOutput:
-                                            error = (line.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.output);
+                                            error = (line.Bank.direction != CommunicationsLibrary.IOSPACE.Direction.Output);
                                             break;
                                     }
 

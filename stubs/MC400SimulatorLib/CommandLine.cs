@@ -1,16 +1,19 @@
 // Stand-in for the simulator engine MC400SimulatorLib.dll: the controller's command line. It knows the
 // statements the PC tools send (?/PRINT, VR, TABLE, TABLEVALUES, EXECUTE, RUN, STOP, NEW, SELECT, MPE,
-// LOAD_PROJECT, DIR, and the program editor's ! and & commands); anything else gives a %[COMMAND n] error.
+// LOAD_PROJECT, DIR, SCOPE, TRIGGER, NAME AXIS(n) = v, and the program editor's ! and & commands) and reads
+// VR, TABLE, VERSION, SCOPE_POS, SCOPE_CYCLE_COUNT, NAME AXIS|SLOT|PROC|PORT(n), IN(n), INPUTS0/1, READ_OP(n),
+// AIN(n)/AINn, AOUT(n)/AOUTn; anything else gives a %[COMMAND n] error.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace PluginLibrary
 {
 	internal class CommandLine
 	{
-		const int vr_size = 65536, table_size = 512000;
+		const int vr_size = 65536, table_size = 512000, channels = 1024;
 
 		class ControllerError : Exception
 		{
@@ -35,6 +38,7 @@ namespace PluginLibrary
 		public string execute(string command)
 		{
 			StringBuilder output = new StringBuilder();
+			controller.scope.advance(controller.servo_cycle(), evaluate, controller.table);
 			try
 			{
 				foreach (string statement in split(command))
@@ -117,6 +121,13 @@ namespace PluginLibrary
 				case "TABLEVALUES":
 					tablevalues(output);
 					break;
+				case "SCOPE":
+					scope_statement();
+					break;
+				case "TRIGGER":
+					end();
+					controller.scope.trigger(controller.servo_cycle());
+					break;
 				case "EXECUTE":
 				{
 					string inner = quoted();
@@ -187,7 +198,15 @@ namespace PluginLibrary
 					}
 					break;
 				default:
-					throw new ControllerError(2, "Unknown command " + word);
+				{
+					string modifier_text = modifier();
+					if (modifier_text == null) throw new ControllerError(2, "Unknown command " + word);
+					expect('=');
+					double value = expression();
+					end();
+					controller.parameters[word + modifier_text] = value;
+					break;
+				}
 				}
 			}
 			finally
@@ -302,6 +321,78 @@ namespace PluginLibrary
 				i += count;
 			}
 			output.Append(string.Join(",", parts.ToArray()) + "\r\n");
+		}
+
+		/// <summary>SCOPE(ON, period, start, end, source, ...) sets the scope up; SCOPE(OFF) turns it off.</summary>
+		void scope_statement()
+		{
+			expect('(');
+			string mode = identifier().ToUpperInvariant();
+			if (mode == "OFF")
+			{
+				expect(')');
+				end();
+				controller.scope.off();
+				return;
+			}
+			if (mode != "ON") throw syntax();
+			expect(',');
+			int period = (int)expression();
+			expect(',');
+			int first = check(expression(), table_size);
+			expect(',');
+			int last = check(expression(), table_size);
+			List<string> sources = new List<string>();
+			while (next(','))
+			{
+				skip();
+				int start = pos;
+				expression();
+				sources.Add(text.Substring(start, pos - start).Trim());
+			}
+			expect(')');
+			end();
+			if (period < 1 || sources.Count == 0 || (last - first + 1) / sources.Count < 1) throw new ControllerError(3, "Parameter out of range");
+			controller.scope.set_on(period, first, (last - first + 1) / sources.Count, sources.ToArray());
+		}
+
+		/// <summary>The value of an expression the scope samples.</summary>
+		double evaluate(string source)
+		{
+			string saved_text = text;
+			int saved_pos = pos;
+			text = source;
+			pos = 0;
+			try
+			{
+				double value = expression();
+				end();
+				return value;
+			}
+			finally
+			{
+				text = saved_text;
+				pos = saved_pos;
+			}
+		}
+
+		double parameter(string key)
+		{
+			double value;
+			return controller.parameters.TryGetValue(key, out value) ? value : 0;
+		}
+
+		/// <summary>An AXIS, SLOT, PROC or PORT modifier after a name, as " AXIS(n)"; null, reading nothing, when none follows.</summary>
+		string modifier()
+		{
+			int saved = pos;
+			string word = identifier().ToUpperInvariant();
+			if ((word == "AXIS" || word == "SLOT" || word == "PROC" || word == "PORT") && peek() == '(')
+			{
+				return string.Format(" {0}({1})", word, address(channels));
+			}
+			pos = saved;
+			return null;
 		}
 
 		double table_value(int index)
@@ -460,10 +551,34 @@ namespace PluginLibrary
 				return table_value(address(table_size));
 			case "VERSION":
 				return double.Parse(controller.SystemVersion, CultureInfo.InvariantCulture);
+			case "SCOPE_POS":
+				return controller.scope.pos;
+			case "SCOPE_CYCLE_COUNT":
+				return controller.scope.cycle_count;
+			case "IN": case "AIN": case "AOUT":
+				return parameter(word + "(" + address(channels) + ")");
+			case "READ_OP":
+				return parameter("OP(" + address(channels) + ")");
+			case "INPUTS0": case "INPUTS1":
+			{
+				/* inputs 0-15 or 16-31 as the bits of one word */
+				int bits = 0, first = word == "INPUTS0" ? 0 : 16;
+				for (int i = 0; i < 16; i++)
+				{
+					if (parameter("IN(" + (first + i) + ")") != 0) bits |= 1 << i;
+				}
+				return bits;
+			}
 			case "":
 				throw syntax();
 			default:
+			{
+				string modifier_text = modifier();
+				if (modifier_text != null) return parameter(word + modifier_text);
+				Match channel = Regex.Match(word, "^(AIN|AINBI|AOUT)([0-9]+)$");
+				if (channel.Success) return parameter(channel.Groups[1].Value + "(" + int.Parse(channel.Groups[2].Value) + ")");
 				throw new ControllerError(2, "Unknown command " + word);
+			}
 			}
 		}
 

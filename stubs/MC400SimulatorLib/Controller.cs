@@ -1,8 +1,10 @@
 // Stand-in for the simulator engine MC400SimulatorLib.dll (a native controller build that cannot be had):
-// a controller that keeps VR, TABLE and programs in memory and serves its command line on the MPE port
-// of the address it is given, until the caller's run flag is cleared.
+// a controller that keeps VR, TABLE, programs, axis parameters and I/O in memory, runs a servo-cycle clock
+// for its oscilloscope, and serves its command line on the MPE port of the address it is given, until the
+// caller's run flag is cleared.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -38,6 +40,19 @@ namespace PluginLibrary
 		internal bool pending_erase;
 		internal string selected;
 		internal volatile bool sdcard_present;
+		/* "MPOS AXIS(0)", "IN(3)", "AOUT(1)", "OP(2)": zero until set */
+		internal readonly Dictionary<string, double> parameters = new Dictionary<string, double>();
+		internal readonly Scope scope = new Scope();
+
+		/// <summary>The servo period in microseconds.</summary>
+		internal const int servo_period = 1000;
+		readonly Stopwatch clock = Stopwatch.StartNew();
+
+		/// <summary>Servo cycles since the controller started.</summary>
+		internal long servo_cycle()
+		{
+			return clock.Elapsed.Ticks / (servo_period * 10);
+		}
 
 		public Controller(IPAddress address, int mpe_port, string flash_file, string sdcard_directory)
 		{

@@ -38,7 +38,7 @@ namespace Jalvador.Tests.P011
 
         static TimeoutCommunicationsContext Context() { return new TimeoutCommunicationsContext(30000); }
 
-        [Fact(Skip = "The simulator stand-in (stubs/MC400SimulatorLib) answers SCOPE(ON,...) with an unknown-command error: it has no SCOPE, TRIGGER, SCOPE_POS yet")]
+        [Fact]
         public void SingleShotCaptureFillsTheTracesFromTheTable()
         {
             var queue = port.CommandQueue;
@@ -53,6 +53,7 @@ namespace Jalvador.Tests.P011
 
             string[] sources = traces.Select(ti => ti.ParamInfo.FormatForSCOPE(ti.ContextIndex)).ToArray();
             Assert.Equal(new[] { "MPOS AXIS(0)", "INPUTS0" }, sources);
+            Assert.True(AxisManipulate.ExecuteSet(queue, "MPOS", 0, "2.5", context));
             var config = new SCOPE.Info_t(1, startAddress, startAddress + samplesPerTrace * traces.Length - 1, sources);
             Assert.True(SCOPE.ExecuteOn(queue, ref config, context), context.Error == null ? null : context.Error.ErrorString);
             try
@@ -84,8 +85,9 @@ namespace Jalvador.Tests.P011
                         traces[t].Trace.SetRange(buffer, offset, count);
                     }
                 }
-                Assert.Equal(samplesPerTrace, traces[0].Trace.ToArray().Count(v => v.HasValue));
-                // The inputs are off in the simulator: input 3 is 0 in every sample.
+                // Axis 0 stays at the position set above; the inputs are off in the simulator: input 3 is 0 in every sample.
+                Assert.Equal(samplesPerTrace, traces[0].Trace.ToArray().Length);
+                Assert.All(traces[0].Trace.ToArray(), v => Assert.Equal(2.5, v));
                 Assert.All(traces[1].Trace.ToArray(), v => Assert.Equal(0.0, v));
             }
             finally

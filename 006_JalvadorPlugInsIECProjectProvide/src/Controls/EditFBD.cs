@@ -244,7 +244,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
         /// If a symbol is selected, help opens on that symbol. If the selection is empty or null,
         /// the general FBD editing help topic opens instead.
         /// </summary>
-        protected override void Execute_ShowHelp(Jalvador.PlugIns.IECProjectProvider.IEC61331.Internal.IECHelp helpFile)
+        protected override void Execute_ShowHelp(Jalvador.PlugIns.IECProjectProvider.IECHelp helpFile)
         {
             string symbol = this.GetSelectedSymbol();
             if (!String.IsNullOrEmpty(symbol))

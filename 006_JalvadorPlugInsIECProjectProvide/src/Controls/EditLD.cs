@@ -137,7 +137,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
             return ((prog is Jalvador.PlugIns.IECProjectProvider.IEC61331.ProjectItemProgramLD));
         }
 
-        protected override void Execute_ShowHelp(Jalvador.PlugIns.IECProjectProvider.IEC61331.Internal.IECHelp helpFile)
+        protected override void Execute_ShowHelp(Jalvador.PlugIns.IECProjectProvider.IECHelp helpFile)
         {
             string symbol = this.GetSelectedSymbol();
             if (!String.IsNullOrEmpty(symbol))

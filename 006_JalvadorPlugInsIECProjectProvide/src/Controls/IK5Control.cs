@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Jalvador.PlugIns.IECProjectProvider.IEC61331;
+using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.IECProjectProvider.Controls
 {
@@ -179,7 +180,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
         /// <summary>
         /// Saves the control contents to the underlying database
         /// </summary>
-        void SaveContents(System.ComponentModel.CancelEventArgs args);
+        void SaveContents(System.ComponentModel.CancelEventArgs args = null);
 
         /// <summary>
         /// Resets the current position of execution to the first executable content

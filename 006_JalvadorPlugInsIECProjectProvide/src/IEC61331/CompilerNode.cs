@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Jalvador.PlugIns.IECProjectProvider.Controls;
-using Jalvador.PlugIns.IECProjectProvider.Controls.EditSFC;
+using static Jalvador.PlugIns.IECProjectProvider.Controls.EditSFC;
 
 namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
 {
@@ -116,7 +116,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
             // The file is looked up next to this assembly, not in the working directory, so it
             // must be deployed beside the DLL.
             string assemplyFolder = System.IO.Path.GetDirectoryName(typeof(CompilerNode).Assembly.Location);
-            string fileName = System.IO.Path.Combine(assemplyFolder, "IEC61131\\IECCompilerWarnings.xml");
+            string fileName = System.IO.Path.Combine(assemplyFolder, "IEC61131", "IECCompilerWarnings.xml");
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             doc.Load(fileName);
 
@@ -145,7 +145,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
         private static void LoadKeywordsFromXML()
         {
             string assemplyFolder = System.IO.Path.GetDirectoryName(typeof(CompilerNode).Assembly.Location);
-            string fileName = System.IO.Path.Combine(assemplyFolder, "IEC61131\\IECKeywords.xml");
+            string fileName = System.IO.Path.Combine(assemplyFolder, "IEC61131", "IECKeywords.xml");
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             doc.Load(fileName);
 

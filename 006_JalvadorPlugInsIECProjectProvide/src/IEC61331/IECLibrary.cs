@@ -144,7 +144,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
                         this.Bookmarks.Clear();
                         this.SaveMetadata();
                         break;
-                    case ProjectItemSyncAction.Download:
+                    case ProjectItemSyncAction.CopyToController:
                         this.Bookmarks.Clear();
                         this.SaveMetadata();
                         break;
@@ -252,7 +252,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
             {
                 // The warning only informs; the dependency on this library is removed from all
                 // tasks either way.
-                MPMessageBox.Show(MPMessageBox.Outlook.OK, System.Windows.Window.GetWindow(this.MainWindow as System.Windows.DependencyObject), Localizable.StrDelete, Localizable.StrThisProjectIsInUse);
+                MPMessageBox.Show(MPMessageBox.Outlook.Information, System.Windows.Window.GetWindow(this.MainWindow as System.Windows.DependencyObject), Localizable.StrDelete, Localizable.StrThisProjectIsInUse);
             }
 
             UpdateDependentProjects(true);            
@@ -322,7 +322,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
             }
         }
 
-        protected override void SaveMetadata(string path)
+        protected override void SaveMetadata(string path = null)
         {
             try
             {

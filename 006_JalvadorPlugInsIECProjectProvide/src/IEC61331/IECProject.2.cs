@@ -7,8 +7,7 @@ using Jalvador.PlugIns.IECProjectProvider.Internal;
 using Jalvador.PlugIns.IECProjectProvider.Properties;
 using Jalvador.PlugIns.IECProjectProvider.Windows;
 using Jalvador.SharedLibrary;
-using Jalvador.JalvadorCommunicationsLibrary;
-using Jalvador.JalvadorCommunicationsLibrary.CommObjects.Commands;
+using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
 {

@@ -24,13 +24,11 @@ using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.PlugIns.IECProjectProvider.Internal;
-using Jalvador.PlugIns.IECProjectProvider.Internal.Const;
+using static Jalvador.PlugIns.IECProjectProvider.Internal.Const;
 using Jalvador.PlugIns.IECProjectProvider.Controls;
 using Jalvador.PlugIns.IECProjectProvider.Windows;
 using Jalvador.PlugIns.IECProjectProvider.Properties;
 using Sid.Windows.Controls;
-using Jalvador.Controls;
-using Jalvador.Icons;
 using System.Text.RegularExpressions;
 
 
@@ -349,7 +347,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
 
         protected abstract void LoadMetadata();
 
-        protected abstract void SaveMetadata(string path);
+        protected abstract void SaveMetadata(string path = null);
 
         protected abstract void OnProjectLoaded();
 
@@ -920,7 +918,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
             return Path.Combine(path, string.Format("{0}_Bookmarks.xml", ItemName));
         }
 
-        public string MetadataFilePath(string path)
+        public string MetadataFilePath(string path = null)
         {
             if (string.IsNullOrEmpty(path))
                 return Path.Combine(ProjectFolder, string.Format("{0}_Metadata.xml", ItemName));
@@ -1096,11 +1094,11 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
         {
             bool removed = false;
 
-            uint nbPrograms = DBSrv.GetNbProgram(DbClient, ProjectID, (uint)ProgramType_t.SubProgramType_TYPE);
+            uint nbPrograms = DBSrv.GetNbProgram(DbClient, ProjectID, (uint)ProgramSection.SubProgramType_TYPE);
             if (nbPrograms > 0)
             {
                 uint[] arrPrograms = new uint[nbPrograms];
-                DBSrv.GetPrograms(DbClient, ProjectID, (uint)ProgramType_t.SubProgramType_TYPE, arrPrograms);
+                DBSrv.GetPrograms(DbClient, ProjectID, (uint)ProgramSection.SubProgramType_TYPE, arrPrograms);
 
                 for (uint i = 0; i < nbPrograms; i++)
                 {
@@ -1671,11 +1669,11 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
             try
             {
                 //Programs
-                uint nbPrograms = DBSrv.GetNbProgram(DbClient, ProjectID, (uint)ProgramType_t.SubProgramType_TYPE);
+                uint nbPrograms = DBSrv.GetNbProgram(DbClient, ProjectID, (uint)ProgramSection.SubProgramType_TYPE);
                 if (nbPrograms > 0)
                 {
                     uint[] arrPrograms = new uint[nbPrograms];
-                    DBSrv.GetPrograms(DbClient, ProjectID, (uint)ProgramType_t.ProgramType_TYPE, arrPrograms);
+                    DBSrv.GetPrograms(DbClient, ProjectID, (uint)ProgramSection.ProgramType_TYPE, arrPrograms);
 
                     for (uint i = 0; i < nbPrograms; i++)
                     {
@@ -1978,7 +1976,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
                 // Zip IEC file
                 SaveContentTo(ProjectFolder);
 
-                FileNeedsUpload = !Controller.TransferToController(this, false);
+                FileNeedsUpload = !Controller.TransferToControllerAndSync(this, false);
             }, 0);
         }
 
@@ -3854,11 +3852,11 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
             List<ProjectItemProgram> programs = new List<ProjectItemProgram>();
 
             //Programs
-            uint nbPrograms = DBSrv.GetNbProgram(DbClient, ProjectID, (uint)ProgramType_t.SubProgramType_TYPE);
+            uint nbPrograms = DBSrv.GetNbProgram(DbClient, ProjectID, (uint)ProgramSection.SubProgramType_TYPE);
             if (nbPrograms > 0)
             {
                 uint[] arrPrograms = new uint[nbPrograms];
-                DBSrv.GetPrograms(DbClient, ProjectID, (uint)ProgramType_t.SubProgramType_TYPE, arrPrograms);
+                DBSrv.GetPrograms(DbClient, ProjectID, (uint)ProgramSection.SubProgramType_TYPE, arrPrograms);
 
                 for (uint i = 0; i < nbPrograms; i++)
                 {
@@ -3918,11 +3916,11 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
         {
             List<ProjectItemType> types = new List<ProjectItemType>();
             //Programs
-            uint nbPrograms = DBSrv.GetNbProgram(DbClient, ProjectID, (uint)ProgramType_t.SubProgramType_TYPE);
+            uint nbPrograms = DBSrv.GetNbProgram(DbClient, ProjectID, (uint)ProgramSection.SubProgramType_TYPE);
             if (nbPrograms > 0)
             {
                 uint[] arrPrograms = new uint[nbPrograms];
-                DBSrv.GetPrograms(DbClient, ProjectID, (uint)ProgramType_t.ProgramType_TYPE, arrPrograms);
+                DBSrv.GetPrograms(DbClient, ProjectID, (uint)ProgramSection.ProgramType_TYPE, arrPrograms);
 
                 for (uint i = 0; i < nbPrograms; i++)
                 {

@@ -175,7 +175,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
 
 			for (int count = (int)length; count > 0; )
 			{
-				int decount = source.Read(buffer, 0, bufferSize);
+				int decount = source.Read(buffer, 0, Math.Min(bufferSize, count));
 
 				count -= decount;
 				if (decount <= 0)

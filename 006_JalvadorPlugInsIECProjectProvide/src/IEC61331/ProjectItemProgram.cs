@@ -7,12 +7,8 @@ using System.Windows;
 using System.Xml.Linq;
 using Jalvador.PlugIns.IECProjectProvider.Controls;
 using Jalvador.PlugIns.IECProjectProvider.Internal;
-using Jalvador.PlugIns.IECProjectProvider.IO;
-using Jalvador.PlugIns.IECProjectProvider.MPApp;
-using Jalvador.PlugIns.IECProjectProvider.Pages;
 using Jalvador.PlugIns.IECProjectProvider.Properties;
 using Jalvador.SharedLibrary;
-using Sid.TaskDialog;
 
 namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
 {

@@ -814,7 +814,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
         {
             return FormatSerializedString(variableName, "BOOL");
         }
-        public static ProjectItemVar InsertFromSerialized(string serializedVar, ProjectItemGroup parentGroup, int index)
+        public static ProjectItemVar InsertFromSerialized(string serializedVar, ProjectItemGroup parentGroup, int index = -1)
         {
             uint id = 0;
             // With empty text or no group, nothing is pasted and null is returned.
@@ -941,7 +941,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
 
                             // A binding left on a type that cannot be bound is cleared to the
                             // "none" binding.
-                            if (!CanHaveBinding && this.Binding != null && this.Binding.VariableBindingType != VariableBindingType.None)
+                            if (!CanHaveBinding && this.Binding != null && this.Binding.VariableBindingType != BindingType.None)
                                 VariableBindingNone.Instance.ApplyTo(this);
                         }
                         NotifyPropertyChanged("VariableType");

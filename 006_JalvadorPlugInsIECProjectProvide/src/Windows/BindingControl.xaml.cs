@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Jalvador.ConfigCommon;
 using Jalvador.PlugIns.IECProjectProvider.IEC61331;
 using Jalvador.SharedLibrary;
 

@@ -12,7 +12,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Jalvador.SharedLibrary;
 using Sid.Windows.Controls;
-using Jalvador.Localization;
 
 namespace Jalvador.PlugIns.IECProjectProvider.Windows {
   /// <summary>
@@ -241,7 +240,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows {
                       content.IsUDFBOrSub ? content.IsOutput : false, false );
                     group.AddVariable( newVar );
                   } catch (Exception ex) {
-                    MPMessageBox.Show( MPMessageBox.Outlook.Forbidden, data, Properties.Localizable.TitleError, ex.Message );
+                    MPMessageBox.Show( MPMessageBox.Outlook.Error, data, Properties.Localizable.TitleError, ex.Message );
                   }
                   break;
                 case TaskDialogResult.No:

@@ -9,7 +9,6 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Linq;
-using Jalvador.PlugIns.IECProjectProvider.Classes;
 using Level2Item = Jalvador.PlugIns.IECProjectProvider.Controls.EditSFC.Level2Item;
 using System.Windows.Documents;
 using System.Windows.Data;
@@ -262,7 +261,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
                 return;
             }
 
-            var confirm = MPMessageBox.Show(MPMessageBox.Outlook.No, Window.GetWindow(this), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleSaveChanges, Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.FormatThisDocIsChanged, TaskDialogButton.YesNo, TaskDialogResult.Yes);
+            var confirm = MPMessageBox.Show(MPMessageBox.Outlook.Question, Window.GetWindow(this), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleSaveChanges, Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.FormatThisDocIsChanged, TaskDialogButton.YesNo, TaskDialogResult.Yes);
             if (confirm != TaskDialogResult.Yes)
             {
                 // Declining puts the combo back on the language of the editor still loaded, and
@@ -711,7 +710,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
                     if (!_forceClosing)
                     {
                         TaskDialogResult result =
-                            MPMessageBox.Show(MPMessageBox.Outlook.No,
+                            MPMessageBox.Show(MPMessageBox.Outlook.Question,
                                               Window.GetWindow(this),
                                               Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleCloseEditors,
                                               Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.
@@ -735,7 +734,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
                 {
                     if (Control != null && Control.IsModified)
                     {
-                        TaskDialogResult result = MPMessageBox.Show(MPMessageBox.Outlook.No, Window.GetWindow(this),
+                        TaskDialogResult result = MPMessageBox.Show(MPMessageBox.Outlook.Question, Window.GetWindow(this),
                                                                     Jalvador.PlugIns.IECProjectProvider.Properties.Localizable
                                                                         .TitleSaveChanges,
                                                                     string.Format(
