@@ -101,6 +101,8 @@ namespace Jalvador.HMIClient
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
+            // The pages' popup keyboard is made through PageManager.Invoke and placed inside it: both need its window.
+            m_PageManager.Handle.ToInt64();
             m_QueueThread = new Thread(new ThreadStart(m_Queue.sample));
             m_QueueThread.Name = "HMIWorkQueue";
             m_QueueThread.IsBackground = true;
