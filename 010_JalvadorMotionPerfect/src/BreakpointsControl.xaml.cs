@@ -47,8 +47,8 @@ namespace Jalvador.MotionPerfect
         private void GoToSelected()
         {
             IBreakpoint bp = __list.SelectedItem as IBreakpoint;
-            if (bp != null && MainWindow.Instance != null)
-                MainWindow.Instance.NavigateTo(bp);
+            if (bp != null && Jalvador.MotionPerfect.MainWindow.Instance != null)
+                Jalvador.MotionPerfect.MainWindow.Instance.NavigateTo(bp);
         }
 
         private void List_MouseDoubleClick(object sender, MouseButtonEventArgs e)
@@ -84,7 +84,7 @@ namespace Jalvador.MotionPerfect
             protected override void OnWakeUp()
             {
                 base.OnWakeUp();
-                _control._manager.BindTo(MainWindow.Instance);
+                _control._manager.BindTo(Jalvador.MotionPerfect.MainWindow.Instance);
             }
 
             protected override void OnHibernate()

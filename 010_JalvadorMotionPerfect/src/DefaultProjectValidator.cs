@@ -39,8 +39,8 @@ namespace Jalvador.MotionPerfect
         {
             if (args.IsInReadMode)
             {
-                bool destinationContainsBackupFile = (args.ProjectFolderContent & ProjectFolderContent_t.BackupFile) != ProjectFolderContent_t.None;
-                bool destinationContainsV2FormatFile = (args.ProjectFolderContent & ProjectFolderContent_t.V2FormatFile) != ProjectFolderContent_t.None;
+                bool destinationContainsBackupFile = (args.ProjectFolderContent & FolderContent.ProjectVersionBackup) != FolderContent.None;
+                bool destinationContainsV2FormatFile = (args.ProjectFolderContent & FolderContent.ProjectVersion) != FolderContent.None;
 
                 if (args.Project.IsProject)
                 {

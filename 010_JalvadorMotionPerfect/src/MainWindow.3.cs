@@ -170,7 +170,7 @@ namespace Jalvador.MotionPerfect
                         // Once connection is established we must lock again:
                         if (Controller.ConnectionState == ConnectionState.DirectMode) {
                             Controller.SaveAndApplyInitAppSettings();
-                            SetConnectionState(ConnectionState.Connected, oc);
+                            SetConnectionState(ConnectionState.Connected);
                         }
                     } catch (CommunicationsException ex) {
                         // ignore transport failure exceptions

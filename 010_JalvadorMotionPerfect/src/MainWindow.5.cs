@@ -335,7 +335,7 @@ namespace Jalvador.MotionPerfect
                                 }
                             }
 
-                            KeyStringCollection keys = PromptForProjectKey(project.Programs, groups, DataFieldMode.ReadOnly);
+                            Jalvador.MotionPerfect.ProjectCheck.ProjectKeyRegistry keys = PromptForProjectKey(project.Programs, groups, DataFieldMode.ReadOnly);
 
                             // No build codes entered, abort loading the project altogether
                             if (keys == null)
@@ -597,6 +597,18 @@ namespace Jalvador.MotionPerfect
         {
             foreach (var pid in RegistryProjectItemDescriptors.Descriptors)
                 pid.OnProjectSynchronized(Project);
+        }
+
+        private ControllerRemovedHandle tb;
+
+        /// <summary>True once the controller commands are enabled for a controller in channel mode.</summary>
+        public bool CommandMode { get; private set; }
+
+        /// <summary>Called by the controller after it entered channel mode: the command bindings are re-evaluated.</summary>
+        public void EnableControllerCommandMode(bool enable)
+        {
+            CommandMode = enable;
+            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
         }
 
         public event ControllerRemovedHandle ControllerRemoved

@@ -27,13 +27,11 @@ namespace Jalvador.MotionPerfect
             //Update UI and open program list.
             if (Controller.IsConnected && Controller.IsInChannelMode)
             {
-				((Control)ProjectPane).Show();
-            	((Control)ProjectPane).Focus();
-                ProjectPane.ShowProgramList();
+                OpenToolWindow(ProjectTreeControl.Factory);
 
                 
                 var isInBootMode = false;
-                var result = CancelableOperation.ExecuteWithWaitDialog(
+                CancelableOperation.ExecuteInUIContext(
                         oc =>
                         {
                             var ctrl = Controller;
@@ -146,12 +144,7 @@ namespace Jalvador.MotionPerfect
                             {
                                 SetConnectionState(channelMode);
                             }
-                        },
-                        new CancelableOperation.UICancelableOperationContext(
-                            StringTable.StrResettingController,
-                            this,
-                            HtmlEx.Blue,
-                            destroyStatusSection: false));
+                        });
             }
         }
 

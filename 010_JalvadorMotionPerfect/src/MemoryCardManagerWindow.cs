@@ -348,7 +348,7 @@ namespace Jalvador.MotionPerfect
 					bool nameClash = false;
 					if (folder.Files != null && folder.Files.Count > 0)
 					{
-						foreach (IProjectItem item in dlg.__viewFiles.SelectedItems)
+						foreach (IProjectItem item in dlg._viewFiles.SelectedItems)
 						{
 							string filename = item.FileName;
 							if (folder.Files.Any(f => SameNames(f.Name, filename)))
@@ -367,7 +367,7 @@ namespace Jalvador.MotionPerfect
 					{
 						using (new Controller.mcLocker(controller))
 						{
-							foreach (IProjectItem item in dlg.__viewFiles.SelectedItems)
+							foreach (IProjectItem item in dlg._viewFiles.SelectedItems)
 							{
 								try
 								{

@@ -39,6 +39,12 @@ namespace Jalvador.MotionPerfect
         }
         #endregion
         #region ItemDescriptor
+        /// <summary>What the user may do with a native program besides debugging it: create, rename, import and
+        /// export it, in either storage.</summary>
+        private const ProjectItemTypeCapabilities CreateOpenCompile = ProjectItemTypeCapabilities.UserCanCreate
+            | ProjectItemTypeCapabilities.UserCanRename | ProjectItemTypeCapabilities.UserCanImport | ProjectItemTypeCapabilities.UserCanExport
+            | ProjectItemTypeCapabilities.InternalStorageAllowed | ProjectItemTypeCapabilities.SDCardSorageAllowed;
+        private const ProjectItemTypeCapabilities UploadDownload = ProjectItemTypeCapabilities.UploadDownload;
         public class NativeItemDescription : FixedSuffixItemDescriptor
         {
             /// <summary>

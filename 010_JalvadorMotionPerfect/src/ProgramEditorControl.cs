@@ -56,12 +56,73 @@ namespace Jalvador.MotionPerfect
 			InputBindings.Add(new KeyBinding(new ActionCommand(() => __Editor.ToggleBookmark(__Editor.CaretPosition.Line - 1)), Key.F2, ModifierKeys.Control));
 			InputBindings.Add(new KeyBinding(new ActionCommand(() => { if (__Editor.Context != null) __Editor.Context.ShowHelp(); }), Key.F1, ModifierKeys.Control));
 
+			__Editor.ContextMenu = CreateContextMenu();
+
 			if (_container != null)
 			{
 				_container.Closing += OnContainerClosing;
 				_container.Closed += OnContainerClosed;
 			}
 			s_open.Add(this);
+		}
+
+		/// <summary>
+		/// The language commands of the editor: format, comment, uncomment, matching scope,
+		/// breakpoint, bookmark, help, and the switch to the other editor of the item.
+		/// </summary>
+		private ContextMenu CreateContextMenu()
+		{
+			var menu = new ContextMenu();
+			Action<string, Action> add = (header, action) =>
+			{
+				var item = new MenuItem() { Header = header };
+				item.Click += (s, e) =>
+				{
+					try { action(); }
+					catch (Exception ex) { Logger.LogMessage(LogMessageType.Error, ex.Message); }
+				};
+				menu.Items.Add(item);
+			};
+			add(StringTable.CmdReformat, () => { int start, count; SelectedLines(out start, out count); __Editor.Context.FormatProgramText(start, count); });
+			add(StringTable.CmdCommentOutSelectedText, () => { int start, count; SelectedLines(out start, out count); __Editor.Context.CommentProgramText(start, count, true); });
+			add(StringTable.CmdUnCommentOutSelectedText, () => { int start, count; SelectedLines(out start, out count); __Editor.Context.CommentProgramText(start, count, false); });
+			add(StringTable.ttMatchScope, () => __Editor.Context.JumpToScopeKeyword());
+			menu.Items.Add(new Separator());
+			add(StringTable.mhToggleBreakpoint, () => __Editor.ToggleBreakpoint(__Editor.CaretPosition.Line - 1));
+			add(StringTable.ttToggleBookmarkOnTheCurrentLine, () => __Editor.ToggleBookmark(__Editor.CaretPosition.Line - 1));
+			add(StringTable.CmdMinoLinHelp, () => __Editor.Context.ShowHelp());
+			if (__Editor.Context != null && __Editor.Context.AlternateEditor != null)
+			{
+				menu.Items.Add(new Separator());
+				add(string.Format(StringTable.StrSwitchTo_0_, __Editor.Context.AlternateEditor.EditorTitle), SwitchToAlternateEditor);
+			}
+			return menu;
+		}
+
+		/// <summary>Zero-based first line and number of lines of the selection (the caret line without one).</summary>
+		private void SelectedLines(out int start, out int count)
+		{
+			TextDocument doc = __Editor.Document;
+			int first = doc.GetLineByOffset(__Editor.SelectionStart).LineNumber;
+			int last = doc.GetLineByOffset(__Editor.SelectionStart + __Editor.SelectionLength).LineNumber;
+			start = first - 1;
+			count = last - first + 1;
+		}
+
+		/// <summary>
+		/// Saves, closes this document and opens the item in the other editor of its kind.
+		/// </summary>
+		private void SwitchToAlternateEditor()
+		{
+			Program program = Program;
+			IHibernationManager alternate = __Editor.Context.AlternateEditor;
+			if (IsModified)
+				SaveDocument(false);
+			if (_container != null)
+				_container.Close();
+			IHibernatedContent hibernation = alternate.CreateHibernation(program, null);
+			if (hibernation != null)
+				MainWindow.Instance.OpenDocumentContent(hibernation, true);
 		}
 
 		internal ProgramEditorControl __EditorControl
@@ -315,7 +376,7 @@ namespace Jalvador.MotionPerfect
 
 			public Uri EditorIcon
 			{
-				get { return new Uri("/JalvadorSharedLibrary;component/Images/EditProgram.png", UriKind.RelativeOrAbsolute); }
+				get { return new Uri("/JalvadorSharedLibrary;component/Images/ProgramTEXT.png", UriKind.RelativeOrAbsolute); }
 			}
 
 			public IHibernatedContent CreateHibernation(XElement element)

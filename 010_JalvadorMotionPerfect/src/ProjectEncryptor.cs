@@ -72,7 +72,7 @@ namespace Jalvador.MotionPerfect
             Password = string.Empty;
             // The security code is read only from a connected controller, and it is added to the
             // recently used list when not already present.
-            if( _mw.Controller.ConnectionState != ControllerSocket.Controller.ConnectionState.Disconnected )
+            if( _mw.Controller.ConnectionState != ConnectionState.Disconnected )
             {
                 ControllerSecurityCode = _mw.Controller.GetSecurityCode();
 

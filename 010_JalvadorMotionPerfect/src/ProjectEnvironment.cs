@@ -78,7 +78,7 @@ namespace Jalvador.MotionPerfect
 
       if (Project != null && Project.Controller != null)
       {
-        JalvadorController cont = Project.Controller;
+        Controller cont = Project.Controller;
 
         sw.WriteStartElement(_keyController);
         sw.WriteAttributeString(_keyControllerVersion, cont.FirmwareVersion.ToString());

@@ -73,6 +73,7 @@ namespace Jalvador.MotionPerfect
 
 		public void ClearText()
 		{
+			_caret.ResetModified();
 			Document.Text = string.Empty;
 			_caret.ResetCaret();
 			TextArea.TextView.InvalidateLayer(_caret.Layer);
@@ -183,9 +184,10 @@ namespace Jalvador.MotionPerfect
 			else if (mode == 1)
 			{
 				Document.Replace(0, caretOffset, new string(' ', _caret.Column));
-				_caret.ApplyVerticalOffset(-_caret.Line);
+				ReloadCaretLine(0);
+				return;
 			}
-			ReloadCaretLine();
+			ReloadCaretLine(_caret.Line);
 		}
 
 		void IVt100Target.EraseLine(int mode)
@@ -200,15 +202,17 @@ namespace Jalvador.MotionPerfect
 			else
 				text = string.Empty;
 			SetTextLine(_caret.Line, text, true);
-			ReloadCaretLine();
+			ReloadCaretLine(_caret.Line);
 		}
 
 		/// <summary>Makes the caret take the document's text of its line again.</summary>
-		private void ReloadCaretLine()
+		private void ReloadCaretLine(int line)
 		{
-			int line = _caret.Line, column = _caret.Column;
-			_caret.ResetCaret();
-			_caret.Line = Math.Min(line, Document.LineCount - 1);
+			int column = _caret.Column;
+			_caret.ResetModified();
+			// Off every line first, so that setting the line loads its text even when it is the same.
+			_caret.ApplyVerticalOffset(-_caret.Line - 1);
+			_caret.Line = Math.Max(0, Math.Min(line, Document.LineCount - 1));
 			_caret.Column = column;
 		}
 

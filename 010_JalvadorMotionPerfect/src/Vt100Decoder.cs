@@ -5,7 +5,7 @@ namespace Jalvador.MotionPerfect
 	/// <summary>
 	/// What the VT100 decoder does to a terminal screen. Lines and columns are zero-based.
 	/// </summary>
-	internal interface IVt100Target
+	public interface IVt100Target
 	{
 		/// <summary>Writes a character at the caret and moves it one column right.</summary>
 		void Print(char c);
@@ -29,7 +29,7 @@ namespace Jalvador.MotionPerfect
 	/// ESC[r;cf), erase (ESC[nJ, ESC[nK), CR, LF and backspace. Other sequences and control
 	/// characters are dropped. A sequence cut between two calls is completed by the next one.
 	/// </summary>
-	internal class Vt100Decoder
+	public class Vt100Decoder
 	{
 		private const char ESC = (char)0x1b;
 

@@ -58,6 +58,7 @@ namespace Jalvador.MotionPerfect.Editor
 		private DispatcherOperation _applyEditsScheduled;
 		private bool _isProgramDirty;
 		private bool _showLineNumbers = true;
+		private bool _loading;
 
 		public event EventHandler IsProgramDirtyChanged;
 
@@ -87,6 +88,24 @@ namespace Jalvador.MotionPerfect.Editor
 			_proxy = new EditorControllerProxy(this);
 
 			((MPTextArea)TextArea).InputCharOutOfRange += OnInputCharOutOfRange;
+			Document.Changed += OnDocumentChanged;
+		}
+
+		/// <summary>
+		/// The context parses each line an edit touched (labels, includes, long names).
+		/// </summary>
+		private void OnDocumentChanged(object sender, DocumentChangeEventArgs e)
+		{
+			if (_context == null || _loading)
+				return;
+			int end = Math.Min(e.Offset + e.InsertionLength, Document.TextLength);
+			DocumentLine last = Document.GetLineByOffset(end);
+			for (DocumentLine dl = Document.GetLineByOffset(Math.Min(e.Offset, end)); dl != null; dl = dl.NextLine)
+			{
+				_context.ParseLine(dl);
+				if (dl == last)
+					break;
+			}
 		}
 
 		#region Program
@@ -116,6 +135,7 @@ namespace Jalvador.MotionPerfect.Editor
 				_context = new ProgramEditorContext_TXT(this);
 
 			TrackEditChanges = false;
+			_loading = true;
 			try
 			{
 				_proxy.LoadProgramSourceCodeInEditor(program.LoadSourceCode() ?? string.Empty, true);
@@ -124,7 +144,9 @@ namespace Jalvador.MotionPerfect.Editor
 			}
 			finally
 			{
-				TrackEditChanges = true;
+				_loading = false;
+				// Without a controller there is nothing to send the edits to.
+				TrackEditChanges = program.Controller != null;
 			}
 			IsProgramDirty = false;
 

@@ -1275,5 +1275,47 @@ namespace Jalvador.MotionPerfect.LocalResources {
                 return ResourceManager.GetString("ErrPeriodicUpdateErrorX", resourceCulture);
             }
         }
+        
+        public static string ButtonConfigure {
+            get {
+                return ResourceManager.GetString("ButtonConfigure", resourceCulture);
+            }
+        }
+        
+        public static string StrDigitalIOInputs {
+            get {
+                return ResourceManager.GetString("StrDigitalIOInputs", resourceCulture);
+            }
+        }
+        
+        public static string StrDigitalIOOutputs {
+            get {
+                return ResourceManager.GetString("StrDigitalIOOutputs", resourceCulture);
+            }
+        }
+        
+        public static string StrOk {
+            get {
+                return ResourceManager.GetString("StrOk", resourceCulture);
+            }
+        }
+        
+        public static string StrProgramCanBeStartedAfterControllerRebootPressResetAllButtonToClearAllProcesses {
+            get {
+                return ResourceManager.GetString("StrProgramCanBeStartedAfterControllerRebootPressResetAllButtonToClearAllProcesses", resourceCulture);
+            }
+        }
+        
+        public static string StrProgramPowerUpConfiguration {
+            get {
+                return ResourceManager.GetString("StrProgramPowerUpConfiguration", resourceCulture);
+            }
+        }
+        
+        public static string ToggleDescriptions {
+            get {
+                return ResourceManager.GetString("ToggleDescriptions", resourceCulture);
+            }
+        }
     }
 }

@@ -9,24 +9,17 @@ using ICSharpCode.AvalonEdit.Indentation;
 namespace Jalvador.MotionPerfect.Editor.BASIC
 {
 	/// <summary>
-	/// Indents BASIC lines by block depth: FOR..NEXT, WHILE..WEND, REPEAT..UNTIL and
+	/// The block structure of BASIC lines: FOR..NEXT, WHILE..WEND, REPEAT..UNTIL and
 	/// IF..THEN / ELSEIF / ELSE / ENDIF (an IF with code after THEN is one line and opens nothing).
-	/// Line numbers given to the methods of this class are zero-based.
+	/// Line numbers are zero-based.
 	/// </summary>
-	internal class IndentationStrategy_BAS : IIndentationStrategy
+	public static class BlockKeywords_BAS
 	{
 		private static readonly Regex _firstWord = new Regex(@"^\s*([A-Za-z_][A-Za-z0-9_]*)(\s*:(?!=))?", RegexOptions.Compiled | RegexOptions.CultureInvariant);
 		private static readonly Regex _endsWithThen = new Regex(@"\bTHEN\s*$", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
 		private static readonly HashSet<string> _closers = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "NEXT", "WEND", "UNTIL", "ENDIF", "ELSE", "ELSEIF" };
 		private static readonly HashSet<string> _openers = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "FOR", "WHILE", "REPEAT", "ELSE" };
-
-		private ProgramEditor _editor;
-
-		public IndentationStrategy_BAS(ProgramEditor editor)
-		{
-			_editor = editor;
-		}
 
 		/// <summary>
 		/// Whether a line closes a block before it (it goes one level out) and opens one after it.
@@ -67,7 +60,8 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
 		}
 
 		/// <summary>
-		/// The line with its leading white space replaced by the given indentation.
+		/// The line with its leading white space replaced by the given indentation; a blank line
+		/// becomes empty.
 		/// </summary>
 		public static string Reindent(string line, string indentation)
 		{
@@ -75,6 +69,55 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
 			if (lead == line.Length)
 				return string.Empty;
 			return indentation + line.Substring(lead);
+		}
+
+		/// <summary>
+		/// The line holding the keyword that matches the block keyword of the given line: from an
+		/// opening line the next closing one at its depth, from a closing line the previous
+		/// opening one. -1 when there is none.
+		/// </summary>
+		public static int FindScopeLine(IList<string> lines, int line)
+		{
+			if (line < 0 || line >= lines.Count)
+				return -1;
+			bool closes, opens;
+			Classify(lines[line], out closes, out opens);
+			int[] levels = ComputeLevels(lines);
+			if (opens)
+			{
+				for (int i = line + 1; i < lines.Count; i++)
+				{
+					bool c, o;
+					Classify(lines[i], out c, out o);
+					if (c && levels[i] == levels[line])
+						return i;
+				}
+			}
+			else if (closes)
+			{
+				for (int i = line - 1; i >= 0; i--)
+				{
+					bool c, o;
+					Classify(lines[i], out c, out o);
+					if (o && levels[i] == levels[line])
+						return i;
+				}
+			}
+			return -1;
+		}
+	}
+
+	/// <summary>
+	/// Indents BASIC lines by their block depth (BlockKeywords_BAS), one indentation unit of the
+	/// editor options per level. Line numbers given to the methods of this class are zero-based.
+	/// </summary>
+	public class IndentationStrategy_BAS : IIndentationStrategy
+	{
+		private ProgramEditor _editor;
+
+		public IndentationStrategy_BAS(ProgramEditor editor)
+		{
+			_editor = editor;
 		}
 
 		private string IndentationFor(int level)
@@ -100,7 +143,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
 		public void IndentLines(TextDocument document, int beginLine, int endLine)
 		{
 			List<string> lines = GetLines(document);
-			int[] levels = ComputeLevels(lines);
+			int[] levels = BlockKeywords_BAS.ComputeLevels(lines);
 			beginLine = Math.Max(0, beginLine);
 			endLine = Math.Min(lines.Count, endLine);
 			if (beginLine >= endLine)
@@ -111,7 +154,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
 			{
 				for (int i = beginLine; i < endLine; i++)
 				{
-					string text = Reindent(lines[i], IndentationFor(levels[i]));
+					string text = BlockKeywords_BAS.Reindent(lines[i], IndentationFor(levels[i]));
 					if (text != lines[i])
 					{
 						DocumentLine dl = document.GetLineByNumber(i + 1);
@@ -152,42 +195,9 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
 		/// </summary>
 		public void JumpToScopeKeyword()
 		{
-			int target = FindScopeLine(GetLines(_editor.Document), _editor.TextArea.Caret.Line - 1);
+			int target = BlockKeywords_BAS.FindScopeLine(GetLines(_editor.Document), _editor.TextArea.Caret.Line - 1);
 			if (target >= 0)
 				_editor.GotoLine(target);
-		}
-
-		/// <summary>
-		/// The zero-based line that matches the block keyword of the given line, or -1.
-		/// </summary>
-		public static int FindScopeLine(IList<string> lines, int line)
-		{
-			if (line < 0 || line >= lines.Count)
-				return -1;
-			bool closes, opens;
-			Classify(lines[line], out closes, out opens);
-			int[] levels = ComputeLevels(lines);
-			if (opens)
-			{
-				for (int i = line + 1; i < lines.Count; i++)
-				{
-					bool c, o;
-					Classify(lines[i], out c, out o);
-					if (c && levels[i] == levels[line])
-						return i;
-				}
-			}
-			else if (closes)
-			{
-				for (int i = line - 1; i >= 0; i--)
-				{
-					bool c, o;
-					Classify(lines[i], out c, out o);
-					if (o && levels[i] == levels[line])
-						return i;
-				}
-			}
-			return -1;
 		}
 	}
 }

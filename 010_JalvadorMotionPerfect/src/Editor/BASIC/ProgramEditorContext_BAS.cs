@@ -1537,7 +1537,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
 
             // A compile error reported on a deleted line no longer points anywhere, so it is
             // cleared.
-            if (_editor.Program.RemoteState.CompileError != null
+            if (_editor.Program.RemoteState != null && _editor.Program.RemoteState.CompileError != null
                 && _editor.Program.RemoteState.CompileError.Line == currentLineNumber)
             {
                 _editor.Program.RemoteState.CompileError = null;
