@@ -38,7 +38,7 @@ namespace Jalvador.MotionPerfect
         private static readonly string[] _defaultParameters = new string[]
         {
             "ATYPE", "UNITS", "SPEED", "ACCEL", "DECEL", "CREEP", "JOGSPEED", "FE_LIMIT", "SERVO",
-            "P_GAIN", "I_GAIN", "D_GAIN", "VFF_GAIN", "DPOS", "MPOS", "FE", "MSPEED", "MTYPE", "AXISSTATUS"
+            "P_GAIN", "I_GAIN", "D_GAIN", "VFF_GAIN", "DPOS", "REP_DIST", "FS_LIMIT", "RS_LIMIT", "MTYPE", "AXISSTATUS"
         };
 
         private MyTool _tool;

@@ -31,7 +31,7 @@ namespace Jalvador.MotionPerfect
             this._params.PortNumber = defaultParameters.PortNumber;
 
             // This is to protect against version 1.x smartscene projects.
-            var tokenSetcom = controller.TokenTable.FindToken<TokenNormal_t>(token => token._type == TokenType_t.TOKEN_COMMAND && String.Compare(token._name, "SETCOM") == 0);
+            var tokenSetcom = controller.TokenTable.FindToken<TokenNormal_t>(token => token._type == TokenType_t.Normal && String.Compare(token._name, "SETCOM") == 0);
 
             // Apart from the argument count check, the code below replicates the RCM_Com_CommandTable test. The problem is the command is being opened
             // by MotionPerfect so the property _Comm is always 0.

@@ -54,8 +54,6 @@ namespace Jalvador.MotionPerfect
                 get { return _markForEncryption; }
                 set
                 {
-                    if (value && !CanBeMarkedForEncryption)
-                        value = false;
                     if (_markForEncryption != value)
                     {
                         _markForEncryption = value;

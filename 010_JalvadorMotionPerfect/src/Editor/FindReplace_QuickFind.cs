@@ -11,10 +11,17 @@ namespace Jalvador.MotionPerfect.Editor
     public partial class FindReplace_QuickFind : ContentControl
     {
         FindReplaceWindow _owner;
+
+        /// <summary>
+        /// Key of the converter the options panel's visibility binds through; the converter is put
+        /// in this control's resources before the markup loads.
+        /// </summary>
+        public static readonly ComponentResourceKey BoolToVisibilityKey = new ComponentResourceKey(typeof(FindReplace_QuickFind), "BoolToVisibility");
         
         public FindReplace_QuickFind(FindReplaceWindow owner)
         {
             _owner = owner;
+            Resources[BoolToVisibilityKey] = new BooleanToVisibilityConverter();
             InitializeComponent();
             this.DataContext = FindAndReplaceManager.Params;
         }

@@ -370,8 +370,8 @@ namespace Jalvador.MotionPerfect.StartupProgram
             StartupProgramName,
             ProgramType_t.textFile,
             null, // We aren't interested in the real location here, old STARTUP compilers were always sending the default location.
-            throwException: false,
-            disableEvents: true
+            createContent: false, // the code is written and uploaded below
+            addToProject: true
           ) as Program;
 
           // A newly created program counts as failed until the upload completes, so an exception

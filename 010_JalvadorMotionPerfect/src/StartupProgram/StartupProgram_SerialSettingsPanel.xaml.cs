@@ -73,7 +73,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
             // succeed, or the next statement throws.
             var serialParams = _settings.Defaults.DefaultParameters.Item as Jalvador.SharedLibrary.XSD.serialParameters_t;
             this.SetValue(s_properties[InterfaceConfigurationDlg_Serial.Parameter_t.LineType],
-                          serialParams.LineType != Jalvador.SharedLibrary.XSD.serialLine_t.singleLine ? InterfaceConfigurationDlg_Serial.LineTypeNames[_settings.Current.LineType] : null);
+                          serialParams.LineType != Jalvador.SharedLibrary.XSD.serialLine_t.RS_232 ? InterfaceConfigurationDlg_Serial.LineTypeNames[_settings.Current.LineType] : null);
             this.SetValue(InterfaceConfigurationDlg_Serial.IsModbusApplicableProperty, BoxedBool.Box(InterfaceConfigurationDlg_Serial.IsModbusMode(_settings.Current.OperatingMode)));
         }
         #region IStartupProgramModifier Members

@@ -111,7 +111,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
             TokenNormal_t tk = c.TokenTable.FindToken<TokenNormal_t>(tt => tt._name == "TABLE");
             // The token's maximum numeric argument minus one caps each generated TABLE line; 36 is
             // used only when the controller's token table has no TABLE entry.
-            int nMaxTable = tk != null ? tk._maxNumeric - 1 : 36;
+            int nMaxTable = tk != null ? (int)tk._maxNumeric - 1 : 36;
             int rangeStartAddr = 0;
             int nMaxChars = c.StaticData.Programs.MaxCharsPerLine;
 
