@@ -18,8 +18,6 @@ using Jalvador.PlugIns.IECProjectProvider.IEC61331;
 using Jalvador.PlugIns.IECProjectProvider.Windows;
 
 using Sid.Windows.Controls;
-// The item descriptor names the kind of item (its URN).
-using JalvadorURN = Jalvador.SharedLibrary.IItemDescriptorBase;
 
 namespace Jalvador.PlugIns.IECProjectProvider
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Jalvador.SharedLibrary
 {
     /// <summary>What the IDE knows about a kind of item: its names, file extensions, icon and related kinds.</summary>
-    public interface IItemDescriptorBase
+    public interface IItemDescriptorBase : JalvadorURN
     {
         string FriendlyName { get; }
         Uri IconUri { get; }

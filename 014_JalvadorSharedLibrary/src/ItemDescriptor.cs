@@ -62,7 +62,7 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>Throws when the descriptor allows a single item per project and the project already holds one.</summary>
-        public static void ThrowOnSingletoneCheck(ItemDescriptor descriptor, IProject project)
+        public static void ThrowOnSingletoneCheck(IProjectItemDescriptor descriptor, IProject project)
         {
             if ((descriptor.Capabilities & ProjectItemTypeCapabilities.SingleItem) == ProjectItemTypeCapabilities.SingleItem
                 && project.Items != null && project.Items.Any(item => item.Descriptor == descriptor))

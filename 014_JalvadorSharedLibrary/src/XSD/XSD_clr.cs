@@ -479,6 +479,12 @@ namespace Jalvador.SharedLibrary.XSD
         
         /// <remarks/>
         Bipolar16Bit,
+
+        /// <remarks/>
+        PositiveOnlyStepper12Bit,
+
+        /// <remarks/>
+        PositiveAndNegativeStepper12Bit,
     }
 
     /// <remarks/>
