@@ -1185,6 +1185,17 @@ namespace Jalvador.PlugIns.IECProjectProvider
             // item styles route double-clicks here.
             Cmd_OpenProgram_Execute(sender, null);
         }
+
+        /// <summary>
+        /// Attaches the IEC commands to a task or library item of the project tree, once.
+        /// </summary>
+        private void TreeViewItemLoadedHandler(object sender, RoutedEventArgs args)
+        {
+            UIElement element = sender as UIElement;
+            CommandBindingCollection bindings = this["IECCommandBindings"] as CommandBindingCollection;
+            if (element != null && bindings != null && bindings.Count > 0 && !element.CommandBindings.Contains(bindings[0]))
+                element.CommandBindings.AddRange(bindings);
+        }
         #endregion
 	}
 }

@@ -68,7 +68,7 @@ namespace Jalvador.MotionPerfect
 
 		/// <summary>
 		/// The language commands of the editor: format, comment, uncomment, matching scope,
-		/// breakpoint, bookmark, help, and the switch to the other editor of the item.
+		/// breakpoint, run/step/continue/stop on the controller, bookmark, help, and the switch to the other editor of the item.
 		/// </summary>
 		private ContextMenu CreateContextMenu()
 		{
@@ -89,6 +89,10 @@ namespace Jalvador.MotionPerfect
 			add(StringTable.ttMatchScope, () => __Editor.Context.JumpToScopeKeyword());
 			menu.Items.Add(new Separator());
 			add(StringTable.mhToggleBreakpoint, () => __Editor.ToggleBreakpoint(__Editor.CaretPosition.Line - 1));
+			add(StringTable.ttRun, () => Program.Run(Program.ProcessAffinity));
+			add(StringTable.mhStep, () => Program.StepRun(-1));
+			add(StringTable.ttContinueExecution, () => { foreach (var rp in new List<IRunningProcess>(Program.RunningInstances ?? new IRunningProcess[0])) if (rp.InStepMode) Program.Resume(rp.ProcessID); });
+			add(StringTable.mhStop, () => Program.Stop());
 			add(StringTable.ttToggleBookmarkOnTheCurrentLine, () => __Editor.ToggleBookmark(__Editor.CaretPosition.Line - 1));
 			add(StringTable.CmdMinoLinHelp, () => __Editor.Context.ShowHelp());
 			if (__Editor.Context != null && __Editor.Context.AlternateEditor != null)

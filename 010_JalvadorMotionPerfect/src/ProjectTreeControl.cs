@@ -43,6 +43,8 @@ namespace Jalvador.MotionPerfect
             _dragDropHelper = new DragDropHelper(this);
             _tool = new MyTool(this);
             InitializeComponent();
+            // The Programs and Backups nodes bind to the main window's Project.
+            DataContext = MainWindow.Instance;
             __treeView.MouseRightButtonDown += UIExtensions.FocusOnRightButtonDown<TreeViewItem>;
             // Newest backup first: backups are ordered by their Time property, descending.
             __tviBackups.Items.SortDescriptions.Add(new SortDescription("Time", ListSortDirection.Descending));

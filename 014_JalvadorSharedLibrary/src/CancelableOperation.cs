@@ -32,6 +32,9 @@ namespace Jalvador.SharedLibrary
 
             _defaultProgressIndicator = new DialogProgressIndicator(CancelAllOperations);
             _timerDelayedClearLog = new Timer(OnDelayedClearLog);
+            // Statics are per AppDomain, and each domain runs one application (a controller's App or AppSolution)
+            // whose UI thread is the controller thread.
+            _dispatcherController = Application.Current != null ? Application.Current.Dispatcher : Dispatcher.CurrentDispatcher;
         }
 
         public static IUIHelper UIHelper

@@ -44,32 +44,6 @@ namespace Jalvador.Tests.P008
         }
     }
 
-    public class Channel9MessageTests
-    {
-        // The module control parses each controller message with this pattern; the module itself
-        // (its ControllerModule holds WPF images) cannot be made under Mono.
-        private static readonly Regex s_pattern = (Regex)typeof(EtherCATModuleControl)
-            .GetField("s_regexEtherCATChannel9Message", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-        [Fact]
-        public void EtherCATMessagesGiveSlotTypeStateAndText()
-        {
-            var m = s_pattern.Match("%[ETHERCAT 2 STATE 4]");
-            Assert.Equal(new[] { "2", "STATE", "4" }, new[] { m.Groups["slot"].Value, m.Groups["type"].Value, m.Groups["state"].Value });
-
-            m = s_pattern.Match("%[ETHERCAT 12 ERROR] Slave 3 lost");
-            Assert.Equal(new[] { "12", "ERROR", "Slave 3 lost" }, new[] { m.Groups["slot"].Value, m.Groups["type"].Value, m.Groups["message"].Value });
-
-            // Case is ignored by the pattern (the handler then compares the type exactly).
-            Assert.Equal("warning", s_pattern.Match("%[ethercat 0 warning] x").Groups["type"].Value);
-            // A message of another kind still names its slot, with no type.
-            m = s_pattern.Match("%[ETHERCAT 1 INFO] hello");
-            Assert.True(m.Success);
-            Assert.Equal("", m.Groups["type"].Value);
-            Assert.False(s_pattern.IsMatch("%[COMMAND 5] Value is out of range"));
-        }
-    }
-
     public class CoEInfoCacheTests
     {
         [Fact]

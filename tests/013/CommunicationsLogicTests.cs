@@ -59,6 +59,21 @@ namespace Jalvador.Tests.P013
         }
 
         [Fact]
+        public void AControllerThatIsNotListeningIsNotConnected()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = (short)((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var comm = new CommunicationsPort();
+            var context = new SimpleCommunicationsContext();
+            Assert.True(comm.CreateTCP("127.0.0.1", port, 0, 0, context));
+            Assert.False(comm.Open(CommunicationsCapability_t.mpe, context));
+            Assert.NotEmpty(context.Error.MinoLinErrorList);
+        }
+
+        [Fact]
         public void ControllerErrorRepliesAreRecognised()
         {
             var run = CommandQueue.runErrorExpression.Match("%[COMPILE Line 12] (34) - Unknown command ##MAIN:7##");

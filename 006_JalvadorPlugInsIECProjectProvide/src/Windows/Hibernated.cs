@@ -14,7 +14,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
     /// </summary>
     public class Hibernated : IHibernatedContent
     {
-        public const string XmlKey = "IECEditor";
+        public const string XmlKey = "IEC"; // the key IECControllerItemFactory registers the hibernation manager under
 
         private string _projectName;
         private string _itemName;
