@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.HMIComponents
 {
@@ -9,7 +8,7 @@ namespace Jalvador.HMIComponents
 	/// the two forms 001's ReadBinding polls; exec code reads "IN(n)" or "READ_OP(n)" and writes an
 	/// output with "OP(n,value)". Inputs cannot be written.
 	/// </summary>
-	public class MCSourceToIN_OUT : MCSourceBase
+	public class MCSourceToIN_OUT : MCSourceIndexedBase
 	{
 		public enum DigitalIOType
 		{
@@ -22,12 +21,6 @@ namespace Jalvador.HMIComponents
 		static Regex s_exec = new Regex( @"^(?'kind'IN|READ_OP)\((?'index'\d+)\)$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant );
 
 		DigitalIOType _ioType = DigitalIOType.IN;
-		int _index;
-
-		public MCSourceToIN_OUT()
-		{
-			ValueType = EDPROG.VariableType.Numeric;
-		}
 
 		public DigitalIOType IOType
 		{
@@ -39,20 +32,6 @@ namespace Jalvador.HMIComponents
 					_ioType = value;
 					NotifyPropertyChanged( "IOType" );
 					NotifyPropertyChanged( "IsEditable" );
-					FireValidationEvent();
-				}
-			}
-		}
-
-		public int Index
-		{
-			get { return _index; }
-			set
-			{
-				if( _index != value )
-				{
-					_index = value;
-					NotifyPropertyChanged( "Index" );
 					FireValidationEvent();
 				}
 			}
@@ -95,27 +74,27 @@ namespace Jalvador.HMIComponents
 
 		public override string UIString
 		{
-			get { return string.Format( "{0}({1})", _ioType, _index ); }
+			get { return string.Format( "{0}({1})", _ioType, Index ); }
 		}
 
 		public override string TGDString
 		{
-			get { return string.Format( "{0}:{1}", _ioType == DigitalIOType.IN ? MarkerIN : MarkerReadOP, _index ); }
+			get { return string.Format( "{0}:{1}", _ioType == DigitalIOType.IN ? MarkerIN : MarkerReadOP, Index ); }
 		}
 
 		public override string ToExecRead()
 		{
-			return string.Format( "{0}({1})", _ioType == DigitalIOType.IN ? MarkerIN : MarkerReadOP, _index );
+			return string.Format( "{0}({1})", _ioType == DigitalIOType.IN ? MarkerIN : MarkerReadOP, Index );
 		}
 
 		public override string ToExecWrite( string value )
 		{
-			return string.Format( "OP({0},{1})", _index, value );
+			return string.Format( "OP({0},{1})", Index, value );
 		}
 
 		protected override void ValidateCore( IBindingAndEventActionValidator validator )
 		{
-			HasValidValueType = validator.IsINIndexValid( _index ) && ( !EditableOnly || IsEditable );
+			HasValidValueType = validator.IsINIndexValid( Index ) && ( !EditableOnly || IsEditable );
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.HMIComponents
 {
@@ -10,7 +9,7 @@ namespace Jalvador.HMIComponents
 	/// e.g. "name SLOT(2)"; <see cref="Modifier"/> tells which (see
 	/// <see cref="SystemVariableModifier"/>).
 	/// </summary>
-	public class MCSourceToSystemVariable : MCSourceBase
+	public class MCSourceToSystemVariable : MCSourceIndexedBase
 	{
 		const string TGDPrefix = "SYSTEM";
 		static Regex s_name = new Regex( @"^[A-Za-z_]\w*$", RegexOptions.CultureInvariant );
@@ -19,12 +18,6 @@ namespace Jalvador.HMIComponents
 		string _sysVariableName;
 		bool _hasValidSysVariableName;
 		bool _isEditable = true;
-		int _index;
-
-		public MCSourceToSystemVariable()
-		{
-			ValueType = EDPROG.VariableType.Numeric;
-		}
 
 		/// <summary>
 		/// One of the <see cref="SystemVariableModifier"/> tokens.
@@ -57,24 +50,6 @@ namespace Jalvador.HMIComponents
 				{
 					_hasValidSysVariableName = value;
 					NotifyPropertyChanged( "HasValidSysVariableName" );
-				}
-			}
-		}
-
-		/// <summary>
-		/// Number that goes with the modifier (axis, slot, process or port); unused for a global
-		/// variable.
-		/// </summary>
-		public int Index
-		{
-			get { return _index; }
-			set
-			{
-				if( _index != value )
-				{
-					_index = value;
-					NotifyPropertyChanged( "Index" );
-					FireValidationEvent();
 				}
 			}
 		}
@@ -140,7 +115,7 @@ namespace Jalvador.HMIComponents
 			get
 			{
 				string name = string.IsNullOrEmpty( _sysVariableName ) ? StrUndefined : _sysVariableName;
-				return IsGlobal ? name : string.Format( "{0} {1}({2})", name, Modifier, _index );
+				return IsGlobal ? name : string.Format( "{0} {1}({2})", name, Modifier, Index );
 			}
 		}
 
@@ -150,13 +125,13 @@ namespace Jalvador.HMIComponents
 			{
 				return IsGlobal
 					? string.Format( "{0}:{1}", TGDPrefix, _sysVariableName )
-					: string.Format( "{0}:{1}:{2}({3})", TGDPrefix, _sysVariableName, Modifier, _index );
+					: string.Format( "{0}:{1}:{2}({3})", TGDPrefix, _sysVariableName, Modifier, Index );
 			}
 		}
 
 		public override string ToExecRead()
 		{
-			return IsGlobal ? _sysVariableName : string.Format( "{0} {1}({2})", _sysVariableName, Modifier, _index );
+			return IsGlobal ? _sysVariableName : string.Format( "{0} {1}({2})", _sysVariableName, Modifier, Index );
 		}
 
 		public override string ToExecWrite( string value )

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.ObjectModel;
+using System.Xml;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.MotionPerfect
@@ -67,6 +69,41 @@ namespace Jalvador.MotionPerfect
 					return element;
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// Writes &lt;listName&gt;&lt;itemName Line="n"/&gt;&lt;/listName&gt;; writeAttributes adds
+		/// an element's other attributes.
+		/// </summary>
+		protected void WriteLines(XmlWriter writer, string listName, string itemName, Action<T> writeAttributes)
+		{
+			writer.WriteStartElement(listName);
+			foreach (T element in this)
+			{
+				writer.WriteStartElement(itemName);
+				writer.WriteAttributeString("Line", element.Line.ToString());
+				if (writeAttributes != null)
+					writeAttributes(element);
+				writer.WriteEndElement();
+			}
+			writer.WriteEndElement();
+		}
+
+		/// <summary>
+		/// Adds the element create makes for each itemName child with a Line attribute, unless
+		/// that line has one already.
+		/// </summary>
+		protected void ReadLines(XmlElement node, string itemName, Func<XmlElement, int, T> create)
+		{
+			foreach (XmlNode child in node.ChildNodes)
+			{
+				XmlElement element = child as XmlElement;
+				int line;
+				if (element == null || element.Name != itemName || !int.TryParse(element.GetAttribute("Line"), out line))
+					continue;
+				if (FindAtLine(line) == null)
+					AddSorted(create(element, line));
+			}
 		}
 	}
 }

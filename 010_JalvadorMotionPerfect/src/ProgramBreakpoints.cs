@@ -54,28 +54,12 @@ namespace Jalvador.MotionPerfect
 
 		public void SaveAsXml(XmlWriter writer)
 		{
-			writer.WriteStartElement("Breakpoints");
-			foreach (Breakpoint bp in this)
-			{
-				writer.WriteStartElement("Breakpoint");
-				writer.WriteAttributeString("Line", bp.Line.ToString());
-				writer.WriteAttributeString("Enabled", bp.IsEnabled ? "true" : "false");
-				writer.WriteEndElement();
-			}
-			writer.WriteEndElement();
+			WriteLines(writer, "Breakpoints", "Breakpoint", bp => writer.WriteAttributeString("Enabled", bp.IsEnabled ? "true" : "false"));
 		}
 
 		public void LoadFromXml(XmlElement node)
 		{
-			foreach (XmlNode child in node.ChildNodes)
-			{
-				XmlElement element = child as XmlElement;
-				int line;
-				if (element == null || element.Name != "Breakpoint" || !int.TryParse(element.GetAttribute("Line"), out line))
-					continue;
-				if (FindAtLine(line) == null)
-					AddSorted(new Breakpoint(_program, line, element.GetAttribute("Enabled") != "false"));
-			}
+			ReadLines(node, "Breakpoint", (element, line) => new Breakpoint(_program, line, element.GetAttribute("Enabled") != "false"));
 		}
 	}
 
@@ -107,27 +91,12 @@ namespace Jalvador.MotionPerfect
 
 		public void SaveAsXml(XmlWriter writer)
 		{
-			writer.WriteStartElement("Bookmarks");
-			foreach (Bookmark bm in this)
-			{
-				writer.WriteStartElement("Bookmark");
-				writer.WriteAttributeString("Line", bm.Line.ToString());
-				writer.WriteEndElement();
-			}
-			writer.WriteEndElement();
+			WriteLines(writer, "Bookmarks", "Bookmark", null);
 		}
 
 		public void LoadFromXml(XmlElement node)
 		{
-			foreach (XmlNode child in node.ChildNodes)
-			{
-				XmlElement element = child as XmlElement;
-				int line;
-				if (element == null || element.Name != "Bookmark" || !int.TryParse(element.GetAttribute("Line"), out line))
-					continue;
-				if (FindAtLine(line) == null)
-					AddSorted(new Bookmark() { Line = line });
-			}
+			ReadLines(node, "Bookmark", (element, line) => new Bookmark() { Line = line });
 		}
 	}
 }

@@ -29,7 +29,6 @@ namespace Jalvador.MotionPerfect
 
 		internal ProgramEditor __Editor;
 		private IDocumentContainer _container;
-		private static readonly List<ProgramEditorControl> s_open = new List<ProgramEditorControl>();
 
 		public ProgramEditorControl(Program program, IDocumentContainer container)
 		{
@@ -63,7 +62,6 @@ namespace Jalvador.MotionPerfect
 				_container.Closing += OnContainerClosing;
 				_container.Closed += OnContainerClosed;
 			}
-			s_open.Add(this);
 		}
 
 		/// <summary>
@@ -134,12 +132,6 @@ namespace Jalvador.MotionPerfect
 			get { return this; }
 		}
 
-		/// <summary>The open document control that holds the editor, or null.</summary>
-		internal static ProgramEditorControl FindFor(ProgramEditor editor)
-		{
-			return s_open.Find(c => c.__Editor == editor);
-		}
-
 		public Program Program
 		{
 			get { return __Editor.Program; }
@@ -167,7 +159,6 @@ namespace Jalvador.MotionPerfect
 		{
 			_container.Closing -= OnContainerClosing;
 			_container.Closed -= OnContainerClosed;
-			s_open.Remove(this);
 			__Editor.Close();
 		}
 

@@ -868,14 +868,6 @@ namespace Jalvador.CommunicationsLibrary
             return true;
         }
 
-        #endregion ReadWrite
-
-        #region Capabilities
-        /// <summary>
-        /// Can the channel support downloading via the port.
-        /// The channel is normally an MPE Channel.
-        /// </summary>
-        /// <returns>true for normal communications port.</returns>
         protected override bool WriteRemote (byte[] buffer, int bufferOffset, int bufferLength, ICommunicationsContext context)
         {
             return false;
@@ -886,6 +878,14 @@ namespace Jalvador.CommunicationsLibrary
             return false;
         }
 
+        #endregion ReadWrite
+
+        #region Capabilities
+        /// <summary>
+        /// Can the channel support downloading via the port.
+        /// The channel is normally an MPE Channel.
+        /// </summary>
+        /// <returns>true for normal communications port.</returns>
         public override bool CanSystemSoftwareDownload ()
         {
             return false;

@@ -10,16 +10,12 @@ namespace Jalvador.SharedLibrary
     /// the module's devices and their axes, and runs the module's initialization and updates
     /// through the overrides.
     /// </summary>
-    public abstract class ControllerModuleControlBase<TDevice, TAxis> : NotifyPropertyChangedBase, IControllerModuleControl, IPeriodicUpdate
+    public abstract class ControllerModuleControlBase<TDevice, TAxis> : ModuleControlBase, IControllerModuleControl, IPeriodicUpdate
         where TDevice : class, IModuleControl
         where TAxis : class, IModuleControl
     {
         private readonly ObservableCollectionEx<IModuleControl> _children = new ObservableCollectionEx<IModuleControl>();
         private readonly ObservableCollectionEx<TAxis> _axes = new ObservableCollectionEx<TAxis>();
-        private readonly UpdateLockHelper _lockHelper = new UpdateLockHelper();
-        private bool? _isInitialized;
-        private string _errorMessage;
-        private bool _isSelected;
 
         protected ControllerModuleControlBase(ControllerModule module)
         {
@@ -37,11 +33,6 @@ namespace Jalvador.SharedLibrary
         IEnumerable<IModuleControl> IModuleControl.Children
         {
             get { return _children; }
-        }
-
-        public IEnumerable<TDevice> Devices
-        {
-            get { return _children.OfType<TDevice>(); }
         }
 
         public ObservableCollectionEx<TAxis> Axes
@@ -69,37 +60,6 @@ namespace Jalvador.SharedLibrary
         protected void ClearAxes()
         {
             _axes.Clear();
-        }
-
-        public bool? IsInitialized
-        {
-            get { return _isInitialized; }
-            protected set { if (_isInitialized != value) { _isInitialized = value; NotifyPropertyChanged(); } }
-        }
-
-        public bool IsInError
-        {
-            get { return _errorMessage != null; }
-        }
-
-        public string ErrorMessage
-        {
-            get { return _errorMessage; }
-        }
-
-        protected void ClearError()
-        {
-            SetError(null);
-        }
-
-        protected void SetError(string message)
-        {
-            if (_errorMessage != message)
-            {
-                _errorMessage = message;
-                NotifyPropertyChanged("ErrorMessage");
-                NotifyPropertyChanged("IsInError");
-            }
         }
 
         /// <summary>
@@ -151,41 +111,17 @@ namespace Jalvador.SharedLibrary
             return new InternalModuleViewModel(diagramViewModel, Module);
         }
 
-        public bool IsSelected
-        {
-            get { return _isSelected; }
-            set { if (_isSelected != value) { _isSelected = value; NotifyPropertyChanged(); } }
-        }
-
         public virtual object ToolTip
         {
             get { return Module == null ? null : Module.Name; }
         }
 
-        private object _contextMenu;
-
-        public virtual object ContextMenu
-        {
-            get { return _contextMenu; }
-            protected set { if (_contextMenu != value) { _contextMenu = value; NotifyPropertyChanged("ContextMenu"); } }
-        }
-
         #region IPeriodicUpdate
-
-        public IDisposable GetUpdateLock()
-        {
-            return _lockHelper.GetLock();
-        }
-
-        public bool IsLockedForUpdate
-        {
-            get { return _lockHelper.IsLocked; }
-        }
 
         /// <summary>Only an initialized module is updated, and none while an update lock is held.</summary>
         public void SyncUpdate(bool fullUpdate, ICommunicationsContext context)
         {
-            if (!_lockHelper.IsLocked && IsInitialized == true)
+            if (!IsLockedForUpdate && IsInitialized == true)
                 SyncUpdateCore(fullUpdate, context);
         }
 

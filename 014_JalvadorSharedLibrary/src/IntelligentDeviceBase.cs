@@ -12,17 +12,13 @@ namespace Jalvador.SharedLibrary
     /// read lazily by the overrides; a name that could not be read yet is announced again at the
     /// next update, so bindings read it once more.
     /// </summary>
-    public abstract class IntelligentDeviceBase<TModuleControl, TDevice, TAxis> : NotifyPropertyChangedBase, IModuleControl, IIntelligentDevice, IPeriodicUpdate
+    public abstract class IntelligentDeviceBase<TModuleControl, TDevice, TAxis> : ModuleControlBase, IModuleControl, IIntelligentDevice, IPeriodicUpdate
         where TModuleControl : ControllerModuleControlBase<TDevice, TAxis>
         where TDevice : class, IModuleControl
         where TAxis : class, IModuleControl
     {
         private readonly ObservableCollectionEx<IModuleControl> _children = new ObservableCollectionEx<IModuleControl>();
         private readonly HashSet<string> _delayedProperties = new HashSet<string>();
-        private readonly UpdateLockHelper _lockHelper = new UpdateLockHelper();
-        private bool? _isInitialized;
-        private string _errorMessage;
-        private bool _isSelected;
         private uint _address;
         private Uri _uriSmallImage, _uriBigImage;
         private object _toolTip;
@@ -85,14 +81,6 @@ namespace Jalvador.SharedLibrary
         {
             get { return _toolTip; }
             protected set { if (_toolTip != value) { _toolTip = value; NotifyPropertyChanged("ToolTip"); } }
-        }
-
-        private object _contextMenu;
-
-        public virtual object ContextMenu
-        {
-            get { return _contextMenu; }
-            protected set { if (_contextMenu != value) { _contextMenu = value; NotifyPropertyChanged("ContextMenu"); } }
         }
 
         public virtual string ProductName
@@ -163,37 +151,6 @@ namespace Jalvador.SharedLibrary
                 _delayedProperties.Add(propertyName);
         }
 
-        public bool? IsInitialized
-        {
-            get { return _isInitialized; }
-            private set { if (_isInitialized != value) { _isInitialized = value; NotifyPropertyChanged(); } }
-        }
-
-        public bool IsInError
-        {
-            get { return _errorMessage != null; }
-        }
-
-        public string ErrorMessage
-        {
-            get { return _errorMessage; }
-        }
-
-        protected void ClearError()
-        {
-            SetError(null);
-        }
-
-        protected void SetError(string message)
-        {
-            if (_errorMessage != message)
-            {
-                _errorMessage = message;
-                NotifyPropertyChanged("ErrorMessage");
-                NotifyPropertyChanged("IsInError");
-            }
-        }
-
         /// <summary>Runs InitializeCore, then initializes the device's parts unless InitializeCore did it.</summary>
         public void Initialize(bool remote, bool force, ICommunicationsContext context)
         {
@@ -235,23 +192,7 @@ namespace Jalvador.SharedLibrary
             return new IntelligentDeviceDiagramViewModel(diagramViewModel, this);
         }
 
-        public bool IsSelected
-        {
-            get { return _isSelected; }
-            set { if (_isSelected != value) { _isSelected = value; NotifyPropertyChanged(); } }
-        }
-
         #region IPeriodicUpdate
-
-        public IDisposable GetUpdateLock()
-        {
-            return _lockHelper.GetLock();
-        }
-
-        public bool IsLockedForUpdate
-        {
-            get { return _lockHelper.IsLocked; }
-        }
 
         public void SyncUpdate(bool fullUpdate, ICommunicationsContext context)
         {
@@ -264,7 +205,7 @@ namespace Jalvador.SharedLibrary
             foreach (string name in delayed)
                 NotifyPropertyChanged(name);
 
-            if (!_lockHelper.IsLocked && IsInitialized == true)
+            if (!IsLockedForUpdate && IsInitialized == true)
             {
                 var outerContext = _currentContext;
                 _currentContext = context;

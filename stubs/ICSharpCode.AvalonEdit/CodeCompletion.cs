@@ -153,7 +153,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
     }
 
     /// <summary>A list box of completion entries that filters itself to the text typed so far.</summary>
-    public class CompletionList : Control
+    public class CompletionList : SingleChildControl
     {
         private readonly ListBox _listBox = new ListBox();
         private readonly ObservableCollection<ICompletionData> _completionData = new ObservableCollection<ICompletionData>();
@@ -168,7 +168,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             _listBox.ItemsSource = _completionData;
             _listBox.SelectionChanged += (s, e) => SelectionChanged?.Invoke(this, e);
             _listBox.MouseDoubleClick += (s, e) => { if (SelectedItem != null) RequestInsertion(e); };
-            AddVisualChild(_listBox);
+            SetChild(_listBox);
             _completionData.CollectionChanged += (s, e) => { if (_currentText != null) SelectItem(_currentText); };
         }
 
@@ -247,24 +247,9 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             _listBox.ScrollIntoView(_listBox.SelectedItem);
         }
 
-        public void RequestInsertion(EventArgs e)
+        internal void RequestInsertion(EventArgs e)
         {
             InsertionRequested?.Invoke(this, e);
-        }
-
-        protected override int VisualChildrenCount { get { return 1; } }
-        protected override Visual GetVisualChild(int index) { return _listBox; }
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _listBox.Measure(constraint);
-            return _listBox.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _listBox.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
         }
 
         private static T FindChild<T>(DependencyObject parent) where T : DependencyObject

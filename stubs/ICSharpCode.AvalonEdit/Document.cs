@@ -84,8 +84,8 @@ namespace ICSharpCode.AvalonEdit.Document
         public int Offset { get; internal set; }
         public int Length { get { return TotalLength - DelimiterLength; } }
         public int EndOffset { get { return Offset + Length; } }
-        public int TotalLength { get; internal set; }
-        public int DelimiterLength { get; internal set; }
+        internal int TotalLength { get; set; }
+        internal int DelimiterLength { get; set; }
         public bool IsDeleted { get; internal set; }
 
         /// <summary>1-based line number.</summary>
@@ -232,9 +232,9 @@ namespace ICSharpCode.AvalonEdit.Document
         }
 
         public int Offset { get; private set; }
-        public string RemovedText { get; private set; }
-        public string InsertedText { get; private set; }
-        public int RemovalLength { get { return RemovedText.Length; } }
+        internal string RemovedText { get; private set; }
+        internal string InsertedText { get; private set; }
+        internal int RemovalLength { get { return RemovedText.Length; } }
         public int InsertionLength { get { return InsertedText.Length; } }
     }
 
@@ -249,11 +249,9 @@ namespace ICSharpCode.AvalonEdit.Document
         private bool _textChangedInUpdate;
         private int _lineCountAtUpdateStart;
 
-        public event EventHandler<DocumentChangeEventArgs> Changing;
         public event EventHandler<DocumentChangeEventArgs> Changed;
         public event EventHandler TextChanged;
         public event EventHandler UpdateStarted;
-        public event EventHandler UpdateFinished;
         public event EventHandler LineCountChanged;
 
         public TextDocument() : this(string.Empty) { }
@@ -329,7 +327,7 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public int GetOffset(TextLocation location) { return GetOffset(location.Line, location.Column); }
 
-        public TextLocation GetLocation(int offset)
+        internal TextLocation GetLocation(int offset)
         {
             DocumentLine line = GetLineByOffset(offset);
             return new TextLocation(line.LineNumber, offset - line.Offset + 1);
@@ -360,7 +358,6 @@ namespace ICSharpCode.AvalonEdit.Document
             BeginUpdate();
             try
             {
-                Changing?.Invoke(this, args);
                 bool wholeText = offset == 0 && length == _text.Length;
                 if (wholeText)
                 {
@@ -384,8 +381,8 @@ namespace ICSharpCode.AvalonEdit.Document
             }
         }
 
-        /// <summary>Groups changes: TextChanged and UpdateFinished are raised once, when the outermost group ends.</summary>
-        public void BeginUpdate()
+        /// <summary>Groups changes: TextChanged is raised once, when the outermost group ends.</summary>
+        internal void BeginUpdate()
         {
             if (_updateDepth++ == 0)
             {
@@ -395,7 +392,7 @@ namespace ICSharpCode.AvalonEdit.Document
             }
         }
 
-        public void EndUpdate()
+        internal void EndUpdate()
         {
             if (_updateDepth == 0) throw new InvalidOperationException("EndUpdate without BeginUpdate.");
             if (--_updateDepth == 0)
@@ -408,22 +405,9 @@ namespace ICSharpCode.AvalonEdit.Document
                 }
                 if (_lineCountAtUpdateStart != _lines.Count)
                     LineCountChanged?.Invoke(this, EventArgs.Empty);
-                UpdateFinished?.Invoke(this, EventArgs.Empty);
             }
         }
 
-        public IDisposable RunUpdate()
-        {
-            BeginUpdate();
-            return new UpdateScope(this);
-        }
-
-        private sealed class UpdateScope : IDisposable
-        {
-            private TextDocument _document;
-            public UpdateScope(TextDocument document) { _document = document; }
-            public void Dispose() { if (_document != null) { _document.EndUpdate(); _document = null; } }
-        }
         #endregion
 
         #region Lines

@@ -210,7 +210,7 @@ namespace ICSharpCode.AvalonEdit.Editing
     }
 
     /// <summary>The editing area: margins on the left, the text view, the caret and the selection.</summary>
-    public class TextArea : Control, IScrollInfo, IServiceProvider
+    public class TextArea : SingleChildControl, IScrollInfo, IServiceProvider
     {
         private readonly TextView _textView;
         private readonly DockPanel _panel = new DockPanel { LastChildFill = true };
@@ -221,7 +221,6 @@ namespace ICSharpCode.AvalonEdit.Editing
 
         public event EventHandler DocumentChanged;
         public event EventHandler SelectionChanged;
-        public event TextCompositionEventHandler TextEntering;
         public event TextCompositionEventHandler TextEntered;
 
         static TextArea()
@@ -242,7 +241,7 @@ namespace ICSharpCode.AvalonEdit.Editing
             _textView.BackgroundRenderers.Add(new CaretRenderer(this));
             _leftMargins.CollectionChanged += (s, e) => RebuildPanel();
             RebuildPanel();
-            AddVisualChild(_panel);
+            SetChild(_panel);
             Cursor = Cursors.IBeam;
         }
 
@@ -308,26 +307,9 @@ namespace ICSharpCode.AvalonEdit.Editing
             _panel.Children.Add(_textView);
         }
 
-        #region Layout
-        protected override int VisualChildrenCount { get { return 1; } }
-        protected override Visual GetVisualChild(int index) { return _panel; }
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _panel.Measure(constraint);
-            return _panel.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _panel.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
-        }
-        #endregion
-
         #region Input
-        /// <summary>Types text at the caret, as if the user had typed it (TextEntering/TextEntered are raised).</summary>
-        public void PerformTextInput(string text)
+        /// <summary>Types text at the caret, as if the user had typed it.</summary>
+        internal void PerformTextInput(string text)
         {
             if (IsReadOnly || _document == null || string.IsNullOrEmpty(text)) return;
             Selection.ReplaceSelectionWithText(this, text);
@@ -338,8 +320,6 @@ namespace ICSharpCode.AvalonEdit.Editing
         {
             base.OnTextInput(e);
             if (e.Handled || string.IsNullOrEmpty(e.Text) || e.Text == "\x1b" || e.Text == "\b") return;
-            TextEntering?.Invoke(this, e);
-            if (e.Handled) return;
             if (e.Text == "\r" || e.Text == "\n")
                 NewLine();
             else

@@ -124,7 +124,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     }
 
     /// <summary>A highlighted range of a line.</summary>
-    public class HighlightedSection : ISegment
+    internal class HighlightedSection : ISegment
     {
         public int Offset { get; set; }
         public int Length { get; set; }
@@ -133,7 +133,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     }
 
     /// <summary>The highlighted ranges of one line, outer ranges first.</summary>
-    public class HighlightedLine
+    internal class HighlightedLine
     {
         public HighlightedLine(DocumentLine documentLine)
         {
@@ -186,7 +186,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting
         }
 
         /// <summary>The highlighted sections of the line with the 1-based number.</summary>
-        public HighlightedLine HighlightLine(int lineNumber)
+        internal HighlightedLine HighlightLine(int lineNumber)
         {
             if (_spanStacks.Count == 0)
                 _spanStacks.Add(new HighlightingSpan[0]);
@@ -282,7 +282,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     }
 
     /// <summary>Colours the lines of a text view with a DocumentHighlighter.</summary>
-    public class HighlightingColorizer : DocumentColorizingTransformer
+    internal class HighlightingColorizer : DocumentColorizingTransformer
     {
         private readonly IHighlightingDefinition _definition;
         private DocumentHighlighter _highlighter;

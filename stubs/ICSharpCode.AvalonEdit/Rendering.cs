@@ -65,17 +65,15 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         internal VisualLineElementTextRunProperties Clone() { return (VisualLineElementTextRunProperties)MemberwiseClone(); }
 
-        public void SetForegroundBrush(Brush brush) { ForegroundBrush = brush; }
+        internal void SetForegroundBrush(Brush brush) { ForegroundBrush = brush; }
         public void SetBackgroundBrush(Brush brush) { BackgroundBrush = brush; }
-        public void SetTypeface(Typeface typeface) { Typeface = typeface; }
-        public void SetFontRenderingEmSize(double emSize) { FontRenderingEmSize = emSize; }
 
         public void SetFontWeight(FontWeight weight)
         {
             Typeface = new Typeface(Typeface.FontFamily, Typeface.Style, weight, Typeface.Stretch);
         }
 
-        public void SetFontStyle(FontStyle style)
+        internal void SetFontStyle(FontStyle style)
         {
             Typeface = new Typeface(Typeface.FontFamily, style, Typeface.Weight, Typeface.Stretch);
         }
@@ -94,7 +92,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
         /// <summary>Offset from the start of the visual line.</summary>
         public int RelativeTextOffset { get; internal set; }
         public int DocumentLength { get; internal set; }
-        public int VisualLength { get { return DocumentLength; } }
         public VisualLineElementTextRunProperties TextRunProperties { get; internal set; }
         public Brush BackgroundBrush { get { return TextRunProperties.BackgroundBrush; } set { TextRunProperties.SetBackgroundBrush(value); } }
 
@@ -117,7 +114,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
         }
 
         public DocumentLine FirstDocumentLine { get; private set; }
-        public DocumentLine LastDocumentLine { get { return FirstDocumentLine; } }
         public int StartOffset { get { return FirstDocumentLine.Offset; } }
         /// <summary>Distance of the line's top from the top of the document.</summary>
         public double VisualTop { get; internal set; }
@@ -197,7 +193,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
         private readonly List<Rect> _rects = new List<Rect>();
 
         public double CornerRadius { get; set; }
-        public bool AlignToWholePixels { get; set; }
 
         public void AddRectangle(double left, double top, double right, double bottom)
         {
@@ -298,7 +293,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         public double DefaultLineHeight { get { EnsureFontMetrics(); return _lineHeight; } }
         public double WideSpaceWidth { get { EnsureFontMetrics(); return _charWidth; } }
-        public double DocumentHeight { get { return _document == null ? 0 : _document.LineCount * DefaultLineHeight; } }
+        internal double DocumentHeight { get { return _document == null ? 0 : _document.LineCount * DefaultLineHeight; } }
 
         public bool VisualLinesValid { get { return _visualLinesValid; } }
 
@@ -357,7 +352,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public void InvalidateLayer(KnownLayer knownLayer, DispatcherPriority priority) { InvalidateVisual(); }
 
         /// <summary>Builds the visual lines of the visible part of the document when they are not valid.</summary>
-        public void EnsureVisualLines()
+        internal void EnsureVisualLines()
         {
             if (_visualLinesValid) return;
             _visualLines = new List<VisualLine>();
@@ -414,14 +409,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
         }
 
         /// <summary>The distance of the line's top from the top of the document.</summary>
-        public double GetVisualTopByDocumentLine(int line) { return (line - 1) * DefaultLineHeight; }
-
-        /// <summary>The visual line of the document line, when it is shown.</summary>
-        public VisualLine GetVisualLine(int documentLineNumber)
-        {
-            EnsureVisualLines();
-            return _visualLines.FirstOrDefault(v => v.FirstDocumentLine.LineNumber == documentLineNumber);
-        }
+        internal double GetVisualTopByDocumentLine(int line) { return (line - 1) * DefaultLineHeight; }
 
         /// <summary>The top-left corner of the position in document coordinates.</summary>
         public Point GetVisualPosition(TextViewPosition position)

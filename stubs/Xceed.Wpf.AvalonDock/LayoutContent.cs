@@ -20,7 +20,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
         private bool _isSelected;
 
         public event EventHandler IsActiveChanged;
-        public event EventHandler IsSelectedChanged;
         public event EventHandler<CancelEventArgs> Closing;
         public event EventHandler Closed;
 
@@ -71,7 +70,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
                     foreach (LayoutContent sibling in Parent.Children.OfType<LayoutContent>())
                         if (sibling != this) sibling.IsSelected = false;
                 RaisePropertyChanged("IsSelected");
-                IsSelectedChanged?.Invoke(this, EventArgs.Empty);
                 NotifyTreeChanged();
             }
         }
@@ -144,9 +142,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
         private ILayoutContainer _previousContainer;
         private int _previousIndex;
 
-        public event EventHandler<CancelEventArgs> Hiding;
-        public event EventHandler IsVisibleChanged;
-
         /// <summary>True while the anchorable is kept aside in the root's Hidden list.</summary>
         public bool IsHidden { get { return Parent is LayoutRoot; } }
 
@@ -158,19 +153,12 @@ namespace Xceed.Wpf.AvalonDock.Layout
             base.OnParentChanged();
             RaisePropertyChanged("IsHidden");
             RaisePropertyChanged("IsVisible");
-            IsVisibleChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>Hides the anchorable; with cancelable, a Hiding handler may refuse.</summary>
+        /// <summary>Hides the anchorable (keeps it in the root's Hidden list).</summary>
         public void Hide(bool cancelable = true)
         {
             if (IsHidden) return;
-            if (cancelable)
-            {
-                var e = new CancelEventArgs();
-                Hiding?.Invoke(this, e);
-                if (e.Cancel) return;
-            }
             LayoutRoot root = Root;
             if (root == null) return;
             _previousContainer = Parent;

@@ -243,12 +243,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
         {
             Children.Add(anchorable);
         }
-
-        /// <summary>The shown tab: the selected child, else the first.</summary>
-        public LayoutContent SelectedContent
-        {
-            get { return Children.FirstOrDefault(c => c.IsSelected) ?? Children.FirstOrDefault(); }
-        }
     }
 
     /// <summary>A group of document panes.</summary>
@@ -265,12 +259,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
         public LayoutDocumentPane(LayoutContent content)
         {
             Children.Add(content);
-        }
-
-        /// <summary>The shown tab: the selected child, else the first.</summary>
-        public LayoutContent SelectedContent
-        {
-            get { return Children.FirstOrDefault(c => c.IsSelected) ?? Children.FirstOrDefault(); }
         }
     }
 

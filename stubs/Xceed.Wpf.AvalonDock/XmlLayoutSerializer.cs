@@ -42,9 +42,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
 
         #region Serialize
         public void Serialize(XmlWriter writer) { ToXml(Manager.Layout).WriteTo(writer); }
-        public void Serialize(TextWriter writer) { using (var w = XmlWriter.Create(writer)) Serialize(w); }
-        public void Serialize(Stream stream) { using (var w = XmlWriter.Create(stream)) Serialize(w); }
-        public void Serialize(string filepath) { using (var w = XmlWriter.Create(filepath, new XmlWriterSettings { Indent = true })) Serialize(w); }
 
         private static XElement ToXml(ILayoutElement element)
         {
@@ -103,9 +100,7 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
             Restore((XElement)XNode.ReadFrom(reader));
         }
 
-        public void Deserialize(TextReader reader) { using (var r = XmlReader.Create(reader)) Deserialize(r); }
         public void Deserialize(Stream stream) { using (var r = XmlReader.Create(stream)) Deserialize(r); }
-        public void Deserialize(string filepath) { using (var r = XmlReader.Create(filepath)) Deserialize(r); }
 
         private void Restore(XElement xe)
         {

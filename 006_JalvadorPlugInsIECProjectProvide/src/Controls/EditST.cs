@@ -50,15 +50,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
 
         protected override string Execute_GetClassName()
         {
-            IntPtr ptr = IntPtr.Zero;
-            try
-            {
-                ptr = GetClassName();
-            }
-            catch (Exception)
-            {
-            }
-            return ptr == IntPtr.Zero ? String.Empty : Marshal.PtrToStringAnsi(ptr);
+            return NativeClassName(GetClassName);
         }
 
         [DllImport("W5EditST.dll", EntryPoint = "K5GetClassName", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
@@ -70,38 +62,12 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
 
         public override int ExecuteCommand(int argc, string[] argv)
         {
-            if (Hwnd == IntPtr.Zero)
-                return 0;
-            try
-            {
-                return K5ExecuteCommand(Hwnd, argc, argv);
-            }
-            catch (Exception)
-            {
-                return 0;
-            }
+            return CallNative(hWnd => K5ExecuteCommand(hWnd, argc, argv));
         }
 
         public override int ExecuteCommandPtr(int argc, IntPtr[] argv)
         {
-            if (Hwnd == IntPtr.Zero)
-                return 0;
-            try
-            {
-                return K5ExecuteCommandPtr(Hwnd, argc, argv);
-            }
-            catch (Exception)
-            {
-                return 0;
-            }
-        }
-
-        protected override void InitCommands()
-        {
-            InitCommandBindings();
-            InitCommonEditCommands();
-            _editCommands.Add(new ControlCommand_ZoomIn(this));
-            _editCommands.Add(new ControlCommand_ZoomOut(this));
+            return CallNative(hWnd => K5ExecuteCommandPtr(hWnd, argc, argv));
         }
     }
 }

@@ -86,6 +86,38 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
 
         public abstract int ExecuteCommandPtr(int argc, IntPtr[] argv);
 
+        /// <summary>
+        /// Runs a call into the native editor library with the editor window. Gives 0 when no native
+        /// window exists yet or when the native call throws.
+        /// </summary>
+        protected int CallNative(Func<IntPtr, int> call)
+        {
+            if (Hwnd == IntPtr.Zero)
+                return 0;
+            try
+            {
+                return call(Hwnd);
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>Window class name given by a native editor library; empty when it gives none or cannot be loaded.</summary>
+        protected static string NativeClassName(Func<IntPtr> getClassName)
+        {
+            IntPtr ptr = IntPtr.Zero;
+            try
+            {
+                ptr = getClassName();
+            }
+            catch (Exception)
+            {
+            }
+            return ptr == IntPtr.Zero ? String.Empty : Marshal.PtrToStringAnsi(ptr);
+        }
+
         /// <summary>Messages of the native editor window.</summary>
         public virtual void WndProc(uint msg, IntPtr wParam, IntPtr lParam)
         {
@@ -546,13 +578,14 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
 
         public event EventHandler<StringEventArgs> ControlStatusChanged;
 
-        protected void RaiseControlStatusChanged(string status)
+        /// <summary>Text editors without commands of their own: edit bindings, undo/redo and zoom.</summary>
+        protected virtual void InitCommands()
         {
-            if (ControlStatusChanged != null)
-                ControlStatusChanged(this, new StringEventArgs(status));
+            InitCommandBindings();
+            InitCommonEditCommands();
+            _editCommands.Add(new ControlCommand_ZoomIn(this));
+            _editCommands.Add(new ControlCommand_ZoomOut(this));
         }
-
-        protected abstract void InitCommands();
 
         protected void InitCommandBindings()
         {

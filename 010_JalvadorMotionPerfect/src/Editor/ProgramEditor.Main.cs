@@ -365,7 +365,7 @@ namespace Jalvador.MotionPerfect.Editor
 		/// </summary>
 		public void MakeCurrent()
 		{
-			ProgramEditorControl control = ProgramEditorControl.FindFor(this);
+			ProgramEditorControl control = Parent as ProgramEditorControl;
 			if (control != null && control.Container != null)
 				control.Container.Activate();
 			SetFocus();
