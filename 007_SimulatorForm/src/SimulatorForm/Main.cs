@@ -172,7 +172,7 @@ namespace SimulatorForm
 				error_message="";
 				// Each completed left-button drag saves the window position in the connection
 				// parameters. A failure to save is reported but does not undo the move.
-				if ( parameters.store ( "position",v,true,error_message  ) == false )
+				if ( parameters.store ( "position",v,true,ref error_message  ) == false )
 				{
 					System.Windows.Forms.MessageBox.Show (error_message,"MC400Simulator",MessageBoxButtons.OK,MessageBoxIcon.Error);
 				}

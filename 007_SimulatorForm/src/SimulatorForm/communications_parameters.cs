@@ -112,7 +112,7 @@ namespace SimulatorForm
 		/// permanent and the name is in the table. Storing "hostname" also stores the resolved
 		/// "ip_address"; the lock can be re-entered on the same thread.
 		/// </summary>
-		public bool store(string name, string value, bool permanent, string reason)
+		public bool store(string name, string value, bool permanent, ref string reason)
 		{
 			uint index;	/* index in table */
 			XmlNode root;	/* root of document */
@@ -166,7 +166,7 @@ namespace SimulatorForm
 					
 					/* resolve the hostname */
 					ip_address = resolve_hostname(value);
-					result = store("ip_address", ip_address.ToString(), permanent, reason);
+					result = store("ip_address", ip_address.ToString(), permanent, ref reason);
 				}
 				else
 				{
@@ -294,7 +294,7 @@ namespace SimulatorForm
 							for (tag_index = 0; (tag_index < tag.Length) && (string.Compare(tag[tag_index].command_tag, parts[0]) != 0); tag_index++) ;
 							if (tag_index < tag.Length)
 							{
-								result &= store(tag[tag_index].xml_tag, parts[1], false, report) && result;
+								result &= store(tag[tag_index].xml_tag, parts[1], false, ref report) && result;
 							}
 							else
 							{
@@ -370,14 +370,14 @@ namespace SimulatorForm
 								// "default" subkey is used.
 								port = "23";
 								/* save the default MPE port */
-								store("mpe_port", port, false, report);
+								store("mpe_port", port, false, ref report);
 							}
 							
 							if (null == ip)
 							{
 								ip = "127.0.0.1";
 								/* save the default IP address */
-								store("ip_address", ip, false, report);
+								store("ip_address", ip, false, ref report);
 							}
 							subkey = @"default";
 						}
@@ -410,7 +410,7 @@ namespace SimulatorForm
 								stored_value = read(parameters, tag[index].xml_tag);
 								if (null == stored_value)
 								{
-									store(tag[index].xml_tag, simulator_registry.read_string(tag[index].registry_key, tag[index].registry_tag, tag[index].default_value), false, report);
+									store(tag[index].xml_tag, simulator_registry.read_string(tag[index].registry_key, tag[index].registry_tag, tag[index].default_value), false, ref report);
 								}
 							}
 						}
