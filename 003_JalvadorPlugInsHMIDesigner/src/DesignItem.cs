@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Jalvador.CommunicationsLibrary;
@@ -149,7 +150,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 xw.WriteAttributeString(_keyPlatform, _device.Platform.ToString());
                 xw.WriteAttributeString(_keyScreenSize, Serializers.SerializeSize(_device.ScreenSize));
                 var startup = _pages.FirstOrDefault(p => p.IsStartup) ?? _pages.FirstOrDefault();
-                xw.WriteAttributeString(_keyStartupPage, startup == null ? string.Empty : startup.FileName);
+                xw.WriteAttributeString(_keyStartupPage, startup == null ? string.Empty : startup.Page.Name);
                 xw.WriteStartElement("Pages");
                 foreach (var page in _pages) page.SaveAsXml(xw);
                 xw.WriteEndElement();
@@ -296,15 +297,32 @@ namespace Jalvador.PlugIns.HMIDesigner
         #endregion
 
         /// <summary>
-        /// Writes the manifest and the pages and marks them for upload; a connected panel is told
-        /// that its HMI file changed.
+        /// Writes the manifest and sends it with the pages and images it lists; a connected panel is
+        /// told that its HMI file changed.
         /// </summary>
         public void SaveAndUpload(IController controller)
         {
             SaveContentTo(FileNameAndPath);
             FileNeedsUpload = true;
             if (controller != null && controller.CommandQueue != null)
+            {
+                // IController sends an item's own file only; the IDE's controller sends a list of files.
+                FileNeedsUpload = !(bool)controller.GetType().InvokeMember("TransferToController",
+                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, controller, new object[] { UploadEntries() });
                 HMI_SERVER.ExecuteSetHmiEditorEvent(controller.CommandQueue, HMI_SERVER.HMI_EDITOR_EVENT_t.HMI_FILE_CHANGED, null);
+            }
+        }
+
+        /// <summary>
+        /// The files the panel fetches: the manifest under the item's name, then each page and image
+        /// under the name the manifest gives it.
+        /// </summary>
+        public List<ProgramProtocol.ProgramEntry> UploadEntries()
+        {
+            var entries = new List<ProgramProtocol.ProgramEntry> { new ProgramProtocol.ProgramEntry(FileNameAndPath, ItemName, Type, Storage) };
+            entries.AddRange(_pages.Select(p => new ProgramProtocol.ProgramEntry(p.FileNameAndPath, p.FileName, Type, Storage)));
+            entries.AddRange(_images.Select(i => new ProgramProtocol.ProgramEntry(i.FileNameAndPath, i.Image.FileName, Type, Storage)));
+            return entries;
         }
     }
 }

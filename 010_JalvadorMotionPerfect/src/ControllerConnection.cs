@@ -26,10 +26,10 @@ namespace Jalvador.MotionPerfect
                 {
                     // All five channels share one handler; it routes by channel id into
                     // OnDataInChannel.
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel0, MpeReceiveChannelHandler); 
                     _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel5, MpeReceiveChannelHandler); 
                     _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel6, MpeReceiveChannelHandler); 
                     _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel7, MpeReceiveChannelHandler); 
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel8, MpeReceiveChannelHandler); 
                     _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel9, MpeReceiveChannelHandler); 
                 }
             }
@@ -44,10 +44,10 @@ namespace Jalvador.MotionPerfect
             {
                 if (_comm != null)
                 {
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel5, null);
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel6, null); 
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel7, null);
-                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel8, null); 
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel0, null);
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel5, null); 
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel6, null);
+                    _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel7, null); 
                     _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel9, null);
                 }
             }

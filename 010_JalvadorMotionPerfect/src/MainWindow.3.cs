@@ -426,6 +426,62 @@ namespace Jalvador.MotionPerfect
 
         #endregion
 
+        #region Program Run/Stop/Step
+
+        /// <summary>
+        /// The program the user has selected: the project tree's while the tree has the focus,
+        /// otherwise the active editor's, otherwise the tree's.
+        /// </summary>
+        private Program SelectedProgram
+        {
+            get
+            {
+                var tree = FindToolWindow(ProjectTreeControl.Factory.CreateToolName()) as ProjectTreeControl;
+                var editor = ActiveDocument == null ? null : ActiveDocument.Content as ProgramEditorControl;
+                if (editor != null && (tree == null || !tree.IsKeyboardFocusWithin))
+                    return editor.Program;
+                return tree == null ? null : tree.__treeView.SelectedItem as Program;
+            }
+        }
+
+        private void Cmd_ProgramRun_Execute(object sender, ExecutedRoutedEventArgs e)
+        {
+            var p = SelectedProgram;
+            if (p != null && p.CanRun) p.Run(p.ProcessAffinity);
+        }
+
+        private void Cmd_ProgramRun_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            var p = SelectedProgram;
+            e.CanExecute = p != null && p.CanRun;
+        }
+
+        private void Cmd_ProgramStop_Execute(object sender, ExecutedRoutedEventArgs e)
+        {
+            var p = SelectedProgram;
+            if (p != null && p.CanStop) p.Stop();
+        }
+
+        private void Cmd_ProgramStop_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            var p = SelectedProgram;
+            e.CanExecute = p != null && p.CanStop;
+        }
+
+        private void Cmd_ProgramStep_Execute(object sender, ExecutedRoutedEventArgs e)
+        {
+            var p = SelectedProgram;
+            if (p != null && p.CanStepRun(-1)) p.StepRun(-1);
+        }
+
+        private void Cmd_ProgramStep_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            var p = SelectedProgram;
+            e.CanExecute = p != null && p.CanStepRun(-1);
+        }
+
+        #endregion
+
         #region Window Layout
 
         private void ResetWindowLayout_Click(object sender, RoutedEventArgs e)

@@ -56,6 +56,8 @@ namespace Jalvador.Tests.P003
 				["get_FileName"] = a => Path.Combine(_folder, "project.mpv3"),
 				["GetAttachedObject"] = a => attached.TryGetValue((string)a[0], out var o) ? o : null,
 				["SetAttachedObject"] = a => { attached[(string)a[0]] = a[1]; return null; },
+				["GetItemFileAndPath"] = a => Path.Combine(_folder, ((IProjectItem)a[0]).FileName),
+				["SetDirty"] = a => null,
 			}).Object;
 		}
 
@@ -169,6 +171,35 @@ namespace Jalvador.Tests.P003
 			Assert.False(v.IsAxisIndexValid(8));
 			Assert.False(v.IsAxisIndexValid(-1));
 			Assert.False(v.IsRefreshTimeValid(0));
+		}
+
+		[Fact]
+		public void TheDesignUploadsEveryFileThePanelFetchesAndNamesTheStartPageAsThePanelReadsIt()
+		{
+			// A design as the project file holds it: two pages, the second the start page, and an image.
+			// (Its constructor reaches the item descriptor, which holds WPF types.)
+			var design = Uninitialized<DesignItem>(("_project", Project()), ("_itemName", "PANEL"), ("_fileName", "PANEL.HMI"),
+				("<Type>k__BackingField", ProgramType_t.hmiDesign), ("_pages", new System.Collections.ObjectModel.ObservableCollection<PageItem>()));
+			typeof(DesignItem).GetField("_device", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(design, new HMIDesign(design));
+			typeof(DesignItem).GetField("_images", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(design, new ImageItemCollection(design));
+			var xml = new System.Xml.XmlDocument();
+			xml.LoadXml("<Item><Device Platform=\"WindowsCE\" ScreenResolution=\"800, 480\" StartupPage=\"Second.TGD\" />"
+				+ "<Page File=\"Main.TGD\" /><Page File=\"Second.TGD\" /><Image File=\"logo.png\" /></Item>");
+			design.LoadFromXml(xml.DocumentElement);
+			design.SaveContentTo(design.FileNameAndPath);
+
+			// The panel (001) reads the manifest, fetches it and every page it lists, and starts on the start page.
+			AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+				e.Name.StartsWith("System.Windows.Forms") ? typeof(System.Windows.Forms.Form).Assembly : null;
+			var tgm = new Jalvador.HMI.Support.TGM(Jalvador.HMI.Support.ObjectFactory.Platform.XP, new Jalvador.HMI.Support.SharedPollingData());
+			Assert.Equal(Jalvador.HMI.Support.TGD.ErrorCode.NO_ERROR, tgm.load(design.FileNameAndPath, false));
+			Assert.Equal(1, tgm.getStartPageIdx());
+
+			var entries = design.UploadEntries();
+			Assert.Equal(new[] { design.ItemName }.Concat(tgm.getFilesToLoad()).Concat(new[] { "logo.png" }), entries.Select(e => e.programName));
+			Assert.Equal(new[] { design.FileNameAndPath, Path.Combine(_folder, "Main.TGD"), Path.Combine(_folder, "Second.TGD"), Path.Combine(_folder, "logo.png") },
+				entries.Select(e => e.fileName));
+			Assert.All(entries, e => Assert.Equal(ProgramType_t.hmiDesign, e.programType));
 		}
 
 		/// <summary>HMIClient.exe beside the tests, else 001's own build output.</summary>

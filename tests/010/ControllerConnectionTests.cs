@@ -45,6 +45,32 @@ namespace Jalvador.Tests.P010
             Assert.False(conn.IsConnected);
             Assert.Null(conn.CommandQueue);
         }
+
+        [Fact]
+        public void OutsideChannelModeTheTerminalOnChannel0ShowsTheReplyToATypedCommand()
+        {
+            var conn = new ControllerConnection();
+            conn.Connect(new ConnectionSettingsEthernet { IP = "127.0.0.1", Port = running.Simulator.Port }, Context());
+            var shown = new System.Text.StringBuilder();
+            conn.OnDataInChannel[(int)Channel_t.channel0] += (data, offset, length) => { lock (shown) shown.Append(data, offset, length); };
+            conn.EnableMpeReceiveDispatch();
+            try
+            {
+                // The command queue still gets its own answers while the reader dispatches.
+                Assert.True(VR.ExecuteSet(conn.CommandQueue, 21, 42, Context()));
+                string error;
+                Assert.True(conn.WriteDirect(Channel_t.channel0, "?VR(21)\r".ToCharArray(), 8, out error, Context()));
+                var until = System.DateTime.Now.AddSeconds(10);
+                while (!shown.ToString().Contains("42") && System.DateTime.Now < until)
+                    System.Threading.Thread.Sleep(50);
+                Assert.Contains("42", shown.ToString());
+            }
+            finally
+            {
+                conn.DisableMpeReceiveDispatch();
+                conn.Disconnect();
+            }
+        }
     }
 
     /// <summary>
