@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Jalvador.CommunicationsLibrary;
@@ -306,9 +305,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             FileNeedsUpload = true;
             if (controller != null && controller.CommandQueue != null)
             {
-                // IController sends an item's own file only; the IDE's controller sends a list of files.
-                FileNeedsUpload = !(bool)controller.GetType().InvokeMember("TransferToController",
-                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, controller, new object[] { UploadEntries() });
+                FileNeedsUpload = !controller.TransferToController(UploadEntries());
                 HMI_SERVER.ExecuteSetHmiEditorEvent(controller.CommandQueue, HMI_SERVER.HMI_EDITOR_EVENT_t.HMI_FILE_CHANGED, null);
             }
         }

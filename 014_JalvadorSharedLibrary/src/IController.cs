@@ -40,6 +40,8 @@ namespace Jalvador.SharedLibrary
 
         /// <summary>Copies the item to the controller and brings its remote state up to date; false on failure.</summary>
         bool TransferToControllerAndSync(IProjectItem item, bool force);
+        /// <summary>Copies the given files to the controller; false on failure.</summary>
+        bool TransferToController(IEnumerable<ProgramProtocol.ProgramEntry> programs);
         /// <summary>The settings of the current connection by name (e.g. "IP").</summary>
         Dictionary<string, string> GetConnectionParameters();
         void RunProgram(IProjectItemRemoteState prs);
