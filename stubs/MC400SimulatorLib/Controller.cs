@@ -1,7 +1,8 @@
 // Stand-in for the simulator engine MC400SimulatorLib.dll (a native controller build that cannot be had):
-// a controller that keeps VR, TABLE, programs, axis parameters and I/O in memory, runs a servo-cycle clock
-// for its oscilloscope, and serves its command line on the MPE port of the address it is given, until the
-// caller's run flag is cleared.
+// a controller that keeps VR, TABLE, programs, processes, parameter blocks, axis parameters and I/O in
+// memory, runs a servo-cycle clock for its oscilloscope, uses the SD card folder it is given, and serves
+// its command line on the MPE port of the address it is given, until the caller's run flag is cleared.
+// Its sizes below are the ones its static data (XMLData/ControllerData/Static/Controller_400.xml) gives.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -21,14 +22,56 @@ namespace PluginLibrary
 		public int storage;
 		public List<string> lines = new List<string>();
 		public byte[] data;
+		/* set by COMPILE or RUN, cleared by any change */
+		public bool compiled;
+		/* the process RUNTYPE starts it on at power-up: -1 none, -2 any */
+		public int autorun = -1;
+		/* breakpoint lines, counted from 1 */
+		public SortedSet<int> breakpoints = new SortedSet<int>();
+		/* an MC_CONFIG changed since the controller last started */
+		public bool modified;
+
+		public int size { get { return data != null ? data.Length : lines.Count; } }
+
+		/// <summary>The text the CRC (!NAME,z) and FREE count: each line then 0xAA, or the bytes.</summary>
+		public List<byte> bytes()
+		{
+			List<byte> result = new List<byte>();
+			if (data != null) result.AddRange(data);
+			else foreach (string line in lines)
+			{
+				result.AddRange(Session.encoding.GetBytes(line));
+				result.Add(0xAA);
+			}
+			return result;
+		}
+	}
+
+	/// <summary>A program running, paused or stepped on a process.</summary>
+	internal class Process
+	{
+		public int number;
+		public StoredProgram program;
+		/* the next line to run, counted from 0 */
+		public int line;
 	}
 
 	public unsafe class Controller
 	{
+		/* what this controller is and has */
+		internal const int product_id = 400, axes = 8, processes = 8, comms_slots = 0;
+		internal const int vr_size = 65536, table_size = 512000, program_memory = 1000000, max_programs = 256;
+		internal const int max_name_length = 15, max_line_length = 120, max_word_length = 32, max_arguments = 64;
+		/* digital I/O: 0-7 inputs, 8-15 bi-directional, the rest virtual (outputs read back as inputs) */
+		internal const int io_channels = 1024, built_in_inputs = 8, built_in_io = 8;
+		/* analogue I/O: 2 built-in inputs (12 bit) and outputs (16 bit), the rest virtual */
+		internal const int analogue_channels = 36, analogue_inputs = 2, analogue_outputs = 2;
+		internal const int max_blocks = 16, max_block_items = 64;
+
 		readonly IPAddress address;
 		readonly int mpe_port;
 		readonly string flash_file;
-		readonly string sdcard_directory;
+		internal readonly string sdcard_directory;
 		readonly List<Session> sessions = new List<Session>();
 
 		/* controller memory, guarded by lock(this) */
@@ -40,9 +83,19 @@ namespace PluginLibrary
 		internal bool pending_erase;
 		internal string selected;
 		internal volatile bool sdcard_present;
-		/* "MPOS AXIS(0)", "IN(3)", "AOUT(1)", "OP(2)": zero until set */
+		/* system variables and axis parameters ("WDOG", "MPOS AXIS(0)"): zero until set */
 		internal readonly Dictionary<string, double> parameters = new Dictionary<string, double>();
+		/* the Ethernet settings (ETHERNET, IP_ADDRESS, IP_NETMASK, IP_GATEWAY) by ETHERNET function number */
+		internal readonly Dictionary<int, string> ethernet = new Dictionary<int, string>();
+		internal readonly bool[] outputs = new bool[io_channels];
+		internal readonly double[] analogue_out = new double[analogue_channels];
+		internal readonly Dictionary<int, Process> running = new Dictionary<int, Process>();
+		internal readonly Dictionary<int, ParameterBlock> blocks = new Dictionary<int, ParameterBlock>();
 		internal readonly Scope scope = new Scope();
+		internal TimeSpan clock_offset;
+		internal long ticks_base, ticks_set_cycle;
+		/* LOCK(code): 0 when unlocked */
+		internal int lock_code;
 
 		/// <summary>The servo period in microseconds.</summary>
 		internal const int servo_period = 1000;
@@ -61,6 +114,12 @@ namespace PluginLibrary
 			this.flash_file = flash_file;
 			this.sdcard_directory = sdcard_directory;
 			SystemVersion = "2.0100";
+			ethernet[0] = address.ToString();
+			ethernet[1] = "0";
+			ethernet[2] = IPAddress.IsLoopback(address) ? "255.0.0.0" : "255.255.255.0";
+			ethernet[4] = mpe_port.ToString();
+			ethernet[8] = "0.0.0.0";
+			ethernet[9] = "0";
 		}
 
 		/// <summary>The firmware version the controller reports (?VERSION).</summary>

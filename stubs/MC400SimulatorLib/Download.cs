@@ -1,6 +1,7 @@
 // Stand-in for the simulator engine MC400SimulatorLib.dll: the controller side of the fast program
 // download. Per program: SOH header ETX crc3 STX (ACK or NAK), the body, ETX crc3 (ACK or NAK); BS
-// erases all, EOT ends. Programs that arrive whole wait for the commit (&M).
+// erases all programs, EOT ends. Programs that arrive whole wait for the commit (&M), which replaces the
+// programs of the same names and keeps the others unless BS came.
 using System.Collections.Generic;
 using System.IO;
 
@@ -22,14 +23,16 @@ namespace PluginLibrary
 		byte[] header;
 		int length;
 
-		public Download(Session session, Controller controller, bool erase)
+		/// <summary>A new download; with append (LOAD_PROJECT(2)) the programs of the one not yet committed stay.</summary>
+		public Download(Session session, Controller controller, bool append)
 		{
 			this.session = session;
 			this.controller = controller;
 			lock (controller)
 			{
+				if (append) return;
 				controller.pending.Clear();
-				controller.pending_erase = erase;
+				controller.pending_erase = false;
 			}
 		}
 
@@ -108,10 +111,22 @@ namespace PluginLibrary
 			return false;
 		}
 
-		/// <summary>The header is "name FS type [GS storage]".</summary>
+		/// <summary>
+		/// The header is "name FS type [GS storage]"; a locked controller, a name too long or a full program
+		/// store refuses it (NAK).
+		/// </summary>
 		void start_program(byte[] text)
 		{
 			string[] parts = Session.encoding.GetString(text).Split((char)FS);
+			lock (controller)
+			{
+				int count = controller.programs.Count + controller.pending.Count;
+				if (controller.lock_code != 0 || parts[0].Length == 0 || parts[0].Length > Controller.max_name_length || (!controller.programs.ContainsKey(parts[0]) && count >= Controller.max_programs))
+				{
+					program = null;
+					return;
+				}
+			}
 			program = new StoredProgram { name = parts[0] };
 			if (parts.Length > 1)
 			{
@@ -151,12 +166,14 @@ namespace PluginLibrary
 					string text = Session.encoding.GetString(body);
 					if (text.EndsWith("\r")) text = text.Substring(0, text.Length - 1);
 					if (text.Length != 0) program.lines.AddRange(text.Split('\r'));
+					/* a line longer than the controller takes refuses the program */
+					ok = program.lines.TrueForAll(line => line.Length <= Controller.max_line_length);
 				}
 				else
 				{
 					program.data = body;
 				}
-				lock (controller) controller.pending.Add(program);
+				if (ok) lock (controller) controller.pending.Add(program);
 			}
 			session.send(session.download_channel, ((char)(ok ? ACK : NAK)).ToString());
 			state = State.idle;

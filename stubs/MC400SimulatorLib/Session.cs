@@ -1,6 +1,7 @@
 // Stand-in for the simulator engine MC400SimulatorLib.dll: one MPE connection. It splits the byte stream
-// into channels (channel mode: ESC + '0', '5'-'9' or '/'), runs command lines on channel 0 and 8, takes
-// the fast program download (ENQ/ACK framing with the 3-character CRC) and the system software load.
+// into channels (channel mode: ESC + '0', '5'-'9' or '/'), runs command lines on channel 0, 8 and -1, takes
+// the fast program download (ENQ/ACK framing with the 3-character CRC) and the system software load; VT on
+// channel 0 stops a download and drops the next character.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,7 @@ namespace PluginLibrary
 {
 	internal class Session
 	{
-		const byte ENQ = 0x05, ACK = 0x06, NAK = 0x15, SOH = 0x01, STX = 0x02, ETX = 0x03, EOT = 0x04, BS = 0x08, ESC = 0x1B, FS = 0x1C, GS = 0x1D, DC4 = 0x14;
+		const byte ENQ = 0x05, ACK = 0x06, NAK = 0x15, SOH = 0x01, STX = 0x02, ETX = 0x03, EOT = 0x04, BS = 0x08, VT = 0x0B, ESC = 0x1B, FS = 0x1C, GS = 0x1D, DC4 = 0x14;
 		internal static readonly Encoding encoding = new UTF8Encoding(false);
 
 		readonly Controller controller;
@@ -27,12 +28,11 @@ namespace PluginLibrary
 		bool in_escape;
 
 		/* command lines being typed, per channel */
-		readonly List<byte> line0 = new List<byte>(), line8 = new List<byte>();
+		readonly List<byte> line0 = new List<byte>(), line8 = new List<byte>(), line_minus1 = new List<byte>();
 		bool skip_next;
 
 		/* program download: -2 when idle, else the channel it runs on */
 		internal int download_channel = -2;
-		internal bool download_erase;
 		Download download;
 
 		/* system software load */
@@ -113,6 +113,13 @@ namespace PluginLibrary
 
 		void channel_byte(int channel, byte b)
 		{
+			if (channel == 0 && b == VT && system_load == SystemLoad.none)
+			{
+				download_channel = -2;
+				line0.Clear();
+				skip_next = true;
+				return;
+			}
 			if (download_channel == channel)
 			{
 				if (download.feed(b)) download_channel = -2;
@@ -147,24 +154,26 @@ namespace PluginLibrary
 					line0.Add(b);
 				}
 			}
-			else if (channel == 8)
+			else if (channel == 8 || channel == -1)
 			{
+				List<byte> line = channel == 8 ? line8 : line_minus1;
 				if (b == '\n' || b == '\r')
 				{
-					string command = encoding.GetString(line8.ToArray());
-					line8.Clear();
-					run(8, command);
+					string command = encoding.GetString(line.ToArray());
+					line.Clear();
+					run(channel, command);
 				}
 				else if (b != DC4)
 				{
-					line8.Add(b);
+					line.Add(b);
 				}
 			}
 		}
 
 		/// <summary>
 		/// Runs one command line and answers on its channel: channel 0 with the echo, the output and
-		/// the prompt; channel 8 with the echo and the output, each ended by LF DC4.
+		/// the prompt; channel 8 (and -1) with the echo and the output, each ended by LF DC4 (which stands
+		/// for the output's last line end).
 		/// </summary>
 		void run(int channel, string command)
 		{
@@ -186,7 +195,8 @@ namespace PluginLibrary
 			}
 			else
 			{
-				send(8, command + "\n\x14" + output.TrimEnd('\r', '\n') + "\n\x14");
+				if (output.EndsWith("\r\n")) output = output.Substring(0, output.Length - 2);
+				send(channel, command + "\n\x14" + output + "\n\x14");
 			}
 			if (after_reply != null) after_reply();
 		}
@@ -200,9 +210,9 @@ namespace PluginLibrary
 		}
 
 		/// <summary>Starts the fast download on the given channel: ENQ says the controller is ready.</summary>
-		internal void start_download(int channel, bool erase)
+		internal void start_download(int channel, bool append)
 		{
-			download = new Download(this, controller, erase);
+			download = new Download(this, controller, append);
 			download_channel = channel;
 			send(channel, ((char)ENQ).ToString());
 		}
