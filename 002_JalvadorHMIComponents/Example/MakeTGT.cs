@@ -18,14 +18,15 @@ namespace Jalvador.HMIComponents.Example
 		static readonly string[] Controls = { "TVBButton", "TVBLabel", "TVBTextBox", "TVBProgressBar", "TVBLine", "TVBVKPad", "TVBVirtKeyBoard", "TVBUnknown" };
 		// Used, but not offered in a toolbox: the keyboard pops up in focused edit, the placeholder stands for unknown types.
 		static readonly string[] Internal = { "TVBVirtKeyBoard", "TVBUnknown" };
-		static readonly string[] Properties = { "Location", "Size", "Text", "BackColor", "ForeColor", "Font", "Enabled", "Visible" };
+		// The panel (001) places a control by Left/Top/Width/Height, so a page holds those.
+		static readonly string[] Properties = { "Left", "Top", "Width", "Height", "Text", "BackColor", "ForeColor", "Font", "Enabled", "Visible" };
 		static readonly string[] Bindable = { "Text", "Value", "Enabled", "Visible", "BackColor" };
 		static readonly string[] Events = { "Click", "TextChanged", "GotFocus", "LostFocus", "ButtonDown", "ButtonUp" };
 		static readonly string[] PageProperties = { "BackColor", "Size", "BindingRefreshPeriod" };
 
 		/// <summary>
 		/// A value the control declares itself and a page can store: writable, of a simple type, and
-		/// neither the designer switch, nor runtime state (m_*), nor Width/Height (Size holds them).
+		/// neither the designer switch, nor runtime state (m_*), nor Width/Height (listed in Properties).
 		/// </summary>
 		static bool IsOwnSetting(PropertyInfo pi, Assembly client)
 		{
@@ -59,8 +60,8 @@ namespace Jalvador.HMIComponents.Example
 					if (p.IsBindable)
 						p.BindingMode = HMIBindingMode.ReadWrite;
 					// A control with no size of its own (a plain Control) gets one, so it can be dropped on a page.
-					if (p.IsUsed && p.Name == "Size" && type != null && ((Control)Activator.CreateInstance(type)).Size.IsEmpty)
-						p.DefaultValue = Serializers.SerializeValue(new System.Drawing.Size(100, 30));
+					if (p.IsUsed && (p.Name == "Width" || p.Name == "Height") && type != null && ((Control)Activator.CreateInstance(type)).Size.IsEmpty)
+						p.DefaultValue = p.Name == "Width" ? "100" : "30";
 					// Page fonts are read back in pixels: a new control starts with the stock panel font.
 					if (p.IsUsed && p.Name == "Font" && type != null)
 						p.DefaultValue = string.Format("{0}:{1}:{2}", Serializers.StockFontFamilyName, Serializers.StockFontSizeInPixels, (int)Serializers.StockFontStyle);

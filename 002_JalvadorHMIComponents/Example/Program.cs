@@ -80,6 +80,8 @@ namespace Jalvador.HMIComponents.Example
 			Controls.Add(_editor);
 			Controls.Add(bar);
 			_editor.Load(_page, new FolderContext(_folder), p => new PrivateTGT(p));
+			// As the designer does once the editor has its window: changes are recorded for undo.
+			_editor.EditorControl.IsCollectingUndo = true;
 		}
 
 		void StartDrag(string typeName)

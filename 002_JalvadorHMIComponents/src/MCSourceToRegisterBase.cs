@@ -5,7 +5,8 @@ namespace Jalvador.HMIComponents
 {
 	/// <summary>
 	/// An entry of a numbered store (VR, TABLE), written "KIND:n" (or "KIND:n:bit" for one bit of
-	/// it) in a TGD binding and read as "KIND(n)" in exec code. A single bit is read only.
+	/// it) in a TGD binding and read as "KIND(n)" (a bit as "(KIND(n) AND mask)/mask") in exec code.
+	/// A single bit is read only.
 	/// </summary>
 	public abstract class MCSourceToRegisterBase : MCSourceIndexedBase
 	{
@@ -77,7 +78,7 @@ namespace Jalvador.HMIComponents
 
 		public override string ToExecRead()
 		{
-			return string.Format( "{0}({1})", Kind, Index );
+			return _bitIndex < 0 ? string.Format( "{0}({1})", Kind, Index ) : string.Format( "({0}({1}) AND {2})/{2}", Kind, Index, 1L << _bitIndex );
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,10 +10,14 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using Jalvador.HMI.Controls;
 using Jalvador.HMI.Support;
 using Jalvador.HMIClient;
+using Jalvador.HMIComponents;
+using Jalvador.HMIComponents.Editor;
 using Jalvador.TECP;
+using Jalvador.TGDLib;
 using Xunit;
 
 namespace Jalvador.Tests.P001
@@ -153,13 +158,20 @@ namespace Jalvador.Tests.P001
             }));
         }
 
+        /// The panel's server: 001's own TECP server holding the HMI files of peer/.
+        TECPServer StartPeer(int port)
+        {
+            TECPServer peer = new TECPServer();
+            peer.HMIFileName = "demo.tgm";
+            peer.Start("127.0.0.1", port, Path.Combine(m_Dir, "peer") + Path.DirectorySeparatorChar);
+            return peer;
+        }
+
         /// Starts the peer and the panel, and waits until the panel shows its start page.
         void StartConnected(short serverPort = 0)
         {
             int peerPort = FreePort();
-            m_Peer = new TECPServer();
-            m_Peer.HMIFileName = "demo.tgm";
-            m_Peer.Start("127.0.0.1", peerPort, Path.Combine(m_Dir, "peer") + Path.DirectorySeparatorChar);
+            m_Peer = StartPeer(peerPort);
             StartPanel(Relay(peerPort), serverPort);
             Assert.True(WaitFor(() => Pages.Visible && Pages.SelectedIndex == 0), "start page not shown");
         }
@@ -169,9 +181,9 @@ namespace Jalvador.Tests.P001
             return (T)m_Form.Invoke(f);
         }
 
-        bool WaitFor(Func<bool> cond)
+        bool WaitFor(Func<bool> cond, int tries = 150)
         {
-            for (int i = 0; i < 150; i++)
+            for (int i = 0; i < tries; i++)
             {
                 if (UI(cond)) return true;
                 Thread.Sleep(100);
@@ -259,6 +271,71 @@ namespace Jalvador.Tests.P001
             UI(() => press.Invoke(kbd, new object[] { "{ENTER}" }));
             Assert.True(WaitFor(() => Sent("VS").Any(p => p.Contains("TABLE(10)"))), "no write on enter");
             Assert.Equal("7.5", UI(() => Find(0, "setpoint").Text));
+        }
+
+        /// The manifest with the catalogue's default values in its TGT part (012's Component.SaveInTGM),
+        /// which the panel gives a control before the values its page holds.
+        static string TgmWithDefaults(Jalvador.TGDLib.TGT tgt)
+        {
+            StringBuilder tgm = new StringBuilder("<TGM VerMajor=\"1\" VerMinor=\"0\"><Device Platform=\"XP\" StartupPage=\"Main\">"
+                + "<Pages><Page File=\"Main.tgd\" /></Pages><TGT><Assemblies><Assembly><Components>");
+            using (XmlWriter x = XmlWriter.Create(tgm, new XmlWriterSettings() { ConformanceLevel = ConformanceLevel.Fragment }))
+                foreach (Jalvador.TGDLib.Component c in tgt.Components)
+                {
+                    x.WriteStartElement("Component");
+                    c.SaveInTGM(x);
+                    x.WriteEndElement();
+                }
+            return tgm + "</Components></Assembly></Assemblies></TGT></Device></TGM>";
+        }
+
+        /// A page made and saved in the editor (002, with the catalogue it ships) shows on the panel
+        /// each control where the editor has it, the one left at the catalogue's size too.
+        [Fact]
+        public void PageMadeInTheEditor_ShowsItsControlsInPlace()
+        {
+            string peer = Path.Combine(m_Dir, "peer");
+            Dictionary<string, Rectangle> made = null;
+            s_UI.Invoke((MethodInvoker)(() =>
+            {
+                using (Form f = new Form() { ClientSize = new Size(900, 600) })
+                {
+                    HMIEditor editor = new HMIEditor() { Dock = DockStyle.Fill };
+                    f.Controls.Add(editor);
+                    f.Show();
+                    HMIPage page = new HMIPage() { FileName = "Main.tgd" };
+                    HMIPage.CreateEmptyTGD(Path.Combine(peer, page.FileName), new HMIDesign(null) { Platform = Platform.WindowsCE, ScreenSize = new Size(800, 480) }, null);
+                    editor.Load(page, new P002.EditorTests.Folder(peer), p => new PrivateTGT(p));
+                    ContentHost red = P002.EditorTests.Drop(editor.EditorControl, "Jalvador.HMI.Controls.TVBButton", new Point(100, 100));
+                    red.Content.Bounds = new Rectangle(40, 30, 200, 60);
+                    red.Content.BackColor = Color.Red;
+                    P002.EditorTests.Drop(editor.EditorControl, "Jalvador.HMI.Controls.TVBButton", new Point(300, 250)); // the catalogue's size
+                    Assert.True(editor.EditorControl.Save(false));
+                    made = editor.EditorControl.Hosts.ToDictionary(h => h.Content.Name, h => h.Content.Bounds);
+                    File.WriteAllText(Path.Combine(peer, "demo.tgm"), TgmWithDefaults(editor.EditorControl.TGTFilter.ParentTGT));
+                }
+            }));
+            StartConnected();
+            Assert.Equal(2, made.Count);
+            foreach (var control in made)
+                Assert.Equal(control.Value, Find(0, control.Key).Bounds);
+            Assert.Equal(Color.Red.ToArgb(), Find(0, "TVBButton1").BackColor.ToArgb());
+        }
+
+        /// The server stops: the panel shows the lost connection, and shows its pages again once a
+        /// server answers on the same port (it retries every 10 s).
+        [Fact]
+        public void ServerGone_ShowsTheLoss_AndReconnectsWhenBack()
+        {
+            short port = FreePort();
+            m_Peer = StartPeer(port);
+            StartPanel(port, 0);
+            Assert.True(WaitFor(() => Pages.Visible), "start page not shown");
+            m_Peer.Stop();
+            LoadProgDialog loading = UI(() => m_Form.Controls.OfType<LoadProgDialog>().Single());
+            Assert.True(WaitFor(() => loading.Visible && loading.LoadProgLabel.Text == "Connection lost"), "loss not shown");
+            m_Peer = StartPeer(port);
+            Assert.True(WaitFor(() => Pages.Visible && Pages.SelectedIndex == 0, 300), "not reconnected");
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace Jalvador.Tests.P002
 		readonly HMIEditor _editor = new HMIEditor() { Dock = DockStyle.Fill };
 		readonly HMIPage _page = new HMIPage() { FileName = "Main.tgd" };
 
-		class Folder : IFileFolderContext
+		internal class Folder : IFileFolderContext
 		{
 			readonly string _path;
 			public Folder(string path) { _path = path; }
@@ -59,6 +59,8 @@ namespace Jalvador.Tests.P002
 			_form.Controls.Add(_editor);
 			_form.Show();
 			_editor.Load(_page, new Folder(_folder), p => new PrivateTGT(p));
+			// As the designer does once the editor has its window: changes are recorded for undo.
+			Control.IsCollectingUndo = true;
 			Application.DoEvents();
 		}
 
@@ -81,19 +83,24 @@ namespace Jalvador.Tests.P002
 		/// </summary>
 		ContentHost Drop(string typeName, Point at)
 		{
+			return Drop(Control, typeName, at);
+		}
+
+		internal static ContentHost Drop(HMIEditorControl editor, string typeName, Point at)
+		{
 			// The editor ignores a drag entering right after a drop.
 			System.Threading.Thread.Sleep(150);
-			var item = new Item() { ComponentDescription = Control.TGTFilter.ParentTGT.FindComponent(typeName) };
+			var item = new Item() { ComponentDescription = editor.TGTFilter.ParentTGT.FindComponent(typeName) };
 			var data = new DataObject(typeof(IHMIComponentDescription).FullName, item);
-			Point screen = Control.PointToScreen(at);
-			Invoke(Control, "OnDragEnter", new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.None));
-			object mode = Control.Mode;
+			Point screen = editor.PointToScreen(at);
+			Invoke(editor, "OnDragEnter", new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.None));
+			object mode = editor.Mode;
 			Assert.NotNull(mode);
 			Invoke(mode, "OnDragEnter", new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.None));
 			Invoke(mode, "OnDragOver", new DragEventArgs(data, 1, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.None));
 			Invoke(mode, "OnDragDrop", new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.Copy, DragDropEffects.None));
 			Application.DoEvents();
-			return Control.Selection.AnchorControl;
+			return editor.Selection.AnchorControl;
 		}
 
 		[Fact]

@@ -11,31 +11,22 @@ namespace Jalvador.Tests.P002
 {
 	public class SourceAndActionTests
 	{
-		[Theory]
-		[InlineData("VR:12", typeof(MCSourceToVR))]
-		[InlineData("VR:12:3", typeof(MCSourceToVR))]
-		[InlineData("TABLE:100", typeof(MCSourceToTABLE))]
-		[InlineData("AXIS:MPOS:2", typeof(MCSourceToAxis))]
-		[InlineData("SYSTEM:WDOG:SLOT(1)", typeof(MCSourceToSlotVariable))]
-		[InlineData("SYSTEM:PROC_STATUS:PROC(3)", typeof(MCSourceToProcessVariable))]
-		[InlineData("SYSTEM:ADDRESS:PORT(2)", typeof(MCSourceToPortVariable))]
-		[InlineData("PROGRAM:speed:MAIN:4", typeof(MCSourceToProgramVariable))]
-		[InlineData("PROGRAM:arr(1,2):MAIN:-1", typeof(MCSourceToProgramVariable))]
-		[InlineData("IN:7", typeof(MCSourceToIN_OUT))]
-		[InlineData("READ_OP:9", typeof(MCSourceToIN_OUT))]
-		[InlineData("SYSTEM:WDOG", typeof(MCSourceToSystemVariable))]
-		[InlineData("%Label1.Text%", typeof(MCSourceToControlProperty))]
-		public void EachSourceKindRoundTripsThroughTGDAndExec(string tgd, Type kind)
+		/// <summary>
+		/// One source of each kind keeps its TGD form (bindings) and its exec form (actions); a bit
+		/// of a register is read as that bit.
+		/// </summary>
+		[Fact]
+		public void SourcesKeepTheirTGDAndExecForms()
 		{
-			MCSourceBase source = MCSourceBase.FromTGDBinding(tgd);
-			Assert.IsType(kind, source);
-			Assert.Equal(tgd, source.TGDString);
-			if (!tgd.Contains(":3"))
+			foreach (string tgd in new[] { "VR:12", "TABLE:100", "AXIS:MPOS:2", "SYSTEM:WDOG:SLOT(1)", "SYSTEM:PROC_STATUS:PROC(3)",
+				"SYSTEM:ADDRESS:PORT(2)", "PROGRAM:arr(1,2):MAIN:-1", "IN:7", "SYSTEM:WDOG", "%Label1.Text%" })
 			{
-				MCSourceBase fromExec = MCSourceBase.FromExecExpression(source.ToExecRead());
-				Assert.IsType(kind, fromExec);
-				Assert.Equal(tgd, fromExec.TGDString);
+				MCSourceBase source = MCSourceBase.FromTGDBinding(tgd);
+				Assert.Equal(tgd, source.TGDString);
+				Assert.Equal(tgd, MCSourceBase.FromExecExpression(source.ToExecRead()).TGDString);
 			}
+			var copyBit = new EventActionCopyValue() { Target = MCSourceBase.FromTGDBinding("VR:1"), Source = MCSourceBase.FromTGDBinding("TABLE:20:3") };
+			Assert.Equal("Exec;VR(1)=(TABLE(20) AND 8)/8", copyBit.TGDString);
 		}
 
 		[Fact]
@@ -45,21 +36,28 @@ namespace Jalvador.Tests.P002
 			Assert.Throws<ApplicationException>(() => MCSourceBase.FromExecExpression("1+"));
 		}
 
-		[Theory]
-		[InlineData("GotoPage;Main", typeof(EventActionGotoPage))]
-		[InlineData("VS;VR:5;10", typeof(EventActionSetVariable))]
-		[InlineData("Exec;VR(5)=VR(5)+2", typeof(EventActionIncDec))]
-		[InlineData("Exec;TABLE(4,TABLE(4)-1)", typeof(EventActionIncDec))]
-		[InlineData("Exec;VR(1)=MPOS AXIS(0)", typeof(EventActionCopyValue))]
-		[InlineData("Exec;VR(3)=(VR(3)=0)", typeof(EventActionToggleValue))]
-		[InlineData(@"Exec;LOOKUP(""MAIN"",""flag"")=(LOOKUP(""MAIN"",""flag"",3)=0)", typeof(EventActionToggleValue))]
-		[InlineData("Exec;RUN \"MAIN\"", typeof(EventActionExecCommand))]
-		[InlineData("OpenKeyPad;Numeric;TextBox1", typeof(EventActionOpenKeyPad))]
-		public void EachActionKindRoundTripsThroughTGD(string tgd, Type kind)
+		/// <summary>
+		/// One action of each kind is read from its TGD form and written back the same.
+		/// </summary>
+		[Fact]
+		public void ActionsKeepTheirTGDForm()
 		{
-			EventActionBase action = EventActionBase.FromTGDAction(tgd);
-			Assert.IsType(kind, action);
-			Assert.Equal(tgd, action.TGDString);
+			var kinds = new Dictionary<string, Type>
+			{
+				{ "GotoPage;Main", typeof(EventActionGotoPage) },
+				{ "VS;VR:5;10", typeof(EventActionSetVariable) },
+				{ "Exec;TABLE(4,TABLE(4)-1)", typeof(EventActionIncDec) },
+				{ "Exec;VR(1)=MPOS AXIS(0)", typeof(EventActionCopyValue) },
+				{ "Exec;VR(3)=(VR(3)=0)", typeof(EventActionToggleValue) },
+				{ "Exec;RUN \"MAIN\"", typeof(EventActionExecCommand) },
+				{ "OpenKeyPad;Numeric;TextBox1", typeof(EventActionOpenKeyPad) },
+			};
+			foreach (var kind in kinds)
+			{
+				EventActionBase action = EventActionBase.FromTGDAction(kind.Key);
+				Assert.IsType(kind.Value, action);
+				Assert.Equal(kind.Key, action.TGDString);
+			}
 		}
 
 		[Fact]

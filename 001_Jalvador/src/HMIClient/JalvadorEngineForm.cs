@@ -310,7 +310,8 @@ namespace Jalvador.HMIClient
             bool haveCrc = File.Exists(local) && Utilities.CalculateFileCrc(local, out crc);
             SetLoadStatus("Loading " + z_FileName, 0, "");
             TECPErrorCode err = m_Client.FileGet(haveCrc, crc, z_FileName, local, this, TECPClient.SyncMode.SYNC_TIMEOUT, DEFAULT_TIMEOUT);
-            z_Error = err == TECPErrorCode.NO_ERROR && File.Exists(local) ? "" : String.Format("Error {0} getting {1}", err, z_FileName);
+            z_Error = err != TECPErrorCode.NO_ERROR ? String.Format("Error {0} getting {1}", err, z_FileName)
+                : File.Exists(local) ? "" : String.Format("The server did not send {0}", z_FileName);
             return z_Error.Length == 0;
         }
 
@@ -455,6 +456,8 @@ namespace Jalvador.HMIClient
         public void ExceptionOccurred(TECPErrorCode z_Code, Exception e)
         {
             JalvadorLogger.WriteLine("TECP exception {0}: {1}", z_Code, e != null ? e.Message : "");
+            // A dropped socket comes here (receive/transmit error): a lost connection like any other.
+            ErrorOccurred(z_Code);
         }
 
         public void ReconnectionAttempt(int z_Id, int z_Remaining)

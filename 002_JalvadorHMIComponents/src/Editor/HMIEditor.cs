@@ -150,7 +150,7 @@ namespace Jalvador.HMIComponents.Editor
 					// Icon path is the TGDLib assembly folder plus
 					// TGT\Icons\<ControlTypeFullName>.png; Image.FromFile throws if that file is
 					// missing.
-					imgPath = System.IO.Path.Combine(imgPath, String.Format(@"{0}\{1}.png", @"TGT\Icons", focusedMode.ControlTypeFullName));
+					imgPath = System.IO.Path.Combine(imgPath, "TGT", "Icons", focusedMode.ControlTypeFullName + ".png");
 					Image img = Image.FromFile(imgPath);
 					Size btnSize = img.Size;
 					// Adds 7 px on each side: a 32×32 icon gives a 46×46 button.
