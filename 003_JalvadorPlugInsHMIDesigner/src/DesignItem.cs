@@ -153,6 +153,11 @@ namespace Jalvador.PlugIns.HMIDesigner
                 xw.WriteStartElement("Pages");
                 foreach (var page in _pages) page.SaveAsXml(xw);
                 xw.WriteEndElement();
+                // The catalogue's defaults, which the pages leave out and the panel reads from here.
+                xw.WriteStartElement(TGT.s_KeyTGT);
+                var tgt = TGTRepository.GetItem(_device.Platform);
+                if (tgt != null) TGT.SaveComponentsInXml(tgt.Components.Where(c => c.IsUsed), xw, (c, w) => c.SaveInTGM(w));
+                xw.WriteEndElement();
                 xw.WriteStartElement("Images");
                 foreach (var image in _images) xw.WriteElementString(ImageItem._keyImage, image.Image.FileName);
                 xw.WriteEndElement();

@@ -183,6 +183,7 @@ namespace Jalvador.MotionPerfect
             {
                 CancelableOperation.Progress.LogMessage(string.Format(StringTable.MsgConnectingTo, settings.Description));
                 _conn.Connect(settings, oc);
+                _conn.EnableMpeReceiveDispatch();
             }, new TimeoutCommunicationsContext(TimeoutCommunicationsContext.COMMANDTIMEOUT), 0);
             _isConnected = true;
             Logger.LogMessage(LogMessageType.Message, string.Format(StringTable.MsgConnectedToX, settings.Description));

@@ -194,6 +194,10 @@ namespace Jalvador.Tests.P003
 			var tgm = new Jalvador.HMI.Support.TGM(Jalvador.HMI.Support.ObjectFactory.Platform.XP, new Jalvador.HMI.Support.SharedPollingData());
 			Assert.Equal(Jalvador.HMI.Support.TGD.ErrorCode.NO_ERROR, tgm.load(design.FileNameAndPath, false));
 			Assert.Equal(1, tgm.getStartPageIdx());
+			// and takes the catalogue's defaults, which the pages leave out, from it
+			var button = (System.Windows.Forms.Control)Activator.CreateInstance(tgm.DefaultPropertySetters.Keys.Single(t => t.Name == "TVBButton"));
+			foreach (var setter in tgm.DefaultPropertySetters[button.GetType()]) setter.ApplyTo(button);
+			Assert.Equal(new System.Drawing.Size(100, 30), button.Size);
 
 			var entries = design.UploadEntries();
 			Assert.Equal(new[] { design.ItemName }.Concat(tgm.getFilesToLoad()).Concat(new[] { "logo.png" }), entries.Select(e => e.programName));
