@@ -689,7 +689,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public bool TransferFromController(IProjectItem item)
         {
-            return TransferFromController(new[] { new ProgramProtocol.ProgramEntry(item.FileName, item.ItemName, item.Type, item.Storage) });
+            return TransferFromController(new[] { new ProgramProtocol.ProgramEntry(item.FileNameAndPath, item.ItemName, item.Type, item.Storage) });
         }
 
         /// <summary>
@@ -698,11 +698,11 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public bool TransferToControllerAndSync(IProjectItem item, bool setCRC)
         {
-            if (!TransferToControllerAndSync(item.FileName, item.ItemName, item.Type, item.Storage))
+            if (!TransferToControllerAndSync(item.FileNameAndPath, item.ItemName, item.Type, item.Storage))
                 return false;
             item.RemoteState = FindRemoteStateForItem(item);
             if (setCRC)
-                ProgramCRCCheck(new[] { new ProgramProtocol.ProgramEntry(item.FileName, item.ItemName, item.Type, item.Storage) });
+                ProgramCRCCheck(new[] { new ProgramProtocol.ProgramEntry(item.FileNameAndPath, item.ItemName, item.Type, item.Storage) });
             return true;
         }
 
@@ -724,7 +724,7 @@ namespace Jalvador.MotionPerfect
 
         public bool ProgramCRCCheck(IProjectItem item)
         {
-            return ProgramCRCCheck(new[] { new ProgramProtocol.ProgramEntry(item.FileName, item.ItemName, item.Type, item.Storage) });
+            return ProgramCRCCheck(new[] { new ProgramProtocol.ProgramEntry(item.FileNameAndPath, item.ItemName, item.Type, item.Storage) });
         }
 
         /// <summary>
@@ -733,7 +733,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public void UnifyEndOfLine(IProjectItem item, bool upload)
         {
-            string file = item.FileName;
+            string file = item.FileNameAndPath;
             if (string.IsNullOrEmpty(file) || !File.Exists(file) || !item.Type.IsEditableType())
                 return;
             string text = File.ReadAllText(file);
