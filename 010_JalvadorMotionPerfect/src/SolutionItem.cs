@@ -320,7 +320,6 @@ namespace Jalvador.MotionPerfect
 				Controller = new Controller(this);
 				Controller.PropertyChanged += OnControllerPropertyChanged;
 				// Handed on to the plug-ins, which install into the App and reach the controller through MPSingletons
-				MPSingletons.App = app;
 				MPSingletons.Controller = Controller;
 				MPSingletons.CommandQueue = Controller.CommandQueue;
 
