@@ -319,12 +319,6 @@ namespace Jalvador.MotionPerfect
         {
             get { return _instance; }
         }
-        
-        /// <summary>
-        /// Created eagerly at type initialisation, so the Common group and its user file are loaded
-        /// on first access to the class.
-        /// </summary>
-        private static EditorColorScheme _instance = new EditorColorScheme();
 
         public event EventHandler SchemeChanged;
         public void RaiseSchemeChanged(object sender)
@@ -346,5 +340,12 @@ namespace Jalvador.MotionPerfect
         public static readonly string s_ColorID_RuntimeErrorLine = "RuntimeErrorLine";
         public static readonly string s_ColorID_DebugStep = "DebugStep";
         public static readonly string s_ColorID_UnappliedChanges = "UnappliedChanges";
+
+        /// <summary>
+        /// Created eagerly at type initialisation, so the Common group and its user file are loaded
+        /// on first access to the class. Static initialisers run in text order, so this stays after
+        /// the IDs above, which the constructor uses.
+        /// </summary>
+        private static EditorColorScheme _instance = new EditorColorScheme();
     }
 }
