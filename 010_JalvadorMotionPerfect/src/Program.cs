@@ -40,7 +40,7 @@ namespace Jalvador.MotionPerfect
             { ProgramType_t.encryptedBasic, ".enc" },
             { ProgramType_t.textFile, ".txt" },
             { ProgramType_t.mcConfig, ".mcc" },
-            { ProgramType_t.binary, ".tmp" },
+            { ProgramType_t.tempFile, ".tmp" },
         };
 
         public delegate void NotifyCodeFileChangedHandler(object sender, Program p);
