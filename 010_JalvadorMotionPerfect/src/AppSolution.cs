@@ -46,6 +46,9 @@ namespace Jalvador.MotionPerfect
             foreach (var ex in PlugInsManager.LoadExceptions)
                 AppLog.LogException(StringTable.ErrPlugInCannotBeLoaded, ex);
 
+            // The controllers' desktops and tool settings are saved there from the first start on.
+            Directory.CreateDirectory(AppFolders.s_DefaultAbsFolder);
+
             var sln = Solution.Instance;
             if (!AppMain.IsProjectEncryptorMode())
             {
