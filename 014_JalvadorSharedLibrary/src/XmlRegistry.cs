@@ -59,10 +59,11 @@ namespace Jalvador.SharedLibrary
                 _contents.Clear();
         }
 
-        /// <summary>Replaces all contents with those of the registry document the reader is on.</summary>
+        /// <summary>Replaces all contents with those of the registry element the reader is on, leaving the reader after it.</summary>
         public void ReadFrom(XmlReader reader)
         {
-            XElement root = XElement.Load(reader);
+            reader.MoveToContent();
+            XElement root = (XElement)XNode.ReadFrom(reader);
             lock (_lock)
             {
                 _contents.Clear();
