@@ -22,7 +22,7 @@ namespace Jalvador.PlugIns.HMIDesigner
     /// </summary>
     public class DesignItem : ProjectItemBase, IFindReplaceProvider
     {
-        public const string FixedFileSuffix = "HMI";
+        public const string FixedFileSuffix = ".HMI";
 
         const string _keyDevice = "Device";
         const string _keyPlatform = "Platform";
@@ -34,6 +34,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         readonly ObservableCollection<PageItem> _pages = new ObservableCollection<PageItem>();
         readonly ImageItemCollection _images;
         bool _fileNeedsUpload;
+        bool _loading;
 
         public DesignItem(IProject project, string name, ProgramStorage_t? storage)
             : base(project, name, HMIDesignerPlugInAccessor.HMIRootFactory._rootItemDescriptor, storage)
@@ -71,6 +72,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         /// </summary>
         public void SetContentModified()
         {
+            if (_loading) return;
             FileNeedsUpload = true;
             if (Project != null) Project.SetDirty();
         }
@@ -128,19 +130,22 @@ namespace Jalvador.PlugIns.HMIDesigner
                 }
             }
             var sp = _pages.FirstOrDefault(p => string.Compare(p.FileName, startup, true) == 0);
+            // Marking the start page read from the file is no change to the design.
+            _loading = true;
             if (sp != null) sp.MakeStartup();
+            _loading = false;
             Owner.RegisterDevice(this);
         }
         #endregion
 
         #region Content (the manifest file)
         /// <summary>
-        /// Writes the manifest: &lt;TGM&gt;&lt;Device Platform ScreenResolution StartupPage&gt;&lt;Pages/&gt;&lt;Images/&gt;.
+        /// Writes the manifest into the folder path: &lt;TGM&gt;&lt;Device Platform ScreenResolution StartupPage&gt;&lt;Pages/&gt;&lt;Images/&gt;.
         /// </summary>
         public override void SaveContentTo(string path)
         {
             var settings = new XmlWriterSettings { Indent = true };
-            using (var xw = XmlWriter.Create(path, settings))
+            using (var xw = XmlWriter.Create(Path.Combine(path, FileName), settings))
             {
                 xw.WriteStartElement("TGM");
                 xw.WriteAttributeString("VerMajor", "1");
@@ -168,7 +173,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         public override bool CreateContent()
         {
-            SaveContentTo(FileNameAndPath);
+            SaveContentTo(Owner.GetHMIFolderPath());
             return true;
         }
 
@@ -192,7 +197,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         public static byte[] GetItemCRC(string itemName, XmlElement serializedItem, string projectFolder)
         {
             string file = Path.Combine(projectFolder, Path.ChangeExtension(itemName, FixedFileSuffix));
-            return File.Exists(file) ? GetFileCRC(file) : null;
+            return File.Exists(file) ? GetFileCRC(file) : new byte[2];
         }
 
         public override void CloseOpenedContentEditors(UserCancelEventArgs args)
@@ -208,7 +213,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         public override void PrepareForProjectCheck(UserCancelEventArgs args)
         {
-            SaveContentTo(FileNameAndPath);
+            SaveContentTo(Owner.GetHMIFolderPath());
         }
 
         public override void SynchronizeMetadata(IController c, ProjectItemSyncAction action)
@@ -301,14 +306,15 @@ namespace Jalvador.PlugIns.HMIDesigner
         #endregion
 
         /// <summary>
-        /// Writes the manifest and sends it with the pages and images it lists; a connected panel is
-        /// told that its HMI file changed.
+        /// Writes the manifest and, when the controller is synchronized, sends it with the pages and
+        /// images it lists and tells a connected panel that its HMI file changed; otherwise the design
+        /// stays marked for upload.
         /// </summary>
         public void SaveAndUpload(IController controller)
         {
-            SaveContentTo(FileNameAndPath);
+            SaveContentTo(Owner.GetHMIFolderPath());
             FileNeedsUpload = true;
-            if (controller != null && controller.CommandQueue != null)
+            if (controller != null && controller.IsSynchronized)
             {
                 FileNeedsUpload = !controller.TransferToController(UploadEntries());
                 HMI_SERVER.ExecuteSetHmiEditorEvent(controller.CommandQueue, HMI_SERVER.HMI_EDITOR_EVENT_t.HMI_FILE_CHANGED, null);
@@ -317,13 +323,14 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         /// <summary>
         /// The files the panel fetches: the manifest under the item's name, then each page and image
-        /// under the name the manifest gives it.
+        /// under the name the manifest gives it, as binary files: the design is the controller's only
+        /// hmiDesign entry of it.
         /// </summary>
         public List<ProgramProtocol.ProgramEntry> UploadEntries()
         {
             var entries = new List<ProgramProtocol.ProgramEntry> { new ProgramProtocol.ProgramEntry(FileNameAndPath, ItemName, Type, Storage) };
-            entries.AddRange(_pages.Select(p => new ProgramProtocol.ProgramEntry(p.FileNameAndPath, p.FileName, Type, Storage)));
-            entries.AddRange(_images.Select(i => new ProgramProtocol.ProgramEntry(i.FileNameAndPath, i.Image.FileName, Type, Storage)));
+            entries.AddRange(_pages.Select(p => new ProgramProtocol.ProgramEntry(p.FileNameAndPath, p.FileName, ProgramType_t.binary, Storage)));
+            entries.AddRange(_images.Select(i => new ProgramProtocol.ProgramEntry(i.FileNameAndPath, i.Image.FileName, ProgramType_t.binary, Storage)));
             return entries;
         }
     }

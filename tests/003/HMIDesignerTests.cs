@@ -61,7 +61,7 @@ namespace Jalvador.Tests.P003
 			}).Object;
 		}
 
-		static T Uninitialized<T>(params (string field, object value)[] fields)
+		internal static T Uninitialized<T>(params (string field, object value)[] fields)
 		{
 			object o = FormatterServices.GetUninitializedObject(typeof(T));
 			foreach (var f in fields)
@@ -72,6 +72,19 @@ namespace Jalvador.Tests.P003
 				fi.SetValue(o, f.value);
 			}
 			return (T)o;
+		}
+
+		/// <summary>
+		/// A design named PANEL, its file named as its descriptor names it (name + suffix). Its constructor
+		/// reaches the item descriptor, which holds WPF types.
+		/// </summary>
+		internal static DesignItem Design(IProject project)
+		{
+			var design = Uninitialized<DesignItem>(("_project", project), ("_itemName", "PANEL"), ("_fileName", "PANEL" + DesignItem.FixedFileSuffix),
+				("<Type>k__BackingField", ProgramType_t.hmiDesign), ("_pages", new System.Collections.ObjectModel.ObservableCollection<PageItem>()));
+			typeof(DesignItem).GetField("_device", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(design, new HMIDesign(design));
+			typeof(DesignItem).GetField("_images", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(design, new ImageItemCollection(design));
+			return design;
 		}
 
 		[Fact]
@@ -177,16 +190,12 @@ namespace Jalvador.Tests.P003
 		public void TheDesignUploadsEveryFileThePanelFetchesAndNamesTheStartPageAsThePanelReadsIt()
 		{
 			// A design as the project file holds it: two pages, the second the start page, and an image.
-			// (Its constructor reaches the item descriptor, which holds WPF types.)
-			var design = Uninitialized<DesignItem>(("_project", Project()), ("_itemName", "PANEL"), ("_fileName", "PANEL.HMI"),
-				("<Type>k__BackingField", ProgramType_t.hmiDesign), ("_pages", new System.Collections.ObjectModel.ObservableCollection<PageItem>()));
-			typeof(DesignItem).GetField("_device", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(design, new HMIDesign(design));
-			typeof(DesignItem).GetField("_images", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(design, new ImageItemCollection(design));
+			var design = Design(Project());
 			var xml = new System.Xml.XmlDocument();
 			xml.LoadXml("<Item><Device Platform=\"WindowsCE\" ScreenResolution=\"800, 480\" StartupPage=\"Second.TGD\" />"
 				+ "<Page File=\"Main.TGD\" /><Page File=\"Second.TGD\" /><Image File=\"logo.png\" /></Item>");
 			design.LoadFromXml(xml.DocumentElement);
-			design.SaveContentTo(design.FileNameAndPath);
+			design.SaveContentTo(_folder);
 
 			// The panel (001) reads the manifest, fetches it and every page it lists, and starts on the start page.
 			AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
@@ -203,7 +212,6 @@ namespace Jalvador.Tests.P003
 			Assert.Equal(new[] { design.ItemName }.Concat(tgm.getFilesToLoad()).Concat(new[] { "logo.png" }), entries.Select(e => e.programName));
 			Assert.Equal(new[] { design.FileNameAndPath, Path.Combine(_folder, "Main.TGD"), Path.Combine(_folder, "Second.TGD"), Path.Combine(_folder, "logo.png") },
 				entries.Select(e => e.fileName));
-			Assert.All(entries, e => Assert.Equal(ProgramType_t.hmiDesign, e.programType));
 		}
 
 		/// <summary>HMIClient.exe beside the tests, else 001's own build output.</summary>
