@@ -27,8 +27,10 @@ namespace Jalvador.MotionPerfect
            // switch after the lock runs only on a real transition.
            bool modeChanged = false;
            // This context serves the initialisation calls made while the lock is held, separate
-           // from the per-step contexts used in the worker thread.
-           SimpleCommunicationsContext oc = new TimeoutCommunicationsContext(TimeoutCommunicationsContext.COMMANDTIMEOUT);
+           // from the per-step contexts used in the worker thread. It sets no deadline for the
+           // whole start-up: each initialisation step after the worker is given its own
+           // COMMANDTIMEOUT.
+           TimeoutCommunicationsContext oc = new TimeoutCommunicationsContext();
             lock (_isInChannelModeLock)
             {
                 if (!_isInChannelMode)
@@ -169,12 +171,15 @@ namespace Jalvador.MotionPerfect
                     // was just initialised, and the parameter reads after it depend on both.
                     PeriodicUpdater.Initialize();
 
+                    oc.InitTimeout(TimeoutCommunicationsContext.COMMANDTIMEOUT);
                     ParamBlockHandler.Initialise(this, oc);
 
+                    oc.InitTimeout(TimeoutCommunicationsContext.COMMANDTIMEOUT);
                     SysVars.Initialize(ParamBlockHandler, oc);
 
                     
 
+                    oc.InitTimeout(TimeoutCommunicationsContext.COMMANDTIMEOUT);
                     ReadControllerParameters(oc); 
                     //添加程序文件                  
                     UpdateControllerProgramList();
