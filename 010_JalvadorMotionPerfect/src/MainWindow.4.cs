@@ -598,7 +598,7 @@ namespace Jalvador.MotionPerfect
                 // sync has already been done.
                 ProjectStorePath();
 
-                return OperationResult.None;
+                return OperationResult.OK;
 
             }, 0);
         }
@@ -757,7 +757,7 @@ namespace Jalvador.MotionPerfect
                             Controller.IsConnected = false;
                         }
 
-                        return OperationResult.None;
+                        return OperationResult.OK;
                     }
 
                     // execute async operation
@@ -885,7 +885,7 @@ namespace Jalvador.MotionPerfect
                             }
                         }
 
-                        return OperationResult.None;
+                        return OperationResult.OK;
 
                     }, 0);
 

@@ -399,10 +399,10 @@ namespace Jalvador.MotionPerfect
                                 return res;
 
                             res = ResolveControllerID(project);
-                            if (res != OperationResult.OK) return res;
+                            if (res != OperationResult.None) return res;
 
                             res = CheckSDCardStorageItems(project);
-                            if (res != OperationResult.OK) return res;
+                            if (res != OperationResult.None) return res;
 
                             // The old project is disposed before it is replaced; if it is the same
                             // instance, it is left alone.
