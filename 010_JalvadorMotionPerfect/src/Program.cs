@@ -902,7 +902,9 @@ namespace Jalvador.MotionPerfect
         }
         public override bool CreateContent()
         {
-            // no code genered for BASIC
+            // no code genered for BASIC: the new item starts as an empty file, which its editor
+            // reads, and the controller creates its item empty too
+            using (new FileStream(FileNameAndPath, FileMode.Create, System.IO.FileAccess.ReadWrite)) { }
             return false;
         }
 

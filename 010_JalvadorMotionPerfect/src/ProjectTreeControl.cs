@@ -8,6 +8,8 @@ using System.Xml.Serialization;
 using System.Xml.Linq;
 using Jalvador.UI;
 using Jalvador.SharedLibrary;
+using Jalvador.CommunicationsLibrary;
+using Sid.Windows.Controls;
 
 namespace Jalvador.MotionPerfect
 {
@@ -72,6 +74,74 @@ namespace Jalvador.MotionPerfect
         {
             StaticCommands.ProgramDebug_Execute(__treeView.SelectedItem);
         }
+
+        private void ProgramsHeader_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ClickCount == 2)
+            {
+                AddNewItem();
+                e.Handled = true;
+            }
+        }
+
+        private void AddNewItem_Click(object sender, RoutedEventArgs e)
+        {
+            AddNewItem();
+        }
+
+        /// <summary>
+        /// Items are added, as the IEC plug-in adds its own, only to the project synchronised with
+        /// the controller: the new item is created on both.
+        /// </summary>
+        private static void AddNewItem()
+        {
+            MainWindow mw = MainWindow.Instance;
+            if (!mw.Controller.IsSynchronized)
+                return;
+            string name = string.Empty;
+            ProgramStorage_t? storage = null;
+            IItemDescriptorBase descriptor = null;
+            if (mw.SelectNewItemUI(null, ref name, null, ref storage, true, ref descriptor))
+                mw.RunTryCatchBlock(() => mw.Project.CreateAndAddItem(name, descriptor as IProjectItemDescriptor, storage).OnAddedByUser());
+        }
+
+        private void Cmd_ProgramItem_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = e.Parameter is IProjectItem;
+        }
+
+        private void Cmd_ProgramRename_Execute(object sender, ExecutedRoutedEventArgs e)
+        {
+            var item = (IProjectItem)e.Parameter;
+            MainWindow mw = MainWindow.Instance;
+            string name = item.ItemName;
+            IItemDescriptorBase descriptor = item.Descriptor;
+            ProgramStorage_t? storage = item.Storage;
+            if (mw.SelectItemNameUI(LocalResources.StringTable.TitleRenameItem, ref name, ref descriptor, ref storage, false))
+                mw.RunTryCatchBlock(() => mw.Project.RenameItem(item, name));
+        }
+
+        private void Cmd_ProgramCopy_Execute(object sender, ExecutedRoutedEventArgs e)
+        {
+            var item = (IProjectItem)e.Parameter;
+            MainWindow mw = MainWindow.Instance;
+            string name = item.ItemName;
+            IItemDescriptorBase descriptor = item.Descriptor;
+            ProgramStorage_t? storage = item.Storage;
+            if (mw.SelectItemNameUI(LocalResources.StringTable.TitleCopyItem, ref name, ref descriptor, ref storage, true))
+                mw.RunTryCatchBlock(() => mw.Project.CopyItem(item, name, storage.Value));
+        }
+
+        private void Cmd_ProgramDelete_Execute(object sender, ExecutedRoutedEventArgs e)
+        {
+            var item = (IProjectItem)e.Parameter;
+            MainWindow mw = MainWindow.Instance;
+            if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mw, LocalResources.StringTable.TitleDelete,
+                                  string.Format(SharedLibrary.Properties.Localizable.StrAreYouSureYouWantToDelete_0_, item.DisplayName),
+                                  TaskDialogButton.YesNo, TaskDialogResult.No) == TaskDialogResult.Yes)
+                mw.RunTryCatchBlock(() => mw.Project.RemoveItem(item, true));
+        }
+
         private void __scrollViewer_Loaded(object sender, RoutedEventArgs e)
         {
             // Registered with handledEventsToo set, so wheel events already handled inside the
