@@ -237,9 +237,7 @@ namespace Jalvador.MotionPerfect
                     }
                     else if (context != null)
                     {
-                        // Returns straight away, so IsValid stays as it was for context-based
-                        // replacements.
-                        return context.CheckAndReplace(_posMatch, _matchLength, _searchPattern, _searchOptions, _replaceString);
+                        retval = context.CheckAndReplace(_posMatch, _matchLength, _searchPattern, _searchOptions, _replaceString);
                     }
                 }
 
