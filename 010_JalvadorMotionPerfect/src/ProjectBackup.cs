@@ -101,9 +101,9 @@ namespace Jalvador.MotionPerfect
          }
 
          var now = DateTime.Now;
-         // The folder name carries the "user-" or "auto-" prefix and a second-resolution
-         // timestamp, e.g. auto-2024.03.05-14.07.09; two backups of the same kind in the same
-         // second share a folder.
+         // The folder name carries the "user-" or "auto-" prefix and a timestamp to the
+         // millisecond, e.g. auto-2024.03.05-14.07.09.381, so the backups before and after a sync
+         // get folders of their own.
          var backupFolderName = now.ToString(userInvoked ? _userFolderFormat : _autoFolderFormat);
          var result = new ProjectBackup(p, backupFolderName, now, userInvoked, note);
          var folderPath = result.GetBackupFolderPath();
@@ -281,7 +281,7 @@ namespace Jalvador.MotionPerfect
 
       ////-----------
 
-      private const string _timeFormat = @"yyyy.MM.dd-HH.mm.ss";
+      private const string _timeFormat = @"yyyy.MM.dd-HH.mm.ss.fff";
       private const string _userFolderFormat = @"\u\s\e\r-" + _timeFormat;
       private const string _autoFolderFormat = @"\a\u\t\o-" + _timeFormat;
 
