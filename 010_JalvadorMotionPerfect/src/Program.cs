@@ -237,9 +237,7 @@ namespace Jalvador.MotionPerfect
                     }
                     else if (context != null)
                     {
-                        // Returns straight away, so IsValid stays as it was for context-based
-                        // replacements.
-                        return context.CheckAndReplace(_posMatch, _matchLength, _searchPattern, _searchOptions, _replaceString);
+                        retval = context.CheckAndReplace(_posMatch, _matchLength, _searchPattern, _searchOptions, _replaceString);
                     }
                 }
 
@@ -902,7 +900,9 @@ namespace Jalvador.MotionPerfect
         }
         public override bool CreateContent()
         {
-            // no code genered for BASIC
+            // no code genered for BASIC: the new item starts as an empty file, which its editor
+            // reads, and the controller creates its item empty too
+            using (new FileStream(FileNameAndPath, FileMode.Create, System.IO.FileAccess.ReadWrite)) { }
             return false;
         }
 
