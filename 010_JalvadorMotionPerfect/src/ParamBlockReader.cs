@@ -66,7 +66,7 @@ namespace Jalvador.MotionPerfect
                     if (tempParams != parameters) Array.Copy(parameters, iStart, tempParams, 0, size);
 
                     // Perform the read
-                    ItemsList_t itemlist = new ItemsList_t(BlockType_t.Invalid, tempParams);
+                    ItemsList_t itemlist = new ItemsList_t(BlockType_t.Axis, tempParams);
                     
                     using (ParamBlockHelper paramHelperAxis = new ParamBlockHelper(context, _handler, itemlist, null, null))
                     {
@@ -80,9 +80,10 @@ namespace Jalvador.MotionPerfect
                                 ParamInfo pi = paramHelperAxis.GetValue(tempParams[iparam], iValue);
                                 
                                 double v;
-                                // A value that has a type flag or is not an invariant-culture
-                                // number becomes NaN instead of failing.
-                                if (pi.ValueType != SymbolType_t.INVALID || !double.TryParse(pi.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+                                // A value typed as other than a number (SCALAR from a firmware
+                                // block, INVALID from a legacy one) or that is not an
+                                // invariant-culture number becomes NaN instead of failing.
+                                if (pi.ValueType > SymbolType_t.SCALAR || !double.TryParse(pi.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                                     v = double.NaN;
                                 
                                 values[iaxis][iStart + iparam] = v;
@@ -166,7 +167,7 @@ namespace Jalvador.MotionPerfect
                                 for (int iparam = 0; iparam < tempParams.Length; iparam++)
                                 {
                                     ParamInfo pi = paramHelperAxis.GetValue(tempParams[iparam], axis);
-                                    if (pi.ValueType != SymbolType_t.INVALID || !double.TryParse(pi.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out values[iStart + iparam]))
+                                    if (pi.ValueType > SymbolType_t.SCALAR || !double.TryParse(pi.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out values[iStart + iparam]))
                                         values[iStart + iparam] = double.NaN;
                                 }
                                 iStart += tempParams.Length;

@@ -64,6 +64,7 @@ namespace PluginLibrary
 		static readonly string[] axis_parameters = {
 			"ATYPE", "UNITS", "SPEED", "ACCEL", "DECEL", "CREEP", "JOGSPEED", "FE_LIMIT", "SERVO", "P_GAIN", "I_GAIN",
 			"D_GAIN", "VFF_GAIN", "DPOS", "MPOS", "FE", "MSPEED", "MTYPE", "AXISSTATUS", "FWD_JOG", "REV_JOG", "FAST_JOG",
+			"DATUM_IN", "FHOLD_IN", "FS_LIMIT", "FWD_IN", "OV_GAIN", "REP_DIST", "REV_IN", "RS_LIMIT",
 		};
 
 		/* modifiers: name, first and last index, bit */

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Threading;
+using Jalvador.CommunicationsLibrary;
+using Jalvador.MotionPerfect;
+using Jalvador.MotionPerfect.StartupProgram.Generators;
+using Jalvador.SharedLibrary;
+using Jalvador.Tests.P007;
+using Xunit;
+
+namespace Jalvador.Tests.P010
+{
+    /// <summary>
+    /// The IDE's controller jobs in channel mode against the simulator, through the Controller members they
+    /// run. Controller's constructor and CancelableOperation need WPF, which Mono lacks: the controller is made
+    /// without its constructor and given the members the jobs use, and what a job runs inside a
+    /// CancelableOperation is called directly.
+    /// </summary>
+    public class ControllerJobsTests : IClassFixture<RunningSimulator>, IDisposable
+    {
+        readonly ConnectionSettings settings;
+        readonly ControllerConnection conn = new ControllerConnection();
+        readonly Controller controller = (Controller)FormatterServices.GetUninitializedObject(typeof(Controller));
+        readonly List<RemoteStateBase> unknownRemoteStates = new List<RemoteStateBase>();
+        readonly string folder = Path.Combine(Path.GetTempPath(), "p010-" + Guid.NewGuid().ToString("N"));
+
+        public ControllerJobsTests(RunningSimulator running)
+        {
+            settings = new ConnectionSettingsEthernet { IP = "127.0.0.1", Port = running.Simulator.Port };
+            Set("_conn", conn);
+            Set("_unknownRemoteStates", unknownRemoteStates);
+            Set("_remoteProjectData", new XmlRegistry());
+            Set("_digitalIOLines", new ObservableCollectionEx<IOLine>());
+            Set("_analogueIOLines", new ObservableCollectionEx<IOLine>());
+            typeof(Controller).GetProperty("RemoteStates").SetValue(controller, new ObservableCollectionEx<RemoteStateBase>());
+            Directory.CreateDirectory(folder);
+            EnterChannelMode();
+        }
+
+        public void Dispose()
+        {
+            conn.Disconnect();
+            Directory.Delete(folder, true);
+        }
+
+        void Set(string field, object value)
+        {
+            typeof(Controller).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, value);
+        }
+
+        static TimeoutCommunicationsContext Context() { return new TimeoutCommunicationsContext(30000); }
+
+        CommandQueue Queue { get { return conn.CommandQueue; } }
+
+        static void Ok(Func<ICommunicationsContext, bool> command)
+        {
+            var context = Context();
+            Assert.True(command(context), context.Error.ErrorString);
+        }
+
+        /// <summary>Connects and enters channel mode as Controller.Connect and CheckChannelMode do.</summary>
+        void EnterChannelMode()
+        {
+            conn.Connect(settings, Context());
+            var oct = Context();
+            conn.DisableMpeReceiveDispatch();
+            Assert.Equal(0, conn.WriteDataAndWaitForTerminator("\x1B0\x0Bd\r", oct, "\r\n>>", "\r\nBOOT>"));
+            conn.EnableChannelMode(false, true, false, oct);
+            conn.WriteDataAndWaitForTerminator("\x1B0\x03MPE(1)\r", oct, "\r\n>>");
+            conn.EnableChannelMode(true, false, true, oct);
+            conn.EnableChannelMode(false, true, false, oct);
+            Ok(c => PRMBLK.ExecuteDeleteAllBlocks(Queue, c));
+            conn.EnableChannelMode(true, true, false, oct);
+            Ok(c => PRMBLK.ExecuteDeleteAllBlocks(Queue, c));
+            conn.EnableMpeReceiveDispatch();
+            Set("_isInChannelMode", true);
+        }
+
+        void Download(string name, params string[] lines)
+        {
+            string file = Path.Combine(folder, name + ".BAS");
+            File.WriteAllLines(file, lines);
+            Ok(c => conn.TransferProgramToController(new[] { new ProgramProtocol.ProgramEntry(file, name, ProgramType_t.basic) }, PROJECT_ENCRYPTION.KeyType_t.NoKey, "", c));
+        }
+
+        /// <summary>
+        /// Modify STARTUP program: the VR and Axes panels read their values through ParamBlockReader on the
+        /// parameter block handler CheckChannelMode initialised; the axes section reads the panel's default
+        /// parameters.
+        /// </summary>
+        [Fact]
+        public void StartupWizardReadsTheVRAndAxisValuesSet()
+        {
+            // ParamBlockHandler.Initialise, but for its FeaturesHelper look-up (whose static data holds WPF images).
+            var handler = new ParamBlockHandler { _commandQueue = Queue };
+            int blocks = 0, items = 0;
+            Ok(c => PRMBLK.ExecuteGetMaxDataBlocks(Queue, out blocks, c));
+            Ok(c => PRMBLK.ExecuteGetMaxItemsPerBlock(Queue, out items, c));
+            typeof(ParamBlockHandler).GetProperty("MaxBlocks").SetValue(handler, blocks);
+            typeof(ParamBlockHandler).GetProperty("MaxParams").SetValue(handler, items);
+            typeof(ParamBlockHandler).GetField("_blocks", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(handler, new IParamBlock[blocks]);
+            typeof(Controller).GetProperty("ParamBlockHandler").SetValue(controller, handler);
+            Ok(c => EXECUTE.Execute(Queue, "VR(10)=1.5:VR(11)=-2:SPEED AXIS(1)=250:REP_DIST AXIS(1)=360", true, c));
+
+            double[] vr;
+            new ParamBlockReader(controller).ReadVR(new List<IntRange> { new IntRange(10, 2) }, out vr, Context());
+            Assert.Equal(new[] { 1.5, -2 }, vr);
+
+            string[] parameters = AxesDump.DefaultParameters.ToArray();
+            double[][] axes;
+            new ParamBlockReader(controller).ReadAxesParameters(new[] { 0, 1 }, parameters, out axes, Context());
+            Assert.Equal(20, parameters.Length);
+            Assert.Equal(250, axes[1][Array.IndexOf(parameters, "SPEED")]);
+            Assert.Equal(360, axes[1][Array.IndexOf(parameters, "REP_DIST")]);
+            Assert.DoesNotContain(axes.SelectMany(a => a), double.IsNaN);
+        }
+    }
+}
