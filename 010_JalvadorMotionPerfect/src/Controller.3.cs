@@ -424,9 +424,13 @@ namespace Jalvador.MotionPerfect
         throw ex.PreserveStack();
       }
 
-      if (prs == null)
+      // The controller announces on channel 9 only the processes autorun starts: the ones this
+      // command started, stepped or stopped are read from its process list.
+      UpdateProgramsRemoteState();
+
+      if (prs != null)
       {
-        e.CommandStage = ProgramRemoteState.DebugProgramCommandStage.Failed;
+        e.CommandStage = ProgramRemoteState.DebugProgramCommandStage.Started;
         prs.RaiseProgramDebugCommandExecution(e);
       }
     }

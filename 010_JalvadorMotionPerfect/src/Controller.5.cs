@@ -523,13 +523,22 @@ namespace Jalvador.MotionPerfect
                 Logger.LogMessage(LogMessageType.Warning, exc.Message);
                 return;
             }
+            UpdateProgramsRemoteState(processes);
+        }
+
+        /// <summary>
+        /// Makes each program's processes those of the controller's list: a process paused there is
+        /// in step mode at its line, counted from 0 as the editor counts.
+        /// </summary>
+        internal void UpdateProgramsRemoteState(List<PROCESS.ProcessEntry> processes)
+        {
             foreach (var prs in RemoteStates.OfType<ProgramRemoteState>())
             {
                 var mine = processes.Where(p => string.Equals(p.programName, prs.ItemName, StringComparison.InvariantCultureIgnoreCase)).ToList();
                 foreach (var gone in prs.Processes.Where(r => !mine.Any(p => p.processNumber == r.ProcessID)).ToArray())
                     prs.Processes.Remove(gone);
                 foreach (var p in mine.Where(p => prs.FindProcess(p.processNumber) == null))
-                    prs.Processes.Add(new RunningProcess(prs, p.processNumber, false, p.programLineNumber));
+                    prs.Processes.Add(new RunningProcess(prs, p.processNumber, p.processStatus == PROCESS.ProcessEntry.ProcessStatus.PAUSED, p.programLineNumber - 1));
             }
         }
 

@@ -119,5 +119,39 @@ namespace Jalvador.Tests.P010
             Assert.Equal(360, axes[1][Array.IndexOf(parameters, "REP_DIST")]);
             Assert.DoesNotContain(axes.SelectMany(a => a), double.IsNaN);
         }
+
+        /// <summary>
+        /// Step (ProgramStepRun): STEPLINE, then the program's processes are read from the controller's list;
+        /// the Paused line the controller announces on channel 9 for the next step moves the process on.
+        /// </summary>
+        [Fact]
+        public void AfterAStepTheProgramsProcessIsPausedAtItsLine()
+        {
+            var parser = new Channel9Parser(controller);
+            parser.ProgramStateChanged += (ProgramStateChangedHandler)Delegate.CreateDelegate(typeof(ProgramStateChangedHandler), controller, "OnProgramStateChanged");
+            parser.IsEnabled = true;
+            try
+            {
+                Download("SECOND", "VR(50)=1", "VR(50)=2", "VR(50)=3");
+                var prs = new ProgramRemoteState(controller, "SECOND", null);
+                controller.RemoteStates.Add(prs);
+
+                Ok(c => ProcessCommand<STEPLINE>.Execute(Queue, "SECOND", 7, c));
+                controller.UpdateProgramsRemoteState(controller.GetProcessListFromController(Context(), false));
+                var process = controller.FindProcess(7);
+                Assert.NotNull(process);
+                Assert.True(process.InStepMode);
+                Assert.Equal(0, process.CurrentLine);
+
+                Ok(c => ProcessCommand<STEPLINE>.Execute(Queue, "SECOND", 7, c));
+                for (int i = 0; i < 100 && process.CurrentLine != 1; i++)
+                    Thread.Sleep(50);
+                Assert.Equal(1, process.CurrentLine);
+            }
+            finally
+            {
+                parser.IsEnabled = false;
+            }
+        }
     }
 }
