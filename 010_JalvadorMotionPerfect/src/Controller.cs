@@ -735,7 +735,7 @@ namespace Jalvador.MotionPerfect
 		}
 
 		public string ControllerKey { get; private set; }
-		public PROJECT_ENCRYPTION.KeyType_t ControllerKeyType { get; private set; }
+		public PROJECT_ENCRYPTION.KeyType_t ControllerKeyType { get; private set; } = PROJECT_ENCRYPTION.KeyType_t.NoKey;
 		public string ConnectionInfo
 		{
 			get
