@@ -933,7 +933,9 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public void LoadRemoteProjectData(bool fromController)
         {
-            if (!fromController || !IsInChannelMode || FindRemoteStateByName(_nameProjectData) == null)
+            // PROJECT_DATA's type is not a program type: the program-list refresh lists it with the unknown items.
+            if (!fromController || !IsInChannelMode || (FindRemoteStateByName(_nameProjectData) == null
+                && !_unknownRemoteStates.Any(rs => string.Equals(rs.ItemName, _nameProjectData, StringComparison.InvariantCultureIgnoreCase))))
             {
                 RemoteProjectData.Reset();
                 DeserializeRemoteProjectData();

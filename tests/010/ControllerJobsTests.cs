@@ -153,5 +153,31 @@ namespace Jalvador.Tests.P010
                 parser.IsEnabled = false;
             }
         }
+
+        /// <summary>
+        /// The I/O line names saved in PROJECT_DATA when channel mode ends (SaveRemoteProjectData) are read
+        /// back when it starts again (LoadRemoteProjectData), after the program-list refresh has put
+        /// PROJECT_DATA, whose type is no program type, with the unknown items.
+        /// </summary>
+        [Fact]
+        public void ProjectDataIsReadBackAfterReconnect()
+        {
+            var line = new IOLine(3, new IOSPACE.BuiltInBank(IOSPACE.Direction.Input, true, 0, 8)) { FriendlyName = "Start button" };
+            controller._digitalIOLines.Add(line);
+            controller.SaveRemoteProjectData(true);
+            conn.Disconnect();
+            line.FriendlyName = null;
+
+            EnterChannelMode();
+            string dir = null;
+            Ok(c => DIR.Execute(Queue, DIR.Mode_t.Extended, out dir, c));
+            controller.ParseDirResponse(dir, (name, type, codeSize, compiledSize, autorun, editable, isAutorun) =>
+            {
+                if (!type.IsSupportedType())
+                    unknownRemoteStates.Add(new RemoteStateInternal(controller, name, null));
+            });
+            controller.LoadRemoteProjectData(true);
+            Assert.Equal("Start button", line.FriendlyName);
+        }
     }
 }
