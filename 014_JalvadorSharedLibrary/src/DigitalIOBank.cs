@@ -16,6 +16,8 @@ namespace Jalvador.SharedLibrary
             Index = index;
             IsInput = isInput;
             HwBank = hwBank;
+            // Virtual banks stay hidden until the user shows them (DigitalIOControl.ToXml saves only the exceptions).
+            _isVisible = !IsVirtual;
         }
 
         public int Index { get; private set; }
@@ -38,7 +40,7 @@ namespace Jalvador.SharedLibrary
             get { return _lines; }
         }
 
-        bool _isVisible = true;
+        bool _isVisible;
         public bool IsVisible
         {
             get { return _isVisible; }
