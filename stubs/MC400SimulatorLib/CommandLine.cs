@@ -471,12 +471,14 @@ namespace PluginLibrary
 			act(() => controller.clock_offset += wanted - now);
 		}
 
-		/// <summary>EX: the controller starts again - processes, scope and parameter blocks end, then MC_CONFIG and the autorun programs run.</summary>
+		/// <summary>
+		/// EX: the controller starts again - processes and scope end, then MC_CONFIG and the autorun programs
+		/// run. The session stays open in its mode, so the parameter blocks the PC reads through it stay too.
+		/// </summary>
 		void restart(StringBuilder output)
 		{
 			controller.running.Clear();
 			controller.scope.off();
-			controller.blocks.Clear();
 			List<StoredProgram> start = new List<StoredProgram>();
 			foreach (StoredProgram program in controller.programs.Values)
 			{
@@ -505,9 +507,9 @@ namespace PluginLibrary
 				string.Format("0-{0} : Reserved\r\n", Controller.built_in_inputs - 1) +
 				string.Format("{0}-{1} : Built-in Bi-Directional IO\r\n", Controller.built_in_inputs, io - 1) + virtual_io +
 				"Analogue Input map :\r\n" +
-				string.Format("0-{0} : Built-in [12-bit, unipolar, 10V]\r\n", Controller.analogue_inputs - 1) + virtual_analogue +
+				string.Format("0-{0} : Built-in Inputs [12-bit, unipolar, 10V]\r\n", Controller.analogue_inputs - 1) + virtual_analogue +
 				"Analogue Output map :\r\n" +
-				string.Format("0-{0} : Built-in [16-bit, bipolar, 10V]\r\n", Controller.analogue_outputs - 1) + virtual_analogue;
+				string.Format("0-{0} : Built-in Outputs [16-bit, bipolar, 10V]\r\n", Controller.analogue_outputs - 1) + virtual_analogue;
 		}
 
 		/// <summary>An input: the built-in inputs are not wired, the bi-directional and virtual lines read their outputs.</summary>
@@ -565,9 +567,21 @@ namespace PluginLibrary
 			else if (function != 2) throw out_of_range();
 		}
 
-		/// <summary>?/PRINT: numbers (with [d] decimals, else 4) and texts; a trailing ; keeps the line open.</summary>
+		/// <summary>
+		/// ?/PRINT: numbers (with [d] decimals, else 4) and texts; a trailing ; keeps the line open. PRINT #n,...
+		/// writes to channel n (0, 5, 6 or 7): in channel mode after the reply, else with the output.
+		/// </summary>
 		void print(StringBuilder output)
 		{
+			int channel = 0;
+			StringBuilder printed = null;
+			if (next('#'))
+			{
+				channel = (int)expression();
+				if (channel != 0 && (channel < 5 || channel > 7)) throw out_of_range();
+				expect(',');
+				if (channel != 0 && session.channel_mode) output = printed = new StringBuilder();
+			}
 			bool newline = true;
 			while (!at_end())
 			{
@@ -593,6 +607,7 @@ namespace PluginLibrary
 				else end();
 			}
 			if (newline) output.Append("\r\n");
+			if (printed != null) act(() => session.after_reply += () => session.send(channel, printed.ToString()));
 		}
 
 		/// <summary>TABLE(n) = v sets one value, TABLE(s, v1, v2, ...) sets from s on.</summary>

@@ -179,5 +179,30 @@ namespace Jalvador.Tests.P010
             controller.LoadRemoteProjectData(true);
             Assert.Equal("Start button", line.FriendlyName);
         }
+
+        /// <summary>The terminal for channel 5 (TerminalControl) registers its buffer as the channel's client.</summary>
+        [Fact]
+        public void APrintToChannel5ReachesItsTerminal()
+        {
+            var shown = new StringBuilder();
+            var buffer = new CharBuffer();
+            var reader = new BufferReader(buffer, (data, offset, length) => { lock (shown) shown.Append(data, offset, length); });
+            reader.StartReading();
+            controller.RegisterChannelClient(5, buffer.PuData);
+            try
+            {
+                Download("FIFTH", "PRINT #5,\"to terminal 5\"");
+                Ok(c => ProcessCommand<RUN>.Execute(Queue, "FIFTH", c));
+                for (int i = 0; i < 100 && !shown.ToString().Contains("\r\n"); i++)
+                    Thread.Sleep(50);
+                lock (shown)
+                    Assert.Equal("to terminal 5\r\n", shown.ToString());
+            }
+            finally
+            {
+                controller.UnregisterChannelClient(5, buffer.PuData);
+                reader.StopReading();
+            }
+        }
     }
 }
