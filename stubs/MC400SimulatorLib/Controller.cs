@@ -113,7 +113,7 @@ namespace PluginLibrary
 			this.mpe_port = mpe_port;
 			this.flash_file = flash_file;
 			this.sdcard_directory = sdcard_directory;
-			SystemVersion = "2.0100";
+			SystemVersion = "2.0199";
 			ethernet[0] = address.ToString();
 			ethernet[1] = "0";
 			ethernet[2] = IPAddress.IsLoopback(address) ? "255.0.0.0" : "255.255.255.0";
