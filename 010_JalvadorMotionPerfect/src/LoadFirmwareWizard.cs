@@ -263,7 +263,7 @@ namespace Jalvador.MotionPerfect
             bool inBootMode = false;
             // A controller that is not connected is reported as not in boot mode without sending
             // anything.
-            if (controller.ConnectionState == Jalvador.SharedLibrary.ConnectionState.Connected)
+            if (controller.ConnectionState == Jalvador.SharedLibrary.ConnectionState.DirectMode)
             {
                 CancelableOperation.ExecuteInThread(
                     oc =>

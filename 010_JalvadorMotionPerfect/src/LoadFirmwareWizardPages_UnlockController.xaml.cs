@@ -114,7 +114,7 @@ namespace Jalvador.MotionPerfect
 
             // An empty hint on a connected controller is treated as a hint that direct mode cannot
             // supply.
-            if (string.IsNullOrEmpty(lockHint) && controller.ConnectionState == Jalvador.SharedLibrary.ConnectionState.Connected)
+            if (string.IsNullOrEmpty(lockHint) && controller.ConnectionState == Jalvador.SharedLibrary.ConnectionState.DirectMode)
             {
                 lockHint = LocalResources.StringTable.MsgNotAvailableInDirectMode;
             }

@@ -50,7 +50,7 @@ namespace Jalvador.MotionPerfect
             ctrl.ConnectionStateChanged += (c, e) =>
             {
                 // Errors stay in the list after a disconnect; only the window is hidden.
-                if (IsLoaded && e.NewState != ConnectionState.Connected)
+                if (IsLoaded && e.NewState < ConnectionState.Connected)
                     this.Hide();
             };
         }

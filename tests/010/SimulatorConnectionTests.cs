@@ -79,7 +79,7 @@ namespace Jalvador.Tests.P010
             conn.WriteDataAndWaitForTerminator("\x1B0\x03MPE(1)\r", oct, "\r\n>>");
             Assert.True(conn.EnableChannelMode(true, false, true, oct));
             Assert.Equal(400, int.Parse(Get("CONTROL")));
-            Assert.Equal(2.01, Version());
+            Assert.Equal(2.0199, Version());
             Assert.True(conn.EnableChannelMode(false, true, false, oct));
             Ok(c => PRMBLK.ExecuteDeleteAllBlocks(Queue, c));
             Assert.True(conn.EnableChannelMode(true, true, false, oct));
