@@ -109,7 +109,8 @@ namespace Jalvador.PlugIns.HMIDesigner
             _pages.Clear();
             _images.Clear();
             string startup = null;
-            foreach (XmlElement child in element.ChildNodes.OfType<XmlElement>())
+            // The project file's item holds Device, Page and Image; the manifest (TGM) nests them in Device.
+            foreach (XmlElement child in element.GetElementsByTagName("*"))
             {
                 switch (child.Name)
                 {
@@ -129,7 +130,8 @@ namespace Jalvador.PlugIns.HMIDesigner
                         break;
                 }
             }
-            var sp = _pages.FirstOrDefault(p => string.Compare(p.FileName, startup, true) == 0);
+            // The project file names the start page by its file, the manifest by its page name.
+            var sp = _pages.FirstOrDefault(p => string.Compare(p.FileName, PageItem.FileFromPageName(startup), true) == 0);
             // Marking the start page read from the file is no change to the design.
             _loading = true;
             if (sp != null) sp.MakeStartup();
@@ -140,7 +142,8 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         #region Content (the manifest file)
         /// <summary>
-        /// Writes the manifest into the folder path: &lt;TGM&gt;&lt;Device Platform ScreenResolution StartupPage&gt;&lt;Pages/&gt;&lt;Images/&gt;.
+        /// Writes the manifest into the folder path: &lt;TGM&gt;&lt;Device Platform ScreenResolution StartupPage&gt;&lt;Pages/&gt;&lt;Images/&gt;;
+        /// into another folder than the design's own (Save As, backups, zip export) its pages and images are copied too.
         /// </summary>
         public override void SaveContentTo(string path)
         {
@@ -164,11 +167,14 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (tgt != null) TGT.SaveComponentsInXml(tgt.Components.Where(c => c.IsUsed), xw, (c, w) => c.SaveInTGM(w));
                 xw.WriteEndElement();
                 xw.WriteStartElement("Images");
-                foreach (var image in _images) xw.WriteElementString(ImageItem._keyImage, image.Image.FileName);
+                foreach (var image in _images) image.SaveAsXml(xw);
                 xw.WriteEndElement();
                 xw.WriteEndElement();
                 xw.WriteEndElement();
             }
+            foreach (var entry in UploadEntries().Skip(1))
+                if (string.Compare(Path.GetFullPath(entry.fileName), Path.GetFullPath(Path.Combine(path, entry.programName)), true) != 0)
+                    File.Copy(entry.fileName, Path.Combine(path, entry.programName), true);
         }
 
         public override bool CreateContent()
@@ -177,8 +183,17 @@ namespace Jalvador.PlugIns.HMIDesigner
             return true;
         }
 
+        /// <summary>
+        /// A design the controller holds (the project check's Copy to project): reads the fetched manifest and
+        /// fetches the pages and images it lists into the project folder.
+        /// </summary>
         public override void LoadContent()
         {
+            if (RemoteStateInternal == null) return;
+            var manifest = new XmlDocument();
+            manifest.Load(FileNameAndPath);
+            LoadFromXml(manifest.DocumentElement);
+            RemoteStateInternal.Controller.TransferFromController(UploadEntries().Skip(1));
         }
 
         public override void EraseContent()
@@ -211,13 +226,23 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
         }
 
+        /// <summary>
+        /// Writes the manifest; a design still to be uploaded goes up with its pages and images while the
+        /// controller is synchronized (e.g. as sync mode ends).
+        /// </summary>
         public override void PrepareForProjectCheck(UserCancelEventArgs args)
         {
-            SaveContentTo(Owner.GetHMIFolderPath());
+            if (FileNeedsUpload) SaveAndUpload(Project.Controller);
+            else SaveContentTo(Owner.GetHMIFolderPath());
         }
 
+        /// <summary>
+        /// After the check's Copy to controller, which sends the manifest, the pages and images follow it.
+        /// </summary>
         public override void SynchronizeMetadata(IController c, ProjectItemSyncAction action)
         {
+            if (action == ProjectItemSyncAction.CopyToController)
+                FileNeedsUpload = !c.TransferToController(UploadEntries().Skip(1));
         }
         #endregion
 

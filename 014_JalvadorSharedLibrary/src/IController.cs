@@ -42,6 +42,8 @@ namespace Jalvador.SharedLibrary
         bool TransferToControllerAndSync(IProjectItem item, bool force);
         /// <summary>Copies the given files to the controller; false on failure.</summary>
         bool TransferToController(IEnumerable<ProgramProtocol.ProgramEntry> programs);
+        /// <summary>Copies the given files from the controller; false on failure.</summary>
+        bool TransferFromController(IEnumerable<ProgramProtocol.ProgramEntry> programs);
         /// <summary>The settings of the current connection by name (e.g. "IP").</summary>
         Dictionary<string, string> GetConnectionParameters();
         void RunProgram(IProjectItemRemoteState prs);

@@ -128,5 +128,52 @@ namespace Jalvador.Tests.P003
 			Assert.True(_conn.ProgramComparePcAndController(new[] { entry }, Context()));
 			Assert.True(entry.success);
 		}
+
+		[Fact]
+		public void PagesAndImagesGoWithTheDesignOnSaveAsAndBothWaysOfTheProjectCheck()
+		{
+			var files = new[] { "Main.TGD", "Second.TGD", "logo.png" };
+			var project = DesignProjectTests.NewProject(_folder);
+			var design = HMIDesignerTests.Design(project);
+			project.Programs.Add(design);
+			design.LoadFromXml(DesignProjectTests.Serialized("<Item><Device Platform=\"WindowsCE\" ScreenResolution=\"800, 480\" StartupPage=\"Second.TGD\" />"
+				+ "<Page File=\"Main.TGD\" /><Page File=\"Second.TGD\" /><Image File=\"logo.png\" /></Item>"));
+			for (int i = 0; i < files.Length; i++)
+				File.WriteAllBytes(Path.Combine(_folder, files[i]), new byte[] { 0x89, 0x50, (byte)i, 0x0D, 0x0A });
+
+			// Save As into a new folder, where the project then points.
+			string saved = Path.Combine(_folder, "SavedAs");
+			project.SaveContentToFile(Path.Combine(saved, "Machine.mpv3prj"), ProjectComponent.ItemsContent, FolderCleanupMode.DoNothing, true);
+			Assert.Equal(new[] { "Main.TGD", "PANEL.HMI", "Second.TGD", "logo.png" }, Directory.GetFiles(saved).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
+
+			// The check's Copy to controller (ProjectCheckItem.ResolveItem): the item's file, then SynchronizeMetadata.
+			var controller = new HMIDesignerTests.Fake<IController>(new Dictionary<string, Func<object[], object>> {
+				["TransferToController"] = a => _conn.TransferProgramToController((IEnumerable<ProgramProtocol.ProgramEntry>)a[0], PROJECT_ENCRYPTION.KeyType_t.NoKey, "", Context()),
+				["TransferFromController"] = a => _conn.TransferProgramFromController((IEnumerable<ProgramProtocol.ProgramEntry>)a[0], Context()),
+			}).Object;
+			Assert.True(_conn.EnableChannelMode(true, true, false, Context()));
+			Assert.True(NEW.Execute(_conn.CommandQueue, "ALL", Context()));
+			Assert.True(controller.TransferToController(design.UploadEntries().Take(1)));
+			design.SynchronizeMetadata(controller, ProjectItemSyncAction.CopyToController);
+			string dir = null;
+			Assert.True(DIR.Execute(_conn.CommandQueue, DIR.Mode_t.Extended, out dir, Context()));
+			var listed = new List<string>();
+			((Controller)FormatterServices.GetUninitializedObject(typeof(Controller))).ParseDirResponse(dir,
+				(name, type, codeSize, compiledSize, autorun, editable, isAutorun) => listed.Add(name));
+			Assert.Equal(new[] { "Main.TGD", "PANEL", "Second.TGD", "logo.png" }, listed.OrderBy(f => f, StringComparer.Ordinal));
+
+			// Create from controller (the check's Copy to project): the item's file is fetched, then LoadContent.
+			string created = Path.Combine(_folder, "Created");
+			var copy = HMIDesignerTests.Design(DesignProjectTests.NewProject(created));
+			((IProjectItem)copy).RemoteState = new HMIDesignerTests.Fake<IProjectItemRemoteState>(new Dictionary<string, Func<object[], object>> {
+				["get_Controller"] = a => controller }).Object;
+			Assert.True(controller.TransferFromController(copy.UploadEntries().Take(1)));
+			copy.LoadContent();
+			Assert.Equal(new[] { "Main.TGD", "Second.TGD" }, copy.Pages.Select(p => p.FileName));
+			Assert.True(copy.Pages[1].IsStartup);
+			Assert.Equal(new[] { "logo.png" }, copy.Images.Select(i => i.Image.FileName));
+			foreach (var file in files)
+				Assert.Equal(File.ReadAllBytes(Path.Combine(_folder, file)), File.ReadAllBytes(Path.Combine(created, file)));
+		}
 	}
 }

@@ -34,7 +34,7 @@ namespace Jalvador.Tests.P003
 		public void Dispose() { try { Directory.Delete(_folder, true); } catch (IOException) { } }
 
 		/// <summary>Answers an interface's getters from a table; anything else is not expected.</summary>
-		class Fake<T> : RealProxy
+		internal class Fake<T> : RealProxy
 		{
 			readonly Dictionary<string, Func<object[], object>> _answers;
 			public Fake(Dictionary<string, Func<object[], object>> answers) : base(typeof(T)) { _answers = answers; }
