@@ -84,6 +84,7 @@ namespace Jalvador.Tests.P007
             context = Context();
             Assert.False(EXECUTE.Execute(Queue, "NOSUCHCOMMAND 1", true, context));
             Assert.Contains("NOSUCHCOMMAND", context.Error.MinoLinErrorList.Single().errorText);
+            Assert.Equal("EXECUTE \"NOSUCHCOMMAND 1\" Err. Error Number = 2, Message = Unknown command NOSUCHCOMMAND", context.Error.ErrorString);
 
             Assert.True(VR.ExecuteSet(Queue, 1, 2, Context()));   // the command line still answers
         }
