@@ -1,9 +1,10 @@
 // Stand-in for the simulator engine MC400SimulatorLib.dll: the controller's programs and processes. SELECT,
 // NEW, LIST, DIR, COPY, RENAME, RUNTYPE, COMPILE; RUN, STOP, HALT, TRON, STEPLINE, TROFF and PROCESS on its
 // processes; BREAK_ADD, BREAK_DELETE, BREAK_LIST, BREAK_RESET; the program editor's ! (named program) and &
-// (selected program) commands. A program runs through its lines when started; a breakpoint, TRON or
-// STEPLINE leaves its process paused at a line, and the process reports that on channel 9 in channel mode
-// ("%[Process n:Line l] - Paused"), else in the command's output.
+// (selected program) commands. A started process announces itself ("%[Process n:Program NAME] - Running"),
+// then runs through its program's lines; a breakpoint, TRON or STEPLINE leaves its process paused at a line
+// ("%[Process n:Line l] - Paused"). The processes report on channel 9 in channel mode, else in the command's
+// output.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -313,7 +314,9 @@ namespace PluginLibrary
 		{
 			try
 			{
-				continue_process(new_process(program, number), false, output);
+				Process process = new_process(program, number);
+				notify(string.Format("%[Process {0}:Program {1}] - Running", process.number, program.name), output);
+				continue_process(process, false, output);
 			}
 			catch (ControllerError e)
 			{

@@ -155,6 +155,39 @@ namespace Jalvador.Tests.P010
         }
 
         /// <summary>
+        /// A program that fails at once: the process the controller announces as Running on channel 9 is put
+        /// with its program, so the runtime error's log line names the program and carries the message.
+        /// </summary>
+        [Fact]
+        public void TheRuntimeErrorOfAProgramThatFailsAtOnceNamesIt()
+        {
+            var errors = new List<string>();
+            Logger.LogMessageDelegate log = (type, message) => { if (type == LogMessageType.Error) lock (errors) errors.Add(message); };
+            var parser = new Channel9Parser(controller);
+            parser.ProgramStateChanged += (ProgramStateChangedHandler)Delegate.CreateDelegate(typeof(ProgramStateChangedHandler), controller, "OnProgramStateChanged");
+            parser.IsEnabled = true;
+            Logger.LogMessageEvent += log;
+            try
+            {
+                Download("ERRPROG", "VR(60)=1", "VR(99999999)=1");
+                controller.RemoteStates.Add(new ProgramRemoteState(controller, "ERRPROG", null));
+                Ok(c => ProcessCommand<RUN>.Execute(Queue, "ERRPROG", c));
+                for (int i = 0; i < 100 && errors.Count == 0; i++)
+                    Thread.Sleep(50);
+                lock (errors)
+                {
+                    Assert.StartsWith("Runtime error in ERRPROG %[Process ", errors.Single());
+                    Assert.Contains(":Line 2] (3) - Parameter out of range", errors.Single());
+                }
+            }
+            finally
+            {
+                Logger.LogMessageEvent -= log;
+                parser.IsEnabled = false;
+            }
+        }
+
+        /// <summary>
         /// The I/O line names saved in PROJECT_DATA when channel mode ends (SaveRemoteProjectData) are read
         /// back when it starts again (LoadRemoteProjectData), after the program-list refresh has put
         /// PROJECT_DATA, whose type is no program type, with the unknown items.
