@@ -185,7 +185,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         /// <summary>
         /// A design the controller holds (the project check's Copy to project): reads the fetched manifest and
-        /// fetches the pages and images it lists into the project folder.
+        /// fetches the pages and images it lists into the project folder; a failed fetch is an error to the check's caller.
         /// </summary>
         public override void LoadContent()
         {
@@ -193,7 +193,8 @@ namespace Jalvador.PlugIns.HMIDesigner
             var manifest = new XmlDocument();
             manifest.Load(FileNameAndPath);
             LoadFromXml(manifest.DocumentElement);
-            RemoteStateInternal.Controller.TransferFromController(UploadEntries().Skip(1));
+            if (!RemoteStateInternal.Controller.TransferFromController(UploadEntries().Skip(1)))
+                throw new ApplicationException(Properties.Localizable.StrTransferError);
         }
 
         public override void EraseContent()

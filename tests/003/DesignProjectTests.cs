@@ -175,5 +175,27 @@ namespace Jalvador.Tests.P003
 			foreach (var file in files)
 				Assert.Equal(File.ReadAllBytes(Path.Combine(_folder, file)), File.ReadAllBytes(Path.Combine(created, file)));
 		}
+
+		[Fact]
+		public void CopyToProjectOfADesignWhosePageTheControllerLacksEndsInAnError()
+		{
+			var design = HMIDesignerTests.Design(DesignProjectTests.NewProject(_folder));
+			design.LoadFromXml(DesignProjectTests.Serialized("<Item><Device Platform=\"WindowsCE\" ScreenResolution=\"800, 480\" StartupPage=\"Main.TGD\" />"
+				+ "<Page File=\"Main.TGD\" /></Item>"));
+			design.PrepareForProjectCheck(null);
+			var controller = new HMIDesignerTests.Fake<IController>(new Dictionary<string, Func<object[], object>> {
+				["TransferFromController"] = a => _conn.TransferProgramFromController((IEnumerable<ProgramProtocol.ProgramEntry>)a[0], Context()),
+			}).Object;
+			// The controller holds the manifest alone; ProjectLoad shows an ApplicationException from the check as an error.
+			Assert.True(_conn.EnableChannelMode(true, true, false, Context()));
+			Assert.True(NEW.Execute(_conn.CommandQueue, "ALL", Context()));
+			Assert.True(_conn.TransferProgramToController(design.UploadEntries().Take(1), PROJECT_ENCRYPTION.KeyType_t.NoKey, "", Context()));
+
+			var copy = HMIDesignerTests.Design(DesignProjectTests.NewProject(Path.Combine(_folder, "Created")));
+			((IProjectItem)copy).RemoteState = new HMIDesignerTests.Fake<IProjectItemRemoteState>(new Dictionary<string, Func<object[], object>> {
+				["get_Controller"] = a => controller }).Object;
+			Assert.True(controller.TransferFromController(copy.UploadEntries().Take(1)));
+			Assert.Throws<ApplicationException>(() => copy.LoadContent());
+		}
 	}
 }
