@@ -295,7 +295,7 @@ namespace Jalvador.MotionPerfect
                 // adding an event.
                 if (_controller != null)
                 {
-                    _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.message, OnControllerError);
+                    _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.readFail, OnControllerError);
                     _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.writeFail, OnControllerError);
                     _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.reconnectionStart, OnControllerReconnectStart);
                     _controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.reconnectionStop, OnControllerReconnectStop);
@@ -318,7 +318,7 @@ namespace Jalvador.MotionPerfect
                     _controller.ControllerDirectoryCorrupted += OnControllerDirectoryCorrupted;
                     _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.reconnectionStop, OnControllerReconnectStop);
                     _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.reconnectionStart, OnControllerReconnectStart);
-                    _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.message, OnControllerError);
+                    _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.readFail, OnControllerError);
                     _controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.writeFail, OnControllerError);
                 }
                 NotifyPropertyChanged("Controller");
