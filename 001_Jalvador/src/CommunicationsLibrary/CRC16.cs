@@ -93,28 +93,40 @@ namespace Jalvador.CommunicationsLibrary
         {
             // _defaultCRC is one shared instance, so its register is reset before every call. The
             // instance ComputeHash overloads don't reset it themselves.
-            _defaultCRC.Initialize();
-            return ToInt16(_defaultCRC.ComputeHash(asciiString));
+            lock (_defaultCRC)
+            {
+                _defaultCRC.Initialize();
+                return ToInt16(_defaultCRC.ComputeHash(asciiString));
+            }
         }
 
         public static Int16 Compute(System.IO.Stream inputStream)
         {
-            _defaultCRC.Initialize();
-            return ToInt16(_defaultCRC.ComputeHash(inputStream));
+            lock (_defaultCRC)
+            {
+                _defaultCRC.Initialize();
+                return ToInt16(_defaultCRC.ComputeHash(inputStream));
+            }
         }
 
         public static Int16 Compute(byte[] buffer)
         {
-            _defaultCRC.Initialize();
-            return ToInt16(_defaultCRC.ComputeHash(buffer));
+            lock (_defaultCRC)
+            {
+                _defaultCRC.Initialize();
+                return ToInt16(_defaultCRC.ComputeHash(buffer));
+            }
         }
 
         public static Int16 Compute(byte[] buffer,
                                     int    offset,
                                     int    count)
         {
-            _defaultCRC.Initialize();
-            return ToInt16(_defaultCRC.ComputeHash(buffer, offset, count));
+            lock (_defaultCRC)
+            {
+                _defaultCRC.Initialize();
+                return ToInt16(_defaultCRC.ComputeHash(buffer, offset, count));
+            }
         }
 
         //Overloaded parameter version of ComputeHash
