@@ -194,7 +194,7 @@ namespace Jalvador.HMI.Controls
 					r.Y += AltTextOffset;
 					r.Width -= AltTextOffset;
 					brush.Color = Utilities.GetBColorBetween(faceColor, Utilities.GetBrightness(textColor), AltColorDeviation);
-					g.DrawString(altText, font, brush, r, _altstringFormat);
+					g.DrawString(altText, altFont, brush, r, _altstringFormat);
 				}
 				if (!String.IsNullOrEmpty(text))
 				{
