@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using Jalvador.HMI.Controls.Rendering;
 using Jalvador.HMI.Support;
@@ -87,16 +88,16 @@ namespace Jalvador.HMI.Controls
             inheritedRenderParamsName = v;
             break;
           case s_keyWidth:
-            width = double.Parse(v);
+            width = double.Parse(v, CultureInfo.InvariantCulture);
             break;
           case s_keyHeight:
-            height = double.Parse(v);
+            height = double.Parse(v, CultureInfo.InvariantCulture);
             break;
           case s_keyExtraGapWidth:
-            extraGapWidth = double.Parse(v);
+            extraGapWidth = double.Parse(v, CultureInfo.InvariantCulture);
             break;
           case s_keyExtraGapHeight:
-            extraGapHeight = double.Parse(v);
+            extraGapHeight = double.Parse(v, CultureInfo.InvariantCulture);
             break;
           case s_keyAltText:
             altText = v;
@@ -229,13 +230,13 @@ namespace Jalvador.HMI.Controls
       if (AltText != null)
         sw.WriteAttributeString(s_keyAltText, AltText);
       if (Width != 1)
-        sw.WriteAttributeString(s_keyWidth, Width.ToString());
+        sw.WriteAttributeString(s_keyWidth, Width.ToString(CultureInfo.InvariantCulture));
       if (ExtraGapWidth != 0)
-        sw.WriteAttributeString(s_keyExtraGapWidth, ExtraGapWidth.ToString());
+        sw.WriteAttributeString(s_keyExtraGapWidth, ExtraGapWidth.ToString(CultureInfo.InvariantCulture));
       if (Height != 1)
-        sw.WriteAttributeString(s_keyHeight, Height.ToString());
+        sw.WriteAttributeString(s_keyHeight, Height.ToString(CultureInfo.InvariantCulture));
       if (ExtraGapHeight != 0)
-        sw.WriteAttributeString(s_keyExtraGapHeight, ExtraGapHeight.ToString());
+        sw.WriteAttributeString(s_keyExtraGapHeight, ExtraGapHeight.ToString(CultureInfo.InvariantCulture));
       if (!string.IsNullOrEmpty(InheritedRenderParamsName))
         sw.WriteAttributeString(s_keyInheritedRenderParamsName, InheritedRenderParamsName);
 
