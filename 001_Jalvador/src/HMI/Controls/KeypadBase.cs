@@ -239,6 +239,7 @@ namespace Jalvador.HMI.Controls
         /// </summary>
         private void StartHoldKeyTimer()
         {
+            if (HoldKeyTriggerDelay <= 0) return;
             if (_holdKeyTimer == null)
             {
                 _holdKeyTimer = new Timer();
@@ -506,14 +507,14 @@ namespace Jalvador.HMI.Controls
             /// </summary>
             public static String NextParam(string cmd, int startPos, out int nextPos)
             {
-                int i = 0;
+                int i = startPos;
                 bool needSkipSpace = true;
                 while (i < cmd.Length)
                 {
                     if (needSkipSpace)
                     {
                         if (Char.IsWhiteSpace(cmd[i]))
-                            i++;
+                            startPos = ++i;
                         else needSkipSpace = false;
                     }
                     else
@@ -526,7 +527,7 @@ namespace Jalvador.HMI.Controls
 
                 if (i > startPos)
                 {
-                    nextPos = 1;
+                    nextPos = i;
                     return cmd.Substring(startPos, i - startPos);
                 }
                 else
