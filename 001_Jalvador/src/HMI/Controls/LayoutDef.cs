@@ -220,7 +220,7 @@ namespace Jalvador.HMI.Controls
         return margin[0].ToString();
       }
       else
-        return string.Format("{0},{2}", margin[0], margin[2]);
+        return string.Format("{0},{1}", margin[0], margin[1]);
     }
 
     /// <summary>
