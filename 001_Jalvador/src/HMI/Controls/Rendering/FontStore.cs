@@ -22,6 +22,8 @@ namespace Jalvador.HMI.Controls.Rendering
             // The default font's key is the empty string, matched only through _lastFont; AddFont
             // returns 0 for empty text anyway.
             _keys.Add(string.Empty);
+            // Placeholder key for the alt font slot, keeping key indices aligned with font indices.
+            _keys.Add(string.Empty);
             _lastFont = _keys[0];
             _lastFontIndex = 0;
         }
