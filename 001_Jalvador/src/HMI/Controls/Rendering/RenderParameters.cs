@@ -444,8 +444,9 @@ namespace Jalvador.HMI.Controls.Rendering
             if (_ownFields == null || _ownFields.Count == 0) return;
 
             sw.WriteStartElement(s_keyRender);
-            // The name attribute is not written here; the name element comes only from
-            // s_xml2field.
+            // The name is written as an attribute, which FromXml reads back.
+            if (!string.IsNullOrEmpty(Name))
+                sw.WriteAttributeString(s_keyName, Name);
             if (!string.IsNullOrEmpty(BasedOn))
                 sw.WriteAttributeString(s_keyBasedOn, BasedOn);
 
@@ -482,6 +483,7 @@ namespace Jalvador.HMI.Controls.Rendering
                         }
                     }
             }
+            sw.WriteEndElement();
         }
     }
 }
