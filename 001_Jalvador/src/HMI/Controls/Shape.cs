@@ -82,10 +82,12 @@ namespace Jalvador.HMI.Controls
         {
             if (points.Count > 0)
             {
+                bool first = true;
                 foreach (Point p in points)
                 {
-                    if (_bounds.Equals(Rectangle.Empty))
+                    if (first)
                     {
+                        first = false;
                         _bounds = new Rectangle(p.X, p.Y, 0, 0);
                     }
                     else
