@@ -151,20 +151,20 @@ namespace Jalvador.HMI.Controls
             }
 
             Brush brush = new SolidBrush(SystemColors.Control);
-            // Drawing follows the clip rectangle, not the client area, and the whole buffer is
-            // then copied to the screen.
+            // The background fill follows the clip rectangle, the frame and bar follow the client
+            // area, and the whole buffer is then copied to the screen.
             offscreen.FillRectangle(brush, e.ClipRectangle);
             brush.Dispose();
 
             Pen pen = new Pen(SystemColors.WindowFrame);
-            offscreen.DrawRectangle(pen, e.ClipRectangle);
+            offscreen.DrawRectangle(pen, ClientRectangle);
             pen.Dispose();
 
             // Draw the 'Progress'
-            Rectangle rect = new Rectangle(e.ClipRectangle.Left + _padding, 
-                                            e.ClipRectangle.Top + _padding, 
-                                            e.ClipRectangle.Width - (_padding<<1),
-                                            e.ClipRectangle.Height - (_padding<<1));
+            Rectangle rect = new Rectangle(ClientRectangle.Left + _padding, 
+                                            ClientRectangle.Top + _padding, 
+                                            ClientRectangle.Width - (_padding<<1),
+                                            ClientRectangle.Height - (_padding<<1));
             // A value at Maximum draws a full bar.
             if (this.value < this.maximum)
             {
