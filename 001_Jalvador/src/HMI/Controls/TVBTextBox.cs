@@ -323,7 +323,7 @@ namespace Jalvador.HMI.Controls
          {
             if (base.Text != value)
             {
-               if (value.Length == 0)
+               if (string.IsNullOrEmpty(value))
                {
                   m_IsFormatted = true;
                   base.Text = value;
