@@ -180,8 +180,8 @@ namespace Jalvador.HMI.Controls
 			set
 			{
 				// The enter flag is OR-ed into every style, so the getter can differ from the
-				// value last set; DisplayFor compares against the getter, so a style without the
-				// flag never matches and the keyboard is reshown.
+				// value last set; DisplayFor adds the flag before comparing against the getter, so
+				// a style with or without the flag matches.
 				TVBVKStyle z_Style = value | TVBVKStyle.INT_NUMPAD_ENTER;
 				base.KeyboardStyle = z_Style;
 			}
@@ -317,7 +317,7 @@ namespace Jalvador.HMI.Controls
 			// Reopening for the same control and style while visible is a no-op, so repeated focus
 			// events don't reset the edited text.
 			if (ReferenceEquals(_targetControl, c) &&
-				KeyboardStyle == kbdStyle &&
+				KeyboardStyle == (kbdStyle | TVBVKStyle.INT_NUMPAD_ENTER) &&
 				Visible
 				)
 				return;
