@@ -67,6 +67,8 @@ namespace Jalvador.HMI.Support
 
             // A returned bitmap replaces the cached one only if it is larger in both dimensions.
             // Otherwise it is disposed, and so is any zero-sized bitmap.
+            lock (this)
+            {
             if (_current != null)
             {
                 if (bmp.Width > _current.Width && bmp.Height > _current.Height)
@@ -89,6 +91,7 @@ namespace Jalvador.HMI.Support
                 {
                     bmp.Dispose();
                 }
+            }
             }
         }
 
