@@ -116,7 +116,7 @@ namespace Jalvador.HMI.Support
 				if (h > Height)
 					h = Height;
 				
-				Win32.BitBlt(ClientDC, x, y, _area.Width, _area.Height, _hMemDC, 0, 0,
+				Win32.BitBlt(ClientDC, x, y, w, h, _hMemDC, 0, 0,
 					Win32.TernaryRasterOperations.SRCCOPY);
 			}
 			finally
