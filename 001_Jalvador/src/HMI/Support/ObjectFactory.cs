@@ -53,7 +53,10 @@ namespace Jalvador.HMI.Support
                         string sImagePath = Path.Combine(z_PollingData.m_HMIDir, z_PropValueStr);
                         using (FileStream fs = new FileStream(sImagePath, FileMode.Open))
                         {
-                            oValue = new Bitmap(fs);
+                            using (Bitmap bmpFromStream = new Bitmap(fs))
+                            {
+                                oValue = new Bitmap(bmpFromStream);
+                            }
                         }
                     }
                     catch (Exception e)
