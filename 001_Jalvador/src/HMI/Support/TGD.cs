@@ -810,7 +810,7 @@ namespace Jalvador.HMI.Support
 															// If the name is unknown, evtInfo stays null and the
 															// following actions are ignored. The event record is
 															// still added.
-															evtInfo = controlType.GetEvent( name );
+															evtInfo = ( controlType != null ) ? controlType.GetEvent( name ) : null;
 															if(evtInfo == null)
 															{
 																JalvadorLogger.WriteLine("Error reading TGD: could not find event {0} at line {1}:{2}",name,lineInfo.LineNumber,lineInfo.LinePosition);
@@ -835,10 +835,11 @@ namespace Jalvador.HMI.Support
 																{
 																	case "action":
 																		// evtToStageList is never assigned here, so actions
-																		// only attach when the event was found.
+																		// only attach when the event was found. The action is
+																		// read either way, so parsing goes on after it.
+																		string action = reader.ReadString();
 																		if ( (evtInfo != null) || (evtToStageList != null) )
 																		{
-																			string action = reader.ReadString();
 																			JalvadorLogger.WriteLine("action added {0}", action);
 
 																			// parse eventString + params
