@@ -54,8 +54,8 @@ namespace Jalvador.HMI.Support
                 //This is a static value
                 try
                 {
-                    // A null provider means the current culture is used here, not m_CultureInfo.
-                    m_val = (T)Convert.ChangeType(z_Value, typeof(T), null);
+                    // The text is parsed with m_CultureInfo.
+                    m_val = (T)Convert.ChangeType(z_Value, typeof(T), m_CultureInfo);
                 }
                 catch (System.FormatException)
                 {
