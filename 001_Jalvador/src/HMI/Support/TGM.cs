@@ -145,6 +145,7 @@ namespace Jalvador.HMI.Support
 							{
 								tagStack.Pop();
 							}
+							previousDepth = m_reader.Depth - 1;
 						}
 
 						TGMTag foundTag = null;
@@ -172,6 +173,7 @@ namespace Jalvador.HMI.Support
 						{
 							//read a little bit more
 							int waitForDepth = m_reader.Depth;
+							if (!m_reader.IsEmptyElement)
 							do
 							{
 								// Read returns false at end of input without changing depth, so a
