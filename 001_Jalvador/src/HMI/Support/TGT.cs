@@ -83,12 +83,13 @@ namespace Jalvador.HMI.Support
          TGT ret = null;
          try
          {
-            Stream filestr = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.None);
-
+            using (Stream filestr = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
             XmlSerializer serializer = new XmlSerializer(typeof(TGT), m_serializerList);
             ret = (TGT)serializer.Deserialize(filestr);
 
             filestr.Close();
+            }
          }
          catch (Exception e)
          {
