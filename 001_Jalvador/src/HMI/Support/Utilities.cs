@@ -149,11 +149,11 @@ namespace Jalvador.HMI.Support
                 try
                 {
                     // Enum.Parse reports an unknown name with ArgumentException, not
-                    // FormatException, so a bad style name escapes this catch; combined names like
+                    // FormatException, so that is what this catch handles; combined names like
                     // "Bold, Italic" are accepted.
                     style = (FontStyle)Enum.Parse(typeof(FontStyle), strFontDetails[2].Trim(), false);
                 }
-                catch (FormatException)
+                catch (ArgumentException)
                 {
                     JalvadorLogger.WriteLine("Unable to parse font string {0}", z_FontSpec);
                     return null;
