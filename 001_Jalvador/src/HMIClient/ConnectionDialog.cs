@@ -142,6 +142,10 @@ namespace Jalvador.HMIClient
             {
                 PortTextBox.ForeColor = Color.Red;
             }
+            catch (OverflowException)
+            {
+                PortTextBox.ForeColor = Color.Red;
+            }
             PortTextBox.ForeColor = (portAddress < 0)? Color.Red:Color.Black;
 
             if (IPTextBox.ForeColor == Color.Red || PortTextBox.ForeColor == Color.Red)
