@@ -70,6 +70,7 @@ namespace Jalvador.TECP {
             m_SelectedDataFormatIdx = z_DataItem.m_SelectedDataFormatIdx;
             m_SelectedListFormatIdx = z_DataItem.m_SelectedListFormatIdx;
             m_Value = z_DataItem.m_Value;
+            m_ArraySecondDim = z_DataItem.m_ArraySecondDim;
         }
 
         public ListFormat SelectedListItems {
