@@ -237,7 +237,6 @@ namespace Jalvador.TECP
                 // page.
                 int ps_idx = m_CurrentPageIdx;
                 bool pageChanged = m_LastPageIdx != ps_idx;
-                m_LastPageIdx = ps_idx;
 
                 if (m_Logging) JalvadorLogger.WriteLine("poll.. " + pollcnt.ToString());
                 ++pollcnt;
@@ -250,6 +249,7 @@ namespace Jalvador.TECP
                 {
 
                     List<ParamBlockPollStructure> pollList = m_PollList[ps_idx];
+                    m_LastPageIdx = ps_idx;
 
                     // Time spent reading is subtracted from the interval, e.g. poll time 500 and
                     // 120 ms spent on the last pass gives a 380 ms sleep.
@@ -276,12 +276,17 @@ namespace Jalvador.TECP
                                 // changed values are requested.
                                 if (pageChanged) /* get complete initial state */
                                 {
-                                    m_Client.ParamBlockP3((int)pbp.m_BlockNo, ai, ref blocklist,
+                                    error = m_Client.ParamBlockP3((int)pbp.m_BlockNo, ai, ref blocklist,
                                         TECPClient.SyncMode.SYNC_TIMEOUT, m_Timeout);
+                                    if (error != TECPErrorCode.NO_ERROR)
+                                    {
+                                        // Request the complete state again on the next pass.
+                                        m_LastPageIdx = -1;
+                                    }
                                 }
                                 else /* P4 - update list, get changed values */
                                 {
-                                    m_Client.ParamBlockP4((int)pbp.m_BlockNo, ai, ref blocklist,
+                                    error = m_Client.ParamBlockP4((int)pbp.m_BlockNo, ai, ref blocklist,
                                         TECPClient.SyncMode.SYNC_TIMEOUT, m_Timeout);
                                 }
 
