@@ -37,9 +37,12 @@ namespace Jalvador.TECP
         public string ClientHMIPage = "";
         public int PollTimeout = 1000;
 
-        int client_handle;
-        int server_handle;
-        System.IO.FileStream file = null;
+        [ThreadStatic]
+        static int client_handle;
+        [ThreadStatic]
+        static int server_handle;
+        [ThreadStatic]
+        static System.IO.FileStream file = null;
         int async_event_request = 0;
         int async_event_pending = 0;
         byte async_message_id = 0;
@@ -153,7 +156,12 @@ namespace Jalvador.TECP
 
                     listener.Stop();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    JalvadorLogger.WriteLine(ex);
+                    listener.Stop();
+                    run = false;
+                }
             }
             finally
             {
@@ -239,7 +247,7 @@ namespace Jalvador.TECP
         private object DecodeWStrLen(byte[] buffer, ref int offset)
         {
             int length = (int)DecodeInt32(buffer, ref offset);
-            object value = Encoding.Unicode.GetString(buffer, offset, length);
+            object value = Encoding.Unicode.GetString(buffer, offset, length * 2);
             offset += length * 2;
             return value;
         }
@@ -585,6 +593,8 @@ namespace Jalvador.TECP
                     crc2 = UInt16.Parse(parameter[1].ToString());
                     if (crc2 == crc)
                     {
+                        file.Close();
+                        file = null;
                         EncodeBool(buffer, ref offset, true);
                         EncodeInt32(buffer, ref offset, client_handle);
                         SetLength(buffer, offset);
