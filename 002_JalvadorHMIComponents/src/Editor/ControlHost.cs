@@ -51,6 +51,7 @@ namespace Jalvador.HMIComponents.Editor
             if (_propertyChangedDispatcher != null)
             {
                 //always block recessive generation of duplicate property changes
+                bool wasGeneratingEvents = _isGeneratingEvents;
                 try
                 {
                     // Reentrancy guard: the dispatcher may set properties on the content, which
@@ -92,7 +93,8 @@ namespace Jalvador.HMIComponents.Editor
                 }
                 finally
                 {
-                    _isGeneratingEvents = false;
+                    if (!wasGeneratingEvents)
+                        _isGeneratingEvents = false;
                 }
             }
             // Runs on every call, including ones suppressed by the guard or with no dispatcher, so
