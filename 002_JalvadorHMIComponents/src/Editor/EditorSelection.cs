@@ -427,11 +427,11 @@ namespace Jalvador.HMIComponents.Editor
             // -r.X), that axis does not move.
             if (r.X != 0 && r.X != int.MaxValue)
             {
-                dx = (dx != -r.X) ? r.X : 0;
+                dx = (dx != -r.X) ? dx + r.X : 0;
             }
             if (r.Y != 0 && r.Y != int.MaxValue)
             {
-                dy = (dy != -r.Y) ? r.Y : 0;
+                dy = (dy != -r.Y) ? dy + r.Y : 0;
             }
             if (dx == 0 && dy == 0)
                 return;
@@ -885,6 +885,7 @@ namespace Jalvador.HMIComponents.Editor
                 {
                         controlsAdded++;
                         _selectedControls.Add(c);
+                        SubscribeElement(c);
                 }
             }
             Visible = _selectedControls.Count > 0;
