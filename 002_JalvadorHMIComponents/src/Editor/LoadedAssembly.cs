@@ -110,11 +110,11 @@ namespace Jalvador.HMIComponents.Editor
 			Assembly newAssembly;
 
 			lock (_assemblies) {
-				string fileName = Path.GetFileName(assemblyFile);
-				// A registered assembly is reused only when its FullName equals the file name,
-				// ignoring case. Otherwise the file is loaded with LoadFile.
+				string fileName = Path.GetFileNameWithoutExtension(assemblyFile);
+				// A registered assembly is reused only when its simple name equals the file name
+				// without extension, ignoring case. Otherwise the file is loaded with LoadFile.
 				LoadedAssembly loadedAsm = _assemblies.Values.FirstOrDefault(
-					a => String.Compare(a.Assembly.FullName, fileName, true) == 0);
+					a => String.Compare(a.AssemblyName.Name, fileName, true) == 0);
 
 				if (loadedAsm != null) {
 					newAssembly = loadedAsm.Assembly;
