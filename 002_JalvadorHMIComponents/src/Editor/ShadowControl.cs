@@ -204,10 +204,10 @@ namespace Jalvador.HMIComponents.Editor
 			// The bitmap is built small and stretched by StretchImage, so higher softness gives a
 			// larger source. Softness 50, thickness 6 and width 120 give 50*120/300 = 20 px. A
 			// zero result is raised to 1 so the Bitmap can be created.
-			Width = this._softness * forSize.Width / (this._frameThickness*50);
+			Width = this._softness * forSize.Width / (Math.Max(1, this._frameThickness)*50);
 			if (Width == 0) Width = 1;
 			int Height;
-			Height = this._softness * forSize.Height / (this._frameThickness*50);
+			Height = this._softness * forSize.Height / (Math.Max(1, this._frameThickness)*50);
 			if (Height == 0) Height = 1;
 			using(Graphics g = this.CreateGraphics())
 			{
