@@ -21,6 +21,8 @@ namespace Jalvador.HMIComponents.Editor
 		private
 			HashSet<ContentHost.EventHost> _virtKbdEventHolders = new HashSet<ContentHost.EventHost>();
 		private
+			Dictionary<ContentHost.EventHost, ControlHost> _eventHolderOwners = new Dictionary<ContentHost.EventHost, ControlHost>();
+		private
 			List<ControlHost> _highlighted = new List<ControlHost>();
 		/// <exception cref="System.ArgumentNullException">editor == null</exception>
 		public VirtKeyboardEventDetector(HMIEditorControl editor)
@@ -87,8 +89,8 @@ namespace Jalvador.HMIComponents.Editor
 			if (coll != null)
 			{
 				// The collection is matched to its holder by reference.
-				var eh = this._virtKbdEventHolders
-					.FirstOrDefault(evh => evh.ActionList.Actions == coll);
+				var eh = this._eventHolderOwners.Keys
+					.FirstOrDefault(evh => evh.ActionList != null && evh.ActionList.Actions == coll);
 				if (eh != null)
 					this.ParseActions(eh, true);
 			}
@@ -106,6 +108,7 @@ namespace Jalvador.HMIComponents.Editor
 			{
 				eh.PropertyChanged -= this.OnActionListPropertyChanged;
 				eh.PropertyChanged += this.OnActionListPropertyChanged;
+				this._eventHolderOwners[eh] = src;
 				this.ParseActions(eh, generateEvent);
 			}
 		}
@@ -115,16 +118,19 @@ namespace Jalvador.HMIComponents.Editor
 			bool oldstate = this.IsVirtKbdUsed;
 
 			owner.EventHostsChanged -= this.OnEventHostListChanged;
-			foreach (var eh in owner.EventHosts)
+			var known = this._eventHolderOwners.Where(p => p.Value == owner).Select(p => p.Key);
+			foreach (var eh in owner.EventHosts.Union(known).ToList())
 			{
+				ControlHost recorded;
 				// Only event hosts owned by this owner are detached.
-				if (eh.Host == owner)
+				if (eh.Host == owner || (this._eventHolderOwners.TryGetValue(eh, out recorded) && recorded == owner))
 				{
 					eh.PropertyChanged -= this.OnActionListPropertyChanged;
 					var ac = eh.ActionList;
 					if (ac != null)
 						ac.Actions.CollectionChanged -= this.OnActionCollectionChanged;
 					this._virtKbdEventHolders.Remove(eh);
+					this._eventHolderOwners.Remove(eh);
 				}
 			}
 
