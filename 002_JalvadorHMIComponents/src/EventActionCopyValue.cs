@@ -147,7 +147,7 @@ namespace Jalvador.HMIComponents
 		{
 			get
 			{
-				return string.Format( @"'{0}' = '{1}'", _target.UIString, _source.UIString );
+				return string.Format( @"'{0}' = '{1}'", _target != null ? _target.UIString : string.Empty, _source != null ? _source.UIString : string.Empty );
 			}
 		}
 
