@@ -14,7 +14,7 @@ namespace Jalvador.HMIComponents
 		/// <summary>
 		/// \1 requires the same target text on both sides, as in "A=(A=0)".
 		/// </summary>
-		static Regex s_pattern = new Regex( @"([^=]+)=\(\1=0\)", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant );
+		static Regex s_pattern = new Regex( @"^([^=]+)=\(\1=0\)$", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant );
 		/// <summary>
 		/// In "TABLE(3,(TABLE(3)=0))", \1 is the index group, so the read index must equal the
 		/// written one.
