@@ -286,8 +286,8 @@ namespace Jalvador.HMIComponents
         /// <summary>
         /// Fits the image into the box and keeps its aspect ratio, and small images are scaled up.
         /// For 200x100 into 32x32, the height factor 0.32 gives a width of 64, which is too wide,
-        /// so the width factor 0.16 gives 32x16. Very thin images can floor to 0, e.g. 1000x10
-        /// gives 32x0, and the Bitmap constructor rejects a zero side.
+        /// so the width factor 0.16 gives 32x16. Very thin images keep at least one pixel on each
+        /// side, e.g. 1000x10 gives 32x1, since the Bitmap constructor rejects a zero side.
         /// </summary>
         public static Bitmap ScaleProportional(Image src, int maxWidth, int maxHeight)
         {
@@ -301,13 +301,13 @@ namespace Jalvador.HMIComponents
             if (src.Width * factor <= maxWidth)
             {
                 newHeight = maxHeight;
-                newWidth = (int)Math.Floor(src.Width * factor);
+                newWidth = Math.Max(1, (int)Math.Floor(src.Width * factor));
             }
             else
             {
                 factor = (double)maxWidth / src.Width;
                 newWidth = maxWidth;
-                newHeight = (int)Math.Floor(src.Height * factor);
+                newHeight = Math.Max(1, (int)Math.Floor(src.Height * factor));
             }
 
             return ScaleImage(src, newWidth, newHeight);
