@@ -100,6 +100,8 @@ namespace Jalvador.PlugIns.HMIDesigner
         /// </summary>
         public bool IsValueValidForControlProperty(string value, string controlName, string propertyName)
         {
+            if (!HasControlProperty(controlName, propertyName, false))
+                return false;
             var propertyHost = GetPropertyHostByName( controlName, propertyName );
             if (propertyHost == null)
                 return false;
@@ -316,15 +318,15 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         /// <summary>
         /// Input is trimmed and upper-cased before matching, so the keypad enum values are expected
-        /// in upper case. If InitTGIData found no enum, _keyPadInputTypes is null and Contains
-        /// throws.
+        /// in upper case. If InitTGIData found no enum, _keyPadInputTypes is null and every input
+        /// type is rejected.
         /// </summary>
         public bool IsKeyPadInputTypeValid(string inputType)
         {
             if (String.IsNullOrEmpty(inputType))
                 return false;
             inputType = inputType.Trim().ToUpper();
-            return KeyPadInputTypes.Contains(inputType);
+            return KeyPadInputTypes != null && KeyPadInputTypes.Contains(inputType);
         }
 
         public IEnumerable<string> KeyPadInputTypes
