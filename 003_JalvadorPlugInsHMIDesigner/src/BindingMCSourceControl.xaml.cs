@@ -60,7 +60,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 		}
 
 		public static readonly DependencyProperty IgnoreProperty =
-			DependencyProperty.Register("Ignore", typeof(Type[]), typeof(BindingMCSourceControl),
+			DependencyProperty.Register("Ignore", typeof(IList<Type>), typeof(BindingMCSourceControl),
 				new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 		public IList<Type> Ignore
 		{
@@ -135,7 +135,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
 		private bool GetMCSourceFromKeyGesture(Key key, out MCSourceBase mcs)
 		{
-			foreach (TypeUIInfo t in BindingTypes)
+			foreach (TypeUIInfo t in BindingTypes ?? Enumerable.Empty<TypeUIInfo>())
 			{
 				if (t.KeyBinding.Key == key)
 				{
