@@ -684,6 +684,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                         break;
                   }
                   UpdatePropertyBindingsStatus( );
+                  DataModified = true;
                };
             _eventActions.CollectionChanged +=
                ( s, e ) =>
@@ -700,6 +701,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                         break;
                   }
                   UpdateEventHandlersStatus( );
+                  DataModified = true;
                };
 
             UpdatePropertyBindingsStatus( );
