@@ -54,7 +54,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 			// The expected layout is <plugin folder>\Client\<platform>\HMIClient.exe. The platform
 			// folder name becomes _id and must equal a Platform enum name exactly. Only the first
 			// match in each folder is kept, and subfolders are not searched.
-			DirectoryInfo[] platformFolders = dirRepository.GetDirectories();
+			DirectoryInfo[] platformFolders = dirRepository.Exists ? dirRepository.GetDirectories() : new DirectoryInfo[0];
 
 			// loop over all platform folders and stash away one HMI Client found in each folder
 			foreach (DirectoryInfo platformFolder in platformFolders)
