@@ -83,7 +83,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             foreach (var t in this)
             {
                 PageItem page = t as PageItem;
-                if (page == null || (page != p && String.Compare(p.Page.Name, page.Page.Name) < 0))
+                if (page == null || (page != p && String.Compare(p.Page != null ? p.Page.Name : null, page.Page != null ? page.Page.Name : null) < 0))
                     break;
                 ++pos;
             }
@@ -176,7 +176,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (curPos >= 0)
                 {
                     var newPos = FindSortedPos(p);
-                    if (Math.Abs(curPos - newPos) > 1)
+                    if (newPos != curPos)
                     {
                         // newPos counts p at its current slot. Once p is taken out, every later
                         // slot shifts down by one.
