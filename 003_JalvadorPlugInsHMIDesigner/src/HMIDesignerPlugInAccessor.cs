@@ -163,11 +163,11 @@ namespace Jalvador.PlugIns.HMIDesigner
 
                 public override IProjectItem CreateProjectItem(IProject project, string name, ProgramStorage_t? storage)
                 {
-                    // The singleton check only runs when a project is given, but
-                    // project.Controller below dereferences project in any case.
+                    // The singleton check only runs when a project is given, and
+                    // project.Controller below is likewise read only when a project is given.
                     if (project != null) ItemDescriptor.ThrowOnSingletoneCheck(this, project);
                     // check if connected HMI's FW is out of allowed range:
-                    IController contr = (project.Controller ?? MPSingletons.Controller);
+                    IController contr = ((project != null ? project.Controller : null) ?? MPSingletons.Controller);
                     // Firmware is checked only while the controller is online; offline creation is
                     // allowed.
                     if (contr != null && contr.ConnectionState >= ConnectionState.DirectMode)
@@ -181,7 +181,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     DesignItem createng = new DesignItem(project, name, storage);
                     // The device is registered with the root item before the new item is returned
                     // to the caller.
-                    root.RegisterDevice(createng);
+                    if (root != null) root.RegisterDevice(createng);
                     return createng;
                 }
 
