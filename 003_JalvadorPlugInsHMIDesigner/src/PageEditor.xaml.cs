@@ -94,6 +94,8 @@ namespace Jalvador.PlugIns.HMIDesigner
                         fire(this, EventArgs.Empty);
                 }
 
+                Jalvador.PlugIns.HMIDesigner.Properties.Settings.Default.PropertyChanged -= this.OnSettingsPropertyChanged;
+
                 // destroy things we knows we must
                 if (__ToolBoxToolBar != null)
                     __ToolBoxToolBar.Categories = null;
@@ -699,7 +701,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         private PageEditor()
         {
-            // Subscribed on the static settings object. container_Closed removes this handler;
+            // Subscribed on the static settings object. container_Closed and OnDispose remove this handler;
             // while it is attached, Settings.Default holds a reference to this editor.
             Jalvador.PlugIns.HMIDesigner.Properties.Settings.Default.PropertyChanged += OnSettingsPropertyChanged;
             InitializeComponent();
@@ -839,10 +841,12 @@ namespace Jalvador.PlugIns.HMIDesigner
                         CancelableOperation.ExecuteInUIContext(longAction, delay);
                     }
                     catch (CancelableOperationException)
-                    { }
+                    {
+                        if (ret != null) ret.Dispose();
+                        return null;
+                    }
 
-                    // Counted after the load attempt, including one that ended in a swallowed
-                    // cancellation.
+                    // Counted after a load attempt that was not cancelled.
                     ++s_instancesCreated;
                     
                     if (!ret.HandleUnrecognizedItems(container.MainWindow))
@@ -1472,7 +1476,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
             public Uri EditorIcon
             {
-                get { return new Uri(""); }
+                get { return null; }
             }
 
             public IHibernatedContent CreateHibernation(XElement element)
