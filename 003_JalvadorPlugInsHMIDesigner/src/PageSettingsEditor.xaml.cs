@@ -96,7 +96,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (_isEnabledPropertiesTool != value)
                 {
                     _isEnabledPropertiesTool = value;
-                    NotifyPropertyChanged("IsEnabledPropertiesTool");
+                    NotifyPropertyChanged("SettingIsEnabledPropertiesTool");
                 }
             }
         }
@@ -113,7 +113,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (_isEnabledToolboxTool != value)
                 {
                     _isEnabledToolboxTool = value;
-                    NotifyPropertyChanged("IsEnabledToolboxTool");
+                    NotifyPropertyChanged("SettingIsEnabledToolboxTool");
                 }
             }
         }
@@ -130,7 +130,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (_isEnabledBindingWindowTool != value)
                 {
                     _isEnabledBindingWindowTool = value;
-                    NotifyPropertyChanged("IsEnabledBindingWindowTool");
+                    NotifyPropertyChanged("SettingIsEnabledBindingWindowTool");
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (_isEnableDeviceEventUIMessages != value)
                 {
                     _isEnableDeviceEventUIMessages = value;
-                    NotifyPropertyChanged("EnableDeviceEventUIMessages");
+                    NotifyPropertyChanged("SettingEnableDeviceEventUIMessages");
                 }
             }
         }
