@@ -184,6 +184,12 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         private static void InitPageSettings()
         {
+            if (m_PrintQueue == null)
+            {
+                m_PrintQueue = LocalPrintServer.GetDefaultPrintQueue();
+                m_PrintTicket = m_PrintQueue.DefaultPrintTicket.Clone();
+                m_PrintTicket.PageOrientation = PageOrientation.Landscape;
+            }
             // Created once per thread, so later calls keep the user's page setup. Margins of 40
             // are 0.4 inch on each side.
             if (m_PageSettings == null)
@@ -206,7 +212,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         private static FlowDocument CreateFlowDocumentToPrint(PageEditor editor)
         {
-            FlowDocument doc = CreateFlowDocumentForEditor(editor);
+            FlowDocument doc = CreateFlowDocumentForEditor(editor) ?? new FlowDocument();
             doc.ColumnWidth = m_PageSettings.PrintableArea.Width;
             // PageMediaSize describes the sheet upright, so landscape swaps the sides. An A4 sheet
             // of 794×1123 becomes a page 1123 wide and 794 high.
