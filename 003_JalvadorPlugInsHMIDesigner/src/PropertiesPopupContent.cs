@@ -218,6 +218,14 @@ namespace Jalvador.PlugIns.HMIDesigner
                 var content = b.FindResource("toolbar") as FrameworkElement;
                 if (content != null)
                 {
+                    if (_openedChild != null && _openedChild.IsOpen)
+                    {
+                        _openedChild.IsOpen = false;
+                        var oldPopup = _openedChild as PropertiesPopup;
+                        if (oldPopup != null)
+                            oldPopup.SetContent(null);
+                    }
+
                     PropertiesPopup newPopup = new PropertiesPopup();
                     newPopup.SetContent(content);
 
