@@ -94,7 +94,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             xml.WriteEndElement();
 
             xml.WriteStartElement(_keyWindowsVersion);
-            xml.WriteValue(WindowsVersion);
+            xml.WriteValue(PackMajorMinor(WindowsVersion));
             xml.WriteEndElement();
 
             xml.WriteStartElement(_keyCanvasSize);
@@ -117,6 +117,13 @@ namespace Jalvador.PlugIns.HMIDesigner
             xml.WriteEndElement();
 
             xml.WriteEndElement();
+        }
+
+        static string PackMajorMinor(string val)
+        {
+            string[] parts = val.Split('.');
+            if (parts.Length != 2) return val;
+            return ((ushort.Parse(parts[0]) << 16) | ushort.Parse(parts[1])).ToString();
         }
 
         void LoadFromXml(XmlElement xml)
