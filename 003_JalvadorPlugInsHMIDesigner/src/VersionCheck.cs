@@ -46,6 +46,11 @@ namespace Jalvador.PlugIns.HMIDesigner
 				return true;
 			}
 
+			if (currentVersion.Minor > updateVersion.Minor)
+			{
+				return false;
+			}
+
 			if (fieldCheck > 2)
 			{
 				// A build of -1 (not specified) on either side skips this field, so 1.5 against
@@ -55,6 +60,10 @@ namespace Jalvador.PlugIns.HMIDesigner
 					if (currentVersion.Build < updateVersion.Build)
 					{
 						return true;
+					}
+					if (currentVersion.Build > updateVersion.Build)
+					{
+						return false;
 					}
 				}
 			}
