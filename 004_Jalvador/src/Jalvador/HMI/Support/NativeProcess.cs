@@ -185,6 +185,7 @@ namespace Jalvador.HMI.Support
 			if (CreateProcess(applicationPath, commandLineParameters, IntPtr.Zero, IntPtr.Zero, false, 0, 
 				IntPtr.Zero, null, IntPtr.Zero, out processInfo))
 			{
+				CloseHandle(processInfo.hThread);
 				return new NativeProcess(processInfo.hProcess, processInfo.ProcessId);
 			}
 			else
