@@ -106,7 +106,7 @@ namespace UpdaterApp {
                     // Names compare case-insensitively, and only the first match is patched. Text
                     // nodes match by their name "#text", so patch text replaces the first text
                     // child's value.
-                    if (String.Compare(n.Name, p.Name, true) == 0) {
+                    if (n.ParentNode == node && String.Compare(n.Name, p.Name, true) == 0) {
                         PatchNode(n, p);
                         matched = true;
                         break;
