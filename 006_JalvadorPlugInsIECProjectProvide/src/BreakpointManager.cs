@@ -99,10 +99,8 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			if (bkp == null)
 				return;
 			
-			if (this.DebugManager == null)
-				return;
-			
-			DisableBreakpointInExe(bkp);
+			if (this.DebugManager != null)
+				DisableBreakpointInExe(bkp);
 			_breakpoints.Remove(bkp);
 			OnBreakpointEvent(BreakpointEvent.Remove, bkp);
 		}
