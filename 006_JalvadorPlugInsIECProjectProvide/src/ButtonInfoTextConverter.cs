@@ -18,7 +18,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			IEnumerable source = value as IEnumerable;
+			IEnumerable source = value as IEnumerable ?? new object[0];
 			int count = 0;
 
 			foreach (var row in source)
