@@ -95,9 +95,10 @@ namespace Jalvador.PlugIns.IECProjectProvider
 
 		void ApplyContentBinding()
 		{
-			_content.SetBinding(TextBlock.TextProperty, ContentBinding);
 			if (ContentBinding == null)
 				_content.ClearValue(TextBlock.TextProperty);
+			else
+				_content.SetBinding(TextBlock.TextProperty, ContentBinding);
 		}
 
 		void OnContentMouseDown(object sender, MouseButtonEventArgs e)
