@@ -90,9 +90,14 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
             new Dictionary<Level2Item, string>();
 
         /// <summary>
-        /// Item ID mapped to the number of open child windows that hold its lock.
+        /// Step ID mapped to the number of open child windows that hold its lock.
         /// </summary>
         private Dictionary<int, int> _lockedItems = new Dictionary<int, int>();
+
+        /// <summary>
+        /// Transition ID mapped to the number of open child windows that hold its lock.
+        /// </summary>
+        private Dictionary<int, int> _lockedTrans = new Dictionary<int, int>();
 
         #endregion
 
@@ -554,16 +559,17 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
         /// <summary>
         /// Locks are reference counted per item ID, so several child windows can hold the same
         /// item. The native LockStep/LockTrans call is sent only on the first lock and the last
-        /// unlock. The counter is keyed by ID alone, whatever isStep is.
+        /// unlock. Steps and transitions keep separate counters.
         /// </summary>
         public void Execute_LockItem(Boolean isStep, Int32 itemID, Boolean lockItem)
         {
+            Dictionary<int, int> locks = isStep ? _lockedItems : _lockedTrans;
             if (lockItem)
             {
-                if (!_lockedItems.Keys.Contains(itemID))
+                if (!locks.Keys.Contains(itemID))
                 {
                     //  first time lock
-                    _lockedItems.Add(itemID, 1);
+                    locks.Add(itemID, 1);
 
                     //  lock the item in editors
                     if (isStep)
@@ -574,17 +580,17 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
                 else
                 {
                     //  already locked, increase lock counter
-                    _lockedItems[itemID] = _lockedItems[itemID] + 1;
+                    locks[itemID] = locks[itemID] + 1;
                 }
             }
             else
             {
                 // Unlocking an ID that holds no lock is ignored, so an extra unlock can't make the
                 // count negative.
-                if (_lockedItems.Keys.Contains(itemID))
+                if (locks.Keys.Contains(itemID))
                 {
                     //  decrease lock counter
-                    int n = _lockedItems[itemID] - 1;
+                    int n = locks[itemID] - 1;
 
                     // The count reaching 0 is the only moment the native unlock is sent. For
                     // example, two locks followed by two unlocks send "LockStep 1" once and
@@ -592,7 +598,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
                     if (n == 0)
                     {
                         //  unlocked now - remove from lock list
-                        _lockedItems.Remove(itemID);
+                        locks.Remove(itemID);
 
                         //  unlock the item in editors
                         if (isStep)
@@ -603,7 +609,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
                     else
                     {
                         //  update the lock counter
-                        _lockedItems[itemID] = n;
+                        locks[itemID] = n;
                     }
                 }
             }
