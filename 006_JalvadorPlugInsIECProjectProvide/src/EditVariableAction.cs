@@ -124,6 +124,9 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			{
 
 				
+				var type = i as ProjectItemTypeStruct;
+				if (type != null)
+					_groupName = type.DisplayName;
 				contentEditor.SelectedGroup = _project.FindGroup (_groupName);
 				// As with variable insertion, rename mode only follows the first run.
 				if (_isFirstExecute)
