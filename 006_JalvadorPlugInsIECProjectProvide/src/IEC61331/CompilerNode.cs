@@ -985,6 +985,12 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
                     }
                     else
                     {
+                        // Any other child token carries no known location.
+                        if (!childToken.StartsWith("GT"))
+                        {
+                            return false;
+                        }
+
                         // Strip the first two letters from the token.
                         childToken = childToken.Substring(2);
 
@@ -992,7 +998,10 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
                         childToken = childToken.Trim();
 
                         // Parse ID. All remains is just a number after this.
-                        sfcChildID = int.Parse(childToken);
+                        if (!int.TryParse(childToken, out sfcChildID))
+                        {
+                            return false;
+                        }
 
                         // All remains a plain transition code snippet
                         sfcChildType = Level2Item.L2I_TRAN_CODE;
