@@ -75,9 +75,9 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
                                     // Not possible to parse in from file.
                                     programOrError = new CompilerNodeProgramOrType(variable);
                                     this.AddChild(programOrError);
-                                    // The prefix is removed by the length of split[0] only, so the
-                                    // leading ':' remains and ProgramOrType sees ": Prog: ...".
-                                    return programOrError.ParseLine(line.Substring(split[0].Length));
+                                    // The prefix and its ':' are removed, so ProgramOrType sees
+                                    // "Prog: ...".
+                                    return programOrError.ParseLine(line.Substring(split[0].Length + 1).TrimStart());
                                 }
                             }
                         }
