@@ -82,7 +82,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
                                     // Not possible to parse in from file.
                                     programOrError = new CompilerNodeProgramOrType(variable);
                                     this.Parent.AddChild(programOrError);
-                                    return programOrError.ParseLine(line.Substring(split[0].Length));
+                                    return programOrError.ParseLine(line.Substring(split[0].Length + 1));
                                 }
                             }
                         }
