@@ -1637,7 +1637,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
                     icon.Dispose();
                 }
 
-                fbs.Add(new FunctionBlockInfo(blockName, readableLib, iconSource, blockId, (int)nbIn, (int)nbOut, ((pATEditor & (uint)RegParamType.FBNature_Lad) != 0) || ((pATEditor & (uint)RegParamType.FBNature_Fbd) != 0) || ((pATEditor & (uint)RegParamType.FBNature_CONFIG) != 0), false, 0, 0, false));
+                fbs.Add(new FunctionBlockInfo(blockName, readableLib, iconSource, blockId, (int)nbIn, (int)nbOut, ((pNature & (uint)RegParamType.FBNature_Lad) != 0) || ((pNature & (uint)RegParamType.FBNature_Fbd) != 0) || ((pNature & (uint)RegParamType.FBNature_CONFIG) != 0), false, 0, 0, false));
             }
 
             if (!systemOnly)
