@@ -210,6 +210,9 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
 									Strip_V1(source, destinationMemory);
 									break;
 								}
+
+							default:
+								throw new InvalidDataException("Sources can only be stripped from a version 1 project file.");
 						}
 					}
 
