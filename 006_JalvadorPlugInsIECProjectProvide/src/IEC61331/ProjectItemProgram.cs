@@ -99,8 +99,12 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
                                                      IECProject.ProjectID,
                                                  this.ItemID,
                                                  value);
-                    // A response of 0 is success. On any other value the name is left as it was,
-                    // with no error raised.
+                    // A response of 0 is success. On any other value the database's message is
+                    // raised.
+                    if (response != 0)
+                    {
+                        throw new ApplicationException(DBSrv.GetMessage(response).PtrToStringAnsi());
+                    }
                     if (response == 0)
                     {
                         IECProject.SetDirty();
