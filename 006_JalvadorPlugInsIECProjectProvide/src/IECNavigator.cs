@@ -158,9 +158,12 @@ namespace Jalvador.PlugIns.IECProjectProvider
                 var editor = window.EditorWindow();
                 if (editor != null)
                 {
-                    // Unlike NavigateToCode, this locates the position at once instead of waiting
-                    // for the editor to go idle.
-                    editor.Control.LocateError(bkp.CodeLocation);
+                    // As in NavigateToCode, the position is located once the editor has gone idle.
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                        {
+                            editor.Control.LocateError(bkp.CodeLocation);
+                        }),
+                        System.Windows.Threading.DispatcherPriority.ApplicationIdle);
                     return true;
                 }
             };
