@@ -85,6 +85,10 @@ namespace Jalvador.PlugIns.IECProjectProvider
     /// </summary>
     public void Activate(IEC61331.IECProject context)
     {
+      // Without a project there is nothing to build yet; the categories are made on the first
+      // activation that has one.
+      if (context == null && !this._categoriesInitialized)
+        return;
       this.InitializeCategories(context);
 
       // Handlers must come off before the source fields are replaced, or the old project's changes
