@@ -763,9 +763,9 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows {
           preferredSymbolType = string.Empty;
 
           // Try to default to the current IN's type first, then global, then retain
-          string selectedGroup = _context.DisplayName;
+          string selectedGroup = _context != null ? _context.DisplayName : null;
           List<ProjectItemGroup> groups = new List<ProjectItemGroup> {
-            _context.IECProject.FindGroup( selectedGroup ), _context.IECProject.GlobalVariables, _context.IECProject.RetainVariables
+            selectedGroup != null ? _parentProject.FindGroup( selectedGroup ) : null, _parentProject.GlobalVariables, _parentProject.RetainVariables
           };
           foreach (ProjectItemGroup group in groups) {
             if (group != null) {
