@@ -766,6 +766,17 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
         /// </summary>
         public void Container_Closed(Object sender, EventArgs e)
 		{
+			IECItem closedItem = Container != null ? Container.DataContext as IECItem : null;
+			if (closedItem != null && closedItem.IECProject != null)
+			{
+				closedItem.IECProject.CanRemoveProgram -= Project_CanRemoveProgram;
+				closedItem.IECProject.OpenEditors.Remove(Container);
+			}
+			if (closedItem != null)
+			{
+				closedItem.Disposing -= iecItem_Disposing;
+			}
+
 			if (Control != null)
 			{
 				Control.Dispose();
@@ -915,7 +926,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
 
             public Uri EditorIcon
             {
-                get { return new Uri(""); }
+                get { return new Uri("", UriKind.Relative); }
             }
 
             /// <summary>
