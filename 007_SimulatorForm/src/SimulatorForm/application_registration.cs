@@ -85,7 +85,7 @@ namespace SimulatorForm
 		/// </summary>
 		protected static RegistryKey hive = Registry.LocalMachine;
 		/// <summary>
-		/// Picks the exe's or the library's file version: a differing first comma-separated part
+		/// Picks the exe's or the library's file version: a differing first comma- or dot-separated part
 		/// decides numerically, otherwise the one with more parts, otherwise the exe's. E.g.
 		/// "2,0,0,0" against "1,9" gives the exe's. Commas become dots in the result.
 		/// </summary>
@@ -107,8 +107,8 @@ namespace SimulatorForm
 				dll_version = FileVersionInfo.GetVersionInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "MC400SimulatorLib.dll")).FileVersion;
 			
 				/* split the version into parts */
-				process_version_parts = process_version.Split(',');
-				dll_version_parts = dll_version.Split(',');
+				process_version_parts = process_version.Split(',', '.');
+				dll_version_parts = dll_version.Split(',', '.');
 				
 				/* compare version numbers */
 				count = 0;
@@ -168,7 +168,7 @@ namespace SimulatorForm
 			{
 				MessageBox.Show(e.Message + e.StackTrace, "MC400Simulator");
 			}
-			return result.Replace(',', '.');
+			return result?.Replace(',', '.');
 		}
 
 		/// <summary>
