@@ -333,6 +333,7 @@ namespace SimulatorForm
 						if (args.Length > 1)
 						{
 							report += "Invalid mix of parameters.\n/register, /unregister and /remove must be the only parameter";
+							result = false;
 						}
 						else if (register)
 						{
