@@ -43,12 +43,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT {
             _context = project.CreateConfigurationContext();
 
             // The assignments inside the argument list set both fields before the reads below use
-            // them; the fourth argument passes device again, so etherCATdevice is never used here.
+            // them; the fourth argument passes etherCATdevice.
             var ecat = new EtherCatConfiguration(
                 device,
                 _startupConfiguration = startupConfiguration,
                 _currentConfiguration = currentConfiguration,
-                device);
+                etherCATdevice);
             DataContext = ecat;
 
             // Reading and then clearing IsModified makes the freshly loaded values count as
