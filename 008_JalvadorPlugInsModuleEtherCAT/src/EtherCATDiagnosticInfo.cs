@@ -327,7 +327,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
 		#region Flat list
 
-		ObservableCollectionEx<DeviceInfo> _flatDevicesList;
+		ObservableCollectionEx<DeviceInfo> _flatDevicesList = new ObservableCollectionEx<DeviceInfo>();
 		public IEnumerable FlatDevicesList
 		{
 			get { return _flatDevicesList; }
@@ -524,6 +524,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 				_collectPage.EnableMoveToNextPage(false);
 				_collectPage.EnableMoveToPrevPage(false);
 				ErrorMessage = null;
+				DiagnosticsReport = string.Empty;
 
 				// ShowUIAndContinue does nothing here, so the script engine never shows a dialog
 				// during collection.
@@ -613,7 +614,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 					// Only the bare file name is passed to the parser. The full path is used to
 					// open the file.
 					fileName = Path.GetFileName(CustomScriptFileName);
-					stream = new FileStream(CustomScriptFileName, FileMode.Open);
+					stream = new FileStream(CustomScriptFileName, FileMode.Open, FileAccess.Read);
 				}
 
 				if (stream == null)
