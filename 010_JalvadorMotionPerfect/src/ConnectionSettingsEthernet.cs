@@ -149,7 +149,13 @@ namespace Jalvador.MotionPerfect
 
         public override Int32 GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                Int32 hash = (null == IP) ? 0 : IP.GetHashCode();
+                hash = (hash * 397) ^ Port.GetHashCode();
+                hash = (hash * 397) ^ RemotePort.GetHashCode();
+                return hash;
+            }
         }
     }
 }
