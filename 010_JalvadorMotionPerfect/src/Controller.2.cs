@@ -355,14 +355,14 @@ namespace Jalvador.MotionPerfect
 				case analogueInput_t.Unipolar12Bit:
 					return new IOSPACE.AnalogueInfo(12, false, 0);
 				case analogueInput_t.PositiveOnlyStepper12Bit:
-					// The stepper types use _defaultInternalIOCount as their bit count.
-					return new IOSPACE.AnalogueInfo(_defaultInternalIOCount, false, 0);
+					// The stepper types use 12 as their bit count.
+					return new IOSPACE.AnalogueInfo(12, false, 0);
 				case analogueInput_t.Bipolar10Bit:
 					return new IOSPACE.AnalogueInfo(10, true, 0);
 				case analogueInput_t.Bipolar12Bit:
 					return new IOSPACE.AnalogueInfo(12, true, 0);
 				case analogueInput_t.PositiveAndNegativeStepper12Bit:
-					return new IOSPACE.AnalogueInfo(_defaultInternalIOCount, true, 0);
+					return new IOSPACE.AnalogueInfo(12, true, 0);
 				default:		// Assume 12 bit postive only
 					return new IOSPACE.AnalogueInfo(12, false, 0);
 			}
