@@ -179,8 +179,10 @@ namespace Jalvador.MotionPerfect
         {
             if (this._messageError.IsOpen)
             {
-                this._messageError.IsOpen = false;
-                this._messageError.IsOpen = true;
+                ToolTip tip = this._messageError;
+                tip.IsOpen = false;
+                this._messageError = tip;
+                tip.IsOpen = true;
             }
         }
 
