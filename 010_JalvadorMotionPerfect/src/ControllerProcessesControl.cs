@@ -159,6 +159,7 @@ namespace Jalvador.MotionPerfect
 
             public override void UpdateLine(int line, ProcessEntry.ProcessStatus status)
             {
+                _status = status;
                 if (line != _programLineNumber)
                 {
                     _countSameValue = 1;
