@@ -236,7 +236,7 @@ namespace Jalvador.MotionPerfect
             try
             {
                 // FB 32671: need to verify that the items sources are the same because otherwise it may enumerate again if it has been rescanned
-                if (__tviCommunications.ItemsSource == null || (__tviCommunications.ItemsSource != controller.ControllerCommInterfaces))
+                if (forced || __tviCommunications.ItemsSource == null || (__tviCommunications.ItemsSource != controller.ControllerCommInterfaces))
                 {
                     // ItemsSource must be cleared before Items is touched, because WPF throws when
                     // Items is modified while ItemsSource is in use.
@@ -316,6 +316,7 @@ namespace Jalvador.MotionPerfect
         {
             // Passing true for handledEventsToo lets wheel events reach this handler even after
             // the tree's inner scroller has marked them handled.
+            this.__treeView.RemoveHandler(UIElement.MouseWheelEvent, new RoutedEventHandler(this.__treeView_MouseWheel));
             this.__treeView.AddHandler(UIElement.MouseWheelEvent, new RoutedEventHandler(this.__treeView_MouseWheel), true); 
         }
 
