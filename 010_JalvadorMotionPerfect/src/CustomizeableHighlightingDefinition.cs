@@ -60,7 +60,7 @@ namespace Jalvador.MotionPerfect
             {
                 rSrc = item;
                 r = new HighlightingRule();
-                if (rSrc.Color != null && rSrc.Color.Name.Length > 0)
+                if (rSrc.Color != null && !string.IsNullOrEmpty(rSrc.Color.Name))
                 {
                     r.Color = this.GetNamedColor(rSrc.Color.Name);
                 }
@@ -76,7 +76,7 @@ namespace Jalvador.MotionPerfect
                 hSpanSrc = item;
                 hSpan = new HighlightingSpan();
                 // resolve named color from this definition
-                if (hSpanSrc.SpanColor != null && hSpanSrc.SpanColor.Name.Length > 0)
+                if (hSpanSrc.SpanColor != null && !string.IsNullOrEmpty(hSpanSrc.SpanColor.Name))
                 {
                     hSpan.SpanColor = this.GetNamedColor(hSpanSrc.SpanColor.Name);
                 }
@@ -85,7 +85,7 @@ namespace Jalvador.MotionPerfect
                     hSpan.SpanColor = hSpanSrc.SpanColor;
                 }
                 // resolve named color from this definition
-                if (hSpanSrc.StartColor != null && hSpanSrc.StartColor.Name.Length > 0)
+                if (hSpanSrc.StartColor != null && !string.IsNullOrEmpty(hSpanSrc.StartColor.Name))
                 {
                     hSpan.StartColor = this.GetNamedColor(hSpanSrc.StartColor.Name);
                 }
@@ -94,7 +94,7 @@ namespace Jalvador.MotionPerfect
                     hSpan.StartColor = hSpanSrc.StartColor;
                 }
                 // resolve named color from this definition
-                if (hSpanSrc.EndColor != null && hSpanSrc.EndColor.Name.Length > 0)
+                if (hSpanSrc.EndColor != null && !string.IsNullOrEmpty(hSpanSrc.EndColor.Name))
                 {
                     hSpan.EndColor = this.GetNamedColor(hSpanSrc.EndColor.Name);
                 }
