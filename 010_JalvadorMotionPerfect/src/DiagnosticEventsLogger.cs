@@ -114,6 +114,7 @@ namespace Jalvador.MotionPerfect {
                             // while the listeners write.
                             lock(_listenersLock) {
                                 if(NoListeners() == false) {
+                                    try {
                                     var messageToBeLogged = DiagnosticSettings.Default.IncludeTimeStamp ?
                                         ei.MessageWithTime :
                                         ei.Message;
@@ -126,6 +127,11 @@ namespace Jalvador.MotionPerfect {
                                         // process ends abruptly; the thread is a background
                                         // thread.
                                         _textFileListener.Flush();
+                                    }
+                                    }
+                                    catch(Exception) {
+                                        // A message that cannot be produced or written is dropped;
+                                        // the thread goes on with the next one.
                                     }
                                 }
                             }
