@@ -56,7 +56,7 @@ namespace Jalvador.MotionPerfect
                 int bitStart = digitalIOBank.Index << 3;
                 bankStatus.Text = string.Format(
                     "{0} @ {1}-{2}",
-                    IOTypeToString(digitalIOBank.HwBank.direction),
+                    null != digitalIOBank.HwBank ? IOTypeToString(digitalIOBank.HwBank.direction) : LocalResources.StringTable.StrIO,
                     bitStart, 
                     bitStart + 7);
                 bankStatus.Bank = digitalIOBank;
@@ -92,7 +92,10 @@ namespace Jalvador.MotionPerfect
 
             // No owner yet, so create one.
             Device newOwner = Device.CreateOwnerDevice(bank);
-            _devices.Add(newOwner);
+            if (null != newOwner)
+            {
+                _devices.Add(newOwner);
+            }
 
             return newOwner;
         }
@@ -254,14 +257,14 @@ namespace Jalvador.MotionPerfect
 
             /// <summary>
             /// Orders devices by the index of their first bank. Every device has at least one bank,
-            /// since it is created only for a bank that is added right after. A virtual device as
-            /// the other operand always ranks after this one.
+            /// since it is created only for a bank that is added right after. A virtual device
+            /// always ranks after a non-virtual one.
             /// </summary>
             public int CompareTo(Device other)
             {
-                if (other is DeviceVirtual)
+                if ((this is DeviceVirtual) != (other is DeviceVirtual))
                 {
-                    return -1;
+                    return (this is DeviceVirtual) ? 1 : -1;
                 }
                 return Banks[0].Bank.Index.CompareTo(other.Banks[0].Bank.Index);
             }
