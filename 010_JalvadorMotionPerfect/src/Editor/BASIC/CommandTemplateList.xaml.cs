@@ -42,6 +42,9 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
         // ItemsSource is reassigned only when the variants differ, so item containers are not
         // rebuilt needlessly.
         _commandData = value;
+        currentList = null;
+        _parameterCountFilter = 0;
+        _lastParameter = string.Empty;
         if( ItemsSource != _commandData.Variants )
           ItemsSource = _commandData.Variants;
       }
@@ -150,9 +153,9 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
       _parameterCountFilter = paramCount;
       {
         var oldSource = Items;
-        // Items are replaced only when the filtered count differs; a result of the same count
-        // keeps the current items.
-        if( oldSource == null || newList.Count != oldSource.Count /* changed can't be used here as ItemsSource is changed indirect */ )
+        // Items are replaced only when the filtered result differs; the same result keeps the
+        // current items.
+        if( oldSource == null || !SameItems( oldSource, newList ) /* changed can't be used here as ItemsSource is changed indirect */ )
         {
           currentList = newList;
           ItemsSource = null;
@@ -162,6 +165,18 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
         else
           SelectedParameterIndex = selectedParameterIndex;
       }
+    }
+
+    private static bool SameItems( ItemCollection items, IList<IntellisenseItem.ParamList> list )
+    {
+      if( items.Count != list.Count )
+        return false;
+      for( int i = 0; i < list.Count; i++ )
+      {
+        if( !ReferenceEquals( items[ i ], list[ i ] ) )
+          return false;
+      }
+      return true;
     }
   }
 }
