@@ -41,7 +41,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
       _labelName = label.Name;
 
       var line = _editor.Document.GetLineByNumber( _editor.CaretPosition.Line );
-      int lineTextRelativeOffset = _editor.TextArea.Selection.SurroundingSegment.EndOffset - line.Offset;
+      int lineTextRelativeOffset = ( _editor.TextArea.Selection.IsEmpty ? _editor.TextArea.Caret.Offset : _editor.TextArea.Selection.SurroundingSegment.EndOffset ) - line.Offset;
       // Editor line numbers start at 1; the annotation layer is given the caret line minus one.
       _editor.Annotations.AddAnnotation( _editor.CaretPosition.Line - 1, lineTextRelativeOffset, this, AnnotationLayer.AnnotationBehaviour.AutoYPosition | AnnotationLayer.AnnotationBehaviour.AutoXPosition, 700 );
     }
