@@ -330,6 +330,11 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
                     if (ch == '"')
                     {
                         ++quotedStringCount;
+                        if (contentStart < 0)
+                        {
+                            contentStart = i;
+                            whiteSpaceLength = 0;
+                        }
                     }
                     else if (ch == '(')
                     {
