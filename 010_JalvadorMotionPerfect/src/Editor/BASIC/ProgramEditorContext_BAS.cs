@@ -736,9 +736,9 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
                 {
                     // Short lines are copied only once a split has already begun. The copy
                     // includes the '\n', so eol - startPos + 1 characters; for the final line
-                    // without '\n', that one extra index is never reached because the loop ends.
+                    // without '\n', only the characters up to the end of the text are copied.
                     if (sb != null)
-                        sb.Append(line, startPos, eol - startPos + 1);
+                        sb.Append(line, startPos, Math.Min(eol + 1, lineLen) - startPos);
 
                     // -1 is to get passed the EOL
                     startPos = eol + 1;
@@ -870,6 +870,8 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
                     }
                     startPos += chunkLen;
                 }
+                // Copy the line ending, if any, after the last chunk.
+                sb.Append(line, startPos, Math.Min(eol + 1, lineLen) - startPos);
                 // -1 is to get passed the EOL
                 startPos = eol + 1;
             }
