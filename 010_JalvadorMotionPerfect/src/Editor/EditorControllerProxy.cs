@@ -318,6 +318,7 @@ namespace Jalvador.MotionPerfect.Editor
 													// 0..n-1 on the cleared program.
 													_edits.Edits.Insert(l + 1, new EditAccumulator.EditEntry(EditAccumulator.EditType.Add, l));
 												}
+												editIdx += lines.Length;
 												_edits.UpdateState();
 												_editor.Dispatcher.BeginInvoke(new Action(
 													() =>
@@ -386,13 +387,13 @@ namespace Jalvador.MotionPerfect.Editor
 								case EditAccumulator.EditType.None:
 									break;
 								}
+								// when done with op, remove it
+								_edits.Edits.RemoveAt(0);
+
 								// A cancel that comes before the last entry aborts the loop. The
 								// catch below then asks whether to reload from the controller.
 								if (editIdx > 0 && oc.Cancel)
 									throw new OperationCanceledException();
-
-								// when done with op, remove it
-								_edits.Edits.RemoveAt(0);
 							}
 						}, 500);
 					#endregion
