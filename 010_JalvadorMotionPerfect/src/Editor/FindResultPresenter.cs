@@ -32,14 +32,14 @@ namespace Jalvador.MotionPerfect.Editor
         private void InitContent(TextSegment data) {
             // With no match length the whole line goes into the last run and the bold run stays
             // empty.
-            if (data.SegmentLength > 0) {
+            if (data != null && data.SegmentLength > 0) {
                 _inlines[0].Text = data.Text.Substring(0, data.SegmentPos);
                 _inlines[1].Text = data.Text.Substring(data.SegmentPos, data.SegmentLength);
                 _inlines[2].Text = data.Text.Substring(data.SegmentPos + data.SegmentLength);
             } else {
                 _inlines[0].Text = string.Empty;
                 _inlines[1].Text = string.Empty;
-                _inlines[2].Text = data.Text;
+                _inlines[2].Text = data != null ? data.Text : string.Empty;
             }
         }
     }
