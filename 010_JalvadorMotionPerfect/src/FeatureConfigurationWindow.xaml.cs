@@ -437,7 +437,11 @@ namespace Jalvador.MotionPerfect
 					if (cb != null)
 					{
 						feature.IsEnabled = (cb.IsChecked == true);
-						FeatureEnable(feature);
+						if (!FeatureEnable(feature))
+						{
+							feature.IsEnabled = !feature.IsEnabled;
+							cb.IsChecked = feature.IsEnabled;
+						}
 					}
 				}
 			}
@@ -454,8 +458,8 @@ namespace Jalvador.MotionPerfect
 				FirstOrDefault(fm => fm.Feature == feature);
 
 			// A feature with no memo, or with no change since its baseline, returns true without
-			// contacting the controller. The memo list is filled only when an existing file is
-			// read.
+			// contacting the controller. The memo list is filled when a file is read or
+			// created.
 			if (memo != null)
 			{
 				// On "isEnabled" changed, or new defined "Code" for the feature
@@ -542,11 +546,21 @@ namespace Jalvador.MotionPerfect
 			var result = dlg.ShowDialog(System.Windows.Window.GetWindow(this));
 			if (result.GetValueOrDefault())
 			{
-				System.IO.FileStream fs = System.IO.File.Create(dlg.FileName);
-				if (fs != null)
+				try
 				{
-					fs.Close();
-					SetFeatureCodeFile(dlg.FileName);
+					System.IO.FileStream fs = System.IO.File.Create(dlg.FileName);
+					if (fs != null)
+					{
+						fs.Close();
+						SetFeatureCodeFile(dlg.FileName);
+					}
+				}
+				catch (Exception)
+				{
+					MPMessageBox.Show(
+						MPMessageBox.Outlook.Error, this,
+						StringTable.TitleErrorCreatingFile,
+						StringTable.StrTheFeatureCodeFileCannotBeCreated);
 				}
 			}
 		}
@@ -595,7 +609,7 @@ namespace Jalvador.MotionPerfect
 		private bool SetFeatureCodeFile(string fileName)
 		{
 			// Both are cleared first, so a failed read leaves no memos and an empty sheet;
-			// FeatureCodeFileName then keeps its previous value.
+			// FeatureCodeFileName is then cleared and pending changes dropped, so no file is overwritten.
 			_memo.Clear(); // On load, requires to clear for reloaded...
 			_codeFile.Clear();
 
@@ -628,6 +642,8 @@ namespace Jalvador.MotionPerfect
 						MPMessageBox.Outlook.Error, this,
 						title,
 						content);
+					FeatureCodeFileName = null;
+					_hasChangedCode = false;
 				}
 			}
 			else
@@ -635,11 +651,16 @@ namespace Jalvador.MotionPerfect
 				// File doesn't exist so we will create one.
 				try
 				{
-					// A missing file is created empty at once; the memo list stays empty in this
-					// case.
+					// A missing file is created empty at once; memos are taken from the current
+					// features.
 					using (System.IO.FileStream fs = System.IO.File.Create(fileName))
 					{
 						; // Close file ...
+					}
+
+					foreach (Controller.Feature feature in _controller.Features)
+					{
+						_memo.Add(new FeatureMemo(feature));
 					}
 
 					FeatureCodeFileName = fileName;
