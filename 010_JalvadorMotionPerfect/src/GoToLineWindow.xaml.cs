@@ -251,6 +251,7 @@ namespace Jalvador.MotionPerfect
 					_activeEditor.Closing -= OnEditorClosing;
 					_activeEditor.Closing += OnEditorClosing;
 					__listLabels.ItemsSource = editorControl.Program.CodeLabels;
+					UpdateSorting();
 
 					// Preselects the first label whose name matches the word under the caret,
 					// ignoring case.
