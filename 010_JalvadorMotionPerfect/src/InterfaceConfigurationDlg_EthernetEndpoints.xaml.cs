@@ -44,7 +44,7 @@ namespace Jalvador.MotionPerfect
         KeyValuePair<Int32, String>[] EndPoint_Items = new KeyValuePair<Int32, String>[]{
             new KeyValuePair<Int32, String>((int)0, Localizable.StrModbus),
             new KeyValuePair<Int32, String>((int)100, StringTable.StrEthernetIPInput),
-            new KeyValuePair<Int32, String>((int)101, StringTable.StrEthernetIPInput)
+            new KeyValuePair<Int32, String>((int)101, StringTable.StrEthernetIPOutput)
             };
 
         KeyValuePair<Int32, String>[] OperationMode_Items = new KeyValuePair<Int32, String>[]{
