@@ -155,7 +155,7 @@ namespace Jalvador.UI
 
 			// Get its position and size and position of the drag adorner
             Vector pos = VisualTreeHelper.GetOffset(dragHit);
-            Point pos2 = new Point(pos.X, pos.Y);
+            Point pos2 = new Point(0, 0);
             double width = dragHit.ActualWidth;
             double height = dragHit.ActualHeight;
             pos2 = dragHit.TransformToVisual(this.DragScope).Transform(pos2);
