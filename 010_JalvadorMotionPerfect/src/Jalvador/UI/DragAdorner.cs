@@ -17,11 +17,13 @@ namespace Jalvador.UI
         private double _topOffset;
 
         /// <summary>
-        /// This overload never creates _cursor, so GetVisualChild, MeasureOverride and
-        /// ArrangeOverride would all work on a null cursor.
+        /// This overload creates _cursor as well, so GetVisualChild, MeasureOverride and
+        /// ArrangeOverride always have a cursor to work on.
         /// </summary>
         public DragAdorner(UIElement owner) : base(owner)
         {
+            _cursor = new ButtonInsertCursor();
+            _cursor.SizeChanged += new SizeChangedEventHandler(Cursor_SizeChanged);
         }
 
         public DragAdorner(UIElement owner, UIElement adornElement)
