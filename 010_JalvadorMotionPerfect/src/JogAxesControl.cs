@@ -318,7 +318,8 @@ public partial class JogAxesControl : UserControl, IToolControl
 					foreach (int index in _axesInUse)
 					{
 						// Saved indices are used directly as positions in the controller's axis
-						// list.
+						// list. Indices the controller does not have are skipped.
+						if (index < 0 || index >= axes.Length) { continue; }
 						JogAxisInfo jai = new JogAxisInfo(this, axes[index]);
 						_jogAxesInfo.Add(jai);
 					}
@@ -529,13 +530,13 @@ public partial class JogAxesControl : UserControl, IToolControl
 					}
 					else if (jai.IsJogging)
 					{
-						// Clear IsJogging before sending the stop, so a repeated release does not
-						// send it twice, even if the output command then fails.
-						jai.IsJogging = false;
-						_control.SetWarningMessage(null);
-
 						// Set the output back on, which ends the jog started above.
 						if (!OP.Execute(cq, ios, true, context)) { throw new ApplicationException(); }
+
+						// Clear IsJogging only once the stop is sent, so a later release can send
+						// it again if the output command fails.
+						jai.IsJogging = false;
+						_control.SetWarningMessage(null);
 						UpdateAxisInfo(context, false, false, jai);
 
 						PeriodicUpdateRateMS = _idlePeriodicUpdateMS;
