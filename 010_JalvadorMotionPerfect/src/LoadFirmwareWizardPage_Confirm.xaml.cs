@@ -95,9 +95,9 @@ namespace Jalvador.MotionPerfect
                 {
                     _confirmationDone = value;
                     NotifyPropertyChanged("ConfirmationDone");
-                    // Unlike the NeedsConfirmation setter, this ignores whether a confirmation is
-                    // needed, so clearing it blocks moving on in either case.
-                    CanMoveToNextPage = _confirmationDone;
+                    // Like the NeedsConfirmation setter, clearing this blocks moving on only when
+                    // a confirmation is needed.
+                    CanMoveToNextPage = !_needsConfirmation || _confirmationDone;
                     if (CanMoveToNextPage)
                         PromptText = DefaultPromptText;
                     else
