@@ -549,7 +549,7 @@ namespace Jalvador.MotionPerfect
 
         private void Cmd_ImportExportValues_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = Controller.ConnectionState >= ConnectionState.Connected;
+            e.CanExecute = Controller != null && Controller.ConnectionState >= ConnectionState.Connected;
         }
 
         #endregion
