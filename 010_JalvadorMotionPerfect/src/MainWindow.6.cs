@@ -35,6 +35,7 @@ namespace Jalvador.MotionPerfect
                         oc =>
                         {
                             var ctrl = Controller;
+                            isInBootMode = BootModeCommand.IsInBootMode(ctrl, oc);
                             // The state is captured before IsConnected is set to false below, so
                             // the original channel mode can be restored at the end.
                             var channelMode = ctrl.ConnectionState;
