@@ -179,8 +179,8 @@ namespace Jalvador.MotionPerfect
 
 		private void Cmd_LoadFile_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			Folder folder = __viewFolders.SelectedValue as Folder;
-			e.CanExecute = folder != null && !folder.IsDedicatedFolder && __viewFiles.SelectedValue != null && 
+			Folder folder = __viewFolders != null ? __viewFolders.SelectedValue as Folder : null;
+			e.CanExecute = folder != null && !folder.IsDedicatedFolder && __viewFiles != null && __viewFiles.SelectedValue != null && 
 				_mainWindow.Controller.ConnectionState == ConnectionState.Open;
 		}
 
@@ -448,7 +448,7 @@ namespace Jalvador.MotionPerfect
 					}
 					if (_mainWindow.ProjectCreate(method: ProjectCreateMethod.CreateFromController) != OperationResult.UserCancel)
 					{
-						_mainWindow.ProjectClose(false);
+						Close();
 					}
 				}
 				catch (ApplicationException ex)
