@@ -37,8 +37,8 @@ namespace Jalvador.MotionPerfect
             base.OnDeactivatePage();
             Wizard.Finish -= OnFinish;
             FinishButtonText = DefaultFinishButtonText;
-            // Both button captions revert to the default finish text when leaving this page.
-            CloseButtonText = DefaultFinishButtonText;
+            // Both button captions revert to their defaults when leaving this page.
+            CloseButtonText = DefaultCloseButtonText;
         }
 
         private void OnFinish(object sender, EventArgs e)
