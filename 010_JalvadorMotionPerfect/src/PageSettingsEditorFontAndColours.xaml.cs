@@ -52,8 +52,6 @@ namespace Jalvador.MotionPerfect
       Jalvador.MotionPerfect.Properties.EditorSettings.Default.FontStyle = __Editor.FontStyle;
       Jalvador.MotionPerfect.Properties.EditorSettings.Default.FontWeight = __Editor.FontWeight;
 
-      Jalvador.MotionPerfect.Properties.EditorSettings.Default.ShowSidebar = __Editor.ShowLineFeatures;
-      Jalvador.MotionPerfect.Properties.EditorSettings.Default.ShowLineNumbers = __Editor.ShowLineNumbers;
       Jalvador.MotionPerfect.Properties.EditorSettings.Default.Save();
 
       // The change is raised last, so listeners see both the saved scheme and the saved font
