@@ -286,8 +286,20 @@ namespace Jalvador.MotionPerfect
                 lock (_instanceLock)
                 {
                     var paramNames = items.names;
+                    // The new names are counted using the new block type.
+                    var oldBlockType = _items.blockType;
+                    _items.blockType = items.blockType;
+                    int numNewParams;
+                    try
+                    {
+                        numNewParams = CalcNumParams(paramNames);
+                    }
+                    finally
+                    {
+                        _items.blockType = oldBlockType;
+                    }
                     // Ranges count as their full size, so "1..10" uses 10 of _maxParams.
-                    if (paramNames == null || paramNames.Length == 0 || CalcNumParams(paramNames)+(removeOld ? 0 : NumParams) > _maxParams)
+                    if (paramNames == null || paramNames.Length == 0 || numNewParams+(removeOld ? 0 : NumParams) > _maxParams)
                         throw new ApplicationException(StringTable.ErrNoneOrInvalidParams);
 
                     var fNewBlock = NumParams == 0;
@@ -336,7 +348,7 @@ namespace Jalvador.MotionPerfect
             {
                 lock (_instanceLock)
                 {
-                    return _params.ContainsKey(axisIndex) ? _params[axisIndex].FirstOrDefault(pi => pi.Alias == paramAlias) : null;
+                    return _params.ContainsKey(axisIndex) ? _params[axisIndex].FirstOrDefault(pi => pi != null && pi.Alias == paramAlias) : null;
                 }
             }
             public IEnumerable<ParamInfo> GetParamInfos(int axisIndex)
