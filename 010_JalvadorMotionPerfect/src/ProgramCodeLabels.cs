@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Jalvador.MotionPerfect
 {
 	public class ProgramCodeLabels : CodeLineElementCollection<CodeLabel>
@@ -28,15 +30,16 @@ namespace Jalvador.MotionPerfect
 		public bool RemoveAtLine(int startLine, int lineCount)
 		{
 			int endLine = startLine+lineCount;
-			foreach (var lv in this)
+			bool removed = false;
+			foreach (var lv in new List<CodeLabel>(this))
 			{
 				if ((lv.Line >= startLine) && (lv.Line < endLine))
 				{
 					Remove(lv);
-					return true;
+					removed = true;
 				}
 			}
-			return false;
+			return removed;
 		}
 
 	}
