@@ -40,6 +40,7 @@ namespace Jalvador.MotionPerfect
           // Settings are copied from the source before it is removed from the project.
           item.Project.RemoveItem( item, true );
           item.Project.AddItem( progOut );
+          item = progOut;
         }
       }
       return item;
