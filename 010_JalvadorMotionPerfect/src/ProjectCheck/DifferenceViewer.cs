@@ -158,6 +158,8 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                             // ChangeLinePart needs both ends inside the current line, which is why
                             // only single-line segments are registered.
                             int endOffset = s.Anchor.Offset + s.Length;
+                            if (startOffset < line.Offset || endOffset > line.EndOffset)
+                                continue;
 
                             ChangeLinePart(startOffset, endOffset,
                                 (element) =>
