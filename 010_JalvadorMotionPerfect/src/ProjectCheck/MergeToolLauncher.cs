@@ -57,15 +57,22 @@ namespace Jalvador.MotionPerfect.ProjectCheck
       Process procMerge = null;
       Thread thread = new Thread(() =>
         {
-          procMerge = Process.Start(mergeToolExe, args); ;
+          try
+          {
+            procMerge = Process.Start(mergeToolExe, args); ;
+          }
+          catch (Exception)
+          {
+            procMerge = null;
+          }
           // Polls every 500 ms, so a termination request is seen within about half a second.
-          while (!procMerge.HasExited && !bTerminationRequested)
+          while (procMerge != null && !procMerge.HasExited && !bTerminationRequested)
           {
             procMerge.WaitForExit(500);
 
           }
           // The tool can still be running here only if the loop ended on a termination request.
-          if (!procMerge.HasExited)
+          if (procMerge != null && !procMerge.HasExited)
           {
             procMerge.Kill();
           }
@@ -104,7 +111,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
           try
           {
             // Once the tool has exited, the close goes ahead without asking.
-            if (procMerge.HasExited)
+            if (procMerge == null || procMerge.HasExited)
             {
               return;
             }
