@@ -242,10 +242,12 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 
             TokenReplacementDifference diff = null;
             string oldToken = sq1.GetText();
-            if (!dict.TryGetValue(oldToken, out diff))
+            string newToken = sq2.GetText();
+            string key = string.Format("{0}\x01{1}", oldToken, newToken);
+            if (!dict.TryGetValue(key, out diff))
             {
-                diff = new TokenReplacementDifference(_docProject, oldToken, sq2.GetText());
-                dict[oldToken] = diff;
+                diff = new TokenReplacementDifference(_docProject, oldToken, newToken);
+                dict[key] = diff;
             }
             // The occurrence covers the project keyword, to be replaced by the controller keyword.
             diff.AddOccurence(sq1.PosInDoc, sq1._length);
