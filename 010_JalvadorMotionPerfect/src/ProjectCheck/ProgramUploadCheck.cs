@@ -483,6 +483,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                      */
                     {
                         List<CompareEntry> toCheck = new List<CompareEntry>();
+                        List<CheckOnUpload> toCheckActions = new List<CheckOnUpload>();
                         using (var actionIter = actionsOnUpload != null ? actionsOnUpload.GetEnumerator() : null)
                         {
                             foreach (var item in items)
@@ -500,6 +501,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                                 {
                                     CompareEntry ce = new CompareEntry(item);
                                     toCheck.Add(ce);
+                                    toCheckActions.Add(f);
                                     // The compare works on a temp copy, so the project file
                                     // changes only after a successful reconcile.
                                     File.Copy(item.FileNameAndPath, ce.TmpProjectFile, true);
@@ -526,9 +528,9 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                                 {
                                     if (!toCheck[idx].success)
                                     {
-                                        // This reads the descriptor's setting, not the override
-                                        // from actionsOnUpload.
-                                        switch (toCheck[idx].ProjectItem.Descriptor.ActionOnUpload)
+                                        // This reads the action chosen for the item, including any
+                                        // override from actionsOnUpload.
+                                        switch (toCheckActions[idx])
                                         {
                                             case CheckOnUpload.Strict:
                                                 if (discardOnly == null)
