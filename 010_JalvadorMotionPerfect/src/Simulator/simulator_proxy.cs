@@ -196,7 +196,7 @@ namespace Jalvador.MotionPerfect.Simulator
         }
         public string ShortDescription
         {
-            get { return String.Format(StringTable.StrSimulatorOnIP,SimulatorParameters[SimulatorParameters.KeyHostName]); }
+            get { return String.Format(StringTable.StrSimulatorOnIP, _params == null ? null : _params[SimulatorParameters.KeyHostName]); }
         }
         public void StopSimulator()
         {
