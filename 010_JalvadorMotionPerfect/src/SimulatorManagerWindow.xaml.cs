@@ -241,8 +241,8 @@ namespace Jalvador.MotionPerfect
 
         /// <summary>
         /// Removes string entries first. Then each running proxy is attached to the row whose
-        /// settings match it, or a new row is added for it. Rows with no matching proxy are left as
-        /// they are.
+        /// settings match it, or a new row is added for it. Rows whose proxy is no longer running
+        /// are marked stopped.
         /// </summary>
         private void UpdateRunningInstances()
         {
@@ -256,6 +256,14 @@ namespace Jalvador.MotionPerfect
             {
                 this.SimulatorItems.Remove(itemsToDelete[0]);
                 itemsToDelete.RemoveAt(0);
+            }
+
+            foreach (var v in SimulatorItems.OfType<SimulatorItem>())
+            {
+                if (v.RunningInstance != null && !_sm.RunningSimulators.Cast<SimulatorProxy>().Contains(v.RunningInstance))
+                {
+                    v.RunningInstance = null;
+                }
             }
 
             if (this._sm.InstalledSimulators.Count > 0)
