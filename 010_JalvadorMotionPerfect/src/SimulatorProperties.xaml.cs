@@ -345,7 +345,9 @@ namespace Jalvador.MotionPerfect
                 };
             }
 
-            _popup.IsOpen = false; // Because we're going to change the anchor, and that won't work right if it's open.
+            var popup = _popup;
+            popup.IsOpen = false; // Because we're going to change the anchor, and that won't work right if it's open.
+            _popup = popup;
             _popup.InitWith(applyHandler, validateHandler, currentSettings, instances, sm, isConnectionSettingsMode);
             _popup.PlacementTarget = relativeTo;
             // The popup appears at the mouse pointer; PlacementTarget is still needed, because
