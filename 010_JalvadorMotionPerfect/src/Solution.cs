@@ -405,9 +405,9 @@ namespace Jalvador.MotionPerfect
                 {
                     throw new ApplicationException(LocalResources.StringTable.ErrCanNotSaveToDefaultSolution);
                 }
+                var root = SaveAsXml();
                 using (var sw = new StreamWriter(fileName, false, Encoding.UTF8))
                 {
-                    var root = SaveAsXml();
                     root.Save(sw);
                 }
             }
