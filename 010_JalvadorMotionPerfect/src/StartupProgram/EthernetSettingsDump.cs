@@ -205,7 +205,8 @@ namespace Jalvador.MotionPerfect.StartupProgram
         /// <summary>
         /// Nothing is written for an empty list. Other functions come first, in stored order.
         /// Protocol control calls follow, grouped by endpoint in endpointNames order with one
-        /// heading per group. A blank line closes the section.
+        /// heading per group, then any with unlisted endpoints under bare "' " lines. A blank line
+        /// closes the section.
         /// </summary>
         public void DumpCalls(DumpHelper.StoreLineHandler storeHandler)
         {
@@ -263,6 +264,16 @@ namespace Jalvador.MotionPerfect.StartupProgram
                             // Remove this call from the list
                             calls[i] = null;
                         }
+                    }
+                }
+
+                foreach (var c in calls)
+                {
+                    if (c != null && c[ETHERNETFunctionIndex] == IpProtocolControlFunction.ToString())
+                    {
+                        storeHandler("' ");
+                        BuildCommand(c, sb);
+                        storeHandler(sb.ToString());
                     }
                 }
             }
