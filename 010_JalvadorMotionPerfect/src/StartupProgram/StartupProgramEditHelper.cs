@@ -80,6 +80,8 @@ namespace Jalvador.MotionPerfect.StartupProgram
         _instances[programName] = this;
       }
 
+      try
+      {
       _controller = mw.Controller;
       if (!_controller.IsSynchronized)
         throw new ApplicationException(StringTable.ErrCannotOpenProgramWhenNotSynchronized);
@@ -115,6 +117,12 @@ namespace Jalvador.MotionPerfect.StartupProgram
       // StringSplitOptions.None keeps blank lines so indices match the file. An empty text yields
       // a single empty line.
       _programLines = new List<string>(text.Split(_lineSeparators, StringSplitOptions.None));
+      }
+      catch
+      {
+        Dispose();
+        throw;
+      }
     }
 
     #endregion Constructors
@@ -354,7 +362,6 @@ namespace Jalvador.MotionPerfect.StartupProgram
 
       if (!IsModified)
         return;
-      IsModified = false;
 
       MainWindow mw = MainWindow.Instance;
       Controller controller = mw.Controller;
@@ -367,7 +374,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
         if (_startupProgram == null)
         {
           _startupProgram = project.CreateAndAddItem(
-            StartupProgramName,
+            _programName,
             ProgramType_t.textFile,
             null, // We aren't interested in the real location here, old STARTUP compilers were always sending the default location.
             createContent: false, // the code is written and uploaded below
@@ -395,6 +402,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
         mw.ProjectSaveIfDirty();
         _startupProgram.OnCodeFileChanged(this);
         success = true;
+        IsModified = false;
       }
       finally
       {
