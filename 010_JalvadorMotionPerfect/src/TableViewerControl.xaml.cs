@@ -227,10 +227,10 @@ namespace Jalvador.MotionPerfect
 		private void SetValueToThisAndSelected(int address, double dValue)
 		{
 			// The value is written to the clicked address first, then to the other selected
-			// entries. Header rows are included in the selection, so their -1 address can be among
+			// entries. Header rows can be in the selection, but their -1 address is left out of
 			// the addresses written.
 			var selectedEntries = __dgTable.SelectedItems.OfType<DataEntry>();
-			var addresses = selectedEntries.Select(tde => tde.Address).ToList();
+			var addresses = selectedEntries.Select(tde => tde.Address).Where(a => a >= 0).ToList();
 			if (!addresses.Contains(address))
 				addresses.Insert(0, address);
 
