@@ -126,6 +126,8 @@ namespace Jalvador.MotionPerfect
                                 // call.
                                 if (getThisMuchMore < chopOff)
                                     getThisMuchMore = chopOff;
+                                if (getThisMuchMore > _elemsInBuffer)
+                                    getThisMuchMore = _elemsInBuffer;
                                 // move the tail up this amount, so we can over-write remaining text
                                 _tail += getThisMuchMore;
                                 // The element count must fall by the same amount the tail moves,
@@ -133,7 +135,7 @@ namespace Jalvador.MotionPerfect
                                 _elemsInBuffer -= getThisMuchMore;
 
                                 // Wraps the tail back into the buffer range after the advance.
-                                if (_tail > _bufferSize)
+                                if (_tail >= _bufferSize)
                                     _tail -= _bufferSize;
 
                                 // The marker is written only if Write reports an overflow, and it
