@@ -197,8 +197,13 @@ namespace Jalvador.MotionPerfect
         /// <param name="runMode">The run mode.</param>
         public void Run(Window parentWindow, RunMode runMode)
         {
-            // Set before any early return so the Echo calls in the finally block use this run's
-            // mode.
+            if (IsScriptRunning)
+            {
+                return;
+            }
+
+            // Set before any early return inside the try block so the Echo calls in the finally
+            // block use this run's mode.
             _runMode = runMode;
 
             try
@@ -330,12 +335,12 @@ namespace Jalvador.MotionPerfect
             _isStopping = true;
 
             // abort current processing
-            WaitConditionDelegate disabled = () => IsScriptRunning;
+            WaitConditionDelegate disabled = () => !IsScriptRunning;
             // Clearing _continue ends Run's loop and releases the waits in Send and ::Wait, which
             // all test it.
             _continue = false;
-            WaitFor(disabled, TimeSpan.MaxValue.TotalMilliseconds);
-            _continue = true;
+            WaitFor(disabled, 0);
+            _continue = !IsScriptRunning;
 
             // done
             _isStopping = false;
