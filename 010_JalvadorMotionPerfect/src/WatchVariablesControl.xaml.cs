@@ -428,12 +428,12 @@ namespace Jalvador.MotionPerfect
 			{
 				string sol = m.Groups["sol"].Value;
 				bool isWritable, notIndexed;
-				if (controller.TokenTable.IsSystemVariable(sol, string.Empty, out isWritable, out notIndexed))
+				if (controller != null && controller.TokenTable.IsSystemVariable(sol, string.Empty, out isWritable, out notIndexed))
 				{
 					baseName = sol.ToUpper();
 					contextName = "SYSTEM";
 				}
-				else if (controller.TokenTable.IsSystemVariable(sol, "AXIS", out isWritable, out notIndexed))
+				else if (controller != null && controller.TokenTable.IsSystemVariable(sol, "AXIS", out isWritable, out notIndexed))
 				{
 					baseName = sol.ToUpper();
 					int unused;
@@ -474,6 +474,25 @@ namespace Jalvador.MotionPerfect
 			if (droppedData != null && droppedData.GetDataPresent(DataFormats.StringFormat, true))
 			{
 				AddVariable(droppedData.GetData(DataFormats.StringFormat, true) as string);
+			}
+		}
+
+		/// <summary>
+		/// A copy of the watch list for the worker thread. The UI-owned list is copied, not
+		/// enumerated, so a watch added or removed meanwhile cannot break the copy: one that meets
+		/// the list growing is taken again, one that meets it shrinking ends in nulls.
+		/// </summary>
+		private VariableEntry[] VariablesSnapshot()
+		{
+			while (true)
+			{
+				try
+				{
+					return _variables.ToArray();
+				}
+				catch (ArgumentException)
+				{
+				}
 			}
 		}
 
@@ -585,6 +604,9 @@ namespace Jalvador.MotionPerfect
 					IController controller = _control.Tool.Controller;
 					try
 					{
+						if (controller == null)
+							throw new ApplicationException(resStrings.ErrToolHasNoController);
+
 						_handler = controller.ParamBlockHandler;
 						int maxParam = _handler.MaxParams;
 						// Block transfer must be available. If it is not, the context is reset and
@@ -595,8 +617,8 @@ namespace Jalvador.MotionPerfect
 						// Entries are grouped by upper-cased base name, so differently cased
 						// duplicates in the same context share one block slot and all get the same
 						// value.
-						var groups = from v in _control._variables
-									 where v.Context == this && !string.IsNullOrEmpty(v.BaseName)
+						var groups = from v in _control.VariablesSnapshot()
+									 where v != null && v.Context == this && !string.IsNullOrEmpty(v.BaseName)
 									 group v by v.BaseName.ToUpper(CultureInfo.InvariantCulture);
 
 						int numVars = groups.Count();
@@ -744,7 +766,7 @@ namespace Jalvador.MotionPerfect
 
 			private void InvalidateBlockValues(IParamBlock block)
 			{
-				foreach (VariableEntry v in _control._variables.Where(v => v.Context == this))
+				foreach (VariableEntry v in _control.VariablesSnapshot().Where(v => v != null && v.Context == this))
 				{
 					v.SetInvalidValue();
 				}
@@ -1232,13 +1254,16 @@ namespace Jalvador.MotionPerfect
 					IController controller = _control.Tool.Controller;
 					try
 					{
+						if (controller == null)
+							throw new ApplicationException(resStrings.ErrToolHasNoController);
+
 						_handler = controller.ParamBlockHandler;
 						int maxParam = _handler.MaxParams;
 						if (_handler.NotInitialised || maxParam == 0)
 							throw new ApplicationException(resStrings.ErrControllerDoesNotSupportBlockTransfer);
 
-						var groups = from v in _control._variables
-									 where v.Context == this && !string.IsNullOrEmpty(v.BaseName)
+						var groups = from v in _control.VariablesSnapshot()
+									 where v != null && v.Context == this && !string.IsNullOrEmpty(v.BaseName)
 									 group v by v.BaseName.ToUpper(CultureInfo.InvariantCulture);
 
 						foreach (var grp in groups)
