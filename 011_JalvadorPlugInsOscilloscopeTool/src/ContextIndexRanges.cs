@@ -33,14 +33,14 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 			InitSimpleValues(list, count, 0);
 		}
 		/// <summary>
-		/// The offset argument is not used, so values always start at 0. For example, count 3 gives
+		/// Values start at the offset argument. For example, count 3 with offset 0 gives
 		/// 0, 1, 2.
 		/// </summary>
 		static void InitSimpleValues(IList<IValueAndName> list, int count, int offset)
 		{
 			list.Clear();
 			for (int i = 0; i < count; i++)
-				list.Add(new ValueWithNameBase(i));
+				list.Add(new ValueWithNameBase(i + offset));
 		}
 		
 		public ContextIndexRanges(IController controller)
@@ -66,12 +66,12 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 			if (controllerStaticData.CommsBus != null)
 			{
 				_SlotIndices = new List<IValueAndName>();
-				// The count is CommsSlots + 1. For example, 4 slots give the values 0 to 4.
+				// The count is CommsSlots + 1. For example, 4 slots give the values -1 to 3.
 				InitSimpleValues(_SlotIndices, controllerStaticData.CommsBus.CommsSlots + 1, -1);
 			}
 
 			_PortIndices = new List<IValueAndName>();
-			// Always five port entries, numbered 0 to 4.
+			// Always five port entries, numbered -1 to 3.
 			InitSimpleValues(_PortIndices, 5, -1);
 			
 			_IN_Indices = new List<IValueAndName>();
@@ -93,7 +93,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 			{
 				var totalChannels = controllerStaticData.IO.Digital.TotalChannels;
 				InitSimpleValues(_IN_Indices, totalChannels);
-				// For example, 16 channels give 16 inputs and 8 outputs, numbered 0 to 7.
+				// For example, 16 channels give 16 inputs and 8 outputs, numbered 8 to 15.
 				InitSimpleValues(_OUT_Indices, totalChannels - _firstOP, _firstOP);
 			}
 
