@@ -373,9 +373,8 @@ namespace Jalvador.PlugIns.OscilloscopeTool
                   }
                }
                // A parameter counts as Other only if no layout group lists it, including hidden
-               // groups. A group with null Params would throw here, although the loop above skips
-               // it.
-               var others = g.Select(pi => new { pi = pi, name = pi.Name }).Where(b => axisGroups.All(grp => grp.Params.All(param => param.Name != b.name))).OrderBy(b => b.name).Select(b => b.name);
+               // groups. A group with null Params lists nothing, as in the loop above.
+               var others = g.Select(pi => new { pi = pi, name = pi.Name }).Where(b => axisGroups.All(grp => grp.Params == null || grp.Params.All(param => param.Name != b.name))).OrderBy(b => b.name).Select(b => b.name);
                if (others.Any())
                {
                   var node = axis.Add(Properties.Localizable.StrOther);
