@@ -33,8 +33,8 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 
             public IndexedColorMetadata(int index, bool isTraceColor)
             {
-                // Starts true so the first collection change queues a refresh; the flag is never
-                // set back to true, so later changes queue none.
+                // Starts true so the first collection change queues a refresh; the flag is set back
+                // to true when that refresh runs, so later changes queue another.
                 _notDeferredNotifyValueChanged = true;
                 Index = index;
                 IsTraceColor = isTraceColor;
@@ -90,7 +90,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
                     {
                         deferredAction = () =>
                         {
-                            _notDeferredNotifyValueChanged = false;
+                            _notDeferredNotifyValueChanged = true;
                             if (Descriptor != null) Descriptor.NotifyValueChanged();
                         };
                     }
