@@ -588,6 +588,7 @@ namespace Jalvador.TGDLib {
 			foreach(var c in removeList) {
 				this.Components.Remove(c);
 			}
+			this._assemblies.Remove(assemblyName);
 			this.UpdateUsedAssemblies();
 
 		}
