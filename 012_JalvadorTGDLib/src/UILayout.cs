@@ -50,8 +50,8 @@ namespace Jalvador.TGDLib
         }
 
         /// <summary>
-        /// Order follows document order; a repeated Entry name overwrites the earlier one while
-        /// order still increments, leaving a gap.
+        /// Order follows document order; a repeated Entry name overwrites the earlier one and
+        /// keeps its slot, so no gap is left.
         /// </summary>
         void ReadPropertyOrderFromXml(XmlReader reader)
         {
@@ -63,6 +63,12 @@ namespace Jalvador.TGDLib
                 {
                     case s_keyEntry:
                         var orderInfo = OrderInfo.FromXml(r, order++);
+                        OrderInfo earlier;
+                        if (this.PropertyOrder.TryGetValue(orderInfo.Name, out earlier))
+                        {
+                            orderInfo.Order = earlier.Order;
+                            order--;
+                        }
                         this.PropertyOrder[orderInfo.Name] = orderInfo;
                         break;
                     default: return XmlNodeReadResult.Unknown;
