@@ -1,5 +1,6 @@
 namespace Jalvador.CommunicationsLibrary {
 	using System;
+	using System.Globalization;
 
 	/// <summary>
 	/// Helpers that build controller command strings for reading and writing CANopen object
@@ -92,8 +93,8 @@ namespace Jalvador.CommunicationsLibrary {
 
 			string answer = lines[0];
 			try {
-				// Parse uses the current culture, so a Real32/Real64 reply with a '.' decimal
-				// point can fail on cultures that use ','.
+				// Real32/Real64 replies use a '.' decimal point, so they are parsed with the
+				// invariant culture.
 				switch (type) {
 					case DataType.Bool: value = bool.Parse(answer); break;
 					case DataType.Int8: value = sbyte.Parse(answer); break;
@@ -104,8 +105,8 @@ namespace Jalvador.CommunicationsLibrary {
 					case DataType.Uint16: value = ushort.Parse(answer); break;
 					case DataType.Uint32: value = uint.Parse(answer); break;
 					case DataType.Uint64: value = ulong.Parse(answer); break;
-					case DataType.Real32: value = float.Parse(answer); break;
-					case DataType.Real64: value = double.Parse(answer); break;
+					case DataType.Real32: value = float.Parse(answer, CultureInfo.InvariantCulture); break;
+					case DataType.Real64: value = double.Parse(answer, CultureInfo.InvariantCulture); break;
 					case DataType.String: value = answer; break;
 					default: break;
 				}
@@ -119,9 +120,9 @@ namespace Jalvador.CommunicationsLibrary {
 
 		public static bool ExecuteCANOpenWrite(CommandQueue commandQueue, int slot, uint address, uint index, uint subindex, DataType type, object value, ICommunicationsContext context) {
 			string response;
-			// value is formatted with the current culture, so floating-point values can be written
-			// with a ',' separator.
-			if (!Command.Execute(commandQueue, string.Format("?CO_WRITE({0},{1},{2},{3},{4},-1,{5})", slot, address, index, subindex, (int)type, value), out response, context)) {
+			// value is formatted with the invariant culture, so floating-point values are written
+			// with a '.' separator.
+			if (!Command.Execute(commandQueue, string.Format(CultureInfo.InvariantCulture, "?CO_WRITE({0},{1},{2},{3},{4},-1,{5})", slot, address, index, subindex, (int)type, value), out response, context)) {
 				return false;
 			}
 			int result;
@@ -131,7 +132,7 @@ namespace Jalvador.CommunicationsLibrary {
 
 		public static bool ExecuteCANOpenWriteAxis(CommandQueue commandQueue, int axis, uint index, uint subindex, DataType type, object value, ICommunicationsContext context) {
 			string response;
-			if (!Command.Execute(commandQueue, string.Format("?CO_WRITE_AXIS({0},{1},{2},{3},-1,{4})", axis, index, subindex, (int)type, value), out response, context)) {
+			if (!Command.Execute(commandQueue, string.Format(CultureInfo.InvariantCulture, "?CO_WRITE_AXIS({0},{1},{2},{3},-1,{4})", axis, index, subindex, (int)type, value), out response, context)) {
 				return false;
 			}
 			int result;
