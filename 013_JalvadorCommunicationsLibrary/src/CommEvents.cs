@@ -69,7 +69,7 @@ namespace Jalvador.CommunicationsLibrary {
 				Monitor.Enter(this);
 				// Each list's delegate is removed independently; a bit is cleared from the summary
 				// mask only when its list becomes empty.
-				for (int i = 0; type != 0; type >>= 1, ++i) {
+				for (int i = 0; type != 0 && i < _handlers.Length; type >>= 1, ++i) {
 					if ((type & 0x01) != 0) {
 						_handlers[i]._handler -= handler;
 						if (_handlers[i]._handler == null) {
