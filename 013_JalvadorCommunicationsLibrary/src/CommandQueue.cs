@@ -202,6 +202,7 @@ namespace Jalvador.CommunicationsLibrary
 			
 			PerChannelData perChannelData = channel == Channel_t.channel0 ? channel0Data : channel8Data;
 			bool completed = false;
+			bool connected = true;
 			try
 			{
 				while (!completed && !port.cancel && !context.Cancel)	// Cancel not reset until we want to process the response
@@ -210,6 +211,7 @@ namespace Jalvador.CommunicationsLibrary
 					int size;
 					if (!mpeProtocol.Read(channel, out c, out size, context))
 					{
+						connected = false;
 						break;	// The connection has been terminated by the Controller
 					}
 
@@ -278,7 +280,8 @@ namespace Jalvador.CommunicationsLibrary
 				mpeProtocol.ForceACK(context);
 			}
 
-			return true;
+			// Only a terminated connection ends the wait; after a timeout the caller reads again.
+			return connected;
 		}
 
 		public bool Execute(
