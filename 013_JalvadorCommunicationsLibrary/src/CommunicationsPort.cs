@@ -237,9 +237,8 @@ namespace Jalvador.CommunicationsLibrary
             // The out value is empty on every path that reads nothing, including the busy case.
             buffer = "";
 
-            // Dereferences commandQueue with no null check, so this throws on a port that cannot
-            // do MPE.
-            if (commandQueue.IsBusy(channel))
+            // commandQueue is only set when the port can do MPE, so it may be null here.
+            if (commandQueue != null && commandQueue.IsBusy(channel))
             {
                 // HACK: Caller is responsible for escaping repeat read calls.  This hack is bad because the timeout is too long for low-timeout applications.
                 System.Threading.Thread.Sleep(context.PollTimeoutMilliSeconds);
@@ -265,7 +264,7 @@ namespace Jalvador.CommunicationsLibrary
 
             // Same null risk as the string overload: commandQueue is only set when the port can do
             // MPE.
-            if (commandQueue.IsBusy(channel))
+            if (commandQueue != null && commandQueue.IsBusy(channel))
             {
                 // HACK: Caller is responsible for escaping repeat read calls.  This hack is bad because the timeout is too long for low-timeout applications.
                 System.Threading.Thread.Sleep(context.PollTimeoutMilliSeconds);
