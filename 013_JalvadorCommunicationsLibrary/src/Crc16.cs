@@ -85,27 +85,34 @@ namespace Jalvador.CommunicationsLibrary {
 		}
 
 		/// <summary>
-		/// The static helpers share one instance without locking, so concurrent calls can corrupt
-		/// each other's result.
+		/// The static helpers share one instance and lock it for each call.
 		/// </summary>
 		public static Int16 Compute(string asciiString) {
-			_defaultCRC.Initialize();
-			return ToInt16(_defaultCRC.ComputeHash(asciiString));
+			lock (_defaultCRC) {
+				_defaultCRC.Initialize();
+				return ToInt16(_defaultCRC.ComputeHash(asciiString));
+			}
 		}
 
 		public static Int16 Compute(Stream inputStream) {
-			_defaultCRC.Initialize();
-			return ToInt16(_defaultCRC.ComputeHash(inputStream));
+			lock (_defaultCRC) {
+				_defaultCRC.Initialize();
+				return ToInt16(_defaultCRC.ComputeHash(inputStream));
+			}
 		}
 
 		public static Int16 Compute(byte[] buffer) {
-			_defaultCRC.Initialize();
-			return ToInt16(_defaultCRC.ComputeHash(buffer));
+			lock (_defaultCRC) {
+				_defaultCRC.Initialize();
+				return ToInt16(_defaultCRC.ComputeHash(buffer));
+			}
 		}
 
 		public static Int16 Compute(byte[] buffer, int offset, int count) {
-			_defaultCRC.Initialize();
-			return ToInt16(_defaultCRC.ComputeHash(buffer, offset, count));
+			lock (_defaultCRC) {
+				_defaultCRC.Initialize();
+				return ToInt16(_defaultCRC.ComputeHash(buffer, offset, count));
+			}
 		}
 
 		public byte[] ComputeHash(char[] buffer, int offset, int count) {
