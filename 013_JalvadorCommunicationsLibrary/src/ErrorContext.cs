@@ -12,7 +12,10 @@ namespace Jalvador.CommunicationsLibrary
         public void Add(MinoLinError error)
         {
             // The getter creates the list if it is null, so Add still works after Clear.
-            this.MinoLinErrorList.Add(error);
+            lock (this._lockMinoLinErrorList)
+            {
+                this.MinoLinErrorList.Add(error);
+            }
         }
 
         /// <summary>
@@ -58,9 +61,9 @@ namespace Jalvador.CommunicationsLibrary
                 List<MinoLinError> minoLinErrorList;
                 lock (this._lockMinoLinErrorList)
                 {
-                    // Only the reference is read under the lock, and the list itself is enumerated
+                    // A copy of the list is taken under the lock, and the copy is enumerated
                     // outside it.
-                    minoLinErrorList = this._MinoLinErrorList;
+                    minoLinErrorList = this._MinoLinErrorList == null ? null : new List<MinoLinError>(this._MinoLinErrorList);
                 }
 
                 if (minoLinErrorList == null || minoLinErrorList.Count == 0)
