@@ -570,10 +570,10 @@ namespace Jalvador.CommunicationsLibrary
 
         /// <summary>
         /// One axis is "no[:profile[:mode]]", for example "-1" or "2:402:8". A profile without a
-        /// mode is not accepted, because the inner colon-mode group is required once the profile
+        /// mode is accepted, because the inner colon-mode group is optional once the profile
         /// group is present.
         /// </summary>
-        private static string s_regpartAxis = @"(?'a_all'(?'a_no'-?\d+)(?::(?'a_prof'\d+)(?::(?'a_mode'\d+)))?)";
+        private static string s_regpartAxis = @"(?'a_all'(?'a_no'-?\d+)(?::(?'a_prof'\d+)(?::(?'a_mode'\d+))?)?)";
         /// <summary>
         /// Old format: "Error - text", "Warning - text", or "name : pos : alias : conf (axes|io)".
         /// The io form is "sdin:ndin/sdout:ndout/sain:nain/saout:naout", and anything after the
