@@ -703,7 +703,7 @@ namespace Jalvador.CommunicationsLibrary
                     return true;
                 }
 
-                private static Regex s_regEntryInfo = new Regex(@"^(?:(?:Index: 0x(?'ind'[\da-f]+))|(?:Subindex: (?'sind'\d+))|(?:Data Type (?'dt'\d+))|(?:Value info: 0x(?'vi'[\da-f]+))|(?:Bit Length: (?'bl'\d+))|(?:Object Access: 0x(?'oa'[\da-f]+))|(?:Data: (?'data'.+)))$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                private static Regex s_regEntryInfo = new Regex(@"^(?:(?:Index: 0x(?'ind'[\da-f]+))|(?:Subindex: (?'sind'\d+))|(?:Data Type:? (?'dt'\d+))|(?:Value info: 0x(?'vi'[\da-f]+))|(?:Bit Length: (?'bl'\d+))|(?:Object Access: 0x(?'oa'[\da-f]+))|(?:Data: (?'data'.+)))$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
             }
 
             /// <summary>Retreives object dictionary (OD) <br />information of a Service Data Objects(SDO)</summary>
