@@ -274,19 +274,21 @@ namespace Jalvador.CommunicationsLibrary {
 		/// open all channels (mpe and remote)
 		/// </summary>
 		private bool InternalOpen(CommunicationsCapability_t capabilities, ICommunicationsContext context) {
-			// Returns true if any requested capability is already open, even when others are not.
-			if (this.IsOpen(capabilities)) {
+			// Returns true if every requested capability is already open; otherwise only the ones
+			// not yet open are opened.
+			if ((this.openCapabilities & capabilities) == capabilities) {
 				return true;
 			}
+			capabilities &= ~this.openCapabilities;
 
 			bool result = true;
 			if (result && (capabilities & CommunicationsCapability_t.mpe) != 0) {
 				if (result = OpenMPE(context)) {
 					this.openCapabilities |= CommunicationsCapability_t.mpe;
 					// Normal mode is set right after each channel opens; on failure everything is
-					// closed, and Close waits while the calling thread's own useCount is nonzero.
+					// closed directly, without waiting on useCount.
 					if (SetPortMode (PortMode_t.normal, context) == false) {
-						Close(CommunicationsCapability_t.all);
+						InternalClose(CommunicationsCapability_t.all);
 						result = false;
 					}
 				}
@@ -295,7 +297,7 @@ namespace Jalvador.CommunicationsLibrary {
 				if (result = OpenRemote(context)) {
 					this.openCapabilities |= CommunicationsCapability_t.remote;
 					if (SetPortMode(PortMode_t.normal, context) == false) {
-						Close(CommunicationsCapability_t.all);
+						InternalClose(CommunicationsCapability_t.all);
 						result = false;
 					}
 				}
@@ -348,6 +350,7 @@ namespace Jalvador.CommunicationsLibrary {
 
                        bool result = false;
 
+			lock (reconnectLock) {
 			reconnecting = true;
 			// The set that was open before the failure is saved, because InternalClose clears
 			// openCapabilities.
@@ -360,6 +363,7 @@ namespace Jalvador.CommunicationsLibrary {
 				result = InternalOpen(capabilities, context);
 			} while (!result && canReconnect && !cancel && !CancelReasonsExtensions.IsForced(context.CancelReasons));
 			reconnecting = false;
+			}
 
 			RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.reconnectionStop, 
 							   result ? Resources.ErrReconnectionSuccessful : Resources.ErrReconnectionFailed));
@@ -372,6 +376,8 @@ namespace Jalvador.CommunicationsLibrary {
 
 		// used for locking so that we're not reconnecting while us sending a command
 		private volatile bool reconnecting = false;
+
+		private readonly object reconnectLock = new object();
 
 		private bool InternalWrite(CommunicationsCapability_t capabilities, byte[] buffer, int bufferOffset, int bufferLength, ICommunicationsContext context) {
 			bool result = true;
@@ -474,12 +480,13 @@ namespace Jalvador.CommunicationsLibrary {
 
 		#region lock
 		private bool Enter() {
-			// Refuses rather than blocks while Open or Close runs; the check and the increment are
-			// separate, so a Close starting between them still waits on useCount.
+			// Refuses rather than blocks while Open or Close runs; the use is counted before the
+			// check, so a Close starting at any point still waits on useCount.
+			Interlocked.Increment(ref useCount);
 			if (Interlocked.Read(ref lockCount) != 0) {
+				Interlocked.Decrement(ref useCount);
 				return false;
 			}
-			Interlocked.Increment(ref useCount);
 			return true;
 		}
 
