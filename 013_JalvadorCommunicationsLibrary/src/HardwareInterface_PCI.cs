@@ -98,13 +98,13 @@ namespace Jalvador.CommunicationsLibrary
         #region SetPortMode
 
         /// <summary>
-        /// The FIFO length follows the mode held before this call; the requested mode is not stored
+        /// The FIFO length follows the requested mode; the requested mode is not stored
         /// here.
         /// </summary>
         public override bool SetPortMode(PortMode_t mode, ICommunicationsContext context)
         {
             PortMode_t priorMode = this.portMode;
-            if (PortMode_t.download == priorMode)
+            if (PortMode_t.download == mode)
             {
                 currentFifoLength = downloadFifoLength;
             }
@@ -205,9 +205,8 @@ namespace Jalvador.CommunicationsLibrary
                 context.Error.Add(new ErrorContext.MinoLinError(ToString(), ex.Message));
                 return false;
             }
-            // Compares against the full array length, not bufferLength, so writing from an offset
-            // reports false.
-            return count == buffer.Length;
+            // Compares against bufferLength, the number of bytes requested from bufferOffset.
+            return count == bufferLength;
         }
 
         override protected bool WriteMPE(byte[] buffer, int bufferOffset, int bufferLength, ICommunicationsContext context)
