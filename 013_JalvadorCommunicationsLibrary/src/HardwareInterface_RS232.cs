@@ -333,7 +333,7 @@ namespace Jalvador.CommunicationsLibrary
         private bool SetupConnection(PortMode_t portMode, ICommunicationsContext context)
         {
             // Check if the port is already setup how we need it.
-            if (port.IsOpen && (underlyingPortMode == portMode))
+            if (port.IsOpen && (underlyingPortMode == portMode) && (this.portMode == portMode))
             {
                 // Port is already setup for what we need, just exit
                 return true;
