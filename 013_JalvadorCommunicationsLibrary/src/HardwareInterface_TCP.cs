@@ -253,10 +253,10 @@ namespace Jalvador.CommunicationsLibrary
                 // the region after offset is what is valid
                 bufferOffset = 0;
 
-                // Receive returns 0 when the peer closes the connection; only -1 is handled as a
+                // Receive returns 0 when the peer closes the connection; that and -1 are handled as a
                 // failure here.
                 bufferLength = s.Receive(buffer);
-                if (-1 == bufferLength)
+                if (bufferLength <= 0)
                 {
                     context.Error.Add(new MinoLinError(ToString(), Jalvador.CommunicationsLibrary.Properties.Resources.ErrErrorInReceive));
                     return false;
