@@ -150,13 +150,12 @@ namespace Jalvador.CommunicationsLibrary
         #region SetPortMode
 
         /// <summary>
-        /// The FIFO length is chosen from the mode held before this call; the requested mode is not
-        /// applied here.
+        /// The FIFO length is chosen from the requested mode.
         /// </summary>
         public override bool SetPortMode(PortMode_t mode, ICommunicationsContext context)
         {
             PortMode_t priorMode = this.portMode;
-            if (PortMode_t.download == priorMode)
+            if (PortMode_t.download == mode)
             {
                 currentFifoLength = downloadFifoLength;
             }
@@ -228,9 +227,8 @@ namespace Jalvador.CommunicationsLibrary
                 return false;
             }
 
-            // Success needs the written count to equal the whole array length, not bufferLength,
-            // so a partial write from an offset reports false.
-            return count == buffer.Length;
+            // Success needs the written count to equal bufferLength.
+            return count == bufferLength;
         }
 
         override protected bool WriteMPE(byte[] buffer, int bufferOffset, int bufferLength, ICommunicationsContext context)
