@@ -83,9 +83,8 @@ namespace Jalvador.CommunicationsLibrary
 										bank = new IOSPACE.UnknownBank (direction, isDigital, start, length);
 										break;
 									case "Reserved":
-										// Reserved entries are built here with the same
-										// constructor as Virtual.
-										bank = new IOSPACE.VirtualBank (direction, isDigital, start, length);
+										// Reserved entries are built here as reserved banks.
+										bank = new IOSPACE.ReservedBank (direction, isDigital, start, length);
 										break;
 									case "Built-in Inputs":
 										// The bank records the direction stated in its own text.
