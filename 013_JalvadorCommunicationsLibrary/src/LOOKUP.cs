@@ -133,15 +133,13 @@ namespace Jalvador.CommunicationsLibrary
         {
             String rawValue;
             if (!Command.Execute(commandQueue, String.Format(CultureInfo.InvariantCulture, "?LOOKUP(3,{0}) PROC({1});", offset, process), out rawValue, context)
-                || rawValue[0] != '0')
+                || String.IsNullOrEmpty(rawValue) || rawValue[0] != '0')
             {
                 value = 0;
                 return false;
             }
-            // The value follows the status digit. Double.Parse throws rather than returning false
-            // on bad text.
-            value = Double.Parse(rawValue.Substring(1), CultureInfo.InvariantCulture);
-            return true;
+            // The value follows the status digit. Text that does not parse gives false.
+            return Double.TryParse(rawValue.Substring(1), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
         }
         /// <summary>
         /// Executes a program command that sets the value of a variable. To be used only with scalar variables.
