@@ -229,7 +229,7 @@ namespace Jalvador.CommunicationsLibrary
                 var put = 0;
                 if (ChannelMode_t.on != channelMode)
                 {
-                    put = channelBuffer[(int)Direction_t.pcToController, (int)ChannelToBuffer(channel)].Put(buffer, offset, bufferLength);
+                    put = channelBuffer[(int)Direction_t.pcToController, (int)ChannelToBuffer(channel)].Put(buffer, offset, bufferLength - offset);
                 }
                 else
                 {
@@ -423,6 +423,13 @@ namespace Jalvador.CommunicationsLibrary
                             // Got some data, so set the timeout to zero poll timeout.
                             // A subsequent call to read will be fast.
                             context.PollTimeoutMilliSeconds = 0;
+                            // An ESC left pending by the previous read is put back in front so it
+                            // stays in the run with its follower.
+                            if ((int)ReceiveState_t.ESC == receiveStatus)
+                            {
+                                receiveBuffer = ("\u001B" + new string(receiveBuffer)).ToCharArray();
+                                receiveByte = 1;
+                            }
                         }
                         else
                         {
@@ -491,6 +498,11 @@ namespace Jalvador.CommunicationsLibrary
                                         receiveDispatchLength -= some;
                                         receiveDispatchOffset += some;
                                         inLoop = false;
+                                        // The select is examined again once the rest is
+                                        // delivered, so the channel changes only then.
+                                        receiveStatus = (int)ReceiveState_t.ESC;
+                                        receiveByte--;
+                                        break;
                                     }
                                 }
                                 else
