@@ -314,6 +314,8 @@ namespace Jalvador.CommunicationsLibrary
                         sb.Append(itemsList.blockType == BlockType_t.Locals ? string.Format("\"{0}\"", names[i++]) : names[i++]);
                         continue;
                     }
+                    if (sb.Length == itemsList.GenerateCommandPrefix(blockIndex, append).Length)
+                        return false;
                 }
                 if (sb.Length > 0)
                 {
@@ -432,8 +434,8 @@ namespace Jalvador.CommunicationsLibrary
                 return false;
 
             // The reply holds one line per axis, in the same order as axisIndices.
-            string[] subResponses = response.Split(Command.chCRorNL);
-            int numAxes = subResponses.Length;
+            string[] subResponses = response.Replace("\r\n", "\n").Split(Command.chCRorNL);
+            int numAxes = Math.Min(subResponses.Length, axisIndices.Length);
             // For changed-only values one fewer line than axes is allowed, presumably because an
             // empty trailing line is dropped.
             if (allValues && numAxes != axisIndices.Length || !allValues && numAxes < axisIndices.Length - 1)
