@@ -241,7 +241,10 @@ namespace Jalvador.CommunicationsLibrary
                     }
                     programReceiveBuffer = "";
                     if(!mpeProtocol.Read(channel, ref programReceiveBuffer, context))
+                    {
+                        exitFlags |= ProgramExitFlags_t.commandError;
                         return;
+                    }
                     if (programReceiveBuffer.Length == 0)
                         continue;
                     programReceiveOffset = 0;
@@ -371,7 +374,11 @@ namespace Jalvador.CommunicationsLibrary
             foreach (ProgramEntry program in programList)
             {
                 if (exitFlags != 0 || port.cancel || context.Cancel)
+                {
+                    if (exitFlags == 0)
+                        exitFlags = ProgramExitFlags_t.userAbort;
                     break;
+                }
 
                 currentFileName = program.fileName;
 
@@ -498,7 +505,7 @@ namespace Jalvador.CommunicationsLibrary
 
                     // Also reached when the wait ended on a NAK or an abort, because the loop
                     // stops on any exit flag.
-                    program.success = true;
+                    program.success = (exitFlags == 0);
                 }
             }
 
@@ -552,7 +559,7 @@ private void LoadTransmitThreadSlow(IEnumerable<ProgramEntry> programList, Progr
 	    // its lines are sent.
 	    if ((runFlags & ProgramRunFlags_t.deleteAll) == 0)
 	    {
-	        if (NEW.Execute(commandQueue, program.programName, context))
+	        if (!NEW.Execute(commandQueue, program.programName, context))
 	        {
 	            exitFlags |= ProgramExitFlags_t.commandError;
 	            continue;
@@ -599,6 +606,8 @@ private void LoadTransmitThreadSlow(IEnumerable<ProgramEntry> programList, Progr
 	        lineCount++;
 	    }
 
+	    if (exitFlags == 0 && (port.cancel || context.Cancel))
+	        exitFlags = ProgramExitFlags_t.userAbort;
 	    sourceFile.Close();
 	    program.success = (exitFlags == 0);
 	}
@@ -638,6 +647,8 @@ private void LoadTransmitThreadSlow(IEnumerable<ProgramEntry> programList, Progr
 	                }
 	                finally { Monitor.Exit(protocolLock); }
 	            }
+	            else
+	                return false;
 	            return result && ((exitFlags & ProgramExitFlags_t.done) != 0);
 	        }
 
