@@ -77,16 +77,16 @@ namespace Jalvador.CommunicationsLibrary
                                 var v = FromStringFromController(responses[i]);
                                 for (int j = 0; j < count; j++)
                                 {
-                                    array[pos] = v;
-                                    // pos counts entries already stored, so the check runs after
-                                    // the store and fires only once pos passes arrayLength.
-                                    if (++pos > arrayLength) return false;
+                                    // pos counts entries already stored, so the check runs before
+                                    // the store and fires once pos reaches arrayLength.
+                                    if (pos >= arrayLength) return false;
+                                    array[pos++] = v;
                                 }
                             }
                             else
                             {
-                                array[pos] = FromStringFromController(responses[i]);
-                                if (++pos > arrayLength) return false;
+                                if (pos >= arrayLength) return false;
+                                array[pos++] = FromStringFromController(responses[i]);
                             }
                         }
                     }
