@@ -52,13 +52,13 @@ namespace Jalvador.CommunicationsLibrary
             scopePos = -1;
             scopeCycleCount = -1;
             String rawValue;
-            // The reply carries both values, but only scopePos is parsed; scopeCycleCount stays -1
-            // on every path.
+            // The reply carries both values; each is parsed into its own output.
             if (!Command.Execute(commandQueue, "TRIGGER : ?SCOPE_POS[0] : ?SCOPE_CYCLE_COUNT[0]", out rawValue, context))
                 return false;
-            // A reply holding two values will not parse as one integer, so this can return false
-            // even when the command succeeds.
-            return Int32.TryParse(rawValue, out scopePos);
+            // The reply is split into its separate values before parsing.
+            String[] parts = rawValue == null ? new String[0] : rawValue.Split(new char[] { ' ', '\t', '\r', '\n', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != 2) return false;
+            return Int32.TryParse(parts[0], out scopePos) && Int32.TryParse(parts[1], out scopeCycleCount);
         }
     }
 }
