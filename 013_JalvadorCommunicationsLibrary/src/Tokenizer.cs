@@ -620,7 +620,7 @@ namespace Jalvador.CommunicationsLibrary
 
         static public bool Execute(CommandQueue commandQueue, out string programContent, ICommunicationsContext context)
         {
-            return Execute(commandQueue, "LIST", out programContent, context);
+            return Command.Execute(commandQueue, "LIST", out programContent, context);
         }
     }
 
@@ -647,7 +647,7 @@ namespace Jalvador.CommunicationsLibrary
 
         static public bool Execute(CommandQueue commandQueue, ICommunicationsContext context)
         {
-            return ProcessCommand<T>.Execute(commandQueue, typeof(T).Name, context);
+            return Command.Execute(commandQueue, typeof(T).Name, CommandQueue.runErrorExpression, context);
         }
     }
     /// <summary>
