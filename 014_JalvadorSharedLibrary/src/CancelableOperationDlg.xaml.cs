@@ -109,7 +109,8 @@ namespace Jalvador.SharedLibrary {
 							}
 							// Focus goes back to the remembered window only if it is still
 							// visible, otherwise to Owner.
-							owner.Focus();
+							if (owner != null)
+								owner.Focus();
 							// Unsubscribed and cleared here so the next ShowUIAndContinue starts
 							// with an empty log and a single handler.
 							CancelableOperation.Progress.MessageLogged -= OnMessageLogged;
