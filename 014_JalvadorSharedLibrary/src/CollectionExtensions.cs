@@ -9,15 +9,15 @@ namespace Jalvador.SharedLibrary
     {
         /// <summary>
         /// Returns the absolute index of the first element at or after startIndex that is the same
-        /// reference as item, or -1 if none is found. The itemsToCheck argument is never read, so
-        /// the scan always runs to the end of the collection. An example: for startIndex 3, a match
+        /// reference as item, or -1 if none is found. At most itemsToCheck elements are scanned,
+        /// starting at startIndex. An example: for startIndex 3, a match
         /// on the second element scanned returns 4.
         /// </summary>
         public static int ContainsInRange<T>(this IEnumerable<T> collection, object item, int startIndex, int itemsToCheck) 
         {
             int absoluteIndex = startIndex;
 
-            foreach (object obj in collection.Skip(startIndex))
+            foreach (object obj in collection.Skip(startIndex).Take(itemsToCheck))
             {
                 // This is reference equality on object, so a boxed value type never matches an
                 // equal value and two equal strings only match when they are the same instance.
