@@ -103,7 +103,10 @@ namespace Jalvador.SharedLibrary
           _tooltip.PlacementTarget.MouseLeave -= CloseOnTargetMouseLeave;
           }
         Hide();
-        _tooltip.PlacementTarget = null;
+        if (_tooltip != null)
+          {
+          _tooltip.PlacementTarget = null;
+          }
         _tooltip = null;
         }
       _window = null;
@@ -111,8 +114,8 @@ namespace Jalvador.SharedLibrary
 
     /// <summary>
     /// A null message hides the popup instead of showing it. Placement is only set when the popup
-    /// is not already open. A timer, once created, is reused, and its interval is reset on every
-    /// call, even to 0.
+    /// is not already open. A timer, once created, is reused while an auto-close time is given, and
+    /// is dropped when the time is 0.
     /// </summary>
     public void Show(UIElement placement, object message, bool staysOpen = false, bool trackHostDeactivation = true, int millisecondsAutoClose = 0)
       {
@@ -132,6 +135,10 @@ namespace Jalvador.SharedLibrary
       if (_closeTimer != null)
         {
         _closeTimer.Stop();
+        if (millisecondsAutoClose <= 0)
+          {
+          _closeTimer = null;
+          }
         }
       else if (millisecondsAutoClose > 0)
         {
