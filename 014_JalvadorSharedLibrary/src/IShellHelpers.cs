@@ -37,10 +37,10 @@ namespace Jalvador.SharedLibrary
         Int32 CompareIDs(uint flags, IntPtr pidlRel1, IntPtr pidlRel2);
 
         /// <summary>
-        /// Guid is passed by value here while the other methods pass riid by ref.
+        /// riid is marshalled as a pointer to the Guid, as the native REFIID expects.
         /// </summary>
         [PreserveSig]
-        Int32 CreateViewObject(IntPtr hwndOwner, Guid riid, out IntPtr ppv);
+        Int32 CreateViewObject(IntPtr hwndOwner, [MarshalAs(UnmanagedType.LPStruct)] Guid riid, out IntPtr ppv);
 
         /// <summary>
         /// rgfInOut is both input and output: set the attributes to query, and read back those that
