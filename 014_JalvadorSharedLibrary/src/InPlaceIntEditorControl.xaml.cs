@@ -38,7 +38,7 @@ namespace Jalvador.SharedLibrary
             DependencyProperty.Register("Brackets", typeof(string), typeof(InPlaceIntEditorControl), new PropertyMetadata(null, BracketsPropertyChanged));
 
         public static readonly DependencyProperty InBracketsProperty =
-            DependencyProperty.Register("InBrackets", typeof(bool), typeof(InPlaceIntEditorControl), new PropertyMetadata(null));
+            DependencyProperty.Register("InBrackets", typeof(bool), typeof(InPlaceIntEditorControl), new PropertyMetadata(false));
 
         public static readonly DependencyProperty LeftBracketProperty =
             DependencyProperty.Register("LeftBracket", typeof(string), typeof(InPlaceIntEditorControl), new PropertyMetadata(null));
