@@ -224,12 +224,18 @@ namespace Jalvador.SharedLibrary
 		private static void UpdateSourceTriggerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			InPlacePointEditorControl control = (InPlacePointEditorControl)d;
-			// This reads the binding on the control's UpdateSourceTrigger property itself, not the
-			// editor's text binding; when that property is not bound, nothing changes.
-			BindingExpression expr = control.GetBindingExpression(UpdateSourceTriggerProperty);
+			// The editor's text binding is already in use and cannot be modified, so it is
+			// replaced with an equivalent binding carrying the new trigger.
+			BindingExpression expr = control.Editor != null ? control.Editor.GetBindingExpression(TextBox.TextProperty) : null;
 			if (expr != null)
 			{
-				expr.ParentBinding.UpdateSourceTrigger = (UpdateSourceTrigger)e.NewValue;
+				Binding valueBinding = new Binding("Value");
+				valueBinding.UpdateSourceTrigger = (UpdateSourceTrigger)e.NewValue;
+				valueBinding.ValidatesOnExceptions = true;
+				valueBinding.NotifyOnValidationError = true;
+				valueBinding.Converter = expr.ParentBinding.Converter;
+				valueBinding.Source = control;
+				control.Editor.SetBinding(TextBox.TextProperty, valueBinding);
 			}
 		}
 
