@@ -179,7 +179,7 @@ namespace Jalvador.SharedLibrary
       StringBuilder stringBuilder = new StringBuilder(256);
 
       // 0 if we fail or the number of char's returned in the buffer
-      if (Kernel32.FormatMessage(Kernel32.FORMAT_MESSAGE.FROM_SYSTEM,
+      if (Kernel32.FormatMessage(Kernel32.FORMAT_MESSAGE.FROM_SYSTEM | Kernel32.FORMAT_MESSAGE.IGNORE_INSERTS,
                                                IntPtr.Zero, (uint)messageID, 0u, stringBuilder, 256u, IntPtr.Zero) > 0u)
         return stringBuilder.ToString();
 
