@@ -131,6 +131,23 @@ namespace Jalvador.Tests.P006
             Assert.True(loaded.FindBreakpoint("Main", 12, 3).IsBkpEnabled);
             Assert.False(loaded.FindBreakpoint("Main", 20, 0).IsBkpEnabled);
         }
+
+        [Fact]
+        public void BreakpointsAreDeletedWhileOffline()
+        {
+            var manager = new BreakpointManager();
+            var removed = 0;
+            manager.BreakpointChanged += (s, e) => { if (e.Event == BreakpointEvent.Remove) removed++; };
+            manager.AddBreakpoint("Main", 12, 3, true);
+            manager.AddBreakpoint("Main", 20, 0, true);
+            manager.AddBreakpoint("Main", 30, 0, true);
+
+            manager.DeleteBreakpoint(manager.FindBreakpoint("Main", 12, 3));
+            Assert.Null(manager.FindBreakpoint("Main", 12, 3));
+            manager.DeleteAllBreakpoints();
+            Assert.Empty(manager.AllBreakpoints);
+            Assert.Equal(3, removed);
+        }
     }
 }
 
@@ -221,6 +238,26 @@ namespace Jalvador.Tests.P006
 
             byte[] stripped = File.ReadAllBytes(file);
             Assert.Equal(new byte[] { 1, 0x03, 3, 0, 0, 0, 0, 0, 0xAA, 0xBB, 0xCC }, stripped);
+        }
+
+        // A legacy file is a plain sources zip with no header: there is nothing to strip it to, and it must not be emptied.
+        [Fact]
+        public void StrippingALegacyFileLeavesItAsItWas()
+        {
+            Directory.CreateDirectory(_dir);
+            string file = Path.Combine(_dir, "T1.IEC");
+            var ms = new MemoryStream();
+            using (var zip = new ZipOutputStream(ms))
+            {
+                zip.PutNextEntry(new ZipEntry("Main.ST"));
+                var text = Encoding.ASCII.GetBytes("x := 1;");
+                zip.Write(text, 0, text.Length);
+            }
+            byte[] legacy = ms.ToArray();
+            File.WriteAllBytes(file, legacy);
+
+            Assert.Throws<ProjectItemLoadFailedException>(() => ProjectIO.StripSources(Task(file)));
+            Assert.Equal(legacy, File.ReadAllBytes(file));
         }
     }
 }
