@@ -301,6 +301,17 @@ namespace Jalvador.Tests.P011
                 Assert.Equal(new[] { 0 }, Values(cir._TABLE_Indices));
             }
         }
+
+        [Fact]
+        public void OutputsSlotsAndPortsStartAtTheirOffsets()
+        {
+            using (var cir = new ContextIndexRanges(FakeController.Create(StaticData())))
+            {
+                Assert.Equal(new[] { 8, 9, 10, 11, 12, 13, 14, 15 }, Values(cir._OUT_Indices));
+                Assert.Equal(new[] { -1, 0, 1, 2, 3 }, Values(cir._SlotIndices));
+                Assert.Equal(new[] { -1, 0, 1, 2, 3 }, Values(cir._PortIndices));
+            }
+        }
     }
 
     public class ParamsInfosTests

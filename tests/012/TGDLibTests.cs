@@ -121,5 +121,19 @@ namespace Jalvador.Tests.P012
             Assert.Equal(typeof(SampleLamp).FullName, only.TypeName);
             Assert.NotNull(only.GetProperty("Value", false, false));
         }
+
+        [Fact]
+        public void CatalogueWithARepeatedLayoutEntrySavesAgain()
+        {
+            var file = Path.Combine(_dir, "WindowsCE.TGT");
+            new TGT().Save(file);
+            File.WriteAllText(file, File.ReadAllText(file).Replace("</TGT>", "<UILayout><PropertyOrder><Entry>Text</Entry>"
+                + "<Entry>Value</Entry><Entry Group=\"Data\">Text</Entry></PropertyOrder></UILayout></TGT>"));
+
+            TGT.Load(file, TGT.LoadMode.All).Save(file);
+            var order = TGT.Load(file, TGT.LoadMode.All).UILayout.PropertyOrder.Values.OrderBy(o => o.Order);
+            Assert.Equal(new[] { "Text", "Value" }, order.Select(o => o.Name));
+            Assert.Equal("Data", order.First().Group);
+        }
     }
 }
