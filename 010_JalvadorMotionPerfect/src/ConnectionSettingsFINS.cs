@@ -109,7 +109,7 @@ namespace Jalvador.MotionPerfect
 
         public override Int32 GetHashCode()
         {
-            return base.GetHashCode();
+            return (null == IP ? 0 : IP.GetHashCode()) ^ Port.GetHashCode() ^ UnitAddress.GetHashCode();
         }
     }
 }

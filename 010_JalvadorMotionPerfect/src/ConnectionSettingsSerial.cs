@@ -111,7 +111,7 @@ namespace Jalvador.MotionPerfect
 
         public override Int32 GetHashCode()
         {
-            return base.GetHashCode();
+            return (null == Port ? 0 : Port.GetHashCode()) ^ PortMode.GetHashCode();
         }
     }
 }

@@ -280,7 +280,7 @@ namespace Jalvador.MotionPerfect
 
         public override Int32 GetHashCode()
         {
-            return base.GetHashCode();
+            return Port.GetHashCode() ^ RemotePort.GetHashCode();
         }
     }
 }

@@ -92,7 +92,7 @@ namespace Jalvador.MotionPerfect
 
         public override Int32 GetHashCode()
         {
-            return base.GetHashCode();
+            return null == DeviceID ? 0 : DeviceID.GetHashCode();
         }
     }
 }
