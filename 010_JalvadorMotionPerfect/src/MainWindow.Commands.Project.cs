@@ -564,13 +564,10 @@ namespace Jalvador.MotionPerfect
             });
             }
 
-        /// <summary>
-        /// Controller is dereferenced without a null check, unlike the other enablers in this file.
-        /// </summary>
         private void Cmd_FindAllInProject_CanExecute(object sender, CanExecuteRoutedEventArgs e)
             {
             FindAndReplaceManager.SearchParams sp = e.Parameter as FindAndReplaceManager.SearchParams;
-            e.CanExecute = (sp != null && Controller.IsSynchronized && sp.IsValid);
+            e.CanExecute = (sp != null && Controller != null && Controller.IsSynchronized && sp.IsValid);
             e.ContinueRouting = false;
             }
         #endregion
@@ -615,7 +612,7 @@ namespace Jalvador.MotionPerfect
         private void Cmd_ReplaceAllInProject_CanExecute(object sender, CanExecuteRoutedEventArgs e)
             {
             FindAndReplaceManager.SearchParams sp = e.Parameter as FindAndReplaceManager.SearchParams;
-            e.CanExecute = (sp != null && Controller.IsSynchronized && sp.IsValid);
+            e.CanExecute = (sp != null && Controller != null && Controller.IsSynchronized && sp.IsValid);
             e.ContinueRouting = false;
             }
         #endregion
