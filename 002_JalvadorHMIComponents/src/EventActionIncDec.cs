@@ -15,7 +15,7 @@ namespace Jalvador.HMIComponents
 		/// "A=A-2.5" gives target "A", op '-' and value "2.5". \1 requires the same target text on
 		/// both sides. The value accepts a sign, a decimal part and an exponent, as in "1e-3".
 		/// </summary>
-		static Regex _pattern = new Regex( @"(?'target'[^=]*){1}=\1{1}(?'op'[+-])(?'value'[+-]?\d+(?:\.\d*)?(?:e[+-]?\d+)?)", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant );
+		static Regex _pattern = new Regex( @"^(?'target'[^=]*){1}=\1{1}(?'op'[+-])(?'value'[+-]?\d+(?:\.\d*)?(?:e[+-]?\d+)?)$", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant );
 		/// <summary>
 		/// Program-variable form. The read side repeats the written program, variable and optional
 		/// PROC index, with 3 as the extra LOOKUP argument.
