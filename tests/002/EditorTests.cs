@@ -235,6 +235,24 @@ namespace Jalvador.Tests.P002
 			Assert.Equal(start, a.Content.Bounds);
 		}
 
+		/// <summary>
+		/// An arrow key step that would push the selection past the page edge stops it at the edge.
+		/// </summary>
+		[Fact]
+		public void ArrowKeyStepStopsAtThePageEdge()
+		{
+			Control.UseObjectSnap = false;
+			Control.UseGrid = false;
+			ContentHost a = Drop("Jalvador.HMI.Controls.TVBButton", new Point(100, 100));
+			Control.SetActiveElements(new object[] { a });
+			Control.Selection.MoveSelected(3 - a.Content.Left, 0);
+			Assert.Equal(3, a.Content.Left);
+			Control.GridStep = 8;
+			Control.UseGrid = true;
+			Control.MoveSelectedLeft();
+			Assert.Equal(0, a.Content.Left);
+		}
+
 		[Fact]
 		public void EmulatorShowsTheSavedPage()
 		{

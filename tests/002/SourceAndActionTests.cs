@@ -60,6 +60,26 @@ namespace Jalvador.Tests.P002
 			}
 		}
 
+		/// <summary>
+		/// An expression with more than a toggle or a step in it is kept whole.
+		/// </summary>
+		[Fact]
+		public void LongerExpressionsAreNotCutToAToggleOrAStep()
+		{
+			foreach (string tgd in new[] { "Exec;VR(3)=(VR(3)=0)+1", "Exec;VR(1)=VR(1)+1*2" })
+				Assert.Equal(tgd, EventActionBase.FromTGDAction(tgd).TGDString);
+		}
+
+		/// <summary>
+		/// A wide, thin image (a separator line) gets a thumbnail at least one pixel high.
+		/// </summary>
+		[Fact]
+		public void ThinImageGetsAThumbnail()
+		{
+			var image = new HMIImage((string f, out long size) => { size = 0; return null; }, new System.Drawing.Bitmap(1000, 10), "line.png", 100, null);
+			Assert.Equal(new System.Drawing.Size(32, 1), image.ThumbnailImage.Size);
+		}
+
 		[Fact]
 		public void InvalidSourceIsReportedByValidation()
 		{

@@ -97,6 +97,8 @@ namespace Jalvador.Tests.P003
 			Assert.True(VersionCheck.IsDeviceUpdateAdvised(new Version(1, 5, 3), new Version(1, 5, 2), 3));
 			Assert.False(VersionCheck.IsDeviceUpdateAdvised(new Version(1, 5, 3), new Version(1, 5), 3));     // undefined build
 			Assert.True(VersionCheck.IsDeviceUpdateAdvised(new Version(1, 5, 3, 4711), new Version(1, 5, 3, 4326), 4));
+			Assert.False(VersionCheck.IsDeviceUpdateAdvised(new Version(1, 5, 3), new Version(1, 6, 1), 3));  // newer minor
+			Assert.False(VersionCheck.IsDeviceUpdateAdvised(new Version(1, 5, 3, 4711), new Version(1, 5, 4, 1), 4)); // newer build
 			Assert.False(VersionCheck.IsDeviceUpdateAdvised(null, new Version(1, 0), 4));
 		}
 
