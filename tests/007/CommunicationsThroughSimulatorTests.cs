@@ -130,6 +130,35 @@ namespace Jalvador.Tests.P007
             Assert.Equal("BADPROG", error.includeProgramName);
         }
 
+        /// <summary>LIST with no name lists the selected program.</summary>
+        [Fact]
+        public void ListWithoutANameListsTheSelectedProgram()
+        {
+            var source = File("LISTPROG.BAS", "VR(40)=7\r\nVR(41)=VR(40)*2\r\n");
+            Assert.True(port.ProgramFromPcToController(Basic(source, "LISTPROG"), PROJECT_ENCRYPTION.KeyType_t.NoKey, null, false, ProgramProtocol.ProgramTransferType_t.fast, Context()));
+            Assert.True(SELECT.Execute(Queue, "LISTPROG", Context()));
+            string listing;
+            Assert.True(LIST.Execute(Queue, out listing, Context()));
+            Assert.Contains("VR(41)=VR(40)*2", listing);
+        }
+
+        /// <summary>One PRMBLK read gives the values of several axes, one line an axis.</summary>
+        [Fact]
+        public void AxisParameterBlockReadsSeveralAxesAtOnce()
+        {
+            Assert.True(EXECUTE.Execute(Queue, "UNITS AXIS(0)=2", true, Context()));
+            Assert.True(EXECUTE.Execute(Queue, "UNITS AXIS(1)=3", true, Context()));
+            Assert.True(PRMBLK.ExecuteSetItems(Queue, 3, new PRMBLK.ItemsList_t(PRMBLK.BlockType_t.Axis, "UNITS"), false, Context()));
+            PRMBLK.ItemValue_t[] values = null;
+            Assert.True(PRMBLK.ExecuteGetValuesForAxes(Queue, 3, true, ref values, Context(), 0, 1));
+            Assert.Equal(new[] { "0:2", "1:3" }, values.Where(v => v.paramIndex >= 0).Select(v => v.axisIndex + ":" + v.controller_value));
+
+            Assert.True(EXECUTE.Execute(Queue, "UNITS AXIS(1)=4", true, Context()));
+            Assert.True(PRMBLK.ExecuteGetValuesForAxes(Queue, 3, false, ref values, Context(), 0, 1));
+            Assert.Equal(new[] { "1:4" }, values.Where(v => v.paramIndex >= 0).Select(v => v.axisIndex + ":" + v.controller_value));
+            Assert.True(PRMBLK.ExecuteDeleteBlock(Queue, 3, Context()));
+        }
+
         [Fact]
         public void SystemSoftwareLoadSendsEverySectionByte()
         {
