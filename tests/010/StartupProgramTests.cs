@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Jalvador.MotionPerfect.StartupProgram;
 using Jalvador.MotionPerfect.StartupProgram.Generators;
 using Xunit;
 
@@ -38,6 +39,16 @@ namespace Jalvador.Tests.P010
             Assert.Equal(5, ranges[0].Start);
             Assert.Equal(2, ranges[0].Count);
             Assert.Equal(10, ranges[1].Start);
+        }
+
+        [Fact]
+        public void EthernetProtocolControlOfEveryEndpointIsWrittenBack()
+        {
+            var dump = new EthernetSettingsDump(new[] { "ETHERNET(1,-1,14,0,1)", "ETHERNET(1,-1,14,5,2)" });
+            var lines = new List<string>();
+            dump.DumpCalls(lines.Add);
+            Assert.Contains("ETHERNET(1,-1,14,0,1)", lines);
+            Assert.Contains("ETHERNET(1,-1,14,5,2)", lines);
         }
     }
 }
