@@ -212,6 +212,7 @@ namespace Jalvador.HMI.Support {
 			
 			// Returns null instead of throwing when the process cannot be created.
 			if(CreateProcess(applicationPath, commandLineParameters, IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, null, IntPtr.Zero, out pi)) {
+				CloseHandle(pi.hThread);
 				return new NativeProcess(pi.hProcess, pi.ProcessId);
 			} 
 
