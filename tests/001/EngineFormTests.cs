@@ -273,6 +273,37 @@ namespace Jalvador.Tests.P001
             Assert.Equal("7.5", UI(() => Find(0, "setpoint").Text));
         }
 
+        /// A button opens the keypad (a style without the enter key) for the box, and is pressed
+        /// again while it is open: what was typed stays.
+        [Fact]
+        public void OpenKeyPadAction_AgainWhileOpen_KeepsTheTypedText()
+        {
+            File.WriteAllText(Path.Combine(m_Dir, "peer", "Main.tgd"),
+                MainPage.Replace("<components>", "<components>" + Component("TVBButton", "edit", 300, "", Click("OpenKeyPad;REAL_NUMPAD;setpoint"))));
+            StartConnected();
+            Control edit = Find(0, "edit");
+            Raise(edit, "OnClick");
+            TVBVirtKeyBoard kbd = UI(() => Pages.PopupKeyboard);
+            MethodInfo press = typeof(TVBVirtKeyBoard).GetMethod("InputCommand", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(string) }, null);
+            foreach (string key in new[] { "{CLEAR}", "7" })
+                UI(() => press.Invoke(kbd, new object[] { key }));
+            Assert.True(WaitFor(() => kbd.Controls[0].Text == "7"), "keys not typed");
+            Raise(edit, "OnClick");
+            Assert.Equal("7", UI(() => kbd.Controls[0].Text));
+        }
+
+        /// A control type the panel does not have, with an event, becomes a placeholder; the rest of
+        /// the page still loads and works.
+        [Fact]
+        public void UnsupportedControlWithAnEvent_TheRestOfThePageWorks()
+        {
+            File.WriteAllText(Path.Combine(m_Dir, "peer", "Main.tgd"),
+                MainPage.Replace("<components>", "<components>" + Component("TVBDial", "dial", 300, "", Click("VS;VR:8;1"))));
+            StartConnected();
+            Raise(Find(0, "start"), "OnClick");
+            Assert.Contains("VR(7)", Sent("VS").Single());
+        }
+
         /// The manifest with the catalogue's default values in its TGT part (012's Component.SaveInTGM),
         /// which the panel gives a control before the values its page holds.
         static string TgmWithDefaults(Jalvador.TGDLib.TGT tgt)

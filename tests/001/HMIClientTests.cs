@@ -113,6 +113,19 @@ namespace Jalvador.Tests.P001
             Assert.Equal("Main", tgm.getPageName(0));
         }
 
+        /// Elements the panel does not know (here between the pages, with content or empty) are passed over alone.
+        [Theory]
+        [InlineData("<Page File=\"Main.tgd\" /><Note>a</Note><Page File=\"Second.tgd\" /><Page File=\"Third.tgd\" />", 3)]
+        [InlineData("<Page File=\"Main.tgd\" /><Note /><Page File=\"Second.tgd\" />", 2)]
+        public void Tgm_UnknownElementsBetweenPages_SkipNoPage(string pages, int count)
+        {
+            File.WriteAllText(m_Dir + "demo.tgm", "<TGM VerMajor=\"1\" VerMinor=\"0\"><Device Platform=\"XP\" StartupPage=\"Main\"><Pages>"
+                + pages + "</Pages></Device></TGM>");
+            TGM tgm = new TGM(ObjectFactory.Platform.XP, new SharedPollingData());
+            Assert.Equal(TGD.ErrorCode.NO_ERROR, tgm.load(m_Dir + "demo.tgm", false));
+            Assert.Equal(new List<string> { "Main.tgd", "Second.tgd", "Third.tgd" }.GetRange(0, count), tgm.getFilesToLoad());
+        }
+
         [Fact]
         public void Options_SavedConfig_IsReadAtNextStart()
         {

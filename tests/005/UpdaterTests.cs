@@ -170,6 +170,29 @@ namespace Jalvador.Tests.P005
         }
 
         [Fact]
+        public void APatchRemovingTwoSameNamedEntriesRemovesBoth()
+        {
+            using (var panel = new UpdaterPanel())
+            {
+                string patch = "<JalvadorEngineConfig><Gateway PatchAction=\"Remove\" /><Gateway PatchAction=\"Remove\" /></JalvadorEngineConfig>";
+                byte[] updater = panel.UpdaterWith("TGIPatch", old => Encoding.UTF8.GetBytes(patch.PadRight(old.Length)));
+                File.WriteAllBytes(panel.PathOf("Uniplay/HMIClientCE.exe"), updater);
+                File.Copy(Path.Combine(UpdaterPanel.BuildDir, "HMIStartup.exe"), panel.PathOf("Uniplay/HMIStartup.exe"));
+                File.WriteAllText(panel.PathOf("Uniplay/Restart.txt"), "");
+                File.WriteAllText(panel.PathOf("Uniplay/JalvadorConfig.tgi"),
+                    "<JalvadorEngineConfig><Gateway>127.0.0.1</Gateway><MCAddress>127.0.0.1</MCAddress><Gateway>127.0.0.2</Gateway></JalvadorEngineConfig>");
+
+                var updaterRun = panel.Mono("Uniplay/HMIClientCE.exe");
+
+                Assert.True(updaterRun.WaitForExit(60000));
+                Assert.True(0 == updaterRun.ExitCode, panel.Log());
+                string tgi = File.ReadAllText(panel.PathOf("Uniplay/JalvadorConfig.tgi"));
+                Assert.DoesNotContain("Gateway", tgi);
+                Assert.Contains("<MCAddress>127.0.0.1</MCAddress>", tgi);
+            }
+        }
+
+        [Fact]
         public void ABrokenClientZipRevertsToTheOldClient()
         {
             using (var panel = new UpdaterPanel())
