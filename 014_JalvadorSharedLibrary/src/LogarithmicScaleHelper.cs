@@ -18,7 +18,7 @@ namespace Jalvador.SharedLibrary
             {
                 return Min;
             }
-            if (value > Max)
+            if (value >= Max)
             {
                 return Max;
             }
@@ -40,7 +40,7 @@ namespace Jalvador.SharedLibrary
 
         public double Decrease(double value)
         {
-            if (value < Min)
+            if (value <= Min)
             {
                 return Min;
             }
