@@ -29,7 +29,7 @@ namespace Jalvador.SharedLibrary
             // Parsing always uses the invariant culture, ignoring the culture argument, so strings
             // need '.' as the decimal separator. NumberStyles.Any also admits thousands
             // separators, currency symbols and surrounding whitespace.
-            if (value.GetType().IsPrimitive)
+            if (value != null && value.GetType().IsPrimitive)
             {
                 number = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
             }
@@ -78,7 +78,7 @@ namespace Jalvador.SharedLibrary
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double number;
-            if (value.GetType().IsPrimitive)
+            if (value != null && value.GetType().IsPrimitive)
             {
                 number = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
             }
