@@ -82,10 +82,10 @@ namespace Jalvador.SharedLibrary
                 case NotifyCollectionChangedAction.Remove:
                     ExecuteInTargetContext(delegate()
                     {
-                        // Each removal shifts later items down, so the fixed base plus index walks
-                        // forward through the removed range.
+                        // Each removal shifts later items down, so removing at the fixed base
+                        // walks forward through the removed range.
                         for (int index = 0; index < e.OldItems.Count; ++index)
-                            _target.RemoveAt(removeIndex + index);
+                            _target.RemoveAt(removeIndex);
                     });
                     break;
                 case NotifyCollectionChangedAction.Move:
@@ -102,11 +102,15 @@ namespace Jalvador.SharedLibrary
                             _target[insertIndex + index] = CreateTargetItem((TSource)e.NewItems[index]);
                     });
                     break;
-                // Reset only clears the target; it does not copy the source again.
+                // Reset clears the target and copies the source again.
                 case NotifyCollectionChangedAction.Reset:
                     ExecuteInTargetContext(delegate()
                     {
                         _target.Clear();
+                        IEnumerable<TSource> source = sender as IEnumerable<TSource>;
+                        if (source != null)
+                            foreach (TSource item in source)
+                                _target.Add(CreateTargetItem(item));
                     });
                     break;
             }
