@@ -481,6 +481,7 @@ namespace Jalvador.SharedLibrary
                                         if (keyPropCount > 0) // matching by keys
                                         {
                                             ArrayList itemsNotMatching = new ArrayList();
+                                            Array resultArr = (Array)sourceArr.Clone();
                                             // For each target element, only the first source
                                             // element with equal keys is merged into it. Later
                                             // duplicates in the source are ignored for that target
@@ -489,15 +490,18 @@ namespace Jalvador.SharedLibrary
                                             {
                                                 var targetKeys = keyProps.Select(pi => pi.GetValue(targetElement, null));
                                                 object matchingSourceElement = null;
+                                                int sourceIndex = 0;
                                                 foreach (var sourceElement in sourceArr)
                                                 {
                                                     var sourceKeys = keyProps.Select(pi => pi.GetValue(sourceElement, null));
                                                     if (Enumerable.SequenceEqual(targetKeys, sourceKeys))
                                                     {
                                                         nChanges += Merge(arrElementType, sourceElement, targetElement);
+                                                        resultArr.SetValue(targetElement, sourceIndex);
                                                         matchingSourceElement = sourceElement;
                                                         break;
                                                     }
+                                                    sourceIndex++;
                                                 }
                                                 if (matchingSourceElement == null)
                                                 {
@@ -511,20 +515,20 @@ namespace Jalvador.SharedLibrary
                                                 // The result is every source element followed by
                                                 // target elements with no matching source element.
                                                 // For example, source keys {A,B} and target keys
-                                                // {B,C} give {A,B,C}. Here B is the source element,
-                                                // which had the target B merged back into it.
+                                                // {B,C} give {A,B,C}. Here B is the target element,
+                                                // which had the source B merged into it.
                                                 Array merged = Array.CreateInstance(arrElementType, sourceArr.Length + itemsNotMatching.Count);
-                                                sourceArr.CopyTo(merged, 0);
+                                                resultArr.CopyTo(merged, 0);
                                                 itemsNotMatching.CopyTo(merged, sourceArr.Length);
                                                 nChanges += itemsNotMatching.Count;
                                                 SetTargetValue(prop, propSpec, target, merged);
                                             }
                                             else
                                             {
-                                                // When every target element matched, the source
-                                                // array itself becomes the target value, so source
-                                                // and target then share one array instance.
-                                                SetTargetValue(prop, propSpec, target, sourceArr);
+                                                // When every target element matched, a copy of the
+                                                // source array holding the merged target elements
+                                                // becomes the target value.
+                                                SetTargetValue(prop, propSpec, target, resultArr);
                                             }
                                         }
                                         else // simple union
