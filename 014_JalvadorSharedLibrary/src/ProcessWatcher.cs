@@ -65,7 +65,12 @@ namespace Jalvador.SharedLibrary {
 
 					// A tracked id whose process has exited is dropped and reported as ended. An
 					// id not yet tracked is added and reported as started.
-					if (p.HasExited && find != null) {
+					bool exited = false;
+					try {
+						exited = p.HasExited;
+					} catch (System.ComponentModel.Win32Exception) {
+					}
+					if (exited && find != null) {
 						this._processes.Remove(find);
 						this.RaiseEvent(this.ProcessEnded, find);
 					}
