@@ -157,16 +157,16 @@ namespace Jalvador.SharedLibrary {
             /// <param name="properties">properties to be recorded</param>
             public Info(string childName, params DependencyProperty[] properties) {
                 if (childName == null) {
-                    new ArgumentNullException("childName");
+                    throw new ArgumentNullException("childName");
                 }
                 if (!_nameCheck.IsMatch(childName)) {
-                    new ArgumentException(Localizable.StrInvalidXAMLNameProvided, "childName");
+                    throw new ArgumentException(Localizable.StrInvalidXAMLNameProvided, "childName");
                 }
                 if (properties == null) {
-                    new ArgumentNullException("dp");
+                    throw new ArgumentNullException("dp");
                 }
                 if (properties.Length == 0 || properties.Any((p) => { return p == null; })) {
-                    new ArgumentException(Localizable.StrNoPropertiesProvided, "childNames");
+                    throw new ArgumentException(Localizable.StrNoPropertiesProvided, "childNames");
                 }
 
                 ChildName = childName;
@@ -193,13 +193,13 @@ namespace Jalvador.SharedLibrary {
         /// <returns></returns>
         public static XElement UIStateToXML(this FrameworkElement root, string name, params Info[] infos) {
             if (root == null) {
-                new ArgumentNullException("root");
+                throw new ArgumentNullException("root");
             }
             if (infos == null) {
-                new ArgumentNullException("infos");
+                throw new ArgumentNullException("infos");
             }
             if (infos.Length == 0 || infos.Any( (i) => { return i == null; })) {
-                new ArgumentException(Localizable.StrIncorrectUIInfoForSerialization, "infos");
+                throw new ArgumentException(Localizable.StrIncorrectUIInfoForSerialization, "infos");
             }
 
             // FindName and GetValue have to run on the element's dispatcher thread, so the whole
@@ -214,7 +214,7 @@ namespace Jalvador.SharedLibrary {
                     string childName = info.ChildName;
                     var obj = root.FindName(childName) as DependencyObject;
                     if (obj == null) {
-                        new ApplicationException(string.Format(Localizable.Str_0_NotFoundInLogicalTreeOfTheRoot, childName));
+                        throw new ApplicationException(string.Format(Localizable.Str_0_NotFoundInLogicalTreeOfTheRoot, childName));
                     }
                     XElement xeElement = new XElement(_keyElement);
                     xeElement.SetAttributeValue(_keyName, childName);
@@ -242,13 +242,13 @@ namespace Jalvador.SharedLibrary {
         /// <param name="infos">a set of objects which indicate the UI element and its properties to be restored</param>
         public static void UIStateFromXML(this FrameworkElement root, XElement xeElement, params Info[] infos) {
             if (root == null) {
-                new ArgumentNullException("root");
+                throw new ArgumentNullException("root");
             }
             if (infos == null) {
-                new ArgumentNullException("infos");
+                throw new ArgumentNullException("infos");
             }
             if (infos.Length == 0 || infos.Any((i) => { return i == null; })) {
-                new ArgumentException(Localizable.StrIncorrectUIInfoForSerialization, "infos");
+                throw new ArgumentException(Localizable.StrIncorrectUIInfoForSerialization, "infos");
             }
             if (xeElement == null) {
                 return;
@@ -276,7 +276,7 @@ namespace Jalvador.SharedLibrary {
                     string childName = info.ChildName;
                     var obj = root.FindName(childName) as DependencyObject;
                     if (obj == null) {
-                        new ApplicationException(string.Format(Localizable.Str_0_NotFoundInLogicalTreeOfTheRoot, childName));
+                        throw new ApplicationException(string.Format(Localizable.Str_0_NotFoundInLogicalTreeOfTheRoot, childName));
                     }
                     // The first Element whose Name attribute equals the child name is used.
                     // Elements without a Name attribute are skipped.
