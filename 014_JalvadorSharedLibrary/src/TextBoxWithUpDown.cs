@@ -216,9 +216,21 @@ namespace Jalvador.SharedLibrary
             {
                 button.Click -= Button_Click;
                 button.Unloaded -= Button_Unloaded;
+                button.Loaded -= Button_Loaded;
+                button.Loaded += Button_Loaded;
                 // A button leaving the tree must not stay the target for cursor moves.
                 if (button == _clickedBtn)
                     _clickedBtn = null;
+            }
+        }
+
+        private void Button_Loaded(object sender, RoutedEventArgs e)
+        {
+            ButtonBase button = sender as ButtonBase;
+            if (button != null)
+            {
+                button.Loaded -= Button_Loaded;
+                AttachButtonEvents(button);
             }
         }
 
