@@ -61,10 +61,10 @@ namespace Jalvador.SharedLibrary {
 			// Returns null, not an empty sequence, when the table has no tokens.
 			if (pp == null)
 				return null;
-			// The query is lazy, so the lock only covers building it, not the enumeration done
-			// later by callers.
+			// The query is materialized inside the lock, so callers enumerate a snapshot taken
+			// under it.
 			lock (pp)
-				return pp.OfType<TRes>().Where(token => filter(token));
+				return pp.OfType<TRes>().Where(token => filter(token)).ToList();
 		}
 
 		public static IEnumerable<TRes> FilterTokens<TRes>(this ITokenTable tokenTable) where TRes : TokenBase_t {
@@ -72,7 +72,7 @@ namespace Jalvador.SharedLibrary {
 			if (pp == null)
 				return null;
 			lock (pp)
-				return pp.OfType<TRes>();
+				return pp.OfType<TRes>().ToList();
 		}
 	}
 }
