@@ -213,7 +213,7 @@ namespace Jalvador.SharedLibrary
 
             FromXML(xeTool);
 
-            XElement xePos = reg.GetXmlContent(_posXmlName);
+            XElement xePos = reg == null ? null : reg.GetXmlContent(_posXmlName);
             LastPosition.FromXML(xePos);
         }
 
