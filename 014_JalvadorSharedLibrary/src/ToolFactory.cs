@@ -236,17 +236,16 @@ namespace Jalvador.SharedLibrary
             if (string.IsNullOrEmpty(toolName))
                 throw new ArgumentException(Jalvador.SharedLibrary.Properties.Localizable.StrNullOrEmptyToolName, "toolName");
 
-            // Only the prefix is compared, so a longer control type name sharing the prefix could
-            // also match here. The conversion below must then fail it.
-            if (!toolName.StartsWith(_toolNameBase))
+            // The prefix and the "_" separator are compared, so a longer control type name that
+            // merely shares the prefix does not match here.
+            if (!toolName.StartsWith(_toolNameBase + "_"))
             {
                 param = default(TParam);
                 return Jalvador.SharedLibrary.Properties.Localizable.StrIncorrectToolNamePrefix;
             }
 
             string encodedParamString = toolName.Substring(_toolNameBase.Length);
-            // Removes the "_" separator added by CreateRefName. A name equal to the bare prefix
-            // throws here.
+            // Removes the "_" separator added by CreateRefName.
             string paramString = XmlConvert.DecodeName(encodedParamString.Substring(1));
             object o = _converterParam.ConvertFromString(null, System.Globalization.CultureInfo.InvariantCulture, paramString);
             if (!(o is TParam))
