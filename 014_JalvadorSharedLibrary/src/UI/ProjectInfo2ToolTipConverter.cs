@@ -28,11 +28,11 @@ namespace Jalvador.SharedLibrary.UI
 
             if (string.IsNullOrEmpty(projectInfo.ConnectionUserDescription))
             {
-                tipBuilder.AppendFormat(string.Format("\n{0}:\t{1}", Localizable.MsgConnection, projectInfo.ConnectionDescription));
+                tipBuilder.AppendFormat("\n{0}:\t{1}", Localizable.MsgConnection, projectInfo.ConnectionDescription);
             }
             else
             {
-                tipBuilder.AppendFormat(string.Format("\n{0}:\t{1} ({2})", Localizable.MsgConnection, projectInfo.ConnectionDescription, projectInfo.ConnectionUserDescription));
+                tipBuilder.AppendFormat("\n{0}:\t{1} ({2})", Localizable.MsgConnection, projectInfo.ConnectionDescription, projectInfo.ConnectionUserDescription);
             }
 
             return tipBuilder.ToString();
