@@ -1057,10 +1057,10 @@ using Jalvador.SharedLibrary.Properties;
             if (IsExpanded)
             {
                 EnumerateSubfolders();
-                // This assumes that after enumeration no null stub is left among the children.
+                // A failed enumeration can leave a null stub among the children, which is skipped.
                 foreach (var child in _children)
                 {
-                    child.RefreshSubfoldersRecursive();
+                    child?.RefreshSubfoldersRecursive();
                 }
             }
         }
