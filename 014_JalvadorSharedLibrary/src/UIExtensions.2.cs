@@ -589,21 +589,21 @@ namespace Jalvador.SharedLibrary
             switch (e.Key)
             {
                 case Key.Return:
-                    elem.MoveFocus(new TraversalRequest(ctrlPressed ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
+                    e.Handled = elem.MoveFocus(new TraversalRequest(ctrlPressed ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
                     break;
                 case Key.Up:
-                    elem.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
+                    e.Handled = elem.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
                     break;
                 case Key.Down:
-                    elem.MoveFocus(new TraversalRequest(FocusNavigationDirection.Down));
+                    e.Handled = elem.MoveFocus(new TraversalRequest(FocusNavigationDirection.Down));
                     break;
                 case Key.Left:
                     if (ctrlPressed)
-                        elem.MoveFocus(new TraversalRequest(FocusNavigationDirection.Left));
+                        e.Handled = elem.MoveFocus(new TraversalRequest(FocusNavigationDirection.Left));
                     break;
                 case Key.Right:
                     if (ctrlPressed)
-                        elem.MoveFocus(new TraversalRequest(FocusNavigationDirection.Right));
+                        e.Handled = elem.MoveFocus(new TraversalRequest(FocusNavigationDirection.Right));
                     break;
             }
         }
