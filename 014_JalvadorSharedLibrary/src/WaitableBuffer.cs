@@ -154,13 +154,13 @@ namespace Jalvador.SharedLibrary
 					return false;
 				}
 
-				// A caller's array may be replaced here, which is why it is passed by ref.
-				if (chunk == null || chunk.Length < _elemsInBuffer)
-					Array.Resize(ref chunk, _elemsInBuffer);
-
 				// The count is taken once so writes that land during the copy stay for the next
 				// read.
 				int elemsAvailable = _elemsInBuffer;
+
+				// A caller's array may be replaced here, which is why it is passed by ref.
+				if (chunk == null || chunk.Length < elemsAvailable)
+					Array.Resize(ref chunk, elemsAvailable);
 
 				//Read all data that is sequentially located at the end of the Read region
 				int	firstSectionSize = (_bufferSize - _tail);
