@@ -105,6 +105,20 @@ namespace Jalvador.SharedLibrary
             _registeredWindows.Add(w);
             w.LocationChanged += LocationChangedHandler;
             w.SizeChanged += SizeChangedHandler;
+            w.Closed += ClosedHandler;
+        }
+
+        private static void ClosedHandler(object sender, EventArgs args)
+        {
+            var wnd = sender as Window;
+            if (wnd == null)
+            {
+                return;
+            }
+            wnd.LocationChanged -= LocationChangedHandler;
+            wnd.SizeChanged -= SizeChangedHandler;
+            wnd.Closed -= ClosedHandler;
+            _registeredWindows.Remove(wnd);
         }
 
         private static void LocationChangedHandler(object sender, EventArgs args)
@@ -394,7 +408,7 @@ namespace Jalvador.SharedLibrary
                 t_rcWndTest._Bottom);
             // A window with no caption gives an empty strip, so the whole window rectangle is
             // tested instead.
-            if (rcWndTest.Height == 0 || rcWndTest.Width == 0)
+            if (rcWndTest.Height <= 0 || rcWndTest.Width <= 0)
             {
                 rcWndTest = Rectangle.FromLTRB(
                       (int) wndInfo.rcWindow._Left,
