@@ -23,7 +23,7 @@ namespace Jalvador.HMIComponents
         public ValidatedEventArgs(IBindingAndEventActionValidator validator)
         {
             if(validator == null)
-                new ArgumentNullException("validator");
+                throw new ArgumentNullException("validator");
 
             _validator = validator;
         }
