@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using static Jalvador.MotionPerfect.Editor.BASIC.Parser_BAS;
@@ -155,7 +156,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
         var oldSource = Items;
         // Items are replaced only when the filtered result differs; the same result keeps the
         // current items.
-        if( oldSource == null || !SameItems( oldSource, newList ) /* changed can't be used here as ItemsSource is changed indirect */ )
+        if( oldSource == null || !oldSource.Cast<object>().SequenceEqual( newList ) /* changed can't be used here as ItemsSource is changed indirect */ )
         {
           currentList = newList;
           ItemsSource = null;
@@ -165,18 +166,6 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
         else
           SelectedParameterIndex = selectedParameterIndex;
       }
-    }
-
-    private static bool SameItems( ItemCollection items, IList<IntellisenseItem.ParamList> list )
-    {
-      if( items.Count != list.Count )
-        return false;
-      for( int i = 0; i < list.Count; i++ )
-      {
-        if( !ReferenceEquals( items[ i ], list[ i ] ) )
-          return false;
-      }
-      return true;
     }
   }
 }
