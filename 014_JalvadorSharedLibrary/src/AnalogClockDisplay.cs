@@ -69,7 +69,7 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		private double RadiansFromTimeValue(double value, int mod)
 		{
-			double result = ((double)value) * 2 * Math.PI / ((double)(mod));
+			double result = value * 2 * Math.PI / ((double)(mod));
 
 			return result;
 		}

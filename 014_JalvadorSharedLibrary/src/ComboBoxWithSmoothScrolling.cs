@@ -9,7 +9,7 @@ namespace Jalvador.SharedLibrary {
 	public class ComboBoxWithSmoothScrolling : ComboBox {
 		public override void OnApplyTemplate() {
 			base.OnApplyTemplate();
-			var popup = GetTemplateChild("PART_Popup") as DependencyObject;
+			var popup = GetTemplateChild("PART_Popup");
 			if (popup != null) {
 				// The first ScrollViewer found is used. Turning off item-based scrolling gives
 				// pixel scrolling, at the cost of item virtualization.

@@ -140,7 +140,7 @@ namespace Jalvador.SharedLibrary
 
 		IDiagramModuleView IViewModel<IDiagramModuleView>.View
 		{
-			get { return (IDiagramModuleView) View; }
+			get { return View; }
 		}
 		#endregion
 

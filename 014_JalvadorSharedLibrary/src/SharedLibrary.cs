@@ -735,7 +735,7 @@ namespace Jalvador.SharedLibrary {
                 case System.Windows.Forms.DialogResult.Cancel:
                     return false;
                 default:
-                    return (bool?)null;
+                    return null;
             }
         }
     }

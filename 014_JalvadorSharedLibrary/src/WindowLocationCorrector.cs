@@ -271,10 +271,10 @@ namespace Jalvador.SharedLibrary
             }
             var workingArea = SystemInformation.WorkingArea;
             var rcWndTest = Rectangle.FromLTRB(
-                (int)wndInfo.rcWindow._Left, 
-                (int)wndInfo.rcWindow._Top, 
-                (int)wndInfo.rcWindow._Right, 
-                (int)wndInfo.rcWindow._Bottom);
+                wndInfo.rcWindow._Left, 
+                wndInfo.rcWindow._Top, 
+                wndInfo.rcWindow._Right, 
+                wndInfo.rcWindow._Bottom);
             double percentage = 0;
             MultiDisplay.MonitorEnumDelegate monitorEnum = delegate(
                 IntPtr hMon, IntPtr hDC, User32.RECT rect, IntPtr data_)
@@ -314,10 +314,10 @@ namespace Jalvador.SharedLibrary
             var closestMonitor = workingArea;
             double closestPercentage = 0;
             var rcWndTest = Rectangle.FromLTRB(
-                (int)wndInfo.rcWindow._Left,
-                (int)wndInfo.rcWindow._Top,
-                (int)wndInfo.rcWindow._Right,
-                (int)wndInfo.rcWindow._Bottom);
+                wndInfo.rcWindow._Left,
+                wndInfo.rcWindow._Top,
+                wndInfo.rcWindow._Right,
+                wndInfo.rcWindow._Bottom);
             MultiDisplay.MonitorEnumDelegate monitorEnum = delegate(
                 IntPtr hMon, IntPtr hDC, User32.RECT rect, IntPtr data_)
             {
@@ -411,10 +411,10 @@ namespace Jalvador.SharedLibrary
             if (rcWndTest.Height <= 0 || rcWndTest.Width <= 0)
             {
                 rcWndTest = Rectangle.FromLTRB(
-                      (int) wndInfo.rcWindow._Left,
-                      (int) wndInfo.rcWindow._Top,
-                      (int) wndInfo.rcWindow._Right,
-                      (int) wndInfo.rcWindow._Bottom);
+                      wndInfo.rcWindow._Left,
+                      wndInfo.rcWindow._Top,
+                      wndInfo.rcWindow._Right,
+                      wndInfo.rcWindow._Bottom);
             }
             // Starts as true, so if no display is enumerated the window counts as unreachable.
             bool noIntersection = true;

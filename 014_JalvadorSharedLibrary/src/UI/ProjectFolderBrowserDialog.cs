@@ -379,7 +379,7 @@ namespace Jalvador.SharedLibrary.UI
             // If we keep the current level (modified)
             if (_keepSubfolderLevel)
             {
-                sftvi = sftvi == null ? null : sftvi.Parent as ShellFolderInfo;
+                sftvi = sftvi == null ? null : sftvi.Parent;
                 selectedFolderPath = Path.GetDirectoryName(selectedFolderPath);
             }
 
