@@ -69,9 +69,7 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		private double RadiansFromTimeValue(double value, int mod)
 		{
-			double result = value * 2 * Math.PI / ((double)(mod));
-
-			return result;
+			return value * 2 * Math.PI / ((double)(mod));
 		}
 
 		private void DoDraw()

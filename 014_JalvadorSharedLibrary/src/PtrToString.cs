@@ -14,8 +14,7 @@ namespace Jalvador.SharedLibrary
             if (pString == IntPtr.Zero)
                 return string.Empty;
 
-            string str = Marshal.PtrToStringAnsi(pString);
-            return str;
+            return Marshal.PtrToStringAnsi(pString);
         }
 
         /// <summary>
@@ -27,8 +26,7 @@ namespace Jalvador.SharedLibrary
             if (string.IsNullOrEmpty(value))
                 value = string.Empty;
 
-            IntPtr pStr = Marshal.StringToHGlobalAnsi(value);
-            return pStr;
+            return Marshal.StringToHGlobalAnsi(value);
         }
 
         public static void DeletePtrMemory(IntPtr pValue)

@@ -28,8 +28,7 @@ namespace Jalvador.SharedLibrary {
 			// constructor throws if the file is missing or unreadable.
 			string assemblyPath = System.IO.Path.GetDirectoryName(containerAssembly.Location);
 			string streamPath = System.IO.Path.Combine(assemblyPath, cursorName);
-			Cursor cursor = new Cursor(streamPath);
-			return cursor;
+			return new Cursor(streamPath);
 		}
 	}
 }

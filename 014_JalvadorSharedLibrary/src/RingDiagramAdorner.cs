@@ -264,8 +264,7 @@ namespace Jalvador.SharedLibrary
 				thickness += thickness;
 			}
 
-			var pen = new Pen(brush, thickness);
-			return pen;
+			return new Pen(brush, thickness);
 		}
 
 		/// <summary>

@@ -371,8 +371,7 @@ namespace Jalvador.SharedLibrary {
             }
             // This reads the compiler-generated backing field of a field-like event. Events with
             // custom add and remove accessors have no such field, so they give null.
-            var ret = fi.GetValue(obj) as MulticastDelegate;
-            return ret;
+            return fi.GetValue(obj) as MulticastDelegate;
         }
 
         /// <summary>

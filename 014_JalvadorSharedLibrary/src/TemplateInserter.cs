@@ -156,9 +156,7 @@ namespace Jalvador.SharedLibrary
                 ms.Position = 0;
                 // If the rebuilt root is not a ControlTemplate, this yields null and the control
                 // ends up with a null Template.
-                var newTemplate = XamlReader.Load(ms) as ControlTemplate;
-
-                return newTemplate;
+                return XamlReader.Load(ms) as ControlTemplate;
             }
         }
 
