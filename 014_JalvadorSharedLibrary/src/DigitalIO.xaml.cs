@@ -114,7 +114,7 @@ public partial class DigitalIO : System.Windows.Controls.UserControl {
             if (Clipboard.ContainsText()) {
                 string[] lines = Clipboard.GetText().Split('\n');
 
-                return lines.Length >= 8;
+                return lines.Length >= DigitalIOBank.LinesPerBank;
             }
 
             return false;
@@ -158,7 +158,7 @@ public partial class DigitalIO : System.Windows.Controls.UserControl {
                 // that is stripped below. A trailing newline adds an extra empty piece, which is
                 // ignored because only the first eight are used.
                 lines = Clipboard.GetText().Split('\n');
-                if (lines.Length < 8) {
+                if (lines.Length < DigitalIOBank.LinesPerBank) {
                     return;
                 }
 
@@ -170,7 +170,7 @@ public partial class DigitalIO : System.Windows.Controls.UserControl {
 
             // All good here.
 
-            for (int i = 0; i < 8; i++) {
+            for (int i = 0; i < DigitalIOBank.LinesPerBank; i++) {
                 // Exactly the first eight entries are written, matching a bank of eight lines.
                 // Extra entries are dropped.
                 bank.Lines[i].IOLine.FriendlyName = lines[i];

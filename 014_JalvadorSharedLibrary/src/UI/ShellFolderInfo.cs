@@ -846,8 +846,8 @@ using Jalvador.SharedLibrary.Properties;
 
             if ((type & UpdateType.Path) != 0)
             {
-                // 260 is MAX_PATH, the buffer size SHGetPathFromIDList expects.
-                StringBuilder pathBuilder = new StringBuilder(260);
+                // MAX_PATH is the buffer size SHGetPathFromIDList expects.
+                StringBuilder pathBuilder = new StringBuilder(ShellAPI.MAX_PATH);
                 if (ShellAPI.SHGetPathFromIDList(FullPIDL, pathBuilder))
                 {
                     Path = pathBuilder.ToString();
@@ -1254,7 +1254,7 @@ using Jalvador.SharedLibrary.Properties;
             {
                 // get path
                 string strAbsPath = null;
-                StringBuilder pathBuilder = new StringBuilder(260);
+                StringBuilder pathBuilder = new StringBuilder(ShellAPI.MAX_PATH);
                 if (ShellAPI.SHGetPathFromIDList(pidlAbs, pathBuilder))
                 {
                     strAbsPath = pathBuilder.ToString();
