@@ -30,7 +30,7 @@ namespace Jalvador.MotionPerfect
         INotifyPropertyChanged,
         IComponentHost
     {
-#if false // repeats of MainWindow.cs / MainWindow.2.cs, which build
+#if false // repeats of MainWindow.cs / MainWindow.ChildWindows.cs, which build
         public static readonly Jalvador.SharedLibrary.Help.DisplayHelp MPV3Help;
         private Jalvador.SharedLibrary.SoftwareUpdateChecker _softwareUpdateChecker = null;
 
@@ -53,7 +53,7 @@ namespace Jalvador.MotionPerfect
         internal System.Windows.Controls.Button __buttonUpdateAvailable;
 #endif
 
-#if false // repeats of MainWindow.cs / MainWindow.2.cs, which build
+#if false // repeats of MainWindow.cs / MainWindow.ChildWindows.cs, which build
         public Xceed.Wpf.AvalonDock.DockingManager MainDockingManager
         {
             get;
@@ -246,7 +246,7 @@ namespace Jalvador.MotionPerfect
         // --------------------------------------------------------------------------------------------------
         #region PublicMembers
         // --------------------------------------------------------------------------------------------------
-#if false // repeats of MainWindow.cs / MainWindow.2.cs, which build
+#if false // repeats of MainWindow.cs / MainWindow.ChildWindows.cs, which build
         public System.Windows.Window Window
         {
             get { return this; }
@@ -319,7 +319,7 @@ namespace Jalvador.MotionPerfect
         // ==================================================================================================
         // INotifyPropertyChanged Members
         // --------------------------------------------------------------------------------------------------
-#if false // repeats of MainWindow.cs / MainWindow.2.cs, which build
+#if false // repeats of MainWindow.cs / MainWindow.ChildWindows.cs, which build
         public event PropertyChangedEventHandler PropertyChanged;
 #endif
         private void NotifyPropertyChanged(string propertyName)
@@ -585,7 +585,7 @@ namespace Jalvador.MotionPerfect
         // --------------------------------------------------------------------------------------------------
         #region IMainWindow
         // --------------------------------------------------------------------------------------------------
-#if false // repeats of MainWindow.cs / MainWindow.2.cs, which build
+#if false // repeats of MainWindow.cs / MainWindow.ChildWindows.cs, which build
         private List<INavigator<IBreakpoint>> _breakpointNavigators;
         private ObservableCollection<IDocumentContainer> _documentContainers = new ObservableCollection<IDocumentContainer>();
 #endif
