@@ -115,7 +115,7 @@ namespace Jalvador.MotionPerfect
 
 
                                         // fetch controller model and version info
-                                           oct.InitTimeout(500);
+                                           oct.InitTimeout(_stateTransitionCmdsTimeoutMS);
                                     // MPE(1) is sent with the channel closed, and the channel is
                                     // reopened afterwards, so the controller starts channel mode
                                     // from a known state before the model query.
@@ -127,20 +127,20 @@ namespace Jalvador.MotionPerfect
                                         // it is not bound by the 500 ms step timeout.
                                         GetModelAndVersionInfo(oc);
 
-                                        oct.InitTimeout(500);
+                                        oct.InitTimeout(_stateTransitionCmdsTimeoutMS);
                                         _conn.EnableChannelMode(false, true, false, oct);
 
                                         // delete all data blocks and program blocks
-                                        oct.InitTimeout(500);
+                                        oct.InitTimeout(_stateTransitionCmdsTimeoutMS);
                                         // Blocks are deleted once with the channel closed and
                                         // again after it is reopened with different flags, so no
                                         // old blocks survive in either state.
                                         PRMBLK.ExecuteDeleteAllBlocks(CommandQueue, oct);
 
-                                        oct.InitTimeout(500);
+                                        oct.InitTimeout(_stateTransitionCmdsTimeoutMS);
                                         _conn.EnableChannelMode(true, true, false, oct);
 
-                                        oct.InitTimeout(500);
+                                        oct.InitTimeout(_stateTransitionCmdsTimeoutMS);
                                         PRMBLK.ExecuteDeleteAllBlocks(CommandQueue, oct);                                    
                                     }
                                     finally
@@ -154,7 +154,7 @@ namespace Jalvador.MotionPerfect
                         catch (Exception)
                         {
                             // in case of exception, force connections to close.
-                            _conn.EnableChannelMode(false, true, false, new TimeoutCommunicationsContext(500));
+                            _conn.EnableChannelMode(false, true, false, new TimeoutCommunicationsContext(_stateTransitionCmdsTimeoutMS));
                             // The connection is closed first so a failed setup does not leave a
                             // half-open channel, and then the error is passed on to the caller.
                             throw;
@@ -211,7 +211,7 @@ namespace Jalvador.MotionPerfect
 
                     // Periodic updates are stopped first so they do not query the controller while
                     // the parameter blocks are being torn down.
-                    PeriodicUpdater.Reset(500);
+                    PeriodicUpdater.Reset(_stateTransitionCmdsTimeoutMS);
                     
                     AxisInfoFetcher.Locker locker;
 
@@ -224,11 +224,11 @@ namespace Jalvador.MotionPerfect
                     }
 
                     if (locker != null)
-                        locker.Dispose(new TimeoutCommunicationsContext(500));
+                        locker.Dispose(new TimeoutCommunicationsContext(_stateTransitionCmdsTimeoutMS));
 
-                    SysVars.Reset(new TimeoutCommunicationsContext(500));
+                    SysVars.Reset(new TimeoutCommunicationsContext(_stateTransitionCmdsTimeoutMS));
 
-                    ParamBlockHandler.Reset(new TimeoutCommunicationsContext(500));
+                    ParamBlockHandler.Reset(new TimeoutCommunicationsContext(_stateTransitionCmdsTimeoutMS));
 
                     // A failed save only logs a warning, so the controller can still leave channel
                     // mode when the remote data cannot be written.
@@ -246,7 +246,7 @@ namespace Jalvador.MotionPerfect
                     _channel9Parser.IsEnabled = false;
 
                     if (_conn.IsInChannelMode)
-                        _conn.EnableChannelMode(false, true, false, new TimeoutCommunicationsContext(500));
+                        _conn.EnableChannelMode(false, true, false, new TimeoutCommunicationsContext(_stateTransitionCmdsTimeoutMS));
 
                     bool isInChannelMode = _conn.IsInChannelMode;
                     // On this exit path, modeChanged is computed but never read.
