@@ -516,7 +516,7 @@ namespace Jalvador.MotionPerfect
             try
             {
                 processes = CancelableOperation.ExecuteWithResultInThread<SimpleCommunicationsContext, List<PROCESS.ProcessEntry>>(
-                    oc => GetProcessListFromController(oc, false), new SimpleCommunicationsContext(), 500);
+                    oc => GetProcessListFromController(oc, false), new SimpleCommunicationsContext(), _defaultUIDelay);
             }
             catch (Exception exc)
             {
@@ -611,7 +611,7 @@ namespace Jalvador.MotionPerfect
                 bool ok = recoverContent ? EDPROG.ExecuteCommit(CommandQueue, oc) : NEW.Execute(CommandQueue, "ALL", oc);
                 if (!ok)
                     throw new ApplicationException(oc.Error.ErrorString);
-            }, new SimpleCommunicationsContext(), 500);
+            }, new SimpleCommunicationsContext(), _defaultUIDelay);
         }
 
         /// <summary>
@@ -624,7 +624,7 @@ namespace Jalvador.MotionPerfect
                 CancelableOperation.Progress.LogMessage(StringTable.StrExecutingHALTCommand);
                 if (!HALT.Execute(CommandQueue, oc))
                     throw new ApplicationException(oc.Error.ErrorString);
-            }, new SimpleCommunicationsContext(), 500);
+            }, new SimpleCommunicationsContext(), _defaultUIDelay);
             if (refresh)
             {
                 foreach (var prs in RemoteStates.OfType<ProgramRemoteState>())
@@ -645,7 +645,7 @@ namespace Jalvador.MotionPerfect
                 bool ok = autorun && process > 0 ? RUNTYPE.Execute(CommandQueue, rs.ItemName, true, process, oc) : RUNTYPE.Execute(CommandQueue, rs.ItemName, autorun, oc);
                 if (!ok)
                     throw new ApplicationException(oc.Error.ErrorString);
-            }, new SimpleCommunicationsContext(), 500);
+            }, new SimpleCommunicationsContext(), _defaultUIDelay);
             if (prs != null)
                 prs.AutorunProcess = process;
         }
@@ -672,7 +672,7 @@ namespace Jalvador.MotionPerfect
             {
                 CancelableOperation.Progress.LogMessage(StringTable.MsgUploadingToController);
                 return _conn.TransferProgramToController(list, ControllerKeyType, ControllerKey, oc);
-            }, new SimpleCommunicationsContext(), 500);
+            }, new SimpleCommunicationsContext(), _defaultUIDelay);
             if (ok)
             {
                 StorageMask mask = 0;
@@ -690,7 +690,7 @@ namespace Jalvador.MotionPerfect
             {
                 CancelableOperation.Progress.LogMessage(StringTable.MsgDownloadingFromController);
                 return _conn.TransferProgramFromController(list, oc);
-            }, new SimpleCommunicationsContext(), 500);
+            }, new SimpleCommunicationsContext(), _defaultUIDelay);
         }
 
         /// <summary>
@@ -728,7 +728,7 @@ namespace Jalvador.MotionPerfect
         {
             var list = programs.ToList();
             return CancelableOperation.ExecuteWithResultInThread<SimpleCommunicationsContext, bool>(
-                oc => _conn.ProgramComparePcAndController(list, oc), new SimpleCommunicationsContext(), 500);
+                oc => _conn.ProgramComparePcAndController(list, oc), new SimpleCommunicationsContext(), _defaultUIDelay);
         }
 
         public bool ProgramCRCCheck(IProjectItem item)
@@ -773,7 +773,7 @@ namespace Jalvador.MotionPerfect
                     if (!BREAK.ExecuteAdd(CommandQueue, program.ItemName, bp.BkpLine + 1, out resultLine, oc))
                         throw new ApplicationException(string.Format(StringTable.ErrSetBreakpointInXErrorY, program.ItemName, oc.Error.ErrorString));
                 }
-            }, new SimpleCommunicationsContext(), 500);
+            }, new SimpleCommunicationsContext(), _defaultUIDelay);
         }
 
         public void ReadBreakpointsFromController(Program program)
@@ -785,7 +785,7 @@ namespace Jalvador.MotionPerfect
                 {
                     if (!BREAK.ExecuteList(CommandQueue, program.ItemName, out breakPoints, oc))
                         throw new ApplicationException(string.Format(StringTable.ErrGetBreakpointListOfXErrorY, program.ItemName, oc.Error.ErrorString));
-                }, new SimpleCommunicationsContext(), 500);
+                }, new SimpleCommunicationsContext(), _defaultUIDelay);
             }
             catch (ApplicationException exc)
             {
@@ -811,7 +811,7 @@ namespace Jalvador.MotionPerfect
             {
                 if (!BREAK.ExecuteDelete(CommandQueue, program.ItemName, line + 1, oc))
                     throw new ApplicationException(string.Format(StringTable.ErrRemoveBreakpointInXErrorY, program.ItemName, oc.Error.ErrorString));
-            }, new SimpleCommunicationsContext(), 500);
+            }, new SimpleCommunicationsContext(), _defaultUIDelay);
         }
 
         public void RemoveAllBreakpoints(Program program)
@@ -820,7 +820,7 @@ namespace Jalvador.MotionPerfect
             {
                 if (!BREAK.ExecuteReset(CommandQueue, program.ItemName, oc))
                     throw new ApplicationException(string.Format(StringTable.ErrResetBreakpointsInXErrorY, program.ItemName, oc.Error.ErrorString));
-            }, new SimpleCommunicationsContext(), 500);
+            }, new SimpleCommunicationsContext(), _defaultUIDelay);
         }
 
         #endregion
@@ -1051,7 +1051,7 @@ namespace Jalvador.MotionPerfect
             {
                 if (!DATUM.Execute(CommandQueue, mode, oc))
                     throw new ApplicationException(oc.Error.ErrorString);
-            }, new SimpleCommunicationsContext(), 500);
+            }, new SimpleCommunicationsContext(), _defaultUIDelay);
         }
 
         /// <summary>
@@ -1088,7 +1088,7 @@ namespace Jalvador.MotionPerfect
                 {
                     if (keyType != KeyType_t.NoKey && !PROJECT_ENCRYPTION.ExecuteSetDecryptionKey(CommandQueue, keyType, key, oc))
                         throw new ApplicationException(oc.Error.ErrorString);
-                }, new SimpleCommunicationsContext(), 500);
+                }, new SimpleCommunicationsContext(), _defaultUIDelay);
             }
             ControllerKey = key;
             ControllerKeyType = keyType;

@@ -359,7 +359,7 @@ namespace Jalvador.MotionPerfect
         if (!res && error == null)
           throw new ApplicationException(oc.Error.ErrorString);
 
-      }, new SimpleCommunicationsContext(), 500);
+      }, new SimpleCommunicationsContext(), _defaultUIDelay);
 
       // Only a successful compile clears the error and refreshes the program states.
       if (error == null)
@@ -411,7 +411,7 @@ namespace Jalvador.MotionPerfect
 
       try
       {
-        CancelableOperation.ExecuteInThread(action, new SimpleCommunicationsContext(), 500);
+        CancelableOperation.ExecuteInThread(action, new SimpleCommunicationsContext(), _defaultUIDelay);
       }
       catch (Exception ex)
       {
@@ -524,7 +524,7 @@ namespace Jalvador.MotionPerfect
         {
           if (!DIR.Execute(CommandQueue, dirMode, out response, oc))
             throw new ApplicationException(string.Format(StringTable.ErrGetProgramNamesErrorX, oc.Error.ErrorString));
-        }, new SimpleCommunicationsContext(), 500);
+        }, new SimpleCommunicationsContext(), _defaultUIDelay);
 
         // Parse the response.
         var dirLines = response;
@@ -598,7 +598,7 @@ namespace Jalvador.MotionPerfect
                   throw new ApplicationException(StringTable.StrFailedToGetTheItemsListOnSDCard);
               }
             }
-          }, new SimpleCommunicationsContext(), 500);
+          }, new SimpleCommunicationsContext(), _defaultUIDelay);
 
           // ReSharper disable PossibleNullReferenceException
           // ReSharper disable AssignNullToNotNullAttribute
@@ -670,7 +670,7 @@ namespace Jalvador.MotionPerfect
         if (!EDPROG.ExecuteIsDirectoryCorrupt(CommandQueue, out result, oc))
           throw new ApplicationException(string.Format(StringTable.ErrGetProgramNamesErrorX, oc.Error.ErrorString));
         return result;
-      }, new SimpleCommunicationsContext(), 500);
+      }, new SimpleCommunicationsContext(), _defaultUIDelay);
     }
 
     /// <summary>
