@@ -210,7 +210,7 @@ namespace Jalvador.MotionPerfect
 				this.SerializeRemoteProjectData();
 
 			ioConfig_t.Digital_t digitalConfig = this.StaticData == null || this.StaticData.IO == null ? null : this.StaticData.IO.Digital;
-			const int builtInLineCount = 8;
+			const int builtInLineCount = _defaultInternalInCount;
 			// When the static data has no digital config, the built-in defaults set where external
 			// I/O starts and how many channels there are in total.
 			int externalIOCount = digitalConfig == null ? _defaultInternalIOCount : digitalConfig.FirstExternalChannel;
@@ -285,7 +285,7 @@ namespace Jalvador.MotionPerfect
 
 			// Create the aiomap
 			ioConfig_t.Analogue_t analogueConfig = this.StaticData == null || this.StaticData.IO == null ? null : this.StaticData.IO.Analogue;
-			int builtInAiChans = analogueConfig == null ? 2 : analogueConfig.BuiltInInputs;
+			int builtInAiChans = analogueConfig == null ? _defaultInternalAInCount : analogueConfig.BuiltInInputs;
 			const int defaultAInOffset = _defaultInternalAInOffset;
 
 			int realAInCount = builtInAiChans;
