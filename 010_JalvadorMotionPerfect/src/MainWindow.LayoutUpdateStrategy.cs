@@ -284,7 +284,7 @@ namespace Jalvador.MotionPerfect {
 										// windows when its tool becomes active.
 										IntPtr hwnd = (new WindowInteropHelper(fwc)).Handle;
 										WindowExtensions.SetWindowPos(hwnd, WindowExtensions.HWND_TOP, 
-											0, 0, 0, 0, (WindowExtensions.SetWindowPosFlags)( WindowExtensions.SetWindowPosFlags.IgnoreResize | WindowExtensions.SetWindowPosFlags.IgnoreMove));
+											0, 0, 0, 0, WindowExtensions.SetWindowPosFlags.IgnoreResize | WindowExtensions.SetWindowPosFlags.IgnoreMove);
 									}
 								}
 							}
