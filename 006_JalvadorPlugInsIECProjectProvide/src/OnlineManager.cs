@@ -705,7 +705,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
                         // shown as BadVersion, so its debug buttons follow that state's flags.
                         if (Project.NeedsUpload())
                         {
-                            OnStateChanged(OState.BadVersion);//we are running but with wrong verion(bug 14801: consolidated debug-problems)
+                            OnStateChanged(OState.BadVersion);//we are running but with wrong verion
                         }
                         else OnStateChanged(OState.Run);
                         break;
@@ -1507,7 +1507,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
                         _canceler = oc;
                     }
 
-                    CancelableOperation.Progress.LogMessage(string.Format(Properties.Localizable.UninstallingBreakpointsFor, Project.DisplayName));//Bug 35916: remove+uninstall messages redundant
+                    CancelableOperation.Progress.LogMessage(string.Format(Properties.Localizable.UninstallingBreakpointsFor, Project.DisplayName));
 
                     List<int> newBreakpoints = new List<int>();
                     for (int i = 0; i < this._breakPointCount; ++i)

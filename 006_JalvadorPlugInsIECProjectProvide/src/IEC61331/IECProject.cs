@@ -1431,7 +1431,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
             prog.Dispose();
 
             // Deletes in the compiler only if the program can still be found by name.
-            if (DBSrv.FindProgram(DbClient, ProjectID, name) != 0) //Fix issue 312
+            if (DBSrv.FindProgram(DbClient, ProjectID, name) != 0)
                 DBSrv.DeleteProgram(DbClient, ProjectID, progId);
         }
 
@@ -1564,7 +1564,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
             file.Dispose();
             // Files are named with the ".spl" extension in the compiler, the same filter LoadFiles
             // uses.
-            if (DBSrv.FindFile(DbClient, ProjectID, file.DisplayName + ".spl") != 0) //Fix issue 312
+            if (DBSrv.FindFile(DbClient, ProjectID, file.DisplayName + ".spl") != 0)
                 DBSrv.DeleteFile(DbClient, ProjectID, file.ItemID);
         }
 
@@ -1665,7 +1665,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
         private Dictionary<string, uint> GetAllTypesAvailable()
         {
             Dictionary<string, uint> availableTypes = new Dictionary<string, uint>();
-            //Fix issue 374 handle parameter if the program is damaged
+            //handle parameter if the program is damaged
             try
             {
                 //Programs
@@ -1923,8 +1923,8 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
             }
             else
             {
-                if (DBSrv.FindType(DbClient, ProjectID, type.DisplayName) != 0) //Fix issue 181
-                    DBSrv.DeleteType(DbClient, ProjectID, type.ItemID);//fix issue 171
+                if (DBSrv.FindType(DbClient, ProjectID, type.DisplayName) != 0)
+                    DBSrv.DeleteType(DbClient, ProjectID, type.ItemID);
             }
         }
 
