@@ -35,25 +35,25 @@ namespace Jalvador.PlugIns.IECProjectProvider
         /// command's Name. The XAML binds to these fields through x:Static, so renaming a field
         /// needs the same change in the XAML.
         /// </summary>
-        public static readonly RoutedUICommand Cmd_IECHelp = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_IECHelp, "Cmd_IECHelp", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_AddProgram = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_AddNewProgram, "Cmd_AddProgram", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_DeleteProgram = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Delete, "Cmd_DeleteProgram", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_ProjectSettings = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_ProjectSettings, "Cmd_ProjectSettings", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_RemoveProject = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_RemoveProject, "Cmd_RemoveProject", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_OpenProgram = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Edit, "Cmd_OpenProgram", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_ImportProgram = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_ImportProgram, "Cmd_ImportProgram", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_ExportProgram = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_ExportProgram, "Cmd_ExportProgram", typeof(IECResourceDictionary));
-        public static readonly RoutedUICommand Cmd_Properties = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Properties, "Cmd_Properties", typeof(IECResourceDictionary));
-        public static readonly RoutedUICommand Cmd_RenameProgram = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Rename, "Cmd_RenameProgram", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_OpenVariables = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_OpenVariables, "Cmd_OpenVariables", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_OpenTypesEditor = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_OpenTypesEditor, "Cmd_OpenTypesEditor", typeof(IECResourceDictionary));
-        public static readonly RoutedUICommand Cmd_AddSpy = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_AddSpyList, "Cmd_AddSpy", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_Build = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Build, "Cmd_Build", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_Start = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Debug_Run, "Cmd_Start", typeof(IECResourceDictionary));
-        public static readonly RoutedUICommand Cmd_RunOnProcess = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_RunOnProcess, "Cmd_RunOnProcess", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_SetAUTORUN = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_SetAUTORUN, "Cmd_SetAUTORUN", typeof(IECResourceDictionary));
-		public static readonly RoutedUICommand Cmd_Stop = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Debug_Stop, "Cmd_Stop", typeof(IECResourceDictionary));
-		public static RoutedUICommand Cmd_ExecutableInfo = new RoutedUICommand((string)Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_ExecutableInfo, "Cmd_ExecutableInfo", typeof(IECResourceDictionary));
+        public static readonly RoutedUICommand Cmd_IECHelp = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_IECHelp, "Cmd_IECHelp", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_AddProgram = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_AddNewProgram, "Cmd_AddProgram", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_DeleteProgram = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Delete, "Cmd_DeleteProgram", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_ProjectSettings = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_ProjectSettings, "Cmd_ProjectSettings", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_RemoveProject = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_RemoveProject, "Cmd_RemoveProject", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_OpenProgram = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Edit, "Cmd_OpenProgram", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_ImportProgram = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_ImportProgram, "Cmd_ImportProgram", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_ExportProgram = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_ExportProgram, "Cmd_ExportProgram", typeof(IECResourceDictionary));
+        public static readonly RoutedUICommand Cmd_Properties = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Properties, "Cmd_Properties", typeof(IECResourceDictionary));
+        public static readonly RoutedUICommand Cmd_RenameProgram = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Rename, "Cmd_RenameProgram", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_OpenVariables = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_OpenVariables, "Cmd_OpenVariables", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_OpenTypesEditor = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_OpenTypesEditor, "Cmd_OpenTypesEditor", typeof(IECResourceDictionary));
+        public static readonly RoutedUICommand Cmd_AddSpy = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_AddSpyList, "Cmd_AddSpy", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_Build = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Build, "Cmd_Build", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_Start = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Debug_Run, "Cmd_Start", typeof(IECResourceDictionary));
+        public static readonly RoutedUICommand Cmd_RunOnProcess = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_RunOnProcess, "Cmd_RunOnProcess", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_SetAUTORUN = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_SetAUTORUN, "Cmd_SetAUTORUN", typeof(IECResourceDictionary));
+		public static readonly RoutedUICommand Cmd_Stop = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_Debug_Stop, "Cmd_Stop", typeof(IECResourceDictionary));
+		public static RoutedUICommand Cmd_ExecutableInfo = new RoutedUICommand(Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.Cmd_ExecutableInfo, "Cmd_ExecutableInfo", typeof(IECResourceDictionary));
 		public static RoutedUICommand Cmd_ExportBlocks = new RoutedUICommand("Export blocks", "Cmd_ExportBlocks", typeof(IECResourceDictionary));
 
         /// <summary>

@@ -613,7 +613,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
                                     Hibernated h = IECNavigator.Instance.NavigateTo(Project, iecDisplayName);
                                     if (h != null)
                                     {
-                                        K5EditorControl editor = h.EditorWindow() as K5EditorControl;
+                                        K5EditorControl editor = h.EditorWindow();
                                         if (editor != null) control = editor.Control;
 
                                     }

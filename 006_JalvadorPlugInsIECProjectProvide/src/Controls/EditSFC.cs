@@ -139,7 +139,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
         }
 
         public EditSFC(ProjectItemProgramSFC program)
-            : base((IECItem)program)
+            : base(program)
         {
             // Every add or remove of a child editor refreshes control state and the CanClose
             // binding.
@@ -336,7 +336,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
             base.OnControlCreated();
 
             //  notify the control that we support item pops.
-            ExecuteCommand(2, new String[] { "SetSFCSettings2", ((int)SFC_NOTIFLVL2).ToString() });
+            ExecuteCommand(2, new String[] { "SetSFCSettings2", SFC_NOTIFLVL2.ToString() });
         }
 
         protected override void OnDispose(Boolean isDisposing)
@@ -827,8 +827,8 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
                 // wParam is truncated to 32 bits. The low word holds the control ID and the high
                 // word holds the notification code. For example, 0x001F0065 gives control ID 0x65
                 // and notification code 0x1F (31).
-                uint wParam32 = (UInt32)((Int32)(IntPtr)wParam);
-                uint hwndID32 = (UInt32)((UInt32)(wParam32) & 0x0000FFFF);	      
+                uint wParam32 = (UInt32)((Int32)wParam);
+                uint hwndID32 = wParam32 & 0x0000FFFF;	      
 
                 // Only WM_COMMAND messages from this SFC control are handled. Commands from other
                 // child windows pass through to the base handler only.
@@ -842,7 +842,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
                     uint currentTrans = (uint)ExecuteCommand(1, cmd2);                    
 
                     //  notification code is in the high word
-                    uint infoId = (UInt32)(wParam32 >> 16);                   
+                    uint infoId = wParam32 >> 16;                   
                                     
                     // Notification code 1 is a plain open request on the selection. A selected
                     // step takes priority over a transition. If neither is selected, nothing

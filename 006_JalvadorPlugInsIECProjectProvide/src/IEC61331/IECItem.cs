@@ -107,7 +107,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
 
 		public IEnumerable<IK5Control> AttachedControls
 		{
-			get { return _attachedControls as IEnumerable<IK5Control>; }
+			get { return _attachedControls; }
 		}
 
 		public Dictionary<uint, string> ItemProperties

@@ -2857,7 +2857,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
 			//ANALOG INPUT
 			iCurrIOCount = 0;
 			mode = VariableBindingIO.IOMode.GetMode(VariableBindingIO.IOModeID.AnalogInput, Controller);
-            for (int i = mode.MinimumIndex; i < mode.GetMaxIndex(Controller) && iCurrIOCount < ((baseController_t)Controller.StaticData).IO.Analogue.BuiltInInputs; i++)
+            for (int i = mode.MinimumIndex; i < mode.GetMaxIndex(Controller) && iCurrIOCount < Controller.StaticData.IO.Analogue.BuiltInInputs; i++)
 			{
 				binding = VariableBindingFactory.FactoryAnalogInput.CreateBinding() as VariableBindingIO; iCurrIOCount++;
 				binding.Index = i;

@@ -28,7 +28,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Internal
             this.Hwnd = h;
             // The map entry is written before the null-handle check, so a failed creation leaves
             // an entry keyed by IntPtr.Zero.
-            Win32Window.WindowMap[this.Hwnd] = (Win32Window) this;
+            Win32Window.WindowMap[this.Hwnd] = this;
             if (this.Hwnd == IntPtr.Zero)
             {
                 WinAPI.GetLastError();

@@ -518,7 +518,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
 		{
 			if (_editorContent != null)
 			{
-				this.__dockPanel.Children.Remove((UIElement)_editorContent);
+				this.__dockPanel.Children.Remove(_editorContent);
 			}
 
 			// Each toolbar's ItemsSource is set to null before its list is cleared and refilled,
