@@ -1031,11 +1031,11 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 
         static OscilloscopeControl()
         {
-            ((Dictionary<object, Func<object>>)_factory.UIFactory)["MainWindow.Menu.Tools"] = () => 
+            _factory.UIFactory["MainWindow.Menu.Tools"] = () => 
             {
                 return _staticResources["miOscilloscope"];
             }; 
-            ((Dictionary<object, Func<object>>)_factory.UIFactory)["MainWindow.ToolBar"] = () => 
+            _factory.UIFactory["MainWindow.ToolBar"] = () => 
             {
                 return _staticResources["btnOscilloscope"];
             };

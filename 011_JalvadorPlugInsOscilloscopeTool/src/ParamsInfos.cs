@@ -475,7 +475,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
             throw new ArgumentNullException(nameof(index));
          }
 
-         var iVal = (int)index.Value;
+         var iVal = index.Value;
          // The cache stays valid only while the index matches the last one and the stored string
          // is non-empty; otherwise it is rebuilt and the index recorded.
          if ((iVal != cachedIndex) || string.IsNullOrEmpty(cachedCommand))
