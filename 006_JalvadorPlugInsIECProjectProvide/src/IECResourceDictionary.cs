@@ -148,10 +148,10 @@ namespace Jalvador.PlugIns.IECProjectProvider
 				}
 			}
 
-			IECItem item2 = SafeDataCast<IECItem>.From(sender);
-			if (item2 != null)
+			IECItem iecItem = SafeDataCast<IECItem>.From(sender);
+			if (iecItem != null)
 			{
-				return item2.IECProject;
+				return iecItem.IECProject;
 			}
 			return null;
 		}
@@ -173,12 +173,12 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			{
 				return false;
 			}
-			IRunnableItem item2 = item as IRunnableItem;
-			if (item2 == null)
+			IRunnableItem runnable = item as IRunnableItem;
+			if (runnable == null)
 			{
 				return false;
 			}
-			return item2.IsRunning;
+			return runnable.IsRunning;
 		}
 
         /// <summary>
@@ -542,7 +542,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			}
 
             StringBuilder builder = new StringBuilder();
-			StringBuilder builder2 = new StringBuilder();
+			StringBuilder allExtensions = new StringBuilder();
 			
             foreach (IItemDescriptorBase descriptor in item.Descriptor.SubItemDescriptors)
 			{
@@ -555,16 +555,16 @@ namespace Jalvador.PlugIns.IECProjectProvider
 						// "A|*.x|A|*.y|<all>|*.x;*.y". Extensions are expected to carry their
 						// leading dot.
 						builder.Append(string.Format("{0}|*{1}|", descriptor.FriendlyName, str));
-						builder2.Append(string.Format("*{0};", str));
+						allExtensions.Append(string.Format("*{0};", str));
 					}
 				}
 			}
 
 
-            string str2 = string.Format("{0}|{1}", Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.StrAllSupported, builder2.ToString());
+            string allSupported = string.Format("{0}|{1}", Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.StrAllSupported, allExtensions.ToString());
             // Removes the trailing ';' left by the last "*{0};" entry.
-            str2 = str2.Trim(new char[] { ';' });
-			builder.Append(str2);
+            allSupported = allSupported.Trim(new char[] { ';' });
+			builder.Append(allSupported);
 			FileOpenDialog dialog = new FileOpenDialog("Export");
 			dialog.Title = Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleImportProgram;
 			dialog.Filter = builder.ToString();
@@ -579,36 +579,36 @@ namespace Jalvador.PlugIns.IECProjectProvider
             {
                 // Files are imported one by one inside a single try. An exception stops the
                 // remaining files, while files already imported stay in the project.
-                foreach (string str7 in dialog.FileNames)
+                foreach (string fileName in dialog.FileNames)
                 {
 				    // Extensions are compared upper-cased and trimmed, so ".ST" and ".st" select
 				    // the same descriptor.
-				    string str3 = Path.GetExtension(str7).Trim().ToUpper();
+				    string extension = Path.GetExtension(fileName).Trim().ToUpper();
 
-                    ISubItemDescriptor descriptor2 = null;
+                    ISubItemDescriptor fileDescriptor = null;
                     foreach (ISubItemDescriptor subDescriptor in item.Descriptor.SubItemDescriptors.OfType<ISubItemDescriptor>())
                     {
-                        foreach (string str4 in subDescriptor.FileExtensions)
+                        foreach (string descriptorExtension in subDescriptor.FileExtensions)
                         {
-                            if (string.Compare(str3, str4.Trim().ToUpper()) == 0)
+                            if (string.Compare(extension, descriptorExtension.Trim().ToUpper()) == 0)
                             {
-                                descriptor2 = subDescriptor;
+                                fileDescriptor = subDescriptor;
                                 break;
                             }
                         }
-                        if (descriptor2 != null)
+                        if (fileDescriptor != null)
                         {
                             break;
                         }
                     }
-					if (descriptor2 == null)
+					if (fileDescriptor == null)
 					{
 						// A file whose extension matches no descriptor is imported with the first
 						// sub-item descriptor. If there is none, indexing throws, and the error
 						// box below reports it.
-						descriptor2 = item.Descriptor.SubItemDescriptors.OfType<ISubItemDescriptor>().ToList<ISubItemDescriptor>()[0];
+						fileDescriptor = item.Descriptor.SubItemDescriptors.OfType<ISubItemDescriptor>().ToList<ISubItemDescriptor>()[0];
 					}
-					ProjectItemProgram theProgram = item.ImportProgram(str7, Path.GetFileNameWithoutExtension(str7), descriptor2);
+					ProjectItemProgram theProgram = item.ImportProgram(fileName, Path.GetFileNameWithoutExtension(fileName), fileDescriptor);
 
                     if (theProgram != null)
                     {
@@ -908,14 +908,14 @@ namespace Jalvador.PlugIns.IECProjectProvider
         private string MakeNewSpyListName(IECProject project)
 		{
 			string name = "NewSpyList";
-			string str2 = string.Empty;
+			string candidate = string.Empty;
 			int num = 0;
 			do
 			{
-				str2 = string.Format("{0}{1}", name, ++num);
+				candidate = string.Format("{0}{1}", name, ++num);
 			}
-			while (!string.IsNullOrEmpty(ValidateSpyListName(str2, project)));
-			return str2;
+			while (!string.IsNullOrEmpty(ValidateSpyListName(candidate, project)));
+			return candidate;
 		}
 		
 		private void Cmd_AddSpy_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -934,10 +934,10 @@ namespace Jalvador.PlugIns.IECProjectProvider
                 if (RenameDlg.ShowRenameDlg(ref name, 
                     delegate(RenameDlg s, string n)
                     {
-                        string text1 = ValidateSpyListName(n, item);
-                        if (!string.IsNullOrEmpty(text1))
+                        string problem = ValidateSpyListName(n, item);
+                        if (!string.IsNullOrEmpty(problem))
                         {
-                            s.ShowNameProblemTooltip(text1);
+                            s.ShowNameProblemTooltip(problem);
                             return false;
                         }
                         return true;
