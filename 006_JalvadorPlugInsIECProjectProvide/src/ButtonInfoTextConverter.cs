@@ -30,8 +30,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 			}
 
 			string str = parameter as string;
-			string res = string.Format("{0} {1}", count, str);
-			return res;
+			return string.Format("{0} {1}", count, str);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -117,9 +117,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
                 }
                 // The sub-item is only constructed here; adding it to the project is left to the
                 // caller.
-                ProgramSubItem item = new ProgramSubItem(iecProject, descriptor, name);
-
-                return item;
+                return new ProgramSubItem(iecProject, descriptor, name);
             }
             return null;
         }
@@ -351,8 +349,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
                 }
                 // When the item's file is not in the project folder, a fixed two-byte zero value
                 // is returned instead of a file CRC.
-                byte[] size = new byte[2] { 0, 0 };
-                return size;
+                return new byte[2] { 0, 0 };
             }
             public override byte [] GetSerializedItemCRC(string itemName, XmlElement serializedItem, string projectFolder)
             {
@@ -470,8 +467,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
                     return IECProject.GetFileCRC(iecFilename);
                 }
                 // Same two-byte zero fallback as for tasks when the library file does not exist.
-                byte[] size = new byte[2] { 0, 0 };
-                return size;
+                return new byte[2] { 0, 0 };
             }
             public override byte[] GetSerializedItemCRC(string itemName, XmlElement serializedItem, string projectFolder)
             {

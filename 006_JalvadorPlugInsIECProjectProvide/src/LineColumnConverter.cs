@@ -15,8 +15,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 
             // A negative number means no line or column is known. For example, -1 becomes "" and
             // 12 becomes "12".
-            string res = (number >= 0) ? number.ToString() : string.Empty;
-            return res;
+            return (number >= 0) ? number.ToString() : string.Empty;
         }
 
         /// <summary>The <see cref="IValueConverter.ConvertBack"/> method.</summary>

@@ -345,9 +345,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
         {
             // Wrap the variable with a project item variable so it will have the same context as the main variable
             ProjectItemGroup sysGroup = new ProjectItemGroup(project, DBReg.FindBlock(groupName), true);
-            ProjectItemVar sysVar = new ProjectItemVar(project, sysGroup, varName, typeName, isInput, isOutput, true);
-
-            return sysVar;
+            return new ProjectItemVar(project, sysGroup, varName, typeName, isInput, isOutput, true);
         }
 
         /// <summary>

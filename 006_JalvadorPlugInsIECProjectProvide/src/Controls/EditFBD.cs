@@ -164,8 +164,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
             {
                 return String.Empty;
             }
-            string result = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(ptr);
-            return result;
+            return System.Runtime.InteropServices.Marshal.PtrToStringAnsi(ptr);
         }
 
         

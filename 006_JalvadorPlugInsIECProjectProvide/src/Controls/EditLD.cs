@@ -169,8 +169,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
             {
                 return String.Empty;
             }
-            string result = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(ptr);
-            return result;
+            return System.Runtime.InteropServices.Marshal.PtrToStringAnsi(ptr);
         }
 
         [System.Runtime.InteropServices.DllImport("W5EditLD.dll", EntryPoint = "K5GetClassName", CharSet = System.Runtime.InteropServices.CharSet.Ansi, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]

@@ -169,8 +169,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
             try
             {
                 String nativeCommand = _getLangCommands[itemLevel];
-                int val = ExecuteCommand(2, new string[] { nativeCommand, itemID.ToString() });
-                return val;
+                return ExecuteCommand(2, new string[] { nativeCommand, itemID.ToString() });
 
             }
             catch (Exception)
@@ -364,8 +363,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
             if (classNamePtr == IntPtr.Zero)
                 return string.Empty;
 
-            string className = Marshal.PtrToStringAnsi(classNamePtr);
-            return className;
+            return Marshal.PtrToStringAnsi(classNamePtr);
         }
 
         /// <summary>
@@ -713,8 +711,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
 
         public IK5Control ChangeItemLanguage(uint id, Level2Item level, int newLang)
         {
-            var popUp = CreatePopupEditorCodeCommon(id, level, newLang);
-            return popUp;
+            return CreatePopupEditorCodeCommon(id, level, newLang);
         }
 
         /// <summary>

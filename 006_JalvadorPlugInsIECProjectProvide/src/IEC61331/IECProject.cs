@@ -2107,8 +2107,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
         {
             CRC16 crc = new CRC16(0x8005);
             byte[] data = File.ReadAllBytes(pathAndFile);
-            byte[] hash = crc.ComputeHash(data);
-            return hash;
+            return crc.ComputeHash(data);
         }
 
         #region IECProject gets
@@ -2167,8 +2166,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
             get 
             {
                 string projRootFolder = Project.RuntimeContentsFolder;
-                string projPath = GetInternalIECPath(projRootFolder);
-                return projPath;
+                return GetInternalIECPath(projRootFolder);
             }
         }
 
@@ -2179,8 +2177,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
         {
             get
             {
-                string projFolder = Path.GetDirectoryName(this.FileNameAndPath);
-                return projFolder;
+                return Path.GetDirectoryName(this.FileNameAndPath);
             }
         }
 
