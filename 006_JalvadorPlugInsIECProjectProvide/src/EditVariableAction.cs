@@ -294,14 +294,14 @@ namespace Jalvador.PlugIns.IECProjectProvider
 				// The recreated struct's name is stored, so the next run and the member lookup use
 				// it.
 				_groupName = type.DisplayName;
-				var type2 = _project.FindGroup(_groupName);
-				if (type2 != null)
+				var group = _project.FindGroup(_groupName);
+				if (group != null)
 				{
 					foreach (string name in _vars.Keys)
 					{
-						ProjectItemVar.InsertFromSerialized (_vars[name], type2);
+						ProjectItemVar.InsertFromSerialized (_vars[name], group);
 					}
-					editorContent.SelectedGroup = type2;
+					editorContent.SelectedGroup = group;
 				}
 				return true;
 			}

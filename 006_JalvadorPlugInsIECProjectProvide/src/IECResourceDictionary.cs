@@ -853,8 +853,8 @@ namespace Jalvador.PlugIns.IECProjectProvider
                 window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 window.Width = 300.0;
                 window.Height = 400.0;
-                IECTypesToolWindow window2 = new IECTypesToolWindow(prog);
-                window.Content = window2;
+                IECTypesToolWindow typesWindow = new IECTypesToolWindow(prog);
+                window.Content = typesWindow;
                 window.ShowInTaskbar = false;
                 IMainWindow mw = prog.Project.MainWindow;
                 mw.ShowChildDialog(window);
@@ -1036,31 +1036,31 @@ namespace Jalvador.PlugIns.IECProjectProvider
 		private void Cmd_RunOnProcess_Execute(object sender, ExecutedRoutedEventArgs e)
 		{
             IECProject controller = ItemFromEventSender(sender);
-			IECTask controller2 = controller as IECTask;
+			IECTask theTask = controller as IECTask;
 			
-            if (controller2 != null)
+            if (theTask != null)
             {
                 // An uncompiled task is compiled first. If it is running, the user must agree to
                 // stop it before the build, and declining leaves everything as it was.
-                if (!controller2.IsCompiled)
+                if (!theTask.IsCompiled)
                 {
-                    if (controller2.IsRunning)
+                    if (theTask.IsRunning)
                     {
                         if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleIECTask, Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.PromptStopBeforeBuild, TaskDialogButton.YesNo, TaskDialogResult.Yes) != Sid.Windows.Controls.TaskDialogResult.Yes)
                         {
                             return;
                         }
-                        controller2.Stop();
+                        theTask.Stop();
                     }
                     // A failed compile shows a notice and the run dialog is not opened. An already
                     // compiled task goes straight to the run dialog.
-                    if (!controller2.Compile())
+                    if (!theTask.Compile())
                     {
                         MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(sender as DependencyObject), Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.TitleCompilationFailure, Jalvador.PlugIns.IECProjectProvider.Properties.Localizable.PromptRunPrevious, TaskDialogButton.OK, TaskDialogResult.OK);
                         return;
                     }
                 }
-                controller2.MainWindow.ShowRunnableCfgWindow(controller2, RunnableCFGWindow.RW_RUNONPROCESS, null);
+                theTask.MainWindow.ShowRunnableCfgWindow(theTask, RunnableCFGWindow.RW_RUNONPROCESS, null);
 			}
 		}
 		

@@ -47,15 +47,15 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
                 // Without a command, the entry may be a command group. It becomes a submenu that
                 // reuses this selector for its children, so every nesting level is styled the same
                 // way.
-                ControlCommandContainer container1 = item as ControlCommandContainer;
-                if (container1 != null)
+                ControlCommandContainer commandContainer = item as ControlCommandContainer;
+                if (commandContainer != null)
                 {
                     MenuItem menu = container as MenuItem;
                     if (menu != null)
                     {
-                        menu.Header = container1.Name;
+                        menu.Header = commandContainer.Name;
                         menu.ItemContainerStyleSelector = this;
-                        menu.ItemsSource = container1;
+                        menu.ItemsSource = commandContainer;
 
                     }
                 }
