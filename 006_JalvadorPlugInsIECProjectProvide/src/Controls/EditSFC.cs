@@ -844,7 +844,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
                     // Notification code 1 is a plain open request on the selection. A selected
                     // step takes priority over a transition. If neither is selected, nothing
                     // opens.
-                    if (infoId == 1)
+                    if (infoId == Const.W5EDITN_DBLCLK)
                     {
                         if (currentStep != 0)
                         {
@@ -863,7 +863,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Controls
                         // default actions and 31 opens the notes. The LV2_* codes are not ordered
                         // like Level2Item (LV2_P1 is 2 but L2I_STEP_P0 is 2), so each case maps by
                         // name, not by value. Codes outside 30..34 are ignored.
-                        switch ((int)infoId - 30)
+                        switch ((int)infoId - Const.W5EDITN_SFCOPENDEFAULT)
                         {
                             case LV2_DEFAULT:
                                  PopupChild(Level2Item.L2I_STEP_DEFAULT, currentStep);
