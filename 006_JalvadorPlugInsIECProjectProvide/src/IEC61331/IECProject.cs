@@ -2105,7 +2105,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.IEC61331
         /// </summary>
         public static byte[] GetFileCRC(string pathAndFile)
         {
-            CRC16 crc = new CRC16(0x8005);
+            CRC16 crc = new CRC16(CRC16.DefaultPolynomial);
             byte[] data = File.ReadAllBytes(pathAndFile);
             return crc.ComputeHash(data);
         }
