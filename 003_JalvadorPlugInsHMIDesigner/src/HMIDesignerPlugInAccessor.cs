@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using TimStream = System.IO.Stream;
 using System.Windows;
 using System.Windows.Controls;
 
