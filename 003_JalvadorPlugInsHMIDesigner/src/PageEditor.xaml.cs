@@ -11,7 +11,6 @@ using Jalvador.HMIComponents.Editor;
 using Jalvador.HMIComponents;
 using Jalvador.TGDLib;
 using Jalvador.SharedLibrary;
-using NWD = System.Reflection.Assembly;
 using System.ComponentModel;
 using System.Windows.Threading;
 using System.Xml.Linq;
@@ -697,7 +696,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         #endregion IPropertyGridDescriptorsProvider Members
 
         #region static stuff / constructor
-        static NWD _uniplayComponentsAssebly;
+        static System.Reflection.Assembly _uniplayComponentsAssebly;
 
         private PageEditor()
         {
