@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {
-  using PageHost = ContentHost;
   using CompDescriptor = TGDData.ComponentDescriptor;
   using PropDescriptor = TGDData.ComponentDescriptor.Property;
 
@@ -23,7 +22,7 @@ namespace Jalvador.PlugIns.HMIDesigner
     protected string _controlName;
     protected string _pageDisplayName;
 
-    public abstract bool ReplaceIn(PageHost target, string replacement);
+    public abstract bool ReplaceIn(ContentHost target, string replacement);
     public abstract bool ReplaceIn(TGDData page, CompDescriptor target, string replacement);
 
     public FindReplaceResultInControl(PageItem page, string controlName, string memberName, Regex search)

@@ -8,7 +8,6 @@ using Jalvador.TGDLib;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {
-  using PageHost = ContentHost;
   using CompDescriptor = TGDData.ComponentDescriptor;
   using PropDescriptor = TGDData.ComponentDescriptor.Property;
 
@@ -51,9 +50,9 @@ namespace Jalvador.PlugIns.HMIDesigner
       return CompDescriptor.IsValidName(name) && !existingNames.Any(x => x == name);
     }
 
-    private bool CheckOrReplace(PageHost.PropertyHost ph, string replacement)
+    private bool CheckOrReplace(ContentHost.PropertyHost ph, string replacement)
     {
-      string value = PageHost.ValueFromControl(ph.Descriptor, ph.Host.Content);
+      string value = ContentHost.ValueFromControl(ph.Descriptor, ph.Host.Content);
 
       // Empty or missing values never match, so they are neither selected nor replaced.
       if (string.IsNullOrEmpty(value))
