@@ -76,7 +76,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     StringBuilder sb = new StringBuilder(32);
                     foreach (Type t in types)
                     {
-                        var component = ((TGT)desc.EditorControl.TGTFilter).FindComponent(t.FullName);
+                        var component = desc.EditorControl.TGTFilter.FindComponent(t.FullName);
                         sb.Append(component != null ? component.Name : t.Name);
                         sb.Append(',');
                     }

@@ -33,7 +33,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         private class MyTool : Tool<PropertiesControl>
         {
             internal MyTool(PropertiesControl control)
-                : base(control, (ToolFactory)_factory)
+                : base(control, _factory)
             {
                 Title = Localizable.tProperties;
             }

@@ -16,7 +16,7 @@ namespace Jalvador.TGDLib
         /// Copy constructor passing the source on to the Member copy constructor.
         /// </summary>
         public Event(Event source)
-            : base((Member)source)
+            : base(source)
         {
         }
 

@@ -152,7 +152,7 @@ namespace Jalvador.HMIComponents.Editor
         {
             // Reads the raw window style so visibility can be toggled without going through
             // Control.Visible and its layout and visibility events.
-            uint oldStyle = (uint)Win32.GetWindowLong(c.Handle, (int)(Win32.GWL_STYLE));
+            uint oldStyle = (uint)Win32.GetWindowLong(c.Handle, Win32.GWL_STYLE);
             bool isVisibleStyle = (oldStyle & unchecked((uint)Win32.WindowStyles.WS_VISIBLE)) == (uint)Win32.WindowStyles.WS_VISIBLE;
             // Already in the requested state; reports success without touching the window.
             if (isVisibleStyle == makeVisible) { return true; }

@@ -124,7 +124,7 @@ namespace Jalvador.HMIComponents.Editor
 				_controlToEdit = controlToEdit;
 				// Clears the Shadow, Select and Render effects of the edited control while it sits
 				// in the overlay.
-				_controlToEdit.AllowedVisualEffects &= (ContentHost.VisualEffect)(~(ContentHost.VisualEffect.Frame | ContentHost.VisualEffect.BorderHighlight | ContentHost.VisualEffect.ContentHighlight));
+				_controlToEdit.AllowedVisualEffects &= ~(ContentHost.VisualEffect.Frame | ContentHost.VisualEffect.BorderHighlight | ContentHost.VisualEffect.ContentHighlight);
 				_controlToEdit.KeyDown += OnKeyDownCheckClose;
 				if (_toolTip == null)
 					_toolTip = new ToolTip();
