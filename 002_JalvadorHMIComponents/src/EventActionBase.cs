@@ -103,8 +103,7 @@ namespace Jalvador.HMIComponents
         {
             // Shallow copy. A subclass holding mutable references has to override this to copy
             // them.
-            EventActionBase action = MemberwiseClone() as EventActionBase;
-            return action;
+            return MemberwiseClone() as EventActionBase;
         }
 
         protected override void NotifyPropertyChanged(string propertyName)

@@ -89,8 +89,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             if (dc == null)
                 return null;
 
-            PageEditor pge = dc.Content as PageEditor;
-            return pge;
+            return dc.Content as PageEditor;
         }
 
 

@@ -25,8 +25,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             if (a == null)
                 return string.Empty;
             string assemblyLocation = a.Location;
-            string result = Path.GetDirectoryName(assemblyLocation);
-            return result;
+            return Path.GetDirectoryName(assemblyLocation);
         }
         public static void LaunchGeneralHelp(string topic = null)
         {

@@ -176,18 +176,15 @@ namespace Jalvador.PlugIns.HMIDesigner
                 // loaded from another assembly.
                 if (Type.FullName == typeof(Control).FullName)
                 {
-                    DataTemplate dt = HMIResourceDictionary.Instance["dtFormsControlEditor"] as DataTemplate;
-                    return dt;
+                    return HMIResourceDictionary.Instance["dtFormsControlEditor"] as DataTemplate;
                 }
                 else if (Type.FullName == typeof(System.Drawing.Image).FullName)
                 {
-                    DataTemplate dt = HMIResourceDictionary.Instance["dtFormsImageEditor"] as DataTemplate;
-                    return dt;
+                    return HMIResourceDictionary.Instance["dtFormsImageEditor"] as DataTemplate;
                 }
                 else if (Name == "Name")
                 {
-                    DataTemplate dt = HMIResourceDictionary.Instance["dtControlNameEditor"] as DataTemplate;
-                    return dt;
+                    return HMIResourceDictionary.Instance["dtControlNameEditor"] as DataTemplate;
                 }
                 else if (Name == "Text")
                 {
@@ -195,34 +192,28 @@ namespace Jalvador.PlugIns.HMIDesigner
                     // gets the regular text editor.
                     if (PropertyHost.Descriptor.ComponentType.FullName == "Jalvador.HMI.Controls.TVBComboBox")
                     {
-                        var dt = HMIResourceDictionary.Instance["dtReadOnlyStringEditor"] as DataTemplate;
-                        return dt;
+                        return HMIResourceDictionary.Instance["dtReadOnlyStringEditor"] as DataTemplate;
                     }
                     else
                     {
-                        var dt = HMIResourceDictionary.Instance["dtControlTextEditor"] as DataTemplate;
-                        return dt;
+                        return HMIResourceDictionary.Instance["dtControlTextEditor"] as DataTemplate;
                     }
                 }
                 else if (Name == "ItemsString")
                 {
-                    DataTemplate dt = HMIResourceDictionary.Instance["dtItemsStringEditor"] as DataTemplate;
-                    return dt;
+                    return HMIResourceDictionary.Instance["dtItemsStringEditor"] as DataTemplate;
                 }
                 else if (Type.IsEnum)
                 {
-                    DataTemplate dt = HMIResourceDictionary.Instance["dtEnumEditor"] as DataTemplate;
-                    return dt;
+                    return HMIResourceDictionary.Instance["dtEnumEditor"] as DataTemplate;
                 }
                 else if (Name == "PreferredLocale" && Type.Name == "String")
                 {
-                    DataTemplate dt = HMIResourceDictionary.Instance["dtLocaleEditor"] as DataTemplate;
-                    return dt;
+                    return HMIResourceDictionary.Instance["dtLocaleEditor"] as DataTemplate;
                 }
                 else if (Type == typeof(Double))
                 {
-                    DataTemplate dt = HMIResourceDictionary.Instance["dtDoubleEditor"] as DataTemplate;
-                    return dt;
+                    return HMIResourceDictionary.Instance["dtDoubleEditor"] as DataTemplate;
                 }
 
                 return base.EditorTemplate;

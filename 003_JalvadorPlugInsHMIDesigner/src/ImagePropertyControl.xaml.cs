@@ -73,8 +73,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 		{
 			HMIPropertyItemDescriptor dc = this.DataContext as HMIPropertyItemDescriptor;
 			if (dc == null) return null;
-            RootItem itm = dc.Editor.Page.Owner as RootItem;
-			return itm;
+			return dc.Editor.Page.Owner as RootItem;
 		}
 
 		private void ComboBox_Loaded(object sender, System.Windows.RoutedEventArgs e)

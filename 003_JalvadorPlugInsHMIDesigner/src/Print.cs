@@ -244,8 +244,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 img.Source = src;
 
                 BlockUIContainer con = new BlockUIContainer(img);
-                FlowDocument pd = new FlowDocument(con);
-                return pd;
+                return new FlowDocument(con);
             }
             finally
             {
