@@ -23,7 +23,7 @@ namespace Jalvador.HMIComponents {
         /// Default refresh of 500 ms, which is checked later by
         /// IBindingAndEventActionValidator.IsRefreshTimeValid.
         /// </summary>
-        private int _refreshTime = 500;
+        private int _refreshTime = Jalvador.TGDLib.TGDData.Binding.DefaultRefreshTime;
         
         /// <summary>
         /// Default write event name; it is only checked against the control when Mode is ReadWrite.

@@ -67,7 +67,7 @@ namespace Jalvador.HMIComponents.Editor
                         }
                         else if (Mode_Move.GetSnapToObjectEnabled(_context))
                         {
-												_snapper.SnapRect(ref _moveDaemonPosition, _moveDaemonSize, PosSnapper.RectAnchor.SidesAndCenter, 20, PosSnapper.Side.Any);
+												_snapper.SnapRect(ref _moveDaemonPosition, _moveDaemonSize, PosSnapper.RectAnchor.SidesAndCenter, PosSnapper.SearchRangle, PosSnapper.Side.Any);
                         }
 
                         // After snapping the preview is pushed back inside the canvas, left and
