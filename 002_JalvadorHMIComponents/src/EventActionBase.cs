@@ -87,7 +87,7 @@ namespace Jalvador.HMIComponents
        };
 
         /// <summary>
-        /// converts this event action to a string that can be written into a TGP file
+        /// converts this event action to a string that can be written into a TGD file
         /// </summary>
         public abstract string TGDString
         {
