@@ -478,32 +478,32 @@ namespace Jalvador.PlugIns.HMIDesigner
             List<TypeUIInfo> types = new List<TypeUIInfo>();
 
             Uri uri = new Uri("/JalvadorSharedLibrary;component/Images/ServoMotor16.png", UriKind.RelativeOrAbsolute);
-            TypeUIInfo tt = new TypeUIInfo(Localizable.StrAXIS, uri, typeof(MCSourceToAxis), Jalvador.SharedLibrary.BindingCommands.KeyBinding_Cmd_BindToAxis);
-            types.Add(tt);
+            TypeUIInfo axis = new TypeUIInfo(Localizable.StrAXIS, uri, typeof(MCSourceToAxis), Jalvador.SharedLibrary.BindingCommands.KeyBinding_Cmd_BindToAxis);
+            types.Add(axis);
 
             Uri uri2 = new Uri("/HMIDesigner.MPV3PlugIn;component/Images/SystemParameter_16.png", UriKind.RelativeOrAbsolute);
-            TypeUIInfo ttt = new TypeUIInfo(Localizable.StrSystem, uri2, typeof(MCSourceToSystemVariable), Jalvador.SharedLibrary.BindingCommands.KeyBinding_Cmd_BindToSystemVariable);
-            types.Add(ttt);
+            TypeUIInfo sys = new TypeUIInfo(Localizable.StrSystem, uri2, typeof(MCSourceToSystemVariable), Jalvador.SharedLibrary.BindingCommands.KeyBinding_Cmd_BindToSystemVariable);
+            types.Add(sys);
 
             Uri uri4 = new Uri("/JalvadorSharedLibrary;component/Images/Port_16.png", UriKind.RelativeOrAbsolute);
-            TypeUIInfo tttt = new TypeUIInfo( Localizable.StrPORT, uri4, typeof( MCSourceToPortVariable ),
+            TypeUIInfo port = new TypeUIInfo( Localizable.StrPORT, uri4, typeof( MCSourceToPortVariable ),
                                               Jalvador.SharedLibrary.BindingCommands.KeyBinding_Cmd_BindToPortVariable );
-            types.Add( tttt );
+            types.Add( port );
 
             Uri uri5 = new Uri("/JalvadorSharedLibrary;component/Images/Process_16.png", UriKind.RelativeOrAbsolute);
-            TypeUIInfo ttttt = new TypeUIInfo( Localizable.StrPROC, uri5, typeof( MCSourceToProcessVariable ),
+            TypeUIInfo proc = new TypeUIInfo( Localizable.StrPROC, uri5, typeof( MCSourceToProcessVariable ),
                                                Jalvador.SharedLibrary.BindingCommands.KeyBinding_Cmd_BindToProcessVariable );
-            types.Add( ttttt );
+            types.Add( proc );
 
             Uri uri6 = new Uri("/JalvadorSharedLibrary;component/Images/Slot_16.png", UriKind.RelativeOrAbsolute);
-            TypeUIInfo tttttt = new TypeUIInfo( Localizable.StrSLOT, uri6, typeof( MCSourceToSlotVariable ),
+            TypeUIInfo slot = new TypeUIInfo( Localizable.StrSLOT, uri6, typeof( MCSourceToSlotVariable ),
                                                 Jalvador.SharedLibrary.BindingCommands.KeyBinding_Cmd_BindToSlotVariable );
-            types.Add( tttttt );
+            types.Add( slot );
 
             Uri uri7 = new Uri("/JalvadorSharedLibrary;component/Images/TableViewer_16.png", UriKind.RelativeOrAbsolute);
-            TypeUIInfo ttttttt = new TypeUIInfo( Localizable.StrTABLE, uri7, typeof( MCSourceToTABLE ),
+            TypeUIInfo table = new TypeUIInfo( Localizable.StrTABLE, uri7, typeof( MCSourceToTABLE ),
                                                  Jalvador.SharedLibrary.BindingCommands.KeyBinding_Cmd_BindToTABLE );
-            types.Add( ttttttt );
+            types.Add( table );
 
             Uri uri8 = new Uri("/JalvadorSharedLibrary;component/Images/VR16.png", UriKind.RelativeOrAbsolute);
             TypeUIInfo vr = new TypeUIInfo( Localizable.StrVR, uri8, typeof( MCSourceToVR ),
