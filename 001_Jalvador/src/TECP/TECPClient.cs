@@ -645,7 +645,7 @@ namespace Jalvador.TECP
 		{
 			// A double is always sent as DF_NUMBER.
 			return VarSet(z_Name, z_Program, z_ProcessNumber,
-							 (object)z_Value, DataFormat.DF_NUMBER, z_SyncMode, z_Timeout);
+							 z_Value, DataFormat.DF_NUMBER, z_SyncMode, z_Timeout);
 		}
 
 		public TECPErrorCode VarSet(string z_Name, string z_Program, int z_ProcessNumber,
@@ -654,7 +654,7 @@ namespace Jalvador.TECP
 
 			// A string is always sent as DF_TRIOSTRING.
 			return VarSet(z_Name, z_Program, z_ProcessNumber,
-							 (object)z_Value, DataFormat.DF_TRIOSTRING, z_SyncMode, z_Timeout);
+							 z_Value, DataFormat.DF_TRIOSTRING, z_SyncMode, z_Timeout);
 
 		}
 
@@ -2847,7 +2847,7 @@ namespace Jalvador.TECP
                         {
                             // Read may return fewer bytes than asked for. bytesToRead keeps track
                             // of the total until the full 12-byte header is in.
-                            recvSize = reader.Read(updatedHeader, (int)bytesToRead, 12 - bytesToRead);
+                            recvSize = reader.Read(updatedHeader, bytesToRead, 12 - bytesToRead);
                             // A read of zero bytes means the peer closed the connection. It is
                             // turned into ObjectDisposedException so it leaves through the same
                             // exit path as a closed socket.

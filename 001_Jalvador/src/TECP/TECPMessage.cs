@@ -94,7 +94,7 @@ namespace Jalvador.TECP {
                 Jalvador.HMI.Support.JalvadorLogger.WriteLine("Length: " + m_len + " ID: " + m_msgID
                                 + " Cmd: " + m_cmd + " Version: " + m_cmdVer + " Num Args: " + m_numArgs);
                 foreach (TECPDataItem d in m_data) {
-                    Jalvador.HMI.Support.JalvadorLogger.WriteLine(((DataFormat)(d.m_DataFormat)).ToString() + " " + d.m_Value.ToString());
+                    Jalvador.HMI.Support.JalvadorLogger.WriteLine(d.m_DataFormat.ToString() + " " + d.m_Value.ToString());
                 }
             }
         }

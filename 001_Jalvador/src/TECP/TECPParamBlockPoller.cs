@@ -525,14 +525,14 @@ namespace Jalvador.TECP
                             else if (m_PropInfo.PropertyType == typeof(System.Drawing.Color))
                             {
                                 Color newColor = Utilities.ParseColor(z_NewVal);
-                                m_PropInfo.SetValue(m_ParamBlockEntry.m_Control, (object)newColor, null);
+                                m_PropInfo.SetValue(m_ParamBlockEntry.m_Control, newColor, null);
                             }
                             else if (m_PropInfo.PropertyType == typeof(System.Drawing.Font))
                             {
                                 Font newFont = Utilities.getFontFromString(z_NewVal.ToString(), m_PollingData.m_VerticalDpi);
                                 if (newFont != null)
                                 {
-                                    m_PropInfo.SetValue(m_ParamBlockEntry.m_Control, (object)newFont, null);
+                                    m_PropInfo.SetValue(m_ParamBlockEntry.m_Control, newFont, null);
                                 }
                             }
                             else if (m_PropInfo.PropertyType == typeof(System.Drawing.Image))
@@ -544,7 +544,7 @@ namespace Jalvador.TECP
                                 {
                                     Bitmap img = new Bitmap(newImg);
                                     newImg.Dispose();
-                                    m_PropInfo.SetValue(m_ParamBlockEntry.m_Control, (object)img, null);
+                                    m_PropInfo.SetValue(m_ParamBlockEntry.m_Control, img, null);
                                 }
                             }
 

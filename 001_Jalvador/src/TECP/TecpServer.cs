@@ -529,7 +529,7 @@ namespace Jalvador.TECP
             EncodeInt32(buffer, ref offset, (int)parameter[1]);
             EncodeInt32(buffer, ref offset, (int)parameter[2]);
             EncodeInt32(buffer, ref offset, (int)parameter[3]);
-            EncodeInt32(buffer, ref offset, (int)PRMBLKS);
+            EncodeInt32(buffer, ref offset, PRMBLKS);
             EncodeTime(buffer, ref offset, DateTime.Now.ToFileTime());
             EncodeJalvadorString(buffer, ref offset, HMIFileName);
             EncodeInt32(buffer, ref offset, HMIFileSize);

@@ -465,7 +465,7 @@ namespace UpdaterApp
 			foreach (ProcessCE pro in dangerousProcesses)
 				for(int i = 0; i < names.Length; i++)
 					if (0 == string.Compare(pro.ProcessName, names[i], true))
-						processes[i] = Process.GetProcessById(((IntPtr)pro.Handle).ToInt32());
+						processes[i] = Process.GetProcessById(pro.Handle.ToInt32());
 
 			//
 			// Destroy the dangerous processes ...

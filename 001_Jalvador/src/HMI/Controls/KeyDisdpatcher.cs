@@ -27,7 +27,7 @@ namespace Jalvador.HMI.Controls
                 //Convert to post key commands 
                 if (/*Special virtual key code*/stdAlterntiveChar is Keys)
                 {
-                    PostKeybdMessage((int)(IntPtr)target.Handle,
+                    PostKeybdMessage((int)target.Handle,
                                     Convert.ToUInt16(stdAlterntiveChar),
                                     /*KeyDown*/KeyStateDownFlag,
                                     0,
@@ -56,7 +56,7 @@ namespace Jalvador.HMI.Controls
                     for (int i = 0; i < postString.Length; i++)
                         buff[i] = Convert.ToUInt16(postString[i]);
                     
-                    PostKeybdMessage((int)(IntPtr)target.Handle,
+                    PostKeybdMessage((int)target.Handle,
                                     /*unicode*/0,
                                     /*KeyDown*/KeyStateDownFlag,
                                     /*cCharacters*/(uint)postString.Length,
@@ -119,12 +119,12 @@ namespace Jalvador.HMI.Controls
         /// case.
         /// </summary>
         private static KeywordVk[] keywords = {
-                                         new KeywordVk("{ENTER}",       new String((char)KeyCode.Enter,1), ((char)KeyCode.Enter).ToString()),
-                                         new KeywordVk("{ESC}",         new string((char)KeyCode.Esc,1), ((char)KeyCode.Esc).ToString()),
-                                         new KeywordVk("{CLEAR}",       new string((char)KeyCode.Clear,1), ((char)KeyCode.Clear).ToString()),
-                                         new KeywordVk("{LEFT}",        Keys.Left, ((char)KeyCode.CaretLeft).ToString()),
-                                         new KeywordVk("{RIGHT}",       Keys.Right, ((char)KeyCode.CaretRight).ToString()),
-                                         new KeywordVk("{BS}",          new string((char)KeyCode.BackSpace,1), ((char)KeyCode.BackSpace).ToString()),
+                                         new KeywordVk("{ENTER}",       new String(KeyCode.Enter,1), KeyCode.Enter.ToString()),
+                                         new KeywordVk("{ESC}",         new string(KeyCode.Esc,1), KeyCode.Esc.ToString()),
+                                         new KeywordVk("{CLEAR}",       new string(KeyCode.Clear,1), KeyCode.Clear.ToString()),
+                                         new KeywordVk("{LEFT}",        Keys.Left, KeyCode.CaretLeft.ToString()),
+                                         new KeywordVk("{RIGHT}",       Keys.Right, KeyCode.CaretRight.ToString()),
+                                         new KeywordVk("{BS}",          new string(KeyCode.BackSpace,1), KeyCode.BackSpace.ToString()),
         };
 
         [System.Runtime.InteropServices.DllImport("coredll.dll",
