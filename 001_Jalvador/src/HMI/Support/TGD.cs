@@ -1058,8 +1058,7 @@ namespace Jalvador.HMI.Support
 
 			public string[] GetItems()
 			{
-				string[] strings = new string[]{ m_controlName, m_eventType, m_action, m_arguments };
-				return strings;
+				return new string[]{ m_controlName, m_eventType, m_action, m_arguments };
 			}
 		}
 

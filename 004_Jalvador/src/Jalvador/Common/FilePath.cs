@@ -109,8 +109,7 @@ namespace Jalvador.Common
         {
             // The separator and the dot are always added, so an empty extension gives "\d\f." and
             // an empty directory gives a leading backslash.
-            string thePath = _directory + "\\" + _fileName + "." + _extension;
-            return thePath;
+            return _directory + "\\" + _fileName + "." + _extension;
         }
 
 
@@ -413,15 +412,13 @@ namespace Jalvador.Common
         {
             // Uses GetPath, so an empty extension checks a name ending in a dot.
             string thePath = GetPath();
-            bool result = File.Exists(thePath);
-            return result;
+            return File.Exists(thePath);
         }
 
 
         public bool DirectoryExists()
         {
-            bool result = Directory.Exists(_directory);
-            return result;
+            return Directory.Exists(_directory);
         }
 
     } /* ----- End of FilePath class ----- */
