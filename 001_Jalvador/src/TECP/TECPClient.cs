@@ -114,7 +114,7 @@ namespace Jalvador.TECP
 		private const int					DEF_VAR_LIST_CHUNK_SIZE = 10;
 
 		private TECPStream					data = new TECPStream(100);
-		private TECPStream					hdr = new TECPStream(12, false);
+		private TECPStream					hdr = new TECPStream(Constants.SL_MESSAGE_HDR, false);
 
 		private ITECPResponseCallback		m_ARCallback = null;
 
@@ -2824,8 +2824,8 @@ namespace Jalvador.TECP
             try
             {
                 reader = new BinaryReader(m_ConnectionStream);
-                byte[] updatedHeader = new byte[12];
-                byte[] dataRead = new byte[5000];
+                byte[] updatedHeader = new byte[Constants.SL_MESSAGE_HDR];
+                byte[] dataRead = new byte[Constants.SL_MAX_DATA_SIZE];
                 int bytesToRead = 0;
                 // While we are connected
                 while (m_connected && (!m_ShutDown))
@@ -2847,7 +2847,7 @@ namespace Jalvador.TECP
                         {
                             // Read may return fewer bytes than asked for. bytesToRead keeps track
                             // of the total until the full 12-byte header is in.
-                            recvSize = reader.Read(updatedHeader, bytesToRead, 12 - bytesToRead);
+                            recvSize = reader.Read(updatedHeader, bytesToRead, Constants.SL_MESSAGE_HDR - bytesToRead);
                             // A read of zero bytes means the peer closed the connection. It is
                             // turned into ObjectDisposedException so it leaves through the same
                             // exit path as a closed socket.
@@ -2860,7 +2860,7 @@ namespace Jalvador.TECP
                                 bytesToRead += recvSize;
                             }
                         }
-                    } while ((bytesToRead < 12) && (m_connected && (!m_ShutDown)));
+                    } while ((bytesToRead < Constants.SL_MESSAGE_HDR) && (m_connected && (!m_ShutDown)));
 
                     if (m_connected && (!m_ShutDown))
                     {
@@ -2870,14 +2870,14 @@ namespace Jalvador.TECP
                         // way as the sender's "8 + data.m_Index".
                         int totalWithout = updatedHeader[0] + (updatedHeader[1] << 8) + (updatedHeader[2] << 16) + (updatedHeader[3] << 24);
                         // Data length is the total minus the 8 header bytes after the length
-                        // field, written here as "- 12 + 4". For example, a length of 108 means
+                        // field, written here as "- SL_MESSAGE_HDR + 4". For example, a length of 108 means
                         // 100 data bytes follow the 12-byte header.
-                        int dataLength = totalWithout - 12 + 4;
+                        int dataLength = totalWithout - Constants.SL_MESSAGE_HDR + 4;
 						// The upper bound matches the 5000-byte dataRead buffer. A larger length
 						// would overrun it, and a negative one would mean the length field is
 						// corrupt. Either way the exception ends the receiver through the general
 						// catch.
-						if(dataLength < 0 || dataLength > 5000)
+						if(dataLength < 0 || dataLength > Constants.SL_MAX_DATA_SIZE)
 						{
 							throw new Exception("Packet length out of range");
 						}

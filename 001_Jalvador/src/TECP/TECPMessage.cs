@@ -104,7 +104,7 @@ namespace Jalvador.TECP {
         /// already be set by setFields, or Array.Copy throws.
         /// </summary>
         public override String ToString() {
-            byte[] buffer = new byte[12];
+            byte[] buffer = new byte[Constants.SL_MESSAGE_HDR];
             Array.Copy(BitConverter.GetBytes(m_len), 0, buffer, 0, 4);
             Array.Copy(BitConverter.GetBytes(m_msgID), 0, buffer, 4, 4);
             Array.Copy(m_cmdBytes, 0, buffer, 8, 2);
@@ -112,7 +112,7 @@ namespace Jalvador.TECP {
             // the byte value itself.
             buffer[10]= BitConverter.GetBytes((short)(m_cmdVer))[0];
             buffer[11] = BitConverter.GetBytes((short)(m_numArgs))[0];
-            return DumpBytes(buffer, 12);
+            return DumpBytes(buffer, Constants.SL_MESSAGE_HDR);
         }
 
         /// <summary>
