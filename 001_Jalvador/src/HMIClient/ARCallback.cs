@@ -49,34 +49,34 @@ namespace Jalvador.HMIClient
             // The order of these checks sets the queue order: 8 ReloadFirm, 1 ReloadHMI, 2
             // SendTGI, 4 ReloadTGI, 32 SetPage, 16 SetTimeout. Reason 9 queues ReloadFirm and then
             // ReloadHMI.
-            if ((iReason & 8) == 8)
+            if ((iReason & TECPClient.AR_NEW_FIRMWARE) == TECPClient.AR_NEW_FIRMWARE)
             {
                 // Fields 0 and 1 feed ReloadHMI, 2 the timeout, 3 and 4 the Firm and TGI items,
                 // and 5 the page. With "h;7;30;t;2;p", reason 1 queues ReloadHMI("h", 7).
                 String[] strs = ((String)z_mesg.m_data[1].m_Value).Split(AR_RESPONSE_SEPARATOR);
-                m_ItemsToAdd.Add(new StringIntParamHMIWorkQueueItem(m_ReloadFirmDelegate, strs[3], uint.Parse(strs[4])));
+                m_ItemsToAdd.Add(new StringIntParamHMIWorkQueueItem(m_ReloadFirmDelegate, strs[TECPClient.AR_DATA_IDX_NEW_FIRMWARE_FILENAME], uint.Parse(strs[TECPClient.AR_DATA_IDX_NEW_FIRMWARE_FILESIZE])));
             }
-            if ((iReason & 1) == 1)
+            if ((iReason & TECPClient.AR_NEW_HMI_FILE) == TECPClient.AR_NEW_HMI_FILE)
             {
                 String[] strs = ((String)z_mesg.m_data[1].m_Value).Split(AR_RESPONSE_SEPARATOR);
-                m_ItemsToAdd.Add(new StringIntParamHMIWorkQueueItem(m_ReloadHMIDelegate, strs[0], uint.Parse(strs[1])));
+                m_ItemsToAdd.Add(new StringIntParamHMIWorkQueueItem(m_ReloadHMIDelegate, strs[TECPClient.AR_DATA_IDX_NEW_HMI_FILENAME], uint.Parse(strs[TECPClient.AR_DATA_IDX_NEW_HMI_FILESIZE])));
             }
-            if ((iReason & 2) == 2)
+            if ((iReason & TECPClient.AR_SEND_TGI_FILE) == TECPClient.AR_SEND_TGI_FILE)
             {
                 String[] strs = ((String)z_mesg.m_data[1].m_Value).Split(AR_RESPONSE_SEPARATOR);
                 m_ItemsToAdd.Add(new StringParamHMIWorkQueueItem(m_SendTGIDelegate, strs[3]));
             }
-            if ((iReason & 4) == 4)
+            if ((iReason & TECPClient.AR_NEW_TGI_FILE) == TECPClient.AR_NEW_TGI_FILE)
             {
                 String[] strs = ((String)z_mesg.m_data[1].m_Value).Split(AR_RESPONSE_SEPARATOR);
                 m_ItemsToAdd.Add(new StringIntParamHMIWorkQueueItem(m_ReloadTGIDelegate, strs[3], uint.Parse(strs[4])));
             }
-            if ((iReason & 32) == 32)
+            if ((iReason & TECPClient.AR_SET_PAGE) == TECPClient.AR_SET_PAGE)
             {
                 String[] strs = ((String)z_mesg.m_data[1].m_Value).Split(AR_RESPONSE_SEPARATOR);
-                m_ItemsToAdd.Add(new StringParamHMIWorkQueueItem(m_SetPageDelegate, strs[5]));
+                m_ItemsToAdd.Add(new StringParamHMIWorkQueueItem(m_SetPageDelegate, strs[TECPClient.AR_DATA_IDX_SET_PAGE]));
             }
-            if ((iReason & 16) == 16)
+            if ((iReason & TECPClient.AR_TIMEOUT_CHANGED) == TECPClient.AR_TIMEOUT_CHANGED)
             {
                 String[] strs = ((String)z_mesg.m_data[1].m_Value).Split(AR_RESPONSE_SEPARATOR);
                 UInt32 timeout = 0;
@@ -84,7 +84,7 @@ namespace Jalvador.HMIClient
                 {
                     // A non-numeric field leaves the timeout at 0. A negative value wraps, so "-1"
                     // becomes 4294967295.
-                    timeout = (UInt32)(Int32.Parse(strs[2]));
+                    timeout = (UInt32)(Int32.Parse(strs[TECPClient.AR_DATA_IDX_NEW_POLL_TIMEOUT]));
                 }
                 catch
                 {

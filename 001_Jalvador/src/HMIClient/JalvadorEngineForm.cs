@@ -21,7 +21,7 @@ namespace Jalvador.HMIClient
     public class JalvadorEngineForm : Form, ITECPErrorCallback, IJalvadorReconnectionListener, ITECPFileTransCallback
     {
         /// <summary>Every AR reason: 1 HMI, 2 send TGI, 4 TGI, 8 firmware, 16 timeout, 32 page.</summary>
-        public const int AR_MASK = 1 | 2 | 4 | 8 | 16 | 32;
+        public const int AR_MASK = TECPClient.AR_NEW_HMI_FILE | TECPClient.AR_SEND_TGI_FILE | TECPClient.AR_NEW_TGI_FILE | TECPClient.AR_NEW_FIRMWARE | TECPClient.AR_TIMEOUT_CHANGED | TECPClient.AR_SET_PAGE;
         public const ulong DEFAULT_TIMEOUT = 5000;
         public const string HMI_FOLDER = "HMI";
         public const string FIRMWARE_FOLDER = "NewFirmware";
