@@ -909,11 +909,11 @@ namespace Jalvador.TECP
             int status = (int)parameter[0];
             switch (status)
             {
-                case 0:
+                case (int)Constants.CurrentStatus.STS_IDLE:
                     JalvadorLogger.WriteLine("Status={0}", parameter[1]);
                     break;
 
-                case 1:
+                case (int)Constants.CurrentStatus.STS_PAGE:
                     JalvadorLogger.WriteLine("ClientPage={0}", parameter[2]);
                     ClientHMIPage = (string)parameter[2];
                     ChangeHMIPage(ServerHMIPage);
@@ -975,7 +975,7 @@ namespace Jalvador.TECP
             {
                 JalvadorLogger.WriteLine("RequestPage={0}", HMIPage);
                 requested_hmi_page = HMIPage;
-                async_event_pending |= PRMBLKS;
+                async_event_pending |= TECPClient.AR_SET_PAGE;
             }
         }
 
