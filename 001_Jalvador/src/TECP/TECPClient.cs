@@ -2392,7 +2392,7 @@ namespace Jalvador.TECP
 					DateTime temp = System.DateTime.Now;
 					// The current time is in milliseconds, the same unit as the m_timeoutStamp set
 					// by the transmitter. One tick is 100 ns, so ticks / 10000 gives ms.
-					ulong ms = (ulong) temp.Ticks / 10000;
+					ulong ms = (ulong) temp.Ticks / (ulong) TimeSpan.TicksPerMillisecond;
 
 					/* Remove from sendlist and put into timeout list*/
 					for (int i = m_TECPTransmittedList.Count - 1; i >= 0; i--)
