@@ -117,7 +117,6 @@ namespace Jalvador.HMI.Support
             string strFontName = DEFAULT_FONT_NAME;
             float fFontPoints = DEFAULT_FONT_SIZE;
             FontStyle style = DEFAULT_FONT_STYLE; // Non-italic, non-bold, non-underlined, non-strikeout
-            Font rtnFont;
 
             // The spec must be exactly "name:size:style"; any field may be empty to keep its
             // default, so "::" yields the default font.
@@ -160,8 +159,7 @@ namespace Jalvador.HMI.Support
                 }
             }
 
-            rtnFont = new Font(strFontName, fFontPoints, style);
-            return rtnFont;
+            return new Font(strFontName, fFontPoints, style);
         }
 
         /// <summary>
