@@ -152,7 +152,7 @@ namespace FolderBrowserDialogEx
 			protected unsafe void path_validator_dowork(object sender,DoWorkEventArgs e)
 			{
 					// WM_GETTEXTLENGTH
-					int length = (int)SendMessage ( Handle, 14, 0, 0);
+					int length = SendMessage ( Handle, 14, 0, 0);
 					// One more character is added for the terminating null, so an empty edit box
 					// gives length 1.
 					length += 1 ;
@@ -172,7 +172,7 @@ namespace FolderBrowserDialogEx
 						
 						// The buffer is freed only when the allocation succeeded, so each new is
 						// paired with exactly one delete.
-						void* ptrchar = Module1.@new ( (uint)(characters_size) );
+						void* ptrchar = Module1.@new ( characters_size );
 						if ( ptrchar != null )
 						{
 							// WM_GETTEXT
