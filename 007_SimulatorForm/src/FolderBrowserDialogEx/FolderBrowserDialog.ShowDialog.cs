@@ -8,7 +8,7 @@ namespace FolderBrowserDialogEx
 	/// <summary>
 	/// The native heap the dialog code allocates its text buffers from.
 	/// </summary>
-	internal static unsafe class Module1
+	internal static unsafe class NativeHeap
 	{
 		internal static void* @new(uint size)
 		{

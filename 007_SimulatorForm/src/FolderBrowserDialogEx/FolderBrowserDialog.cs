@@ -172,7 +172,7 @@ namespace FolderBrowserDialogEx
 						
 						// The buffer is freed only when the allocation succeeded, so each new is
 						// paired with exactly one delete.
-						void* ptrchar = Module1.@new ( characters_size );
+						void* ptrchar = NativeHeap.@new ( characters_size );
 						if ( ptrchar != null )
 						{
 							// WM_GETTEXT
@@ -181,7 +181,7 @@ namespace FolderBrowserDialogEx
 							// BFFM_SETSELECTIONW
 							SendMessage ( parent, 1127, 1, ptrchar);
 							
-							Module1.delete (ptrchar);
+							NativeHeap.delete (ptrchar);
 						}
 					}
 			}
