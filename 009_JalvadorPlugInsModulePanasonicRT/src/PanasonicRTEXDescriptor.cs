@@ -12,7 +12,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 		public bool IsDescriptorOf(int id)
 		{
 			// Only module id 37 is handled by this descriptor.
-			bool bIsDescriptorOf = (id == 37);
+			bool bIsDescriptorOf = (id == PanasonicRTEXPlugIn.ID);
 			return bIsDescriptorOf;
 		}
 

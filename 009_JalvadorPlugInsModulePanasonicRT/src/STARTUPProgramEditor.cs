@@ -310,7 +310,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 
         public int ModuleId
         {
-            get { return 37; }
+            get { return PanasonicRTEXPlugIn.ID; }
         }
 
         public bool AssignDrivesForProcessing(IEnumerable<IIntelligentDrive> drives)
