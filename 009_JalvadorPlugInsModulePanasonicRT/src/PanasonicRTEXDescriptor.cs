@@ -12,8 +12,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 		public bool IsDescriptorOf(int id)
 		{
 			// Only module id 37 is handled by this descriptor.
-			bool bIsDescriptorOf = (id == PanasonicRTEXPlugIn.ID);
-			return bIsDescriptorOf;
+			return id == PanasonicRTEXPlugIn.ID;
 		}
 
 		public IControllerModuleControl CreateModule(ControllerModule module)
@@ -25,14 +24,12 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 				return null;
 			}
 
-			IControllerModuleControl moduleControl = new PanasonicRTEXModuleControl(module);
-			return moduleControl;
+			return new PanasonicRTEXModuleControl(module);
 		}
 
 		public IStartupProgramEditor CreateStartupProgramEditor(WizardDialog dialog, IStartupProgramEditHelper startupProgramEditHelper)
 		{
-			IStartupProgramEditor editor = new STARTUPProgramEditor(dialog, startupProgramEditHelper);
-			return editor;
+			return new STARTUPProgramEditor(dialog, startupProgramEditHelper);
 		}
 
 		#endregion IModuleDescriptor
