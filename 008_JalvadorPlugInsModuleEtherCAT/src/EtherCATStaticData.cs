@@ -114,8 +114,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
       FetchKnownVendorsIfNeeded(context);
       // Returns null when no vendor has this ID, including when the controller is unsupported or
       // the upload failed and the list is empty.
-      var result = s_VendorsProductsAndProfiles.FirstOrDefault(vap => vap.Item1.Id == vid);
-      return result;
+      return s_VendorsProductsAndProfiles.FirstOrDefault(vap => vap.Item1.Id == vid);
     }
 
     /// <summary>
@@ -180,8 +179,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
       FetchKnownProductsForVendorIfNeeded(vendorAndProducts, context);
       var products = vendorAndProducts == null ? null : vendorAndProducts.Item2;
       // Returns null when either the vendor or the product with this ID is unknown.
-      var result = products == null ? null : products.FirstOrDefault(p => p.Item1.Id == pid);
-      return result;
+      return products == null ? null : products.FirstOrDefault(p => p.Item1.Id == pid);
     }
 
     /// <summary>
