@@ -1014,8 +1014,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
             // the current elapsed time turns that into time still left, and the result is the
             // average over the last 16 samples. For example, samples (1000, 9000) and (2000, 7000)
             // at timeDelta 2000 give (8000 + 7000) / 2 = 7500 ms.
-            var avg = _timeHistory.Sum(tdt => tdt.Item2 + tdt.Item1 - timeDelta) / _timeHistory.Count;
-            return avg;
+            return _timeHistory.Sum(tdt => tdt.Item2 + tdt.Item1 - timeDelta) / _timeHistory.Count;
         }
 
         /// <summary>
