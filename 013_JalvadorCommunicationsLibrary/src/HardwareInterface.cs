@@ -320,18 +320,18 @@ namespace Jalvador.CommunicationsLibrary {
 			capabilities &= openCapabilities;
 			if ((capabilities & CommunicationsCapability_t.mpe) != 0) {
 				CloseMPE();
-				openCapabilities &= (CommunicationsCapability_t)~CommunicationsCapability_t.mpe;
-				errorCapabilities &= (CommunicationsCapability_t)~CommunicationsCapability_t.mpe;
+				openCapabilities &= ~CommunicationsCapability_t.mpe;
+				errorCapabilities &= ~CommunicationsCapability_t.mpe;
 			}
 			if ((capabilities & CommunicationsCapability_t.remote) != 0) {
 				CloseRemote();
-				openCapabilities &= (CommunicationsCapability_t)~CommunicationsCapability_t.remote;
-				errorCapabilities &= (CommunicationsCapability_t)~CommunicationsCapability_t.remote;
+				openCapabilities &= ~CommunicationsCapability_t.remote;
+				errorCapabilities &= ~CommunicationsCapability_t.remote;
 			}
 			if ((capabilities & CommunicationsCapability_t.memory) != 0) {
 				CloseMemory();
-				openCapabilities &= (CommunicationsCapability_t)~CommunicationsCapability_t.memory;
-				errorCapabilities &= (CommunicationsCapability_t)~CommunicationsCapability_t.memory;
+				openCapabilities &= ~CommunicationsCapability_t.memory;
+				errorCapabilities &= ~CommunicationsCapability_t.memory;
 			}
 		}
 		#endregion

@@ -53,7 +53,7 @@ namespace Jalvador.CommunicationsLibrary
 
             int sourceNodeAddressHostByteOrder = IPAddress.NetworkToHostOrder (BitConverter.ToInt32 (this.localEP.Address.GetAddressBytes (), 0));
             this.sourceNodeAddress = (byte) (sourceNodeAddressHostByteOrder & 0xFF);
-            this.destinationNodeAddress = (byte) this.remoteEP.Address.GetAddressBytes ()[0];
+            this.destinationNodeAddress = this.remoteEP.Address.GetAddressBytes ()[0];
 
             this.destinationUnitAddress = destinationUnitAddress;
         }
@@ -283,7 +283,7 @@ namespace Jalvador.CommunicationsLibrary
             packet[2] = 0x02;                   /* Gateway Count */
 
             packet[3] = 0x00;                   /* Destination Network Address */
-            packet[4] = (byte) destinationNodeAddress;                   /* DA2 */
+            packet[4] = destinationNodeAddress;                   /* DA2 */
             packet[4] = 0x00;                   /* Destination Node Address */
             packet[5] = unit;                   /* Destination Unit Address */
 
@@ -291,7 +291,7 @@ namespace Jalvador.CommunicationsLibrary
             packet[6] = 0x00;                   /* Source Network Address */
             // The source node is the last octet of the local IPv4 address, worked out in the
             // constructor.
-            packet[7] = (byte) sourceNodeAddress;                   /* SA2 */
+            packet[7] = sourceNodeAddress;                   /* SA2 */
             packet[8] = 0x00;                   /* Source Node Address */
             packet[9] = u16unit;                /* Source Unit Address */
 

@@ -77,8 +77,8 @@ namespace Jalvador.CommunicationsLibrary
             {
                 channelBuffer[0, (int)buffer] = new CircularBuffer();
                 channelBuffer[1, (int)buffer] = new CircularBuffer();
-                channelBufferId[0, (int)buffer] = string.Format("Channel[{0}][pc_to_controller]", ((Channel_t)BufferToChannel(buffer)).ToString());
-                channelBufferId[1, (int)buffer] = string.Format("Channel[{0}][controller_to_pc]", ((Channel_t)BufferToChannel(buffer)).ToString());
+                channelBufferId[0, (int)buffer] = string.Format("Channel[{0}][pc_to_controller]", BufferToChannel(buffer).ToString());
+                channelBufferId[1, (int)buffer] = string.Format("Channel[{0}][controller_to_pc]", BufferToChannel(buffer).ToString());
             }
         }
 

@@ -532,7 +532,7 @@ namespace Jalvador.CommunicationsLibrary
                                 this,
                                 new JalvadorEventArgs(
                                     JalvadorEventArgs.JalvadorEventType_t.progressSetPos,
-                                    (int)(lastPercent = (uint)(percent))));
+                                    (int)(lastPercent = percent)));
                         }
 
                         // The section is done only once all of its bytes have been echoed, not

@@ -940,10 +940,10 @@ namespace Jalvador.CommunicationsLibrary
             // significant first. For example, 100 (0x64) is sent as 0x20+36, 0x20+1, 0x20, 0x20.
             int file_size;
             int data64_index = offset;
-            file_size = (int) (data64[data64_index++] - 0x20);
-            file_size |= (int) (data64[data64_index++] - 0x20) << 6;
-            file_size |= (int) (data64[data64_index++] - 0x20) << 12;
-            file_size |= (int) (data64[data64_index++] - 0x20) << 18;
+            file_size = (data64[data64_index++] - 0x20);
+            file_size |= (data64[data64_index++] - 0x20) << 6;
+            file_size |= (data64[data64_index++] - 0x20) << 12;
+            file_size |= (data64[data64_index++] - 0x20) << 18;
 
             block = new byte[file_size];
 
