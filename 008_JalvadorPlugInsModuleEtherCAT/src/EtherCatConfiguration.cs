@@ -475,7 +475,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 			// With a first axis of 1 and MaxAxes of 4 this gives 1, 2, 3, 4, and MaxAxes of 0
 			// gives none. The cast throws InvalidCastException if StaticData is not a
 			// baseController_t.
-			for (int i = ((Jalvador.SharedLibrary.XSD.baseController_t)_controller.StaticData).Axes.FirstAssignableAxis; i < ((Jalvador.SharedLibrary.XSD.baseController_t)_controller.StaticData).Axes.FirstAssignableAxis + ((Jalvador.SharedLibrary.XSD.baseController_t)_controller.StaticData).Axes.MaxAxes; i++)
+			for (int i = _controller.StaticData.Axes.FirstAssignableAxis; i < _controller.StaticData.Axes.FirstAssignableAxis + _controller.StaticData.Axes.MaxAxes; i++)
 			{
 				values.Add(new TypedMCConfigParameter<int>.ParameterValue(i));
 			}
