@@ -274,7 +274,7 @@ namespace Jalvador.CommunicationsLibrary
             }
 
             // 0x55 is the source unit address the controller sees on every request from this PC.
-            const byte u16unit = 0x55; /* The unit after the header. */
+            const byte sourceUnit = 0x55; /* The unit after the header. */
 
             // 0x80 asks the controller for a response, and 0xC0 marks a frame that needs none.
             // Responses sent through WriteResponse use 0xC0.
@@ -293,7 +293,7 @@ namespace Jalvador.CommunicationsLibrary
             // constructor.
             packet[7] = sourceNodeAddress;                   /* SA2 */
             packet[8] = 0x00;                   /* Source Node Address */
-            packet[9] = u16unit;                /* Source Unit Address */
+            packet[9] = sourceUnit;                /* Source Unit Address */
 
             return 10; /* N.B. there is not SID set by PC entity. Should not be used. */
         }
