@@ -395,12 +395,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                     if (value == -1 && !GetValueInContext<int>(
                         (ICommunicationsContext context, ref int result) =>
                         {
-                            string ctrlkModeStr;
+                            string ctrlModeStr;
                             return AxisManipulate.ExecuteGet(
                                 MPSingletons.CommandQueue, 
                                 "DRIVE_MODE", 
                                 Axis.Index, 
-                                0, out ctrlkModeStr, context) && int.TryParse(ctrlkModeStr, out result);
+                                0, out ctrlModeStr, context) && int.TryParse(ctrlModeStr, out result);
                         }, ref value))
                     {
                         AddPropertyForDelayedUpdate("CtrlMode");
