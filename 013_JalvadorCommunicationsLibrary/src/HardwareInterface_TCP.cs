@@ -67,9 +67,9 @@ namespace Jalvador.CommunicationsLibrary
         protected Socket mpeSocket;
         protected Socket remoteSocket;
 
-        protected Int16 mpePortNumber = 23;
+        protected Int16 mpePortNumber = JalvadorData_t.TcpMPEPort;
 
-        protected Int16 remotePortNumber = (Int16)3240;
+        protected Int16 remotePortNumber = JalvadorData_t.TcpREMOTEPort;
 
         protected UInt32 keepaliveTimeout = (UInt32)500;
         #endregion
@@ -87,8 +87,8 @@ namespace Jalvador.CommunicationsLibrary
             // constructor.
             this.peerAddress = IPAddress.Parse(peerName);
             // A port number of 0 selects the default: 23 for MPE and 3240 for remote.
-            this.mpePortNumber = mpePortNumber == 0 ? (Int16)23 : mpePortNumber;
-            this.remotePortNumber = remotePortNumber == 0 ? (Int16)3240 : remotePortNumber;
+            this.mpePortNumber = mpePortNumber == 0 ? (Int16)JalvadorData_t.TcpMPEPort : mpePortNumber;
+            this.remotePortNumber = remotePortNumber == 0 ? (Int16)JalvadorData_t.TcpREMOTEPort : remotePortNumber;
         }
 
         #region Open and Close
