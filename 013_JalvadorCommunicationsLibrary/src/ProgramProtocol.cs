@@ -358,7 +358,7 @@ namespace Jalvador.CommunicationsLibrary
         private void LoadTransmitThreadFast(ProgramTransferType_t programTransferType, IEnumerable<ProgramEntry> programList, ICommunicationsContext context)
         {
             Channel_t channel = (mpeProtocol.channelMode == ChannelMode_t.on) ? Channel_t.channelMinus1 : Channel_t.channel0;
-            CRC16 crcCompute = new CRC16((UInt16)0x8005);
+            CRC16 crcCompute = new CRC16(CRC16.DefaultPolynomial);
 
             // Sending begins only after the receive thread has seen ENQ; a user abort or other
             // exit flag set while waiting ends the upload with no header sent.
@@ -1058,7 +1058,7 @@ private void SaveTransmitThread(IEnumerable<ProgramEntry> programList, ProgramTr
                     communicationsTransferType_t communicationsTransferType = GetCommunicationsTransferType(programTransferType, program);
 
                     byte[] workstationChecksum = null;
-                    CRC16 crc = new CRC16((UInt16)0x8005);
+                    CRC16 crc = new CRC16(CRC16.DefaultPolynomial);
                     switch (communicationsTransferType)
                     {
                         case communicationsTransferType_t.line_by_line:
