@@ -50,7 +50,7 @@ namespace Jalvador.MotionPerfect
             {
                 // Reads from the source collection so that parameters hidden by the current filter
                 // still count as selected.
-                var _source = Items.SourceCollection as System.Collections.IEnumerable;
+                var _source = Items.SourceCollection;
                 var _return = new List<string>();
                 
                 foreach (var _item in _source)

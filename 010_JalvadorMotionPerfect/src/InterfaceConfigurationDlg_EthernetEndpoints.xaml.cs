@@ -24,32 +24,32 @@ namespace Jalvador.MotionPerfect
         /// codes and the strings are display text only.
         /// </summary>
         KeyValuePair<Int32, String>[] DataLocation_Items = new KeyValuePair<Int32, String>[]{
-            new KeyValuePair<Int32, String>((int)1, StringTable.StrIOInput),
-            new KeyValuePair<Int32, String>((int)2, StringTable.StrIOOutput),
-            new KeyValuePair<Int32, String>((int)3, StringTable.StrVR),
-            new KeyValuePair<Int32, String>((int)4, StringTable.StrTABLE),
-            new KeyValuePair<Int32, String>((int)5, StringTable.StrDigitalIOInput),
-            new KeyValuePair<Int32, String>((int)6, StringTable.StrDigitalIOOutput),
-            new KeyValuePair<Int32, String>((int)7, StringTable.StrAnalogueIOInput),
-            new KeyValuePair<Int32, String>((int)8, StringTable.StrAnalogueIOOutput)
+            new KeyValuePair<Int32, String>(1, StringTable.StrIOInput),
+            new KeyValuePair<Int32, String>(2, StringTable.StrIOOutput),
+            new KeyValuePair<Int32, String>(3, StringTable.StrVR),
+            new KeyValuePair<Int32, String>(4, StringTable.StrTABLE),
+            new KeyValuePair<Int32, String>(5, StringTable.StrDigitalIOInput),
+            new KeyValuePair<Int32, String>(6, StringTable.StrDigitalIOOutput),
+            new KeyValuePair<Int32, String>(7, StringTable.StrAnalogueIOInput),
+            new KeyValuePair<Int32, String>(8, StringTable.StrAnalogueIOOutput)
             };
 
         KeyValuePair<Int32, String>[] DataFormat_Items = new KeyValuePair<Int32, String>[]{
-            new KeyValuePair<Int32, String>((int)0, StringTable.Str16BitInteger),
-            new KeyValuePair<Int32, String>((int)1, StringTable.Str32BitInteger),
-            new KeyValuePair<Int32, String>((int)2, StringTable.Str32BitFloating),
-            new KeyValuePair<Int32, String>((int)3, StringTable.Str64BitFloating)
+            new KeyValuePair<Int32, String>(0, StringTable.Str16BitInteger),
+            new KeyValuePair<Int32, String>(1, StringTable.Str32BitInteger),
+            new KeyValuePair<Int32, String>(2, StringTable.Str32BitFloating),
+            new KeyValuePair<Int32, String>(3, StringTable.Str64BitFloating)
             };
 
         KeyValuePair<Int32, String>[] EndPoint_Items = new KeyValuePair<Int32, String>[]{
-            new KeyValuePair<Int32, String>((int)0, Localizable.StrModbus),
-            new KeyValuePair<Int32, String>((int)100, StringTable.StrEthernetIPInput),
-            new KeyValuePair<Int32, String>((int)101, StringTable.StrEthernetIPOutput)
+            new KeyValuePair<Int32, String>(0, Localizable.StrModbus),
+            new KeyValuePair<Int32, String>(100, StringTable.StrEthernetIPInput),
+            new KeyValuePair<Int32, String>(101, StringTable.StrEthernetIPOutput)
             };
 
         KeyValuePair<Int32, String>[] OperationMode_Items = new KeyValuePair<Int32, String>[]{
-            new KeyValuePair<Int32, String>((int)0, StringTable.StrNormalAddressing),
-            new KeyValuePair<Int32, String>((int)1, StringTable.StrAddressHalving)
+            new KeyValuePair<Int32, String>(0, StringTable.StrNormalAddressing),
+            new KeyValuePair<Int32, String>(1, StringTable.StrAddressHalving)
             };
 
         public InterfaceConfigurationDlg_EthernetEndpoints()

@@ -367,7 +367,7 @@ namespace Jalvador.MotionPerfect
                 if (retval == null)
                     retval = new List<FindReplaceResult>(32);
 
-                retval.Add(new FindReplaceResult(this, program.Substring(iter.LineStart, iter.LineLength), iter.LineIndex, (int)iter.LineStart, match.Index, match.Length, search));
+                retval.Add(new FindReplaceResult(this, program.Substring(iter.LineStart, iter.LineLength), iter.LineIndex, iter.LineStart, match.Index, match.Length, search));
                 match = match.NextMatch();
             }
 
@@ -801,7 +801,7 @@ namespace Jalvador.MotionPerfect
             {
                 // The CRC class is built with the 0x8005 polynomial, and the checksum is read from
                 // the first two bytes of the hash.
-                CRC16 crc16 = new CRC16((ushort)0x8005);
+                CRC16 crc16 = new CRC16(0x8005);
                 crc16.Initialize();
 
                 byte[] contents = File.ReadAllBytes(programFile);

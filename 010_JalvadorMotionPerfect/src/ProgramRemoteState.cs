@@ -139,7 +139,7 @@ namespace Jalvador.MotionPerfect
 
         public override void Run(int processNumber)
         {
-            this.Controller.RunProgram((IProjectItemRemoteState)this, processNumber);
+            this.Controller.RunProgram(this, processNumber);
         }
 
         public override bool CanRun
@@ -200,7 +200,7 @@ namespace Jalvador.MotionPerfect
             try
             {
                 // -1 stops the program without naming a process.
-                controller.StopProgram((IProjectItemRemoteState)this, -1);
+                controller.StopProgram(this, -1);
             }
             catch (Exception exception1)
             {

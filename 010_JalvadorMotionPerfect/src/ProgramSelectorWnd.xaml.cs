@@ -47,7 +47,7 @@ namespace Jalvador.MotionPerfect
                 __Tree.Visibility = Visibility.Collapsed;
 
                 // Configure the parameter-selecting list
-                ListView list = __List as ListView;
+                ListView list = __List;
                 if (list != null)
                 {
                     list.SelectionMode = smode;
@@ -69,7 +69,7 @@ namespace Jalvador.MotionPerfect
                 __List.Visibility = Visibility.Collapsed;
                 __Tree.Visibility = Visibility.Visible;
 
-                TreeView tree = __Tree as TreeView;
+                TreeView tree = __Tree;
                 CollectionViewSource cvs = new CollectionViewSource();
                 cvs.Source = project.Items;
                 cvs.SortDescriptions.Add(new System.ComponentModel.SortDescription("Descriptor.ItemType", System.ComponentModel.ListSortDirection.Ascending));

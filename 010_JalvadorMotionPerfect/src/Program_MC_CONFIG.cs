@@ -528,9 +528,9 @@ namespace Jalvador.MotionPerfect
 
                         for (int i = 0; i < snMask.Length; i++)
                         {
-                            int iGatewayNib = (int)gwlist[i];
-                            int iNIP = (int)iplist[i];
-                            int iSubnetMask = (int)snMask[i];
+                            int iGatewayNib = gwlist[i];
+                            int iNIP = iplist[i];
+                            int iSubnetMask = snMask[i];
 
                             if ((iSubnetMask & iNIP) != (iSubnetMask & iGatewayNib))
                             {

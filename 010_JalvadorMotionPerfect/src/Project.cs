@@ -137,7 +137,7 @@ namespace Jalvador.MotionPerfect
                 {
                     if (autorunSection != null && INIFile.TryGetValue(autorunSection, prog.ItemName, out nType))
                     {
-                        prog.AutorunProcess = (int)nType;
+                        prog.AutorunProcess = nType;
                     }
                     else
                         prog.AutorunProcess = 0;

@@ -445,7 +445,7 @@ namespace Jalvador.MotionPerfect
 
 				// The address limit comes from the connected controller, as the VR count or the
 				// table size depending on the table kind.
-				MaxAddress = (int)(_control._isVRTable ? Controller.StaticData.Memory.MaxVRs : (int)Controller.StaticData.Memory.MaxTableEntries);
+				MaxAddress = _control._isVRTable ? Controller.StaticData.Memory.MaxVRs : (int)Controller.StaticData.Memory.MaxTableEntries;
 			}
 
 			protected override void OnHibernate()

@@ -833,7 +833,7 @@ namespace Jalvador.MotionPerfect
 				string valueToSet;
 				// The type comes from the last value read, so a value can only be written after it
 				// has been read at least once.
-				switch ((SymbolType_t)variableEntry.ValueType)
+				switch (variableEntry.ValueType)
 				{
 					case SymbolType_t.SCALAR:
 						double v;

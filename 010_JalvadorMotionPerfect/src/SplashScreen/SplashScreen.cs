@@ -105,7 +105,7 @@ namespace Jalvador.MotionPerfect.SplashScreen
 
             Native.WNDCLASSEX wndClassEx = new Native.WNDCLASSEX()
             {
-                style = (uint)(0x0001 | 0x0002),
+                style = 0x0001 | 0x0002,
                 lpfnWndProc = _splashWndProc,
                 cbClsExtra = 0,
                 cbWndExtra = 0,
@@ -135,7 +135,7 @@ namespace Jalvador.MotionPerfect.SplashScreen
                 int x = (screenWidth - width) / 2;
                 int y = (screenHeight - height) / 2;
                 _splashScreenHwnd = Native.CreateWindowEx((uint)(Native.WS.WS_EX.WS_EX_TOOLWINDOW | Native.WS.WS_EX.WS_EX_LAYERED), SplashScreenClassName,
-                    string.Empty, (uint)(Native.WS.WS_POPUP | Native.WS.WS_VISIBLE), x, y, width, height,
+                    string.Empty, Native.WS.WS_POPUP | Native.WS.WS_VISIBLE, x, y, width, height,
                     IntPtr.Zero, IntPtr.Zero, hInstance, IntPtr.Zero);
 
                 IntPtr screenDC = Native.GetDC(_splashScreenHwnd);
@@ -160,7 +160,7 @@ namespace Jalvador.MotionPerfect.SplashScreen
 
                 // Source constant alpha of 255 leaves the per-pixel alpha of the bitmap as the
                 // only transparency.
-                _blendFunc = new Native.BLENDFUNCTION((byte)255);
+                _blendFunc = new Native.BLENDFUNCTION(255);
 
 
                 var newSizePoint = new Native.POINT(width, height);
@@ -206,7 +206,7 @@ namespace Jalvador.MotionPerfect.SplashScreen
         private uint MakeRGB(byte r, byte g, byte b, byte a)
         {
            // Packs the bytes as 0xAABBGGRR, e.g. r=1, g=2, b=3, a=4 gives 0x04030201.
-           return ((uint)(((byte)(r) | ((ushort)((byte)(g)) << 8)) | (((uint)(byte)(b)) << 16) | (((uint)(byte)(a)) << 24)));
+           return ((uint)((r | ((ushort)(g) << 8)) | (((uint)(b)) << 16) | (((uint)(a)) << 24)));
         }
 
         private void DrawElements()

@@ -31,7 +31,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
 
     public object EmptyContent
     {
-      get { return (object)GetValue( EmptyContentProperty ); }
+      get { return GetValue( EmptyContentProperty ); }
       set { SetValue( EmptyContentProperty, value ); }
     }
 

@@ -112,7 +112,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
         {
             if (_editor.Program.Controller != null)
             {
-                _maxVariableNameLength = ((baseController_t)editor.Program.Controller.StaticData).Programs.MaxVariableNameLength;
+                _maxVariableNameLength = editor.Program.Controller.StaticData.Programs.MaxVariableNameLength;
                 _regexStringOrLongWord = Parser_BAS.CreateStringOrLongWordRegex(_maxVariableNameLength);
             }
 

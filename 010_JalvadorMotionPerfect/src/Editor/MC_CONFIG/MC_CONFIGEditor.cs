@@ -160,7 +160,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
                             }
                             if (null != content)
                             {
-                                (page as IXmlSerializable).FromXml(content);
+                                page.FromXml(content);
                             }
                             break;
                         }
@@ -181,7 +181,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
             }
             return new XElement(string.IsNullOrEmpty(elementName) ? ACTIVE_PAGE : elementName,
                                 new XAttribute(s_keyActivePageTitle, CurrentPage.Category),
-                                (CurrentPage as IXmlSerializable).ToXml(s_keyActivePageContent));
+                                CurrentPage.ToXml(s_keyActivePageContent));
         }
 
         #endregion
