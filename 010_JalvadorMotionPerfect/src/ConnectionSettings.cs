@@ -68,9 +68,7 @@ namespace Jalvador.MotionPerfect
 
 		public override string ToString()
 		{
-			Dictionary<string,string> dic = ToDictionary();
-			string s = DictionaryToString(dic,'|');
-			return s;
+			return DictionaryToString(ToDictionary(),'|');
 		}
 
 		public abstract void CreateCommsPort(CommunicationsPort comm, ICommunicationsContext context);

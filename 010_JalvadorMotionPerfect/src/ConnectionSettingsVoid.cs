@@ -41,8 +41,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public override Dictionary<string,string> ToDictionary()
 		{
-			var d = new Dictionary<string,string>();
-            return d;
+			return new Dictionary<string,string>();
 		}
 
         public override String Description

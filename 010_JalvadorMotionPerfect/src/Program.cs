@@ -808,9 +808,7 @@ namespace Jalvador.MotionPerfect
 
                 byte[] hash = crc16.ComputeHash(contents);
                 // A null hash gives a checksum of 0.
-                ushort checkSum = hash != null ? BitConverter.ToUInt16(hash, 0) : (ushort)0;
-
-                return checkSum;
+                return hash != null ? BitConverter.ToUInt16(hash, 0) : (ushort)0;
             }
             catch (Exception ex)
             {
@@ -1258,14 +1256,12 @@ namespace Jalvador.MotionPerfect
             string filePath = Path.Combine(projectFolder, itemName + GetFileExtension(type));
             if (File.Exists(filePath))
             {
-                byte[] crc = ProjectItemBase.GetFileCRC(filePath);
-                return crc;
+                return ProjectItemBase.GetFileCRC(filePath);
             }
             else
             {
                 // A missing file gives a two-byte zero CRC in place of a file CRC.
-                byte[] fakeCRC = new byte[2];
-                return fakeCRC;
+                return new byte[2];
             }
         }
 

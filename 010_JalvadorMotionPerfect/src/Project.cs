@@ -380,8 +380,7 @@ namespace Jalvador.MotionPerfect
         {
             // Content is not created, because the item mirrors a program that already exists on
             // the controller.
-            IProjectItem item = CreateAndAddItem(prs.ItemName, prs.Descriptor, prs.Storage, false, true);
-            return item;
+            return CreateAndAddItem(prs.ItemName, prs.Descriptor, prs.Storage, false, true);
         }
 
         public IProjectItem CopyItem(IProjectItem existingItem, string name, ProgramStorage_t storage)

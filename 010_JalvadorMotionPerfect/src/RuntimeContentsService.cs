@@ -89,8 +89,7 @@ namespace Jalvador.MotionPerfect
 			get
 			{
 				var commonData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-				var path = Path.Combine(commonData, "BellaDex\\MotionPerfectV3\\RuntimeContents");
-				return path;
+				return Path.Combine(commonData, "BellaDex\\MotionPerfectV3\\RuntimeContents");
 			}
 		}
 

@@ -645,8 +645,7 @@ namespace Jalvador.MotionPerfect
 				bool shiftKeyDown = Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift);
 				if (shiftKeyDown)
 				{
-					ConnectionState resultState = PromptForConnectionState(out userSelection);
-					return resultState;
+					return PromptForConnectionState(out userSelection);
 				}
 			}
 			switch (Properties.Settings.Default.StartupMode)
@@ -663,8 +662,7 @@ namespace Jalvador.MotionPerfect
 					return ConnectionState.SyncMode;
 				case StartupMode.Prompt:
 					{
-						ConnectionState resultState = PromptForConnectionState(out userSelection);
-						return resultState;
+						return PromptForConnectionState(out userSelection);
 					}
 				// An unknown StartupMode value falls back to the saved state.
 				default:

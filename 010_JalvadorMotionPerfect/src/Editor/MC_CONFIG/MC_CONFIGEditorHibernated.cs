@@ -40,9 +40,8 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
         /// </summary>
         public System.Xml.Linq.XElement ToXml()
         {
-            XElement content = new XElement(MC_CONFIG_KEY, 
-                                            _activePageContent);
-            return content;
+            return new XElement(MC_CONFIG_KEY, 
+                                _activePageContent);
         }
 
         #endregion
