@@ -32,7 +32,7 @@ namespace Jalvador.MotionPerfect
         public UnknownProjectItemDescriptor(ProgramType_t type)
             : base(new Uri(FileIconConverter.IconFromProgramType(type), UriKind.RelativeOrAbsolute),
                     FileIconConverter.DescriptionFromProgramType(type), false, string.Format("_UnknownType{0}", (int)type), type, ProgramStorage_t.PROGRAM_INVALID,
-                    (ProjectItemTypeCapabilities)6, 0u, null)
+                    ProjectItemTypeCapabilities.InternalStorageAllowed | ProjectItemTypeCapabilities.SDCardSorageAllowed, 0u, null)
         {
         }
 
