@@ -30,9 +30,9 @@ namespace Jalvador.MotionPerfect
 
         public void LoadDefaults()
         {
-            IP = "192.168.0.250";
-            Port = 23;
-            RemotePort = 3240;
+            IP = JalvadorData_t.TcpDefaultPeerAddress;
+            Port = JalvadorData_t.TcpMPEPort;
+            RemotePort = JalvadorData_t.TcpREMOTEPort;
         }
 
         public string IP { get; set; }
