@@ -84,7 +84,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public static string ProductVersion
         {
-            get { return string.Format("{0}.{1}.{2}.{3}{4}", 3, 3, 1, 8496, ""); }
+            get { return string.Format("{0}.{1}.{2}.{3}{4}", VersionInfo.Major, VersionInfo.Minor, VersionInfo.Build, VersionInfo.Revision, VersionInfo.NameSuffix); }
         }
         #endregion
 
@@ -96,7 +96,7 @@ namespace Jalvador.MotionPerfect
         {
             get
             {
-                return string.Format(StringTable.StrCopyrightJalvador_0_, 2014);
+                return string.Format(StringTable.StrCopyrightJalvador_0_, VersionInfo.BuildYear);
             }
         } 
         #endregion

@@ -73,7 +73,7 @@ namespace Jalvador.MotionPerfect
     public void SaveAsXml(XmlWriter sw)
     {
       sw.WriteStartElement(_keySoftware);
-      sw.WriteAttributeString(_keySoftwareVersion, "3.3.1.8496");
+      sw.WriteAttributeString(_keySoftwareVersion, VersionInfo.FileVersion);
       sw.WriteEndElement();
 
       if (Project != null && Project.Controller != null)

@@ -211,7 +211,7 @@ namespace Jalvador.MotionPerfect.SplashScreen
 
         private void DrawElements()
         {
-            var splashString = "3.3.1 - 8496";
+            var splashString = VersionInfo.SplashVersion;
           
             _splashInfo.DrawInfo(_bitmap, splashString, false);
         }
