@@ -400,7 +400,7 @@ namespace Jalvador.MotionPerfect
                         {
                             // The 1500 ms timeout is reset in finally so the context is left
                             // without a timeout.
-                            oc.InitTimeout(1500);
+                            oc.InitTimeout(LoadFirmwareWizardPage.CommandTimeoutMS);
                             bool b;
                             if (!FILE.ExecuteDETECT(controller.CommandQueue, out b, oc))
                             {

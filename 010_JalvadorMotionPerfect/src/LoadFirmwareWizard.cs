@@ -273,7 +273,7 @@ namespace Jalvador.MotionPerfect
                         CommandWithTimeout.Execute(
                             controller.CommandQueue,
                             "",
-                            1500,
+                            LoadFirmwareWizardPage.CommandTimeoutMS,
                             oc
                             );
                         inBootMode = controller.CommandQueue.IsInBootMode;
