@@ -801,7 +801,7 @@ namespace Jalvador.MotionPerfect
             {
                 // The CRC class is built with the 0x8005 polynomial, and the checksum is read from
                 // the first two bytes of the hash.
-                CRC16 crc16 = new CRC16(0x8005);
+                CRC16 crc16 = new CRC16(CRC16.DefaultPolynomial);
                 crc16.Initialize();
 
                 byte[] contents = File.ReadAllBytes(programFile);

@@ -1844,7 +1844,7 @@ namespace Jalvador.MotionPerfect
                 // The CRC runs over the project file, then the include and remote-tree files if
                 // present, then each item's own CRC in file order; changing the order changes the
                 // result.
-                CRC16 crc = new CRC16(0x8005);
+                CRC16 crc = new CRC16(CRC16.DefaultPolynomial);
                 crc.Initialize();
 
                 byte[] buf = File.ReadAllBytes(filename);

@@ -364,7 +364,7 @@ namespace Jalvador.SharedLibrary
         {
             // Hashes the whole file in memory with a 16-bit CRC over polynomial 0x8005, so memory
             // use grows with file size.
-            var crc = new CRC16(0x8005);
+            var crc = new CRC16(CRC16.DefaultPolynomial);
             var fileBytes = File.ReadAllBytes(pathAndFile);
             return crc.ComputeHash(fileBytes);
         }

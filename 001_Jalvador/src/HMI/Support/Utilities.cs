@@ -350,7 +350,7 @@ namespace Jalvador.HMI.Support
                 // Compute the CRC
                 byte[] readbuf = new byte[256];
                 // 0x8005 is the CRC-16 polynomial given to CRC16.
-                CRC16 crcComputer = new CRC16(0x8005);
+                CRC16 crcComputer = new CRC16(CRC16.DefaultPolynomial);
                 int bytesRead = 0;
                 do
                 {
