@@ -27,7 +27,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         public FindReplaceResultBase(PageItem page, Regex search)
         {
             _search = search;
-            _designName = ((INamedItem)page.Parent).ItemName;
+            _designName = page.Parent.ItemName;
             _pageFileName = page.Page.FileName;
             _project = page.Parent.Project;
         }

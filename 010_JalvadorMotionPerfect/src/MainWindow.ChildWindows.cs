@@ -117,7 +117,7 @@ namespace Jalvador.MotionPerfect
             // into the tool settings.
             if (GetSkipSizeChanged(lafwc)) return;
 
-            ILayoutElement le = lafwc.Model as ILayoutElement;
+            ILayoutElement le = lafwc.Model;
             // Every tool hosted in the floating window records the same outer window size as its
             // last floating size.
             foreach (var lac in le.Descendents().OfType<LayoutAnchorable>())

@@ -71,7 +71,7 @@ namespace Jalvador.CommunicationsLibrary
 
         protected Int16 remotePortNumber = JalvadorData_t.TcpREMOTEPort;
 
-        protected UInt32 keepaliveTimeout = (UInt32)500;
+        protected UInt32 keepaliveTimeout = 500;
         #endregion
 
         #region "Implementation"

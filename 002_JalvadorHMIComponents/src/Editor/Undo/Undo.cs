@@ -263,14 +263,14 @@ namespace Jalvador.HMIComponents.Editor.Undo
 			ControlHost host = this._context.FindHostByName(this._hostName);
 			// A host without a parent has no z-order to restore, so the step is skipped.
 			if (host != null && host.Parent != null)
-				host.Parent.Controls.SetChildIndex((Control)host, this._oldValue);
+				host.Parent.Controls.SetChildIndex(host, this._oldValue);
 		}
 
 		public virtual void Redo()
 		{
 			ControlHost host = this._context.FindHostByName(this._hostName);
 			if (host != null && host.Parent != null)
-				host.Parent.Controls.SetChildIndex((Control)host, this._newValue);
+				host.Parent.Controls.SetChildIndex(host, this._newValue);
 		}
 
 		public virtual string Name
