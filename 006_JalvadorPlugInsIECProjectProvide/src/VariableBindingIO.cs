@@ -137,9 +137,9 @@ namespace Jalvador.PlugIns.IECProjectProvider
                                     }
 
                                     // currentLine is set only when a line with this index is in a
-                                    // bank of the wrong direction. A line in the right direction
+                                    // bank of the right direction. A line in the wrong direction
                                     // leaves it null, and the range and not-found checks follow.
-                                    if (error)
+                                    if (!error)
                                     {
                                         currentLine = line;
                                         break;

@@ -156,6 +156,8 @@ namespace Jalvador.Tests.P006
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Reflection;
+    using System.Runtime.Remoting.Messaging;
+    using System.Runtime.Remoting.Proxies;
     using ICSharpCode.SharpZipLib.Zip;
     using Jalvador.CommunicationsLibrary;
     using Jalvador.SharedLibrary;
@@ -258,6 +260,42 @@ namespace Jalvador.Tests.P006
 
             Assert.Throws<ProjectItemLoadFailedException>(() => ProjectIO.StripSources(Task(file)));
             Assert.Equal(legacy, File.ReadAllBytes(file));
+        }
+    }
+
+    public class IOBindingTests
+    {
+        private class Line : IIOLine
+        {
+            public int Index { get; set; }
+            public IOSPACE.Bank Bank { get; set; }
+            public string FriendlyName { get; set; }
+            public string NameOrIndex { get { return null; } }
+            public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+        }
+
+        // A controller that only has IO lines: digital 8 is an output, analog 32 an input.
+        private class Controller : RealProxy
+        {
+            public Controller() : base(typeof(IController)) { }
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                object lines = null;
+                if (call.MethodName == "get_DigitalIOLines")
+                    lines = new IIOLine[] { new Line { Index = 8, Bank = new IOSPACE.Bank(IOSPACE.Hardware.BuiltIn, IOSPACE.Direction.Output, true, 8, 8) } };
+                if (call.MethodName == "get_AnalogueIOLines")
+                    lines = new IIOLine[] { new Line { Index = 32, Bank = new IOSPACE.Bank(IOSPACE.Hardware.BuiltIn, IOSPACE.Direction.Input, false, 32, 2) } };
+                return new ReturnMessage(lines, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void ALineOfTheModesDirectionIsFound()
+        {
+            var controller = (IController)new Controller().GetTransparentProxy();
+            var digital = new VariableBindingIO(null, VariableBindingIO.IOModeID.DigitalOutput) { Index = 8 };
+            Assert.Null(digital.Mode.ValidateIndex(null, digital, controller));
         }
     }
 }
