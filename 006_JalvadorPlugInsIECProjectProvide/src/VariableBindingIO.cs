@@ -183,7 +183,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
                                             break;
                                     }
 
-                                    if (error)
+                                    if (!error)
                                     {
                                         currentLine = line;
                                         break;

@@ -295,7 +295,9 @@ namespace Jalvador.Tests.P006
         {
             var controller = (IController)new Controller().GetTransparentProxy();
             var digital = new VariableBindingIO(null, VariableBindingIO.IOModeID.DigitalOutput) { Index = 8 };
+            var analog = new VariableBindingIO(null, VariableBindingIO.IOModeID.AnalogInput) { Index = 32 };
             Assert.Null(digital.Mode.ValidateIndex(null, digital, controller));
+            Assert.Null(analog.Mode.ValidateIndex(null, analog, controller));
         }
     }
 }
