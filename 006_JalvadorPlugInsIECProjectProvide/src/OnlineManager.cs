@@ -1019,6 +1019,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
             {
                 Disconnect();
                 Logger.LogMessage(LogMessageType.RawMessage, ex.Message);
+                OnStateChanged(OState.NoProject);
                 return;
             }
 
