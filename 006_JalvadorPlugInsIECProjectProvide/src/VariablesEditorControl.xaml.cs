@@ -87,10 +87,9 @@ namespace Jalvador.PlugIns.IECProjectProvider
             if (context != null && context.IsProtected)
                 context = null;
 
-            // A null context, including one cleared because the project is protected, does not
-            // replace the project the editor already holds.
-            if (context != null)
-                __Editor.Project = context;
+            // A null context, including one cleared because the project is protected, clears the
+            // project the editor holds.
+            __Editor.Project = context;
         }
 
         /// <summary>
