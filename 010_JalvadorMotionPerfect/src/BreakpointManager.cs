@@ -86,8 +86,8 @@ namespace Jalvador.MotionPerfect
 					}
 				}
 				#endregion
-				UpdateCollection();
 			}
+			UpdateCollection();
 		}
 
 		/// <summary>
