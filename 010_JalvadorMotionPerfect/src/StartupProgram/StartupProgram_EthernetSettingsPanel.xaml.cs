@@ -22,7 +22,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
     {
         /// <summary>
         /// Holds the chosen ETHERNET calls as one string, each call wrapped in ';' on both sides,
-        /// for example ";0,2,14,1,;" for a single call.
+        /// for example ";0,2,14,1;" for a single call.
         /// </summary>
         public static readonly DependencyProperty EthernetExportListProperty = DependencyProperty.Register("EthernetExportList", typeof(String), typeof(StartupProgram_EthernetSettingsPanel));
         /// <summary>
