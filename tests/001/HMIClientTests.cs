@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Xml;
+using Jalvador.HMI.Controls;
 using Jalvador.HMI.Support;
 using Jalvador.HMIClient;
 using Jalvador.TECP;
@@ -100,6 +103,19 @@ namespace Jalvador.Tests.P001
             Assert.Equal(TECPErrorCode.NO_ERROR, client.FileGet(true, crc, name, local, counter, TECPClient.SyncMode.SYNC_TIMEOUT, 5000));
             Assert.Equal(0, counter.Blocks);
             Assert.Equal("123456789", File.ReadAllText(local));
+        }
+
+        [Fact]
+        public void KeyDef_OwnRenderParams_SurviveSaveAndLoad()
+        {
+            XmlReader reader = XmlReader.Create(new StringReader("<key render=\"button\"><render><rounding>4</rounding></render><cmd>A</cmd></key>"));
+            reader.MoveToContent();
+            StringBuilder saved = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(saved, new XmlWriterSettings { OmitXmlDeclaration = true }))
+                KeyDef.FromXml(reader).SaveToXml(writer);
+            reader = XmlReader.Create(new StringReader(saved.ToString()));
+            reader.MoveToContent();
+            Assert.Equal(4, KeyDef.FromXml(reader).RenderParams.RoundingRadius.Value);
         }
 
         [Fact]

@@ -216,7 +216,7 @@ namespace Jalvador.HMI.Controls
     }
 
     /// <summary>
-    /// Attributes are written before the cmd and holdcmd child elements, as XmlWriter requires.
+    /// Attributes are written before the render, cmd and holdcmd child elements, as XmlWriter requires.
     /// </summary>
     public void SaveToXml(XmlWriter sw)
     {
@@ -240,6 +240,8 @@ namespace Jalvador.HMI.Controls
       if (!string.IsNullOrEmpty(InheritedRenderParamsName))
         sw.WriteAttributeString(s_keyInheritedRenderParamsName, InheritedRenderParamsName);
 
+      if (RenderParams != null)
+        RenderParams.SaveToXml(sw);
       if (Cmd != null && Cmd.Length > 0)
       {
         WriteCommandToXml(sw, Cmd, s_keyCmd);
