@@ -106,6 +106,14 @@ namespace Jalvador.Tests.P001
         }
 
         [Fact]
+        public void ListVarsError_ReleasesTheSyncCaller()
+        {
+            TECPTransmitMessage trans = new TECPTransmitMessage(null, TECPClient.SyncMode.SYNC_TIMEOUT, 1000);
+            new TECPClient.VarListCallback().ErrorCallback(null, null, null, trans, TECPErrorCode.TIMEOUT_ERROR);
+            Assert.True(trans.m_SyncEvent.WaitOne(0));
+        }
+
+        [Fact]
         public void KeyDef_OwnRenderParams_SurviveSaveAndLoad()
         {
             XmlReader reader = XmlReader.Create(new StringReader("<key render=\"button\"><render><rounding>4</rounding></render><cmd>A</cmd></key>"));

@@ -3692,6 +3692,10 @@ namespace Jalvador.TECP
 					JalvadorLogger.WriteLine("Unknown error reponse from 'VG'");
 				}
 
+				if ((z_trans.m_syncMode == SyncMode.SYNC) || (z_trans.m_syncMode == SyncMode.SYNC_TIMEOUT))
+				{
+					z_trans.m_SyncEvent.Set();
+				}
 			}
 		}
 
