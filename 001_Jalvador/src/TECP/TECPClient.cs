@@ -2424,10 +2424,12 @@ namespace Jalvador.TECP
 							m_TimeoutHistoryIndex = 0;
 						}
 						m_TECPTimeoutHistory[m_TimeoutHistoryIndex] = m_TECPTimeoutList[i].m_msgID;
-						// Messages with callbacks hear of the timeout only through ErrorCallback.
-						// Here the response and command are null because nothing was received.
+						// Messages with callbacks hear of the timeout only through ErrorCallback
+						// and, for a sync caller, the returned code. Here the response is null
+						// because nothing was received.
 						if ((m_TECPTimeoutList[i].m_useCallback) && (m_TECPTimeoutList[i].m_callbacks != null))
 						{
+							m_TECPTimeoutList[i].m_errorCode = TECPErrorCode.TIMEOUT_ERROR;
 							m_TECPTimeoutList[i].m_callbacks.ErrorCallback(this, null, m_TECPTimeoutList[i].m_cmd,
 																			m_TECPTimeoutList[i], TECPErrorCode.TIMEOUT_ERROR);
 
