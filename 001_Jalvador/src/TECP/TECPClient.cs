@@ -920,7 +920,7 @@ namespace Jalvador.TECP
 					cmd.m_DataItem[1].m_SelectedListFormatIdx = 0;
 					cmd.m_DataItem[1].m_ListFormatOptions[0].m_ListItems[0].Value = z_type.ToString();
 					cmd.m_DataItem[1].m_ListFormatOptions[0].m_ListItems[0].SelectedDataFormat = DataFormat.DF_INT32;
-					cmd.m_DataItem[2].Value = "1";
+					cmd.m_DataItem[1].Value = "1";
 					break;
 				case 4:
 					cmd.m_DataItem[1].m_SelectedListFormatIdx = 1;
@@ -930,7 +930,7 @@ namespace Jalvador.TECP
 					cmd.m_DataItem[1].m_ListFormatOptions[1].m_ListItems[1].SelectedDataFormat = DataFormat.DF_TRIOSTRING;
 					cmd.m_DataItem[1].m_ListFormatOptions[1].m_ListItems[2].Value = z_processNumber.ToString();
 					cmd.m_DataItem[1].m_ListFormatOptions[1].m_ListItems[2].SelectedDataFormat = DataFormat.DF_INT32;
-					cmd.m_DataItem[2].Value = "3";
+					cmd.m_DataItem[1].Value = "3";
 					break;
 			}
 
