@@ -19,11 +19,10 @@ namespace UpdaterApp {
         const int POWER_STATE_RESET = 0x800000;
 
         /// <summary>
-        /// Both resets set the clean-reboot flag first, so the next boot starts from a clean object
-        /// store.
+        /// A warm reset keeps the object store. The cold reset sets the clean-reboot flag first, so
+        /// the next boot starts from a clean object store.
         /// </summary>
         public static void WarmReset() {
-            SetCleanRebootFlag();
             SetSystemPowerState(null, POWER_STATE_RESET, 0);
         }
 
