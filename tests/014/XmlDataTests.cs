@@ -68,6 +68,16 @@ namespace Jalvador.Tests.P014
         }
 
         [Fact]
+        public void SerialLineTypeIsWrittenAndReadAsItsOwnWiring()
+        {
+            var serializer = new XmlSerializer(typeof(serialLine_t));
+            var text = new StringWriter();
+            serializer.Serialize(text, serialLine_t.RS_485_4_wire);
+            Assert.Contains(">RS-485, 4 wire<", text.ToString());
+            Assert.Equal(serialLine_t.RS_485_2_wire, serializer.Deserialize(new StringReader(text.ToString().Replace("4 wire", "2 wire"))));
+        }
+
+        [Fact]
         public void ControllerModuleAndDriveSchemasTakeWhatTheirClassesWrite()
         {
             var geometry = new geometry_t { Parts = new[] { new offset_t { X = 1, Y = 2 } } };

@@ -337,11 +337,11 @@ namespace Jalvador.SharedLibrary.XSD
     {
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlEnumAttribute("RS-485, 2 wire")]
+        [System.Xml.Serialization.XmlEnumAttribute("RS-485, 4 wire")]
         RS_485_4_wire,
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlEnumAttribute("RS-485, 4 wire")]
+        [System.Xml.Serialization.XmlEnumAttribute("RS-485, 2 wire")]
         RS_485_2_wire,
         
         /// <remarks/>
