@@ -73,8 +73,8 @@ namespace Jalvador.SharedLibrary
 		}
 
 		/// <summary>
-		/// Rebuilds every line object from the controller. The hidden sets are cleared first, so
-		/// every new line starts out visible.
+		/// Rebuilds every line object from the controller. The hidden sets are kept, so each new
+		/// line takes the visibility chosen for its index.
 		/// </summary>
 		public override void InitLines()
 		{
@@ -82,9 +82,6 @@ namespace Jalvador.SharedLibrary
 			var lines = new List<AnalogueIOLine>(); ;
 			var inputs = new List<AnalogueIOLine>(); ;
 			var outputs = new List<AnalogueOutputLine>(); ;
-
-			_hiddenInputs.Clear();
-			_hiddenOutputs.Clear();
 
 			if (ioLines != null)
 			{
