@@ -150,13 +150,17 @@ namespace Jalvador.SharedLibrary {
 		}
 
 		private static object TypeConverter(object value, Type targetType) {
-			// Null and object targets pass through unchanged. Both directions use the same
-			// conversion from the value's own type.
+			// Null and object targets pass through unchanged. Both directions use the value's own
+			// converter where it can give the target type, else the target type's converter, which
+			// reads e.g. an edited text back into a number or an enum.
 			if (value == null || targetType == typeof(object))
 				return value;
 			var converter = System.ComponentModel.TypeDescriptor.GetConverter(value);
-			if (converter != null)
+			if (converter != null && converter.CanConvertTo(targetType))
 				return converter.ConvertTo(value, targetType);
+			converter = System.ComponentModel.TypeDescriptor.GetConverter(targetType);
+			if (converter != null && converter.CanConvertFrom(value.GetType()))
+				return converter.ConvertFrom(value);
 			return DependencyProperty.UnsetValue;
 		}
 	}
