@@ -16,6 +16,8 @@ namespace Jalvador.SharedLibrary
         private NotifyCollectionChangingEventHandler CollectionChangingHandler;
         private NotifyCollectionChangedEventHandler CollectionChangedHandler;
         private PropertyChangedEventHandler PropertyChangedHandler;
+        // The mirror of a source of another type; its listener on the source is weak, so the view keeps it.
+        private object _reflector;
         #endregion
         #region Events
         public event NotifyCollectionChangingEventHandler CollectionChanging
@@ -61,9 +63,13 @@ namespace Jalvador.SharedLibrary
         {
         }
 
+        /// <summary>
+        /// A list of T2 is no list of T, so the view wraps a list of T that mirrors the source.
+        /// </summary>
         public static ReadOnlyObservableCollectionEx<T> CreateFromOtherType<T2>(ObservableCollectionEx<T2> source) where T2 : T
         {
-            return new ReadOnlyObservableCollectionEx<T>((IList<T>)(object)source);
+            var reflector = new ObservableCollectionReflector<T2, T, ObservableCollectionEx<T>>(source, item => item, null);
+            return new ReadOnlyObservableCollectionEx<T>(reflector.TargetCollection) { _reflector = reflector };
         }
         #endregion
 
