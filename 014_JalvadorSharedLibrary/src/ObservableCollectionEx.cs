@@ -70,10 +70,9 @@ namespace Jalvador.SharedLibrary
         }
         protected override void InsertItem(int index, T item)
         {
-            // The item is already inserted, and the base has already raised CollectionChanged,
-            // before Add is announced here.
+            // Add is announced from OnCollectionChanged, once the item is in place at index, so
+            // handlers can read it there, and before CollectionChanged is raised.
             base.InsertItem(index, item);
-            OnCollectionChanging(new NotifyCollectionChangingEventArgs(NotifyCollectionChangingAction.Add, index, 1));
         }
         protected override void RemoveItem(int index)
         {
@@ -93,6 +92,8 @@ namespace Jalvador.SharedLibrary
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Add)
+                OnCollectionChanging(new NotifyCollectionChangingEventArgs(NotifyCollectionChangingAction.Add, e.NewStartingIndex, e.NewItems.Count));
             using (BlockReentrancy())
                 CollectionChangedHandler.InvokeEventHandler(h => h(this, e));
         }

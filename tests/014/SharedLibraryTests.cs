@@ -126,6 +126,21 @@ namespace Jalvador.Tests.P014
         }
     }
 
+    public class ObservableCollectionTests
+    {
+        [Fact]
+        public void ChangingComesBeforeChangedWithAnAddedItemInPlace()
+        {
+            var list = new ObservableCollectionEx<string> { "a" };
+            var seen = new List<string>();
+            list.CollectionChanging += (o, e) => seen.Add(e.Action + " " + list[e.StartIndex]);
+            list.CollectionChanged += (o, e) => seen.Add(e.Action.ToString());
+            list.Insert(0, "b");
+            list.RemoveAt(1);
+            Assert.Equal(new[] { "Add b", "Add", "Remove a", "Remove" }, seen);
+        }
+    }
+
     public class TreeTests
     {
         [Fact]
