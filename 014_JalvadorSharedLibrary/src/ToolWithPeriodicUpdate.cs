@@ -100,9 +100,9 @@ namespace Jalvador.SharedLibrary
         {
             bool result = base.ToXml(xeContent);
 
-            // Only a true value is written. Since the attribute default on load is the current
-            // value (true from the constructor), a missing attribute also reads back as true.
-            if (this.IsPeriodicUpdateEnabled)
+            // Only a false value is written. Since the attribute default on load is the current
+            // value (true from the constructor), a missing attribute reads back as true.
+            if (!this.IsPeriodicUpdateEnabled)
             {
                 xeContent.SetAttributeValue(_keyIsPeriodicUpdateEnabled, this.IsPeriodicUpdateEnabled);
                 result = true;
