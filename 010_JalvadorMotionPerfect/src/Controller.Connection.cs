@@ -848,7 +848,7 @@ namespace Jalvador.MotionPerfect
         {
             var lines = _digitalIOLines.Select(l => new { l, analogue = false }).Concat(_analogueIOLines.Select(l => new { l, analogue = true }))
                 .Where(x => !string.IsNullOrEmpty(x.l.FriendlyName));
-            if (!lines.Any() && RemoteProjectData.GetXmlContent(_contentIODescriptions) != null && _digitalIOLines.Count == 0 && _analogueIOLines.Count == 0)
+            if (!lines.Any() && RemoteProjectData.FindXmlContent(_contentIODescriptions) != null && _digitalIOLines.Count == 0 && _analogueIOLines.Count == 0)
                 return;
             RemoteProjectData.SetXmlContent(_contentIODescriptions, new XElement(_contentIODescriptions,
                 lines.Select(x => new XElement("IOLine",
@@ -863,7 +863,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public void DeserializeRemoteProjectData()
         {
-            XElement content = RemoteProjectData.GetXmlContent(_contentIODescriptions);
+            XElement content = RemoteProjectData.FindXmlContent(_contentIODescriptions)?.Element(_contentIODescriptions);
             foreach (IOLine line in _digitalIOLines.Concat(_analogueIOLines))
                 line.FriendlyName = null;
             if (content == null)

@@ -9,7 +9,8 @@ namespace Jalvador.SharedLibrary
     /// <summary>
     /// Named XML contents (tool settings, hibernated documents...) kept together and saved as one
     /// document: &lt;XmlRegistry&gt;&lt;Content name="..."&gt;element&lt;/Content&gt;...&lt;/XmlRegistry&gt;.
-    /// Setting a name again replaces its content; reading a missing name gives null.
+    /// Setting a name again replaces its content. Getting and finding give the Content element, whose
+    /// child is the element set; getting a missing name adds an empty one, finding it gives null.
     /// </summary>
     public class XmlRegistry
     {
@@ -25,19 +26,25 @@ namespace Jalvador.SharedLibrary
             lock (_lock)
             {
                 XElement content;
-                return _contents.TryGetValue(name, out content) ? content : null;
+                if (!_contents.TryGetValue(name, out content))
+                    _contents[name] = content = new XElement(_contentName, new XAttribute(_nameAttribute, name));
+                return content;
             }
         }
 
         public XElement FindXmlContent(string name)
         {
-            return GetXmlContent(name);
+            lock (_lock)
+            {
+                XElement content;
+                return _contents.TryGetValue(name, out content) ? content : null;
+            }
         }
 
         public void SetXmlContent(string name, XElement content)
         {
             lock (_lock)
-                _contents[name] = content;
+                _contents[name] = new XElement(_contentName, new XAttribute(_nameAttribute, name), content);
         }
 
         public void RemoveXmlContent(string name)
@@ -72,7 +79,7 @@ namespace Jalvador.SharedLibrary
                     XAttribute name = content.Attribute(_nameAttribute);
                     XElement element = content.Elements().FirstOrDefault();
                     if (name != null && element != null)
-                        _contents[name.Value] = new XElement(element);
+                        _contents[name.Value] = new XElement(content);
                 }
             }
         }
@@ -97,7 +104,7 @@ namespace Jalvador.SharedLibrary
         {
             lock (_lock)
                 return new XElement(_rootName,
-                    _contents.Select(c => new XElement(_contentName, new XAttribute(_nameAttribute, c.Key), c.Value)));
+                    _contents.Values.Select(c => new XElement(c)));
         }
     }
 }

@@ -176,8 +176,8 @@ namespace Jalvador.Tests.P014
             using (var reader = XmlReader.Create(new StringReader(sw.ToString())))
                 loaded.ReadFrom(reader);
             Assert.Equal(new[] { "Doc" }, loaded.GetContentNames().ToArray());
-            Assert.Equal("v2", loaded.GetXmlContent("Doc").Value);
-            Assert.Null(loaded.GetXmlContent("Tool_A"));
+            Assert.Equal("v2", loaded.GetXmlContent("Doc").Element("Document").Value);
+            Assert.Null(loaded.FindXmlContent("Tool_A"));
         }
     }
 

@@ -35,7 +35,7 @@ namespace Jalvador.Tests.P014
                 Assert.Equal("LayoutRoot", ((XElement)XNode.ReadFrom(rd)).Name.LocalName);
                 rd.ReadEndElement();
             }
-            Assert.Equal("12", (string)loaded.GetXmlContent("Doc_MAIN").Attribute("Line"));
+            Assert.Equal("12", (string)loaded.GetXmlContent("Doc_MAIN").Element("Document").Attribute("Line"));
         }
     }
 }
