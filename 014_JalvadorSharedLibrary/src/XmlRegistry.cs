@@ -25,10 +25,9 @@ namespace Jalvador.SharedLibrary
         {
             lock (_lock)
             {
-                XElement content;
-                if (!_contents.TryGetValue(name, out content))
-                    _contents[name] = content = new XElement(_contentName, new XAttribute(_nameAttribute, name));
-                return content;
+                if (!_contents.ContainsKey(name))
+                    SetXmlContent(name, null);
+                return _contents[name];
             }
         }
 
