@@ -318,8 +318,8 @@ namespace Jalvador.PlugIns.HMIDesigner
             _page.TGTTemplate = element.GetAttribute(_keyTemplate);
         }
         /// <summary>
-        /// Reader form reads only the file name and leaves the template untouched; any other
-        /// attribute is reported as invalid.
+        /// Reader form reads the file name and the template, as SaveAsXml writes them; a missing
+        /// Template leaves the template untouched, and any other attribute is reported as invalid.
         /// </summary>
         public void LoadFromXml(XmlReader reader)
         {
@@ -336,6 +336,10 @@ namespace Jalvador.PlugIns.HMIDesigner
                         {
                             _page = Device.Owner.GetOrCreatePageFor(filename);
                         }
+                        break;
+
+                    case _keyTemplate:
+                        _page.TGTTemplate = v;
                         break;
 
                     default:

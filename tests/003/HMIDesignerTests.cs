@@ -146,6 +146,15 @@ namespace Jalvador.Tests.P003
 		}
 
 		[Fact]
+		public void APageEntryReadBackKeepsItsTemplate()
+		{
+			var design = Uninitialized<DesignItem>(("_project", Project()));
+			var reader = System.Xml.XmlReader.Create(new StringReader("<Page File=\"Main.TGD\" Template=\"Basic.TGT\" />"));
+			reader.MoveToContent();
+			Assert.Equal("Basic.TGT", PageItem.FromXML(design, reader).Page.TGTTemplate);
+		}
+
+		[Fact]
 		public void Validator_GroupsSystemVariablesByModifierAndChecksRanges()
 		{
 			var tokens = new ITokenTable[1];
