@@ -30,5 +30,19 @@ namespace Jalvador.Tests.P010
                 difference.Resolve();
             Assert.Equal("A = ACCEL\r\nB = DECEL\r\n", mismatch.Document.Text);
         }
+
+        [Theory]
+        [InlineData("A = 1", "A = 1\r\nB = 2")]
+        [InlineData("A = 1\r\nB = 2\r\nC = 3", "A = 1")]
+        public void LinesWithTextPastTheOtherFilesEndResolveToTheControllersText(string projectText, string controllerText)
+        {
+            File.WriteAllText(project, projectText);
+            File.WriteAllText(controller, controllerText);
+
+            var mismatch = new FileMismatch(project, controller, null);
+            foreach (var difference in mismatch.Differences)
+                difference.Resolve();
+            Assert.Equal(controllerText, mismatch.Document.Text);
+        }
     }
 }

@@ -319,13 +319,11 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                 line1 = dl1 == null ? null : doc1.GetText(dl1);
                 line2 = dl2 == null ? null : doc2.GetText(dl2);
 
-                // The project file ended first. Trailing controller lines must all be blank,
-                // otherwise the comparison gives up and returns false with no differences
-                // recorded.
+                // The project file ended first. Blank trailing controller lines are an
+                // end-of-file spacing difference; a tail with text is one insertion at the end.
                 if (line1 == null)
                 {
                     int lines2 = CountEmptyLinesAtEnd(dl2, doc2);
-                    if (lines2 < 0) { return false; }
 
                     DocumentLine dlPrev1 = dl2.PreviousLine;
                     // A missing previous line means the controller text starts here, so there is
@@ -333,6 +331,13 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                     if (dlPrev1 == null) { break; }
 
                     int insertOffset = dlPrev1.EndOffset;
+                    if (lines2 < 0)
+                    {
+                        var insertion = new InsertionDifference(doc1, string.Empty, doc2.GetText(insertOffset, doc2.TextLength - insertOffset));
+                        insertion.AddOccurence(doc1.TextLength);
+                        _diffs.Add(insertion);
+                        break;
+                    }
                     // The blank controller tail, starting at the end of the last compared line, is
                     // to be appended at the end of the project text.
                     eofSpaceDifferences = new EOFSpacingDifference(doc1, string.Empty, doc1.TextLength, doc2.GetText(insertOffset, doc2.TextLength - insertOffset), lines2);
@@ -340,15 +345,21 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                 }
                 else if (line2 == null)
                 {
-                    // The controller file ended first; trailing project lines must all be blank.
-                    // The negative count marks lines to remove rather than add.
+                    // The controller file ended first; blank trailing project lines are removed
+                    // (the negative count), a tail with text is one deletion.
                     int lines1 = CountEmptyLinesAtEnd(dl1, doc1);
-                    if (lines1 < 0) { return false; }
 
                     DocumentLine dlPrev1 = dl1.PreviousLine;
                     if (dlPrev1 == null) { break; }
 
                     int insertOffset = dlPrev1.EndOffset;
+                    if (lines1 < 0)
+                    {
+                        var deletion = new DeletionDifference(doc1, doc1.GetText(insertOffset, doc1.TextLength - insertOffset), string.Empty);
+                        deletion.AddOccurence(insertOffset);
+                        _diffs.Add(deletion);
+                        break;
+                    }
                     _diffs.Add(new EOFSpacingDifference(doc1, doc1.GetText(insertOffset, doc1.TextLength - insertOffset), insertOffset, string.Empty, -lines1));
                     break;
                 }
