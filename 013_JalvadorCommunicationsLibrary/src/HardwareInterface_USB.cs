@@ -30,23 +30,16 @@ namespace Jalvador.CommunicationsLibrary
         #region Open
 
         /// <summary>
-        /// Probes device names with a three-digit index from 000 to 999 and keeps the first one
-        /// that opens, so the constructor's driver instance is not used to pick the device. On
+        /// Opens the device named from the constructor's driver instance, for example instance 2
+        /// and mode "MPE" give \\.\Jalvador-002\MPE, so MPE and remote go to the same device. On
         /// success the driver is sent one device control request with a 16-bit value of 1.
         /// </summary>
         private bool OpenUSB(string mode, ref IntPtr port, ICommunicationsContext context)
         {
             port = Win32API.INVALID_HANDLE_VALUE;
-            // The loop stops as soon as a handle opens, so a later index is never tried once one
-            // succeeds.
-            for (var i = 0; port == Win32API.INVALID_HANDLE_VALUE && i < 1000; i++)
-            {
-                var deviceName = string.Format(@"\\.\Jalvador-{0:D3}\{1}", i, mode);
-                port = PInvoke.CreateFile(deviceName, PInvoke.GENERIC_READ_WRITE, 0, 3, PInvoke.FILE_ATTRIBUTE_NORMAL);
-            }
+            var deviceName = string.Format(@"\\.\Jalvador-{0:D3}\{1}", driverInstance, mode);
+            port = PInvoke.CreateFile(deviceName, PInvoke.GENERIC_READ_WRITE, 0, 3, PInvoke.FILE_ATTRIBUTE_NORMAL);
 
-            // GetLastWin32Error reports the failure of the last CreateFile, that is the one for
-            // index 999.
             if (port == Win32API.INVALID_HANDLE_VALUE)
             {
                 context.Error.Add(new ErrorContext.MinoLinError(ToString(), new Win32Exception(Marshal.GetLastWin32Error()).Message));
