@@ -113,6 +113,37 @@ namespace Jalvador.Tests.P001
             Assert.True(trans.m_SyncEvent.WaitOne(0));
         }
 
+        static TECPDataItem Item(object value) { return new TECPDataItem { m_Value = value }; }
+
+        /// One reply block of a file listing (end flag set) with a single file.
+        static TECPResponseMessage Listing(string file)
+        {
+            TECPDataItem[] row = { Item(file), Item("1"), Item("2"), Item("3"), Item("4") };
+            return new TECPResponseMessage { m_cmd = "fl", m_data = new[] { Item(true), Item("0"), Item("0"),
+                new TECPDataItem { m_Value = "1,0", m_ListItems = new[] { row } } } };
+        }
+
+        [Fact]
+        public void FileList_ContinuationBlockAddsToTheFirstBlocksEntries()
+        {
+            TECPTransmitMessage trans = new TECPTransmitMessage(new Command("File List", "FL", 0, new DataFormat[0]), TECPClient.SyncMode.SYNC_TIMEOUT, 1000);
+            new TECPClient.FileListCallback().SuccessCallback(null, Listing("Main.tgd"), null, trans);
+            trans.m_cmd = new Command("File List Next", "FM", 0, new DataFormat[0]);
+            new TECPClient.FileListCallback().SuccessCallback(null, Listing("Second.tgd"), null, trans);
+            Assert.Equal(2, ((System.Collections.ArrayList)trans.m_extra).Count);
+        }
+
+        [Fact]
+        public void StringsLongerThanAGrowthOrNotAscii_AreEncodedWhole()
+        {
+            TECPStream stream = new TECPStream(100);
+            stream.EncodeStrLen(new string('a', 700));
+            Assert.Equal(4 + 700 + 1, stream.m_Index);
+            stream = new TECPStream(100);
+            stream.EncodeJalvadorString(new string('\u00fc', 60));
+            Assert.Equal(1 + 120 + 1, stream.m_Index);
+        }
+
         [Fact]
         public void KeyDef_OwnRenderParams_SurviveSaveAndLoad()
         {

@@ -3470,7 +3470,9 @@ namespace Jalvador.TECP
 					else
 					{
 						total = (ArrayList) z_trans.m_extra;
-						total.Clear();
+						// Only the first block (FL) starts the list; each FM continuation adds to it.
+						if (z_trans.m_cmd.m_CmdId == "FL")
+							total.Clear();
 					}
 					// The listing's value is a comma-separated string whose first field is the
 					// entry count. Each row has a name followed by four integer fields.

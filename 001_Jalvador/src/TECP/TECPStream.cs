@@ -3,7 +3,8 @@ using System;
 namespace Jalvador.TECP {
     /// <summary>
     /// Write cursor over a byte buffer in wire layout, little-endian. Each encoder grows the buffer
-    /// at most once per call, by m_Increment, and never beyond SL_MAX_DATA_SIZE.
+    /// at most once per call, by m_Increment (a string by at least its own length), and never
+    /// beyond SL_MAX_DATA_SIZE.
     /// </summary>
     public class TECPStream {
         public byte[] m_Buffer;
@@ -101,11 +102,11 @@ namespace Jalvador.TECP {
         }
 
         public void EncodeJalvadorString(String z_Value) {
-            // The check counts characters, not UTF-8 bytes, and a growth adds only one increment,
-            // so the space reserved is a character-count estimate.
-            if (m_Index + z_Value.Length + 2 > m_Buffer.Length) {
+            // The check counts the UTF-8 bytes, and a growth adds at least the room they need.
+            byte[] chars = System.Text.Encoding.UTF8.GetBytes(z_Value);
+            if (m_Index + chars.Length + 2 > m_Buffer.Length) {
                 if (m_CanGrow && m_Buffer.Length < m_MaxSize) {
-                    byte[] tmp = new byte[Math.Min(m_Buffer.Length + m_Increment, m_MaxSize)];
+                    byte[] tmp = new byte[Math.Min(Math.Max(m_Buffer.Length + m_Increment, m_Index + chars.Length + 2), m_MaxSize)];
                     m_Buffer.CopyTo(tmp, 0);
                     m_Buffer = tmp;
                 }
@@ -113,8 +114,6 @@ namespace Jalvador.TECP {
                     throw new Exception("Buffer limit reached");
                 }
             }
-
-            byte[] chars = System.Text.Encoding.UTF8.GetBytes(z_Value);
 
             // The length prefix is a single byte, so only byte counts up to 255 are represented;
             // the zero terminator that follows is not counted.
@@ -125,9 +124,10 @@ namespace Jalvador.TECP {
         }
 
         public void EncodeStrLen(String z_Value) {
-            if (m_Index + z_Value.Length + 4 + 1 > m_Buffer.Length) {
+            byte[] chars = System.Text.Encoding.UTF8.GetBytes(z_Value);
+            if (m_Index + chars.Length + 4 + 1 > m_Buffer.Length) {
                 if (m_CanGrow && m_Buffer.Length < m_MaxSize) {
-                    byte[] tmp = new byte[Math.Min(m_Buffer.Length + m_Increment, m_MaxSize)];
+                    byte[] tmp = new byte[Math.Min(Math.Max(m_Buffer.Length + m_Increment, m_Index + chars.Length + 4 + 1), m_MaxSize)];
                     m_Buffer.CopyTo(tmp, 0);
                     m_Buffer = tmp;
                 }
@@ -136,7 +136,6 @@ namespace Jalvador.TECP {
                 }
             }
 
-            byte[] chars = System.Text.Encoding.UTF8.GetBytes(z_Value);
             // The sent length includes the terminator, e.g. "abc" gives 4; the decoder subtracts
             // it again.
             EncodeInt32(chars.Length + 1); 
@@ -148,7 +147,7 @@ namespace Jalvador.TECP {
         public void EncodeWStrLen(string z_Value) {
             if (m_Index + z_Value.Length*2 + 4 + 2 > m_Buffer.Length) {
                 if (m_CanGrow && m_Buffer.Length < m_MaxSize) {
-                    byte[] tmp = new byte[Math.Min(m_Buffer.Length + m_Increment, m_MaxSize)];
+                    byte[] tmp = new byte[Math.Min(Math.Max(m_Buffer.Length + m_Increment, m_Index + z_Value.Length*2 + 4 + 2), m_MaxSize)];
                     m_Buffer.CopyTo(tmp, 0);
                     m_Buffer = tmp;
                 }
