@@ -1005,128 +1005,134 @@ private void SaveTransmitThread(IEnumerable<ProgramEntry> programList, ProgramTr
         }
 
         /// <summary>
-        /// This does not take protocolLock, so it can run while a load or save holds the shared
-        /// flags.
+        /// Like a load or save, a check takes protocolLock, so it cannot reset the shared flags
+        /// under a running transfer; a caller blocked by the lock gets false.
         /// </summary>
         public bool ProgramCheck(IEnumerable<ProgramEntry> programList, ProgramTransferType_t programTransferType, ICommunicationsContext context)
         {
-            Channel_t channel = (mpeProtocol.channelMode == ChannelMode_t.on) ? Channel_t.channelMinus1 : Channel_t.channel0;
-            // fastWithStorage is not mapped here, so SD card entries still get their CRC through
-            // the FILE command.
-            if (programTransferType == ProgramTransferType_t.fast)
-                programTransferType = ProgramTransferType_t.slowEdProg1;
-
-            exitFlags = 0;
-            start = DateTime.Now;
-            port.cancel = false;
-
-            foreach (ProgramEntry program in programList)
+            if (!Monitor.TryEnter(protocolLock))
+                return false;
+            try
             {
-                if (exitFlags != 0 || port.cancel || context.Cancel)
-                    break;
+                Channel_t channel = (mpeProtocol.channelMode == ChannelMode_t.on) ? Channel_t.channelMinus1 : Channel_t.channel0;
+                // fastWithStorage is not mapped here, so SD card entries still get their CRC through
+                // the FILE command.
+                if (programTransferType == ProgramTransferType_t.fast)
+                    programTransferType = ProgramTransferType_t.slowEdProg1;
 
-                currentFileName = program.fileName;
-                port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, string.Format(Resources.ErrChecking_0_, Path.GetFileName(currentFileName))));
-                port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressSetPos, 0));
+                exitFlags = 0;
+                start = DateTime.Now;
+                port.cancel = false;
 
-                UInt16 controllerCRC = 0;
-                if (!GetProgramCRC(program, programTransferType, out controllerCRC, context))
+                foreach (ProgramEntry program in programList)
                 {
-                    exitFlags |= ProgramExitFlags_t.commandError;
-                    context.Error.Add(new ErrorContext.MinoLinError(ToString(), Resources.ErrErrorGettingCRC));
-                    continue;
-                }
+                    if (exitFlags != 0 || port.cancel || context.Cancel)
+                        break;
 
-                UInt16 workstationCRC = 0;
-                if (program.programType == ProgramType_t.encryptedBasic)
-                    workstationCRC = program.fileCRC;
-                else
-                {
-                    StreamReader sourceFile;
-                    try
+                    currentFileName = program.fileName;
+                    port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, string.Format(Resources.ErrChecking_0_, Path.GetFileName(currentFileName))));
+                    port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressSetPos, 0));
+
+                    UInt16 controllerCRC = 0;
+                    if (!GetProgramCRC(program, programTransferType, out controllerCRC, context))
                     {
-                        sourceFile = new StreamReader(program.fileName, CommunicationsPort.GetEncoding());
-                    }
-                    catch (System.Exception e)
-                    {
-                        exitFlags = ProgramExitFlags_t.fileError;
-                        context.Error.Add(new ErrorContext.MinoLinError(ToString(), e.Message));
+                        exitFlags |= ProgramExitFlags_t.commandError;
+                        context.Error.Add(new ErrorContext.MinoLinError(ToString(), Resources.ErrErrorGettingCRC));
                         continue;
                     }
 
-                    // Get transfer method
-                    communicationsTransferType_t communicationsTransferType = GetCommunicationsTransferType(programTransferType, program);
-
-                    byte[] workstationChecksum = null;
-                    CRC16 crc = new CRC16(CRC16.DefaultPolynomial);
-                    switch (communicationsTransferType)
+                    UInt16 workstationCRC = 0;
+                    if (program.programType == ProgramType_t.encryptedBasic)
+                        workstationCRC = program.fileCRC;
+                    else
                     {
-                        case communicationsTransferType_t.line_by_line:
-                            {
-                                crc.Initialize();
-                                // Each line is hashed without its line ending and followed by one
-                                // 0xAA byte, so the result does not depend on CRLF versus LF in
-                                // the file.
-                                byte[] terminate = new byte[] { (byte)'\xAA' };
-                                string sourceLine;
-                                while ((sourceLine = sourceFile.ReadLine()) != null && exitFlags == 0 && !port.cancel && !context.Cancel)
+                        StreamReader sourceFile;
+                        try
+                        {
+                            sourceFile = new StreamReader(program.fileName, CommunicationsPort.GetEncoding());
+                        }
+                        catch (System.Exception e)
+                        {
+                            exitFlags = ProgramExitFlags_t.fileError;
+                            context.Error.Add(new ErrorContext.MinoLinError(ToString(), e.Message));
+                            continue;
+                        }
+
+                        // Get transfer method
+                        communicationsTransferType_t communicationsTransferType = GetCommunicationsTransferType(programTransferType, program);
+
+                        byte[] workstationChecksum = null;
+                        CRC16 crc = new CRC16(CRC16.DefaultPolynomial);
+                        switch (communicationsTransferType)
+                        {
+                            case communicationsTransferType_t.line_by_line:
                                 {
-                                    workstationChecksum = crc.ComputeHash(sourceLine);
-                                    workstationChecksum = crc.ComputeHash(terminate);
+                                    crc.Initialize();
+                                    // Each line is hashed without its line ending and followed by one
+                                    // 0xAA byte, so the result does not depend on CRLF versus LF in
+                                    // the file.
+                                    byte[] terminate = new byte[] { (byte)'\xAA' };
+                                    string sourceLine;
+                                    while ((sourceLine = sourceFile.ReadLine()) != null && exitFlags == 0 && !port.cancel && !context.Cancel)
+                                    {
+                                        workstationChecksum = crc.ComputeHash(sourceLine);
+                                        workstationChecksum = crc.ComputeHash(terminate);
 
-                                    port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressSetPos, (int)(100 * sourceFile.BaseStream.Position / sourceFile.BaseStream.Length)));
+                                        port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressSetPos, (int)(100 * sourceFile.BaseStream.Position / sourceFile.BaseStream.Length)));
+                                    }
                                 }
-                            }
-                            break;
+                                break;
 
-                        case communicationsTransferType_t.direct_block:
-                            {
-                                // The block size here can differ from the 16 chars used for
-                                // upload, because the CRC runs across all blocks.
-                                int blockSize = 200;
-                                char[] buffer = new char[blockSize];
-                                int count;
-
-                                while ((count = sourceFile.ReadBlock(buffer, 0, blockSize)) > 0 && exitFlags == 0 && !port.cancel && !context.Cancel)
+                            case communicationsTransferType_t.direct_block:
                                 {
-                                    workstationChecksum = crc.ComputeHash(buffer, 0, count);
-                                    port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressSetPos, (int)(100 * sourceFile.BaseStream.Position / sourceFile.BaseStream.Length)));
+                                    // The block size here can differ from the 16 chars used for
+                                    // upload, because the CRC runs across all blocks.
+                                    int blockSize = 200;
+                                    char[] buffer = new char[blockSize];
+                                    int count;
+
+                                    while ((count = sourceFile.ReadBlock(buffer, 0, blockSize)) > 0 && exitFlags == 0 && !port.cancel && !context.Cancel)
+                                    {
+                                        workstationChecksum = crc.ComputeHash(buffer, 0, count);
+                                        port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressSetPos, (int)(100 * sourceFile.BaseStream.Position / sourceFile.BaseStream.Length)));
+                                    }
                                 }
-                            }
-                            break;
+                                break;
 
-                        case communicationsTransferType_t.encode64_block:
-                            {
-                                BinaryReader reader = new BinaryReader(sourceFile.BaseStream);
-                                int blockLength = 150;
-
-                                byte[] binaryBuffer;
-
-                                while ((binaryBuffer = reader.ReadBytes(blockLength)).Length > 0 && exitFlags == 0 && !port.cancel && !context.Cancel)
+                            case communicationsTransferType_t.encode64_block:
                                 {
-                                    workstationChecksum = crc.ComputeHash(binaryBuffer);
-                                    port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressSetPos, (int)(100 * sourceFile.BaseStream.Position / sourceFile.BaseStream.Length)));
+                                    BinaryReader reader = new BinaryReader(sourceFile.BaseStream);
+                                    int blockLength = 150;
+
+                                    byte[] binaryBuffer;
+
+                                    while ((binaryBuffer = reader.ReadBytes(blockLength)).Length > 0 && exitFlags == 0 && !port.cancel && !context.Cancel)
+                                    {
+                                        workstationChecksum = crc.ComputeHash(binaryBuffer);
+                                        port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressSetPos, (int)(100 * sourceFile.BaseStream.Position / sourceFile.BaseStream.Length)));
+                                    }
                                 }
-                            }
-                            break;
+                                break;
+                        }
+                        sourceFile.Close();
+                        // An empty file gives a CRC of 0 here, the same value the upload sends for an
+                        // empty body.
+                        workstationCRC = workstationChecksum != null ? BitConverter.ToUInt16(workstationChecksum, 0) : (UInt16)0;
                     }
-                    sourceFile.Close();
-                    // An empty file gives a CRC of 0 here, the same value the upload sends for an
-                    // empty body.
-                    workstationCRC = workstationChecksum != null ? BitConverter.ToUInt16(workstationChecksum, 0) : (UInt16)0;
+
+                    // A mismatch only marks the entry as failed; it sets no exit flag, so checking
+                    // goes on to the next program.
+                    program.success = (workstationCRC == controllerCRC);
                 }
 
-                // A mismatch only marks the entry as failed; it sets no exit flag, so checking
-                // goes on to the next program.
-                program.success = (workstationCRC == controllerCRC);
+                if (exitFlags == 0)
+                    exitFlags = ProgramExitFlags_t.done;
+
+                AnalyzeExitStatus(context);
+
+                return ((exitFlags & ProgramExitFlags_t.done) != 0);
             }
-
-            if (exitFlags == 0)
-                exitFlags = ProgramExitFlags_t.done;
-
-            AnalyzeExitStatus(context);
-
-            return ((exitFlags & ProgramExitFlags_t.done) != 0);
+            finally { Monitor.Exit(protocolLock); }
         }
 #endregion
 
