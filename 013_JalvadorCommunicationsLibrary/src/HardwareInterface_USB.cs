@@ -36,7 +36,6 @@ namespace Jalvador.CommunicationsLibrary
         /// </summary>
         private bool OpenUSB(string mode, ref IntPtr port, ICommunicationsContext context)
         {
-            port = Win32API.INVALID_HANDLE_VALUE;
             var deviceName = string.Format(@"\\.\Jalvador-{0:D3}\{1}", driverInstance, mode);
             port = PInvoke.CreateFile(deviceName, PInvoke.GENERIC_READ_WRITE, 0, 3, PInvoke.FILE_ATTRIBUTE_NORMAL);
 
